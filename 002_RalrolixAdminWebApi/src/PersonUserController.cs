@@ -1,10 +1,8 @@
 using HH.Project.Data;
 using HH.Project.Dtos;
 using HH.Project.Dtos.世达;
-using HH.Project.Dtos.世达.中间表;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
-using Ralrolix.AppBase.Utils.MXUtils;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using SqlSugar;

@@ -1,7 +1,6 @@
-using ZENDARIX.Project.Data;
-using ZENDARIX.Project.Dtos;
-using ZENDARIX.Project.Utils.Log;
-using Ralrolix.AppBase.Base;
+using HH.Project.Data;
+using HH.Project.Dtos;
+using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
 using Microsoft.AspNetCore.Mvc;

@@ -1,8 +1,8 @@
-using ZENDARIX.Dingtalk.Core;
-using ZENDARIX.Dingtalk.Core.AccessToken;
-using ZENDARIX.Project.Data;
-using ZENDARIX.Project.Dtos;
-using ZENDARIX.Project.Utils.Log;
+using HH.Dingtalk.Core;
+using HH.Dingtalk.Core.AccessToken;
+using HH.Project.Data;
+using HH.Project.Dtos;
+using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
