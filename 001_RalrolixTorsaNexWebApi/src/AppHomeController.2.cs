@@ -1,10 +1,10 @@
-using ZENDARIX.Dingtalk.Core;
-using ZENDARIX.Project.Data;
-using ZENDARIX.Project.Dtos;
-using ZENDARIX.Project.Dtos.世达;
-using ZENDARIX.Project.Utils;
-using ZENDARIX.Project.Utils.ExportExcel.ExportExcelCore;
-using ZENDARIX.Project.Utils.Log;
+using HH.Dingtalk.Core;
+using HH.Project.Data;
+using HH.Project.Dtos;
+using HH.Project.Dtos.世达;
+using HH.Project.Utils;
+using HH.Project.Utils.ExportExcel.ExportExcelCore;
+using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Filters;
 using Ralrolix.TorsaNex.Dtos;
 using Ralrolix.TorsaNex.WebApi.Template_Models;
@@ -384,14 +384,13 @@ namespace Ralrolix.TorsaNex.WebApi
                             VisitCustomerId = d.VisitCustomerId
                         }).ToList();
 
-                        ExportItem.VisitZD += VisitModels.Where(x => x.IdCreater == personitem).Count();
-                        ExportItem.VisitQD += VisitModels.Where(x => x.IdCreater == personitem).Count();
+                        ExportItem.VisitZD += VisitModels.Where(x => x.IdCreater == personitem && x.IdVisitType == 88).Count();
+                        ExportItem.VisitQD += VisitModels.Where(x => x.IdCreater == personitem && x.IdVisitType == 87).Count();
                         ExportItem2.VisitQD += VisitModels.Where(x => x.IdCreater == personitem).Count();
 
                         List<decimal> approvalist = approvallist.Select(x => x.DayVistId).ToList();
 
                         int unapprovedcount = 0;
-                        unapprovedcount += VisitModels.Where(w => !approvalist.Contains(w.item)).Where(x => x.IdCreater == personitem).Count();
                         unapprovedcount += VisitModels.Where(w => !approvalist.Contains(w.item)).Where(x => x.IdCreater == personitem).Count();
                         ExportItem.VisitUnapproved += unapprovedcount;
 

@@ -2,15 +2,12 @@ using HH.Project.Data;
 using HH.Project.Dtos;
 using HH.Project.Dtos.世达;
 using HH.Project.Utils;
-using HH.Project.Utils.Extensions;
 using HH.Project.Utils.Log;
-using HH.Project.Utils.通用方法;
 using HH.Dingtalk.Core;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
-using Org.BouncyCastle.Crypto;
 using Syncfusion.XlsIO;
 using SqlSugar;
 using System;
@@ -19,14 +16,11 @@ using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
-using com.dingxianginfo.api.http;
-using com.dingxianginfo.api.http.request;
 using Ralrolix.AppBase;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
 using Ralrolix.TorsaNex.Dtos;
 using Ralrolix.TorsaNex.WebApi;
-using HH.Project.Dtos.阿里数据库;
 
 namespace Ralrolix.TorsaNex.WebApi
 {
@@ -131,8 +125,8 @@ namespace Ralrolix.TorsaNex.WebApi
                 var typeinfo = context.Queryable<CUS_Customer>().Where(x => tuan.Contains(x.Id) || ben.Contains(x.Id)).Select(x => new { x.Id, x.CustomerTypeId }).ToList();
                 int tuanchannelplan = typeinfo.Where(x => tuan.Contains(x.Id) && x.CustomerTypeId == 31).Count();
                 int tuanterminalplan = typeinfo.Where(x => tuan.Contains(x.Id) && x.CustomerTypeId == 56).Count();
-                int benchannelplan = typeinfo.Where(x => ben.Contains(x.Id) && x.CustomerTypeId == 56).Count();
-                int benterminalplan = typeinfo.Where(x => ben.Contains(x.Id) && x.CustomerTypeId == 31).Count();
+                int benchannelplan = typeinfo.Where(x => ben.Contains(x.Id) && x.CustomerTypeId == 31).Count();
+                int benterminalplan = typeinfo.Where(x => ben.Contains(x.Id) && x.CustomerTypeId == 56).Count();
                 model2.Plan = tuancount;
                 model1.Plan = bencount;
                 model2.terminalplan = tuanterminalplan;
@@ -158,9 +152,9 @@ namespace Ralrolix.TorsaNex.WebApi
                 }).ToList();
                 //拜访数量
                 model2.VisitZD = visitInfo.Where(x => x.IdVisitType == 88).Count();
-                model1.VisitZD = visitInfo.Where(x =>personlist.Contains( x.IdCreater ?? 0) && x.IdVisitType == 88).Count();
+                model1.VisitZD = visitInfo.Where(x =>x.IdCreater == personid && x.IdVisitType == 88).Count();
                 model2.VisitQD = visitInfo.Where(x => x.IdVisitType == 87 || x.IdVisitType == 86).Count();
-                model1.VisitQD = visitInfo.Where(x => personlist.Contains(x.IdCreater ?? 0) && (x.IdVisitType == 87 || x.IdVisitType == 86)).Count();
+                model1.VisitQD = visitInfo.Where(x => x.IdCreater == personid && (x.IdVisitType == 87 || x.IdVisitType == 86)).Count();
 
                 //待审批数量
                 var approvalq = context.Queryable<DV_DailyVisitApproval>();
@@ -185,7 +179,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 List<decimal> approvedlist = approvalInfo.Where(x => x.ApprovalStatues == 1).Select(x => x.DayVistId).ToList();
                 tuanapproval = tuanapproval + visitInfo.Where(x => x.IdVisitType == 87 && !string.IsNullOrEmpty(x.VisitResult)
                 && (x.VisitResult.Contains("M3") || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5"))).Count();
-                benapproval = benapproval + visitInfo.Where(x => x.IdVisitType == 87).Where(x => x.IdVisitType == 87 && !string.IsNullOrEmpty(x.VisitResult)
+                benapproval = benapproval + visitInfo.Where(x => x.IdCreater == personid).Where(x => x.IdVisitType == 87 && !string.IsNullOrEmpty(x.VisitResult)
 && (x.VisitResult.Contains("M3") || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5"))).Count();
                 //团队审批
                 model2.VisitReviewed = tuanapproval;
@@ -193,7 +187,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                 //拜访金额
                 model2.Money = visitInfo.Sum(d => Convert.ToDecimal(d.OrderAmount));
-                model1.Money = visitInfo.Where(x=>personlist.Contains(x.IdCreater??0)).Sum(d => Convert.ToDecimal(d.OrderAmount));
+                model1.Money = visitInfo.Where(x=>x.IdCreater == personid).Sum(d => Convert.ToDecimal(d.OrderAmount));
                 var ghqsTuanShiFou = ddd.Where(x=>personlist.Contains(x.refsalesmangerpersonid)).ToList();//获取订单统计当前项目经理数据
                 var thisMouthShuJu = ghqsTuanShiFou.Where(x => Convert.ToDateTime(x.time).ToString("yyyy") == DateTime.Now.ToString("yyyy")).ToList();//筛选今年的
                 model1.ApprovalMoney =  thisMouthShuJu.Where(x => x.approvalprocessstate == 2).Sum(x => x.ordermoney);

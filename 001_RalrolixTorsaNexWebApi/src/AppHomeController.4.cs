@@ -1,15 +1,10 @@
-using ZENDARIX.Dingtalk.Core;
-using ZENDARIX.Project.Data;
-using ZENDARIX.Project.Data.BSC使用的方法;
-using ZENDARIX.Project.Dtos;
-using ZENDARIX.Project.Dtos.世达;
-using ZENDARIX.Project.Utils;
-using ZENDARIX.Project.Utils.Attribute;
+using HH.Dingtalk.Core;
+using HH.Project.Data;
+using HH.Project.Dtos;
+using HH.Project.Dtos.世达;
+using HH.Project.Utils;
 using Ralrolix.AppBase.Filters;
-using Ralrolix.AppBase.HHplate;
-using Ralrolix.AppBase.SqlSugarHelper;
 using Ralrolix.TorsaNex.Dtos;
-using SqlSugar.Extensions;
 using Syncfusion.XlsIO;
 using System;
 using System.Collections.Generic;
@@ -26,7 +21,7 @@ using System.Net.Http.Headers;
 using Microsoft.AspNetCore.Mvc.Filters;
 
 using Newtonsoft.Json;
-using ZENDARIX.Project.Utils.Log;
+using HH.Project.Utils.Log;
 using ICSharpCode.SharpZipLib.Zip;
 
 
@@ -62,7 +57,7 @@ namespace Ralrolix.TorsaNex.WebApi
             {
                 var db = AllCore.sqlContext;
 
-                var basicSUOrder = db.Queryable<ZENDARIX.Project.Dtos.世达.SU_OrderUpload>();
+                var basicSUOrder = db.Queryable<HH.Project.Dtos.世达.SU_OrderUpload>();
 
                 decimal personid = 0m;
                 if (!string.IsNullOrEmpty(code) && code != "null")
@@ -78,17 +73,17 @@ namespace Ralrolix.TorsaNex.WebApi
 
                 //当前登录人是否为管理员
                 List<decimal> personlist = new List<decimal>();
-                var requestPerson = ZENDARIX.Project.Data.DataControlMethod.GetIsAdmin(personid);
+                var requestPerson = HH.Project.Data.DataControlMethod.GetIsAdmin(personid);
                 if (requestPerson)
                 {
                     personlist = db.Queryable<OR_Person>().Select(x => x.Id).ToList();
                 }
                 else
                 {
-                    personlist = ZENDARIX.Project.Data.DataControlMethod.GetProjectLeaderNum(personid);
+                    personlist = HH.Project.Data.DataControlMethod.GetProjectLeaderNum(personid);
                 }
 
-                ISugarQueryable<ZENDARIX.Project.Dtos.世达.SU_OrderUpload> requestOrders = null;
+                ISugarQueryable<HH.Project.Dtos.世达.SU_OrderUpload> requestOrders = null;
                 //判断是不是团队
                 if (isteam.ToLower() == "y")
                 {

@@ -1,16 +1,15 @@
-using ZENDARIX.Dingtalk.Core;
+using HH.Dingtalk.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZENDARIX.Project.Dtos.世达;
+using HH.Project.Dtos.世达;
 using Microsoft.AspNetCore.Mvc;
-using ZENDARIX.Project.Dtos;
+using HH.Project.Dtos;
 using Ralrolix.TorsaNex.Dtos;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Microsoft.Extensions.FileProviders;
 using Ralrolix.AppBase.Filters;
-using ZENDARIX.Project.Utils.DingTalk;
-using ZENDARIX.Project.Utils.Log;
+using HH.Project.Utils.Log;
 using SqlSugar;
 using static Ralrolix.TorsaNex.Dtos.CompetingGoodsDto;
 
@@ -227,7 +226,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     BUid = string.Join(",", model.buId),
                   
                 };
-               var result = db.Updateable<SFA_CompetingGoods>(data).ExecuteCommand();
+               var result = db.Updateable<SFA_CompetingGoods>(data).UpdateColumns(it => new { it.BrandName, it.BUid }).ExecuteCommand();
                if (result>0)
                {
                     return ResultData.Success("提交成功"); ;

@@ -9,13 +9,9 @@ using System.Text.RegularExpressions;
 using SqlSugar;
 using Syncfusion.XlsIO;
 
-using HH.Project.Utils.Qiny.QH_Getway;
 using HH.Project.Data;
-using HH.Project.Data.DapperPattren;
-using HH.Project.Utils.ApiHelper;
 using HH.Project.Dtos;
 using HH.Project.Dtos.世达;
-using HH.Project.Utils.Encrypt;
 
 using Ralrolix.TorsaNex.Dtos;
 using Ralrolix.TorsaNex.Dtos.ContactsDto;
@@ -24,14 +20,9 @@ using HH.Project.Utils;
 using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Dtos.ResDtos;
 
-using Ralrolix.AppBase.DBService;
 using Ralrolix.AppBase.Filters;
-using Ralrolix.TorsaNex.WebApi.Template_Models.Template_Contacts;
-using HH.Project.Utils.CommonHelper;
 using HH.Dingtalk.Core;
 using System.Linq;
-using HH.Project.Dtos.Resp;
-using Ralrolix.AppBase.DBModels;
 using System.Security.Principal;
 using Microsoft.AspNetCore.Authorization;
 

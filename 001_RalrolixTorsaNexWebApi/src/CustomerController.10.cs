@@ -1,30 +1,20 @@
-using Ralrolix.AppBase.Dtos.ErpDtos;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Ralrolix.AppBase.Dtos.Models;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
-using Ralrolix.TorsaNex.Dtos.BomDto;
 using Ralrolix.TorsaNex.Dtos.CustomerDto;
-using Ralrolix.TorsaNex.Dtos.EmployeeDto;
 using HH.Project.Utils;
 using HH.Project.Utils.Log;
-using Ralrolix.TorsaNex.Dtos.OrderDto;
-using Ralrolix.TorsaNex.Dtos.ProductCenterDto;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using ParamModel = Ralrolix.TorsaNex.Dtos.EmployeeDto.ParamModel;
-using Ralrolix.AppBase.Extensions;
 using HH.Dingtalk.Core;
 using SqlSugar;
 using HH.Project.Dtos.世达;
-using Ralrolix.TorsaNex.Dtos.OrderWdDto;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Parser.Biff_Records.Escher;
 using HH.Project.Dtos;
 
 namespace Ralrolix.TorsaNex.WebApi
@@ -144,7 +134,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 custData.AreaId = param.area;//国内外
                 custData.SalesRepresentativer = param.sales;//销售代表
                 custData.CompanyName = param.companyName;//公司名称
-                custData.Province = areaData.Where(w => w.Id == param.area).Select(s => s.Id).ToList().FirstOrDefault();
+                custData.Province = areaData.Where(w => w.Id == param.provinceId).Select(s => s.Id).ToList().FirstOrDefault();
                 custData.City = areaData.Where(w => w.Id == param.cityId).Select(s => s.Id).ToList().FirstOrDefault();
                 custData.Address = param.address;//地址
                 custData.Longtiude = param.longtiude;//精度

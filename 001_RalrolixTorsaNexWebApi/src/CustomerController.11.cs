@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
 using Microsoft.AspNetCore.Mvc;
-using ZENDARIX.Dingtalk.Core;
-using ZENDARIX.Project.Dtos.世达;
-using Ralrolix.TorsaNex.Dtos;
+using HH.Dingtalk.Core;
+using HH.Project.Dtos.世达;
+using CustomerDto = Ralrolix.TorsaNex.Dtos.CustomerDto;
 using Ralrolix.AppBase.Dtos.ResDtos;
-using ZENDARIX.Project.Utils.Log;
+using HH.Project.Utils.Log;
 
 namespace Ralrolix.TorsaNex.WebApi
 {

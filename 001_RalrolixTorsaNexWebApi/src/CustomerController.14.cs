@@ -9,22 +9,19 @@ using Ralrolix.TorsaNex.Dtos.CustomerDto;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Syncfusion.XlsIO;
-using ZENDARIX.Project.Dtos;
-using ZENDARIX.Project.Dtos.世达;
+using HH.Project.Dtos;
+using HH.Project.Dtos.世达;
 using SqlSugar;
-using ZENDARIX.Dingtalk.Core;
-using ZENDARIX.Project.Utils;
-using ZENDARIX.Project.Utils.Log;
-using ZENDARIX.Project.Data;
+using HH.Dingtalk.Core;
+using HH.Project.Utils;
+using HH.Project.Utils.Log;
+using HH.Project.Data;
 
 namespace Ralrolix.TorsaNex.WebApi
 {
     /// <summary>
     /// 世达Crm客户相关接口
     /// </summary>
-    [Route("api/Customer")]
-    [ApiController]
-    [HHAuthIdentity]
     public partial class CustomerController : ControllerBase
     {
         #region 终端客户导入
@@ -124,7 +121,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         lstUserInfo.Add(exmInput);
                     }
                     //删除文件
-                    File.Delete(filePath);
+                    System.IO.File.Delete(filePath);
 
                     var sqlContext = AllCore.sqlContext;
 
@@ -194,9 +191,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         }
                         if (!string.IsNullOrWhiteSpace(item.BUName))
                         {
-                            // The business division must equal some role's BuName. Later, the
-                            // customer's division id comes from roles matched by the sales rep id,
-                            // not by this name.
+                            // The business division must equal some role's BuName.
                             int countBUName = lstAC_SysRoles.Where(w => w.BuName == item.BUName).Count();
                             if (countBUName == 0)
                             {
@@ -207,7 +202,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         {
                             if (item.BUName == "HT")
                             {
-                                int countAreaHT = lstBA_SysType.Where(w => w.ParentId == idParentAreaHT).Count();
+                                int countAreaHT = lstBA_SysType.Where(w => w.IdParent == idParentAreaHT && w.Name == item.area).Count();
                                 if (countAreaHT == 0)
                                 {
                                     return ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -215,7 +210,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "PPE")
                             {
-                                int countAreaPPE = lstBA_SysType.Where(w => w.ParentId == idParentAreaPPE).Count();
+                                int countAreaPPE = lstBA_SysType.Where(w => w.IdParent == idParentAreaPPE && w.Name == item.area).Count();
                                 if (countAreaPPE == 0)
                                 {
                                     return ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -223,7 +218,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "AE")
                             {
-                                int countAreaAE = lstBA_SysType.Where(w => w.ParentId == idParentAreaAE).Count();
+                                int countAreaAE = lstBA_SysType.Where(w => w.IdParent == idParentAreaAE && w.Name == item.area).Count();
                                 if (countAreaAE == 0)
                                 {
                                     return ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -231,7 +226,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "Cleco")
                             {
-                                int countAreaC = lstBA_SysType.Where(w => w.ParentId == idParentAreaC).Count();
+                                int countAreaC = lstBA_SysType.Where(w => w.IdParent == idParentAreaC && w.Name == item.area).Count();
                                 if (countAreaC == 0)
                                 {
                                     return ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -239,7 +234,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "Weller")
                             {
-                                int countAreaW = lstBA_SysType.Where(w => w.ParentId == idParentAreaW).Count();
+                                int countAreaW = lstBA_SysType.Where(w => w.IdParent == idParentAreaW && w.Name == item.area).Count();
                                 if (countAreaW == 0)
                                 {
                                     return ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -248,7 +243,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         }
                         if (!string.IsNullOrWhiteSpace(item.companyNature))
                         {
-                            int countNature = lstBA_SysType.Where(w => w.ParentId == idParentNature).Count();
+                            int countNature = lstBA_SysType.Where(w => w.IdParent == idParentNature && w.Name == item.companyNature).Count();
                             if (countNature == 0)
                             {
                                 return ResultData.Fail($"公司性质：{item.companyNature}，系统不存在！");
@@ -347,7 +342,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         }
                         if (!string.IsNullOrWhiteSpace(item.terminalLevel))
                         {
-                            int countBA_SysType = lstBA_SysType.Where(w => w.ParentId == idParentZhongLevel).Count();
+                            int countBA_SysType = lstBA_SysType.Where(w => w.IdParent == idParentZhongLevel && w.Name == item.terminalLevel).Count();
                             if (countBA_SysType == 0)
                             {
                                 return ResultData.Fail($"终端级别：{item.terminalLevel}，系统不存在！");
@@ -355,7 +350,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         }
                         if (!string.IsNullOrWhiteSpace(item.sourceInfo))
                         {
-                            int countBA_SysType = lstBA_SysType.Where(w => w.ParentId == idParentSourceInfo).Count();
+                            int countBA_SysType = lstBA_SysType.Where(w => w.IdParent == idParentSourceInfo && w.Name == item.sourceInfo).Count();
                             if (countBA_SysType == 0)
                             {
                                 return ResultData.Fail($"信息来源：{item.sourceInfo}，系统不存在！");
@@ -369,7 +364,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             // role's BuName prefixes the Describe filter, giving a value such as
                             // "HT--终端类型".
                             string yuanBU = sqlContext.Queryable<AC_SysRoles>().First(f => f.Name == item.BUName).BuName;
-                            int countBA_SysType = lstBA_SysType.Where(w => w.Name == item.type && w.ParentId == typeIds && w.Describe == yuanBU + "--终端类型").Count();
+                            int countBA_SysType = lstBA_SysType.Where(w => w.Name == item.type && w.IdParent == typeIds && w.Describe == yuanBU + "--终端类型").Count();
                             if (countBA_SysType == 0)
                             {
                                 return ResultData.Fail($"分类：{item.type}，系统不存在！");
@@ -466,13 +461,13 @@ namespace Ralrolix.TorsaNex.WebApi
                     foreach (var item in lstUserInfo)
                     {
                         //销售代表BU
-                        string yuanBUName = lstAC_SysRoles.FirstOrDefault(w => w.Id == Convert.ToDecimal(item.salesUserId)).BuName;
+                        string yuanBUName = lstAC_SysRoles.FirstOrDefault(w => w.Id == Convert.ToDecimal(item.salesUserId))?.BuName;
                         //销售代表
                         decimal salesRepresentativer = lstOR_Person.Where(w => w.Id == Convert.ToDecimal(item.salesUserId)).Select(s => s.Id).FirstOrDefault();
                         //事业部
-                        decimal yuanBU = lstAC_SysRoles.Where(w => w.Id == Convert.ToDecimal(item.salesUserId)).Select(s => s.Id).FirstOrDefault();
+                        decimal yuanBU = lstAC_SysRoles.Where(w => w.BuName == item.BUName).Select(s => s.Id).FirstOrDefault();
                         //客户性质
-                        decimal nature = lstBA_SysType.Where(w => w.ParentId == idParentNature && w.Name == item.companyNature).Select(s => s.Id).FirstOrDefault();
+                        decimal nature = lstBA_SysType.Where(w => w.IdParent == idParentNature && w.Name == item.companyNature).Select(s => s.Id).FirstOrDefault();
                         // The address is geocoded once per row that has one, before anything is
                         // saved. A null result, or a blank address, stores empty longitude and
                         // latitude strings.
@@ -482,7 +477,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         //行业
                         decimal Industry = lstSFA_Industry.Where(w => w.Name == item.industry).Select(s => s.Id).FirstOrDefault();
                         //地区/组织
-                        decimal areaId = lstBA_SysType.Where(w => w.Name == item.area).Select(s => s.Id).FirstOrDefault();
+                        decimal areaId = lstBA_SysType.Where(w => w.Name == item.area && (w.IdParent == idParentAreaHT || w.IdParent == idParentAreaPPE || w.IdParent == idParentAreaAE || w.IdParent == idParentAreaC || w.IdParent == idParentAreaW)).Select(s => s.Id).FirstOrDefault();
                         //省
                         decimal? province = lstBA_SysArea.Where(w => w.Name == item.province).Select(s => s.Id).FirstOrDefault();
                         //市
@@ -492,11 +487,11 @@ namespace Ralrolix.TorsaNex.WebApi
                         //拜访阶段
                         decimal visitStage = lstDV_VisitStage.Where(w => w.Name == item.visitStage)?.Select(s => s.Id).FirstOrDefault() ?? 0;
                         //终端级别
-                        decimal teminalLevel = lstBA_SysType.Where(w => w.ParentId == idParentZhongLevel && w.Name == item.terminalLevel).Select(s => s.Id).FirstOrDefault();
+                        decimal teminalLevel = lstBA_SysType.Where(w => w.IdParent == idParentZhongLevel && w.Name == item.terminalLevel).Select(s => s.Id).FirstOrDefault();
                         //分类
-                        decimal type = lstBA_SysType.Where(w => w.ParentId == typeIds && w.Name == item.type).Select(s => s.Id).FirstOrDefault();
+                        decimal type = lstBA_SysType.Where(w => w.IdParent == typeIds && w.Name == item.type).Select(s => s.Id).FirstOrDefault();
                         //信息来源
-                        decimal infomationSource = lstBA_SysType.Where(w => w.ParentId == idParentSourceInfo && w.Name == item.sourceInfo).Select(s => s.Id).FirstOrDefault();
+                        decimal infomationSource = lstBA_SysType.Where(w => w.IdParent == idParentSourceInfo && w.Name == item.sourceInfo).Select(s => s.Id).FirstOrDefault();
                         string Channel = "";
                         if (!string.IsNullOrWhiteSpace(item.cP_Terminal))
                         {

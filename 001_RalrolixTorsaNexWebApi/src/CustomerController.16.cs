@@ -1,7 +1,7 @@
-using ZENDARIX.Dingtalk.Core;
-using ZENDARIX.Project.Dtos;
-using ZENDARIX.Project.Dtos.世达;
-using ZENDARIX.Project.Utils.Log;
+using HH.Dingtalk.Core;
+using HH.Project.Dtos;
+using HH.Project.Dtos.世达;
+using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
 using Ralrolix.TorsaNex.Dtos.CustomerDto;
@@ -14,18 +14,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Utils = ZENDARIX.Project.Utils.Distance;
-using StockData = ZENDARIX.Project.Dtos.世达.CUS_Customer;
-using ProductData = ZENDARIX.Project.Dtos.世达.CUS_Contacts;
+using Utils = HH.Project.Utils.Distance;
+using StockData = HH.Project.Dtos.世达.CUS_Customer;
+using ProductData = HH.Project.Dtos.世达.CUS_Contacts;
 
 namespace Ralrolix.TorsaNex.WebApi
 {
     /// <summary>
     /// 店铺控制器
     /// </summary>
-    [Route("api/Customer")]
-    [ApiController]
-    [HHAuthIdentity]
     public partial class CustomerController : ControllerBase
     {
         #region 定位/组织 更新 方法
@@ -114,7 +111,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     }
                     // The temporary copy is deleted once parsed; if an exception fires before
                     // this, the file stays in ImportData.
-                    File.Delete(path);
+                    System.IO.File.Delete(path);
                     var sqlContext = AllCore.sqlContext;
                     var enTypes = sqlContext.Queryable<BA_SysEnType>().ToList();
                     var areaData = sqlContext.Queryable<BA_SysArea>().ToList();
@@ -306,11 +303,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         var customerTypeId = enTypes.Where(w => w.Describe == "客户类型" && w.Name == "分销/直供").Select(s => s.Id).FirstOrDefault();
                         var province = string.IsNullOrWhiteSpace(item.province) ? custData.Province : areaData.Where(w => w.Code == item.province).Select(s => s.Id).FirstOrDefault();
                         var city = string.IsNullOrWhiteSpace(item.city) ? custData.City : areaData.Where(w => w.Code == item.city).Select(s => s.Id).FirstOrDefault();
-                        // When the row gives a region, AreaId is looked up with IdParent equal to
-                        // the customer's stored business division id, not the per-division region
-                        // parent used in the validation pass above, so a region that passed
-                        // validation can still resolve to 0 here.
-                        var AreaId = string.IsNullOrWhiteSpace(item.area) ? custData.AreaId : enTypes.Where(w => w.Name == item.area && w.IdParent == getBuId).Select(s => s.Id).FirstOrDefault();
+                        var AreaId = string.IsNullOrWhiteSpace(item.area) ? custData.AreaId : enTypes.Where(w => w.Name == item.area && (w.IdParent == idParentAreaHT || w.IdParent == idParentAreaPPE || w.IdParent == idParentAreaAE || w.IdParent == idParentAreaC || w.IdParent == idParentAreaW)).Select(s => s.Id).FirstOrDefault();
 
                         // Any non-blank value other than "启用" becomes false, but validation has
                         // already limited it to "启用" or "禁用".

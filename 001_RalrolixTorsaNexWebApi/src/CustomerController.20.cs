@@ -1,8 +1,5 @@
 using Ralrolix.AppBase;
-using Ralrolix.AppBase.ExceptionHandler;
 using Ralrolix.AppBase.Filters;
-using Ralrolix.AppBase.UnifiedResult;
-using Ralrolix.AppBase.Util;
 using Ralrolix.TorsaNex.Dtos;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -10,7 +7,6 @@ using Newtonsoft.Json;
 using SqlSugar;
 using Microsoft.AspNetCore.Hosting;
 using Syncfusion.XlsIO;
-using Syncfusion.Drawing;
 using Microsoft.AspNetCore.Http;
 using System.Net.Http;
 using HH.Project.Dtos;
@@ -20,16 +16,13 @@ using System.Linq.Expressions;
 using HH.Project.Dtos.世达;
 using HH.Project.Utils;
 using HH.Dingtalk.Core;
-using static Ralrolix.TorsaNex.Dtos.CustomerDto;
+using Ralrolix.TorsaNex.Dtos.CustomerDto;
 
 namespace Ralrolix.TorsaNex.WebApi
 {
     /// <summary>
     /// 客户相关控制器
     /// </summary>
-    [Route("api/Customer")]
-    [ApiController]
-    [HHAuthIdentity]
     public partial class CustomerController : ControllerBase
     {
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using HH.Dingtalk.Core;
 using Ralrolix.AppBase.Filters;
-using Ralrolix.TorsaNex.Dtos;
+using CustomerDto = Ralrolix.TorsaNex.Dtos.CustomerDto;
 using Microsoft.AspNetCore.Mvc;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using HH.Project.Dtos;
@@ -13,9 +13,6 @@ using SqlSugar;
 
 namespace Ralrolix.TorsaNex.WebApi
 {
-    [Route("api/Customer")]
-    [ApiController]
-    [HHAuthIdentityAttribute]
     public partial class CustomerController : ControllerBase
     {
         [HttpPost]

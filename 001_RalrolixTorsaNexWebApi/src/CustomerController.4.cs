@@ -14,9 +14,6 @@ using HH.Dingtalk.Core;
 
 namespace Ralrolix.TorsaNex.WebApi
 {
-    [Route("api/Customer")]
-    [ApiController]
-    [HHAuthIdentity]
     public partial class CustomerController : ControllerBase
     {
 

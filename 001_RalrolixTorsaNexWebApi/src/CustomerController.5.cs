@@ -5,21 +5,18 @@ using System.IO;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Ralrolix.AppBase.Filters;
-using ZENDARIX.Project.Utils.Log;
+using HH.Project.Utils.Log;
 using Newtonsoft.Json;
-using ZENDARIX.Project.Dtos.世达;
-using ZENDARIX.Dingtalk.Core;
+using HH.Project.Dtos.世达;
+using HH.Dingtalk.Core;
 using Ralrolix.TorsaNex.Dtos.CustomerDto;
 using Ralrolix.AppBase.Dtos.ResDtos;
-using ZENDARIX.Project.Data;
-using ZENDARIX.Project.Dtos;
+using HH.Project.Data;
+using HH.Project.Dtos;
 using SqlSugar;
 
 namespace Ralrolix.TorsaNex.WebApi
 {
-    [Route("api/Customer")]
-    [ApiController]
-    [HHAuthIdentity]
     public partial class CustomerController : ControllerBase
     {
 

@@ -17,7 +17,6 @@ namespace Ralrolix.TorsaNex.WebApi
     /// <summary>
     /// 客户档案-Controller
     /// </summary>
-    [Route("api/Customer"), ApiController, HHAuthIdentity]
     public partial class CustomerController : ControllerBase
     {
         /// <summary>
@@ -33,7 +32,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 var db = HH.Dingtalk.Core.AllCore.sqlContext;
                 var atta = db.Queryable<BA_Attachment>().First(f => f.Id == param.idAtta);
                 string path = AppDomain.CurrentDomain.BaseDirectory + atta.FilePath;
-                File.Delete(path);
+                System.IO.File.Delete(path);
                 int res = db.Deleteable<BA_Attachment>().Where(w => w.Id == atta.Id).ExecuteCommand();
                 if (res >= 1)
                 {

@@ -7,17 +7,13 @@ using HH.Project.Data;
 using HH.Project.Dtos;
 using HH.Project.Dtos.世达;
 using HH.Project.Utils.Log;
-using HH.Project.Utils.Timing;
 using Ralrolix.AppBase.Dtos;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
-using Ralrolix.AppBase.Models;
 using Ralrolix.TorsaNex.Dtos.CustomerDto;
-using Ralrolix.TorsaNex.Services.Customer;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using SqlSugar;
-using TopSdk.Top.Api.Domain;
 using static Ralrolix.TorsaNex.WebApi.CustomerController;
 
 namespace Ralrolix.TorsaNex.WebApi

@@ -7,18 +7,15 @@ using Ralrolix.AppBase.Filters;
 using HH.Project.Dtos;
 using HH.Project.Dtos.世达;
 using System.Collections.Generic;
-using HH.Project.Dtos.世达.PagingDto;
 using Ralrolix.TorsaNex.Dtos.CustomerDto;
 using Newtonsoft.Json;
 using System.Linq;
-using HH.Project.Dtos.Public;
 using Ralrolix.AppBase.Dtos;
 using HH.Project.Utils.Log;
 using SqlSugar;
 using Ralrolix.TorsaNex.Dtos;
 using HH.Dingtalk.Core;
 using static HH.Dingtalk.Core.DingTalks;
-using HH.Project.Dtos.世达.DingTalkDto;
 using Syncfusion.XlsIO;
 
 namespace Ralrolix.TorsaNex.WebApi

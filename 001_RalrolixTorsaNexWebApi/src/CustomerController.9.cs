@@ -1,24 +1,20 @@
-using ZENDARIX.Dingtalk.Core;
-using Ralrolix.AppBase.Dtos.Enums;
+using HH.Dingtalk.Core;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
 using Ralrolix.TorsaNex.Dtos.CustomerDto;
-using ZENDARIX.Project.Data;
-using ZENDARIX.Project.Utils.Log;
+using HH.Project.Data;
+using HH.Project.Utils.Log;
 using Microsoft.AspNetCore.Authentication;
-using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
 using System.Security.Claims;
-using ZENDARIX.Project.Dtos;
-using ZENDARIX.Project.Dtos.世达;
-using ZENDARIX.Project.Utils.CommonMethod;
+using HH.Project.Dtos;
+using HH.Project.Dtos.世达;
 using Syncfusion.XlsIO;
 using System.Data;
-using ZENDARIX.Dingtalk.Core.Models.Response;
 
 namespace Ralrolix.TorsaNex.WebApi
 {

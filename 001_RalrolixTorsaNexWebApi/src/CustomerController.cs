@@ -1,6 +1,7 @@
 using HH.Dingtalk.Core;
 using HH.Project.Data;
 using HH.Project.Dtos;
+using HH.Project.Dtos.世达;
 using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
@@ -11,7 +12,7 @@ using SqlSugar;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Ralrolix.TorsaNex.Dtos.CustomerDto;
+using Ralrolix.TorsaNex.Dtos.CustomerDto;
 
 namespace Ralrolix.TorsaNex.WebApi
 {

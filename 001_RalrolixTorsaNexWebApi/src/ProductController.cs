@@ -1,4 +1,4 @@
-using ZENDARIX.Project.Utils.Log;
+using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Dtos.ResDtos;
 
 using Ralrolix.AppBase.Filters;
@@ -7,11 +7,11 @@ using Ralrolix.TorsaNex.Dtos;
 
 using Ralrolix.TorsaNex.Dtos.ProductDto;
 
-using ZENDARIX.Dingtalk.Core;
+using HH.Dingtalk.Core;
 
-using ZENDARIX.Project.Dtos.世达;
+using HH.Project.Dtos.世达;
 
-using ZENDARIX.Project.Dtos;
+using HH.Project.Dtos;
 
 using Microsoft.AspNetCore.Authorization;
 

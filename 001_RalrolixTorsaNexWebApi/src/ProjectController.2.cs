@@ -15,10 +15,7 @@ namespace Ralrolix.TorsaNex.WebApi
     /// <summary>
     /// 共享资料接口
     /// </summary>
-    [Route("api/project")]
-    [ApiController]
-    [HHAuthIdentity]
-    public class ProjectController : ControllerBase
+    public partial class ProjectController : ControllerBase
     {
         /// <summary>
         /// 人员下拉

@@ -2,20 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ZENDARIX.Project.Dtos;
+using HH.Project.Dtos;
 using Microsoft.Extensions.Options;
-using ZENDARIX.Dingtalk.Core;
-using ZENDARIX.Project.Utils.Log;
+using HH.Dingtalk.Core;
+using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using System.Security.Claims;
 using Microsoft.AspNetCore.Mvc;
-using ZENDARIX.Project.Utils;
+using HH.Project.Utils;
 using SqlSugar;
 using Ralrolix.TorsaNex.Dtos.ProjectDto;
 using Microsoft.AspNetCore.Http;
 using Ralrolix.AppBase.Filters;
-using Ralrolix.TorsaNex.Dtos.MsgDto;
-using ZENDARIX.Project.Dtos.世达;
+using HH.Project.Dtos.世达;
 
 namespace Ralrolix.TorsaNex.WebApi
 {

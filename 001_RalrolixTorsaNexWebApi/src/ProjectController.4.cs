@@ -9,10 +9,8 @@ using Ralrolix.TorsaNex.Dtos.ProjectDto;
 using HH.Project.Dtos;
 
 using Microsoft.AspNetCore.Http;
-using Ralrolix.AppBase.Dtos.WebApiModel;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Newtonsoft.Json;
-using HH.Dingtalk.Core.Attachment;
 using HH.Project.Dtos.世达;
 using Microsoft.AspNetCore.Authorization;
 using HH.Project.Utils.Log;
@@ -21,10 +19,7 @@ using SqlSugar;
 
 namespace Ralrolix.TorsaNex.WebApi
 {
-	[Route("api/project")]
-	[ApiController]
-	[Ralrolix.AppBase.Filters.HHAuthIdentityAttribute]
-	public class ProjectController : ControllerBase
+	public partial class ProjectController : ControllerBase
 	{
 		#region 项目Api
 		/// <summary>

@@ -1,10 +1,8 @@
 using HH.Dingtalk.Core;
 using HH.Project.Dtos.世达;
-using HH.Project.Utils.Filter;
 using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
-using Ralrolix.AppBase.Models;
 using Ralrolix.TorsaNex.Dtos.ProjectDto;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -14,9 +12,6 @@ using System.Linq;
 
 namespace Ralrolix.TorsaNex.WebApi
 {
-    [Route("api/project")]
-    [ApiController]
-    [HHAuthIdentityAttribute]
     public partial class ProjectController : ControllerBase
     {
         #region 拜访阶段展示

@@ -1,7 +1,6 @@
 using HH.Dingtalk.Core;
 using HH.Project.Dtos.世达;
 using HH.Project.Utils.Log;
-using Ralrolix.AppBase.Dtos.ReqDtos;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

@@ -2,7 +2,6 @@ using Ralrolix.AppBase.Dtos;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
 using Ralrolix.TorsaNex.Dtos;
-using Ralrolix.TorsaNex.Dtos.StrategicInformationDto;
 using HH.Dingtalk.Core;
 using HH.Project.Dtos;
 using HH.Project.Dtos.世达;
@@ -15,7 +14,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
-using static Ralrolix.TorsaNex.Dtos.AttendanceDto;
 using Ralrolix.TorsaNex.Dtos.VehicleDto;
 using System.Security.Principal;
 

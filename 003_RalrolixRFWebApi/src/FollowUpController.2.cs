@@ -1,19 +1,13 @@
-using ZENDARIX.BI.WebApi;
-using ZENDARIX.Common;
-using ZENDARIX.Dingtalk.Core;
-using ZENDARIX.Project;
-using ZENDARIX.Project.Dtos;
-using ZENDARIX.Project.Dtos.世达;
-using ZENDARIX.Project.Dtos.世达.Share;
-using ZENDARIX.Project.Utils;
-using ZENDARIX.Project.Utils.Log;
+using HH.Dingtalk.Core;
+using HH.Project.Dtos;
+using HH.Project.Dtos.世达;
+using HH.Project.Utils;
+using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Dtos;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
 using Ralrolix.RF.Dtos;
-using Ralrolix.RF.Dtos.FlowDto;
 using Ralrolix.RF.Dtos.FollowUpDto;
-using Ralrolix.RF.Dtos.世达.Common;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -25,7 +19,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Claims;
 using System.Text;
-using calvador.YunYingPingTai.WebApi.Controllers;
 
 namespace Ralrolix.RF.WebApi
 {
@@ -496,10 +489,10 @@ namespace Ralrolix.RF.WebApi
                             .First(f => f.CusCode == item.customerCode).Id;
                         for (int i = 1; i <= 12; i++)
                         {
-                            // Each month is built from the literal year in this line, not from the
-                            // row's year column. For example, i = 3 gives "2021-3", which parses
-                            // as the first of March and formats to "2021-03".
-                            var yearMonth = Convert.ToDateTime("2021-" + i.ToString()).ToString("yyyy-MM");
+                            // Each month is built from the row's year column. For example, year
+                            // 2021 and i = 3 give "2021-3", which parses as the first of March and
+                            // formats to "2021-03".
+                            var yearMonth = Convert.ToDateTime(item.year + "-" + i.ToString()).ToString("yyyy-MM");
                             // MonthContrast's result is used as a property name on
                             // InputYeartStartPDModel, read by reflection on the next lines. It
                             // must match one of JanPD through DecPD exactly, or GetProperty

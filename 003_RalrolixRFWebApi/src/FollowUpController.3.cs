@@ -1,20 +1,11 @@
 using HH.Dingtalk.Core;
 using HH.Project.Dtos;
 using HH.Project.Dtos.世达;
-using HH.Project.Dtos.OfficialDistributor;
-using HH.Project.Utils.HttpClientUtil;
 using HH.Project.Utils.Log;
-using HH.Project.Utils.Util;
 using Ralrolix.AppBase.Dtos;
-using Ralrolix.AppBase.Dtos.HHBase.Dtos.ErpCloud;
 using Ralrolix.AppBase.Dtos.ResDtos;
-using Ralrolix.AppBase.Extensions;
 using Ralrolix.AppBase.Filters;
-using Ralrolix.AppBase.Utils;
-using Ralrolix.RF.Application.FollowUpService;
-using Ralrolix.RF.Application.Setting;
 using Ralrolix.RF.Dtos.FollowUpDto;
-using Ralrolix.RF.Infrastructure.Sqlsugar;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using SqlSugar;
@@ -128,10 +119,10 @@ namespace Ralrolix.RF.WebApi
 						// Each kept row yields twelve records, so 10 rows insert 120.
 						for (int i = 1; i <= 12; i++)
 						{
-							// Every record is stamped with year 2021, whatever the year column
-							// says. For example, i = 3 gives "2021-03", and i = 12 gives
+							// Every record is stamped with the row's year column. For example,
+							// year 2021 and i = 3 give "2021-03", and i = 12 gives
 							// "2021-12".
-							var YearMonth = Convert.ToDateTime("2021-" + i.ToString()).ToString("yyyy-MM");
+							var YearMonth = Convert.ToDateTime(item.year + "-" + i.ToString()).ToString("yyyy-MM");
 							var year = MonthContrast(YearMonth);
 							Inputs.Add(
 								new FU_MonthInput()

@@ -2,27 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using ZENDARIX.Dingtalk.Core;
+using HH.Dingtalk.Core;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
-using ZENDARIX.Project.Data;
-using ZENDARIX.Project.Dtos;
-using ZENDARIX.Project.Dtos.SystemMag;
-using ZENDARIX.Project.Dtos.Logistics;
-using ZENDARIX.Project.Utils.ExcelHelp;
-using ZENDARIX.Project.Utils.ExportExcel.ExportExcelCore;
-using ZENDARIX.Project.Utils.Log;
-using ZENDARIX.Project.Utils.Randoms;
+using HH.Project.Data;
+using HH.Project.Dtos;
+using HH.Project.Utils.ExportExcel.ExportExcelCore;
+using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Dtos;
 using Ralrolix.RF.Dtos;
-using Ralrolix.RF.WebApi.Template_Models.Template_Check;
-using Ralrolix.RF.WebApi.Template_Models.Template_Operate_Manager;
-using Ralrolix.RF.Dtos.RfExtend;
-using ZENDARIX.Project.Dtos.世达;
+using HH.Project.Dtos.世达;
 using SqlSugar;
-using Ralrolix.RF.WebApi.Template_Models.OMS_Instock.E0;
-using ZENDARIX.Project.Dtos.ZhongShen;
-using System.Data.SqlClient;
 using Ralrolix.RF.WebApi.Template_Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -131,7 +121,7 @@ namespace Ralrolix.RF.WebApi
                         });
                     }
 
-                    custList_jingxiao = custList_jingxiao.Where(w => w.Id == cust.Id).ToList();
+                    custList_jingxiao = sqlSugarScope.Queryable<CUS_Customer>().Where(w => w.CustomerTypeId == idTypejing && w.Distributor == cust.Id).ToList();
 
                     var custList_five = new List<CUS_Customer>();
                     var custList_device = new List<CUS_Customer>();
@@ -368,7 +358,7 @@ namespace Ralrolix.RF.WebApi
                             {
                                 var yearMonthFor = Convert.ToDateTime(year + "-" + i).ToString("yyyy-MM");
                                 var monthPDName = MonthContrast(yearMonthFor);
-                                var monthPD = thisYearPD == null ? "" : thisYearPD.GetType().GetProperty(monthPDName).GetValue(thisYearPD)?.ToString();
+                                var monthPD = thisYearPD == null ? "0" : thisYearPD.GetType().GetProperty(monthPDName).GetValue(thisYearPD)?.ToString();
 
                                 // 表格累计
                                 total += Convert.ToDecimal(monthPD);
@@ -497,17 +487,17 @@ namespace Ralrolix.RF.WebApi
                                     last_total2 += monthReality_Last;
                                 }
 
-                                var current_year_increase_percentage = (monthReality_Now - monthReality_Last) / monthReality_Last;
+                                var current_year_increase_percentage = monthReality_Last == 0 ? 0 : (monthReality_Now - monthReality_Last) / monthReality_Last;
 
                                 // 当月 
-                                InsertMonthData(lastItem, (Math.Round(current_year_increase_percentage * 100, 2)).ToString() + "%", i);
+                                InsertMonthData(lastItem, monthReality_Last == 0 ? "/" : (Math.Round(current_year_increase_percentage * 100, 2)).ToString() + "%", i);
                             }
 
-                            var current_year_increase_percentage_ytd = (ytd - last_total2) / last_total2;
-                            var current_year_increase_percentage_total = (total - last_total) / last_total;
+                            var current_year_increase_percentage_ytd = last_total2 == 0 ? 0 : (ytd - last_total2) / last_total2;
+                            var current_year_increase_percentage_total = last_total == 0 ? 0 : (total - last_total) / last_total;
 
-                            lastItem.YTD = (Math.Round(current_year_increase_percentage_ytd * 100, 2)).ToString() + "%";
-                            lastItem.Total = (Math.Round(current_year_increase_percentage_total * 100, 2)).ToString() + "%";
+                            lastItem.YTD = last_total2 == 0 ? "/" : (Math.Round(current_year_increase_percentage_ytd * 100, 2)).ToString() + "%";
+                            lastItem.Total = last_total == 0 ? "/" : (Math.Round(current_year_increase_percentage_total * 100, 2)).ToString() + "%";
                         }
 
                     }
@@ -621,10 +611,10 @@ namespace Ralrolix.RF.WebApi
                                     ytd2 += Convert.ToDecimal(monthReality);
                                 }
                                 // 当月
-                                InsertMonthData(finishRate, (Math.Round(monthReality / monthPD * 100, 2)).ToString() + "%", i);
+                                InsertMonthData(finishRate, monthPD == 0 ? "/" : (Math.Round(monthReality / monthPD * 100, 2)).ToString() + "%", i);
                             }
-                            finishRate.YTD = (Math.Round(ytd2 / total2 * 100, 2)).ToString() + "%";
-                            finishRate.Total = (Math.Round(ytd / total * 100, 2)).ToString() + "%";
+                            finishRate.YTD = total2 == 0 ? "/" : (Math.Round(ytd2 / total2 * 100, 2)).ToString() + "%";
+                            finishRate.Total = total == 0 ? "/" : (Math.Round(ytd / total * 100, 2)).ToString() + "%";
                         }
 
                         // 实际/客户PD，FU_YearStartPD中的PD月份的数据，当月/当月总计PD，赋值到完成率中（大于100%则为灰色阴影，小于等于70则为红色阴影）
@@ -657,14 +647,14 @@ namespace Ralrolix.RF.WebApi
                                     ytd2 += Convert.ToDecimal(monthReality);
                                 }
                                 // 当月
-                                var current_year_increase_percentage = (monthReality - monthPD) / monthPD;
-                                InsertMonthData(finishRate, (Math.Round(current_year_increase_percentage * 100, 2)).ToString() + "%", i);
+                                var current_year_increase_percentage = monthPD == 0 ? 0 : (monthReality - monthPD) / monthPD;
+                                InsertMonthData(finishRate, monthPD == 0 ? "/" : (Math.Round(current_year_increase_percentage * 100, 2)).ToString() + "%", i);
                             }
-                            var current_year_increase_percentage_ytd = (ytd2 - total2) / total2;
-                            finishRate.YTD = (Math.Round(current_year_increase_percentage_ytd * 100, 2)).ToString() + "%";
+                            var current_year_increase_percentage_ytd = total2 == 0 ? 0 : (ytd2 - total2) / total2;
+                            finishRate.YTD = total2 == 0 ? "/" : (Math.Round(current_year_increase_percentage_ytd * 100, 2)).ToString() + "%";
 
-                            var current_year_increase_percentage_total = (ytd - total) / total;
-                            finishRate.Total = (Math.Round(current_year_increase_percentage_total * 100, 2)).ToString() + "%";
+                            var current_year_increase_percentage_total = total == 0 ? 0 : (ytd - total) / total;
+                            finishRate.Total = total == 0 ? "/" : (Math.Round(current_year_increase_percentage_total * 100, 2)).ToString() + "%";
                         }
                     }
 
@@ -782,10 +772,10 @@ namespace Ralrolix.RF.WebApi
                                             ytd2 += Convert.ToDecimal(monthReality);
                                         }
                                         // 当月
-                                        InsertMonthData(finishRate, (Math.Round(monthReality / monthPD * 100, 2)).ToString() + "%", i);
+                                        InsertMonthData(finishRate, monthPD == 0 ? "/" : (Math.Round(monthReality / monthPD * 100, 2)).ToString() + "%", i);
                                     }
-                                    finishRate.YTD = (Math.Round(ytd2 / total2 * 100, 2)).ToString() + "%";
-                                    finishRate.Total = (Math.Round(ytd / total * 100, 2)).ToString() + "%";
+                                    finishRate.YTD = total2 == 0 ? "/" : (Math.Round(ytd2 / total2 * 100, 2)).ToString() + "%";
+                                    finishRate.Total = total == 0 ? "/" : (Math.Round(ytd / total * 100, 2)).ToString() + "%";
                                 }
 
                                 // 实际/客户PD，FU_YearStartPD中的PD月份的数据，当月/当月总计PD，赋值到完成率中（大于100%则为灰色阴影，小于等于70则为红色阴影）
@@ -814,14 +804,14 @@ namespace Ralrolix.RF.WebApi
                                             ytd2 += Convert.ToDecimal(monthReality);
                                         }
                                         // 当月
-                                        var current_year_increase_percentage = (monthReality - monthPD) / monthPD;
-                                        InsertMonthData(finishRate, (Math.Round(current_year_increase_percentage * 100, 2)).ToString() + "%", i);
+                                        var current_year_increase_percentage = monthPD == 0 ? 0 : (monthReality - monthPD) / monthPD;
+                                        InsertMonthData(finishRate, monthPD == 0 ? "/" : (Math.Round(current_year_increase_percentage * 100, 2)).ToString() + "%", i);
                                     }
-                                    var current_year_increase_percentage_ytd = (ytd2 - total2) / total2;
-                                    finishRate.YTD = (Math.Round(current_year_increase_percentage_ytd * 100, 2)).ToString() + "%";
+                                    var current_year_increase_percentage_ytd = total2 == 0 ? 0 : (ytd2 - total2) / total2;
+                                    finishRate.YTD = total2 == 0 ? "/" : (Math.Round(current_year_increase_percentage_ytd * 100, 2)).ToString() + "%";
 
-                                    var current_year_increase_percentage_total = (ytd - total) / total;
-                                    finishRate.Total = (Math.Round(current_year_increase_percentage_total * 100, 2)).ToString() + "%";
+                                    var current_year_increase_percentage_total = total == 0 ? 0 : (ytd - total) / total;
+                                    finishRate.Total = total == 0 ? "/" : (Math.Round(current_year_increase_percentage_total * 100, 2)).ToString() + "%";
                                 }
                             }
 

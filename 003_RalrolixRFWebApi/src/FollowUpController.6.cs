@@ -318,29 +318,29 @@ namespace Ralrolix.RF.WebApi
                                     switch (i)
                                     {
                                         case 1:
-                                            Jan = realityValue.ToString(); break;
+                                            Jan = percentValue; break;
                                         case 2:
-                                            Feb = realityValue.ToString(); break;
+                                            Feb = percentValue; break;
                                         case 3:
-                                            Mar = realityValue.ToString(); break;
+                                            Mar = percentValue; break;
                                         case 4:
-                                            Apr = realityValue.ToString(); break;
+                                            Apr = percentValue; break;
                                         case 5:
-                                            May = realityValue.ToString(); break;
+                                            May = percentValue; break;
                                         case 6:
-                                            Jun = realityValue.ToString(); break;
+                                            Jun = percentValue; break;
                                         case 7:
-                                            Jul = realityValue.ToString(); break;
+                                            Jul = percentValue; break;
                                         case 8:
-                                            Aug = realityValue.ToString(); break;
+                                            Aug = percentValue; break;
                                         case 9:
-                                            Sep = realityValue.ToString(); break;
+                                            Sep = percentValue; break;
                                         case 10:
-                                            Oct = realityValue.ToString(); break;
+                                            Oct = percentValue; break;
                                         case 11:
-                                            Nov = realityValue.ToString(); break;
+                                            Nov = percentValue; break;
                                         case 12:
-                                            Dec = realityValue.ToString(); break;
+                                            Dec = percentValue; break;
                                         default:
                                             break;
                                     }
@@ -914,7 +914,7 @@ namespace Ralrolix.RF.WebApi
             }
             catch (Exception ex)
             {
-                return ResDtos.ResultData.Fail(ex.Message);
+                return AppBase.Dtos.ResDtos.ResultData.Fail(ex.Message);
             }
         }
     }

@@ -1,5 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
-using ZENDARIX.Project.Utils.Log;
+using HH.Project.Utils.Log;
 
 namespace Ralrolix.RF.WebApi
 {

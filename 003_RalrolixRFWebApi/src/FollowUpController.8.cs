@@ -3,26 +3,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using HH.Dingtalk.Core;
-using HH.Project.Data.世达;
 using HH.Project.Dtos;
 using HH.Project.Dtos.世达;
 using HH.Project.Utils.ExportExcel;
 using HH.Project.Utils.ExportExcel.ExportExcelCore;
-using Ralrolix.AppBase.DB;
-using Ralrolix.AppBase.Dtos.ReqDtos;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
-using Ralrolix.RF.WebApi.Document_Template;
 using Ralrolix.RF.WebApi.Template_Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using SugarExtension;
 
 namespace Ralrolix.RF.WebApi
 {
-    [Route("api/FollowUp")]
-    [ApiController]
-    [HHAuthIdentity]
     public partial class FollowUpController : ControllerBase
     {
         [HttpGet("ExportFollowUpFormNational")]

@@ -1,13 +1,10 @@
-using HH.All.Dingtalk.Core.Modules.DropMenu.Services;
 using HH.Dingtalk.Core;
 using HH.Project.Dtos.世达;
 using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
-using Ralrolix.AppBase.Helpers.Extensions;
 using Ralrolix.RF.Dtos.FollowUpDto;
 using Ralrolix.RF.WebApi;
-using Ralrolix.RF.WebApi.Template_Models.Template_FollowUpForm_fen.Sheet1;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using System;

@@ -1,12 +1,10 @@
-using ZENDARIX.Dingtalk.Core;
-using ZENDARIX.Project.Dtos;
-using ZENDARIX.Project.Dtos.世达;
-using ZENDARIX.Project.Dtos.Lorvono.FollowUp_Models;
-using ZENDARIX.Project.Dtos.正帆;
-using ZENDARIX.Project.Utils;
-using ZENDARIX.Project.Utils.ExportExcel;
-using ZENDARIX.Project.Utils.ExportExcel.ExportExcelCore;
-using ZENDARIX.Project.Utils.Log;
+using HH.Dingtalk.Core;
+using HH.Project.Dtos;
+using HH.Project.Dtos.世达;
+using HH.Project.Utils;
+using HH.Project.Utils.ExportExcel;
+using HH.Project.Utils.ExportExcel.ExportExcelCore;
+using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
 using Ralrolix.RF.Dtos.FollowUpDto;
@@ -23,7 +21,6 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
-using topsdk.top_core.request;
 
 namespace Ralrolix.RF.WebApi
 {
@@ -446,7 +443,7 @@ namespace Ralrolix.RF.WebApi
                         month = month,
                         monthPD = Person == null ? "" : Person.GetType().GetProperty(MonthPD).GetValue(Person)?.ToString(),
                         shiji = "",
-                        stock = typeName == "分销/渠道" ? "" : null,
+                        stock = typeName == "分销/直供" ? "" : null,
                         wenti = "",
                         duiche = "",
                         time = "",

@@ -1,4 +1,4 @@
-using ZENDARIX.Project.Utils.Log;
+using HH.Project.Utils.Log;
 using Ralrolix.RF.Dtos.OrderCheckDto;
 using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;

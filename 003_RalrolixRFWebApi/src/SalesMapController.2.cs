@@ -1,10 +1,8 @@
 using System.Security.Cryptography;
 using Ralrolix.AppBase.Filters;
-using HH.Project.Data.世达;
 using HH.Project.Dtos;
 using HH.Project.Dtos.世达;
 using HH.Project.Utils;
-using HH.Project.Utils.AlibabaCloud.SDK.Dingtalkim_1_0.Models;
 using Ralrolix.RF.Dtos;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;

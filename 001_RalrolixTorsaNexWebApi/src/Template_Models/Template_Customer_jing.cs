@@ -1,5 +1,4 @@
 using HH.Project.Utils.ExportExcel.ExportExcelCore;
-using HH.Project.Utils.ExportExcel.ExportExcelModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -10,7 +10,7 @@ namespace Ralrolix.Admin.Dtos
         /// <summary>
         /// 表单Id
         /// </summary>
-        public long id { get; set; }
+        public decimal id { get; set; }
         /// <summary>
         /// 表单名称
         /// </summary>
@@ -18,7 +18,7 @@ namespace Ralrolix.Admin.Dtos
         /// <summary>
         /// 是否可选
         /// </summary>
-        public bool? canbeselect { get; set; }
+        public bool canbeselect { get; set; }
         /// <summary>
         /// 下级表单
         /// </summary>
@@ -52,7 +52,7 @@ namespace Ralrolix.Admin.Dtos
         /// <summary>
         /// 字段Id
         /// </summary>
-        public long Id { get; set; }
+        public decimal Id { get; set; }
         /// <summary>
         /// 表单Id
         /// </summary>
@@ -234,7 +234,7 @@ namespace Ralrolix.Admin.Dtos
     }
 
     /// <summary>
-    /// 修改保存的权限信息
+    /// 修改保存的权限信息(与单条权限信息同结构)
     /// </summary>
     public class EditSinglePerm : SelectSinglePerm
     {
@@ -248,11 +248,11 @@ namespace Ralrolix.Admin.Dtos
         /// <summary>
         /// Id
         /// </summary>
-        public long id { get; set; }
+        public decimal id { get; set; }
         /// <summary>
         /// 可编辑字段Id
         /// </summary>
-        public long ColId { get; set; }
+        public decimal ColId { get; set; }
         /// <summary>
         /// 权限(1可操作)
         /// </summary>
@@ -271,7 +271,7 @@ namespace Ralrolix.Admin.Dtos
         /// <summary>
         /// Id
         /// </summary>
-        public long id { get; set; }
+        public decimal id { get; set; }
         /// <summary>
         /// 成员编码
         /// </summary>
@@ -313,7 +313,7 @@ namespace Ralrolix.Admin.Dtos
         /// <summary>
         /// Id
         /// </summary>
-        public long Id { get; set; }
+        public decimal Id { get; set; }
         /// <summary>
         /// 匹配类型Id
         /// </summary>

@@ -1,6 +1,4 @@
 using HH.Project.Utils.ExportExcel.ExportExcelCore;
-using HH.Project.Utils.ExportExcel.ExportExcelHelper;
-using HH.Project.Utils.ExportExcel.ExportExcelModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
