@@ -17,6 +17,8 @@ namespace Ralrolix.TorsaNex.WebApi
             var builder = WebApplication.CreateBuilder(args);
             AllCore.Load(builder.Configuration);
             builder.Services.AddControllers().AddNewtonsoftJson();
+            //UtilityHelper.GetAuthNameName读取当前请求的登录人
+            builder.Services.AddHttpContextAccessor();
             var app = builder.Build();
             app.MapControllers();
             app.Run();

@@ -60,7 +60,7 @@ CREATE TABLE IF NOT EXISTS `BA_Attachment` (
   `FileHash` CHAR(36) NULL,
   `FileName` VARCHAR(255) NULL,
   `FilePath` TEXT NULL,
-  `FileSize` DECIMAL(18,4) NULL,
+  `FileSize` BIGINT NULL,
   `FileSource` VARCHAR(255) NULL,
   `FileType` VARCHAR(255) NULL,
   `SourceId` VARCHAR(255) NULL
@@ -284,7 +284,7 @@ CREATE TABLE IF NOT EXISTS `DV_VisitStage` (
   `Definition` VARCHAR(255) NULL,
   `IdType` BIGINT NULL,
   `Name` VARCHAR(255) NULL,
-  `Sn` DECIMAL(18,4) NULL,
+  `Sn` INT NULL,
   `StageName` VARCHAR(255) NULL
 ) DEFAULT CHARSET=utf8mb4;
 
@@ -360,7 +360,7 @@ CREATE TABLE IF NOT EXISTS `FU_YearStartPD` (
   `NovPD` DECIMAL(18,4) NULL,
   `OctPD` DECIMAL(18,4) NULL,
   `SeptPD` DECIMAL(18,4) NULL,
-  `Year` DECIMAL(18,4) NULL
+  `Year` INT NULL
 ) DEFAULT CHARSET=utf8mb4;
 
 -- 年初PD导入日志
@@ -704,9 +704,9 @@ CREATE TABLE IF NOT EXISTS `SFA_Vehicle` (
 CREATE TABLE IF NOT EXISTS `Share_DetailInfo` (
   `Id` BIGINT AUTO_INCREMENT PRIMARY KEY,
   `CreateTime` DATETIME NULL,
-  `ShareCustomer` DECIMAL(18,4) NULL,
+  `ShareCustomer` BIGINT NULL,
   `SharePerson` BIGINT NULL,
-  `TargetPerson` DECIMAL(18,4) NULL
+  `TargetPerson` BIGINT NULL
 ) DEFAULT CHARSET=utf8mb4;
 
 -- 客户共享模块

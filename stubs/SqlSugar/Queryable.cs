@@ -121,6 +121,7 @@ namespace SqlSugar
                 try { return f(r); }
                 catch (NullReferenceException) { return false; }
                 catch (InvalidOperationException) { return false; }
+                catch (ArgumentNullException) { return false; }
             };
         }
 

@@ -73,7 +73,8 @@ namespace Ralrolix.Tests
         public async Task PermissionSetFromDateAuthRestrictsDistributionCustomers()
         {
             decimal type = DistributionType();
-            decimal a = Customer("A", type), b = Customer("B", type);
+            decimal a = Customer("A", type);
+            Customer("B", type);
             var person = People.Create();
             await SaveDataPerm(person.PsnNum, 2, (4, new[] { Condition(IdColumn(5), 6, a) }));
 
