@@ -155,11 +155,11 @@ namespace Ralrolix.Tests
             Db.Execute("INSERT INTO SFA_Industry (IndustryName, Name, BUName, State, ThirdClass) VALUES (@a, @a, 'HT', 1, 'x'), (@b, @b, 'AE', 1, @brand)", new { a = U("电子"), b = U("汽配"), brand = U("品牌") });
             En(U("手动工具"), "竞品类型", Parent("竞品类型"));
 
-            var brands = Names(Data(await client.PostJson(Url + "CompetingProducts_Channel", new { BUid = ht })));
+            var brands = Names(Data(await client.PostJson(Url + "CompetingProducts_Channel", new { BUid = (long)ht })));
             Assert.Contains(U("博世"), brands);
             Assert.DoesNotContain(U("停用"), brands);
             Assert.Equal(new[] { U("电子") }, Names(Data(await client.PostJson(Url + "GetIndustryListSearch", new { BUid = ht, SearchValues = U("电子") }))));
-            Assert.Equal(new[] { U("手动工具") }, Names(Data(await client.PostJson(Url + "ProductDemandListSearch", new { SearchValue = U("手动") }))));
+            Assert.Equal(new[] { U("手动工具") }, Names(Data(await client.PostJson(Url + "ProductDemandListSearch", new { SearchValue = U("工具") }))));
             Assert.Equal(new[] { U("品牌") }, Names(Data(await client.PostJson(Url + "OperatingBrandListSearch", new { BUid = ae, SearchValues = U("汽配") }))));
         }
 
