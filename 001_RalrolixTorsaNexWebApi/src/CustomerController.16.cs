@@ -184,11 +184,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             if (!string.IsNullOrWhiteSpace(item.companyName))
                             {
                                 var buId = roles.Where(s => s.Name == BUName).Select(s => s.Id).FirstOrDefault();
-                                var custName = custDatas.Where(s => s.BusinessDivision == buId).Count();
-                                // This fails whenever the target division already has any
-                                // distribution customer and the name in the row differs from the
-                                // stored name; the count is not filtered by company name, so
-                                // renaming a customer in a populated division is rejected.
+                                var custName = custDatas.Where(s => s.BusinessDivision == buId && s.CompanyName == item.companyName).Count();
                                 if (custName > 0 && getBuId.CompanyName != item.companyName)
                                 {
                                     return ResultData.Fail("事业部：" + BUName + "，已存在分销/直供客户：" + item.companyName);
