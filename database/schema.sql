@@ -93,7 +93,7 @@ CREATE TABLE IF NOT EXISTS `BA_SysEnType` (
   `Describe` VARCHAR(255) NULL,
   `IdParent` BIGINT NULL,
   `Name` VARCHAR(255) NULL
-) DEFAULT CHARSET=utf8mb4;
+) AUTO_INCREMENT=1000 DEFAULT CHARSET=utf8mb4;
 
 -- 系统菜单
 CREATE TABLE IF NOT EXISTS `BA_SysMenu` (
@@ -795,3 +795,6 @@ INSERT IGNORE INTO `Enum_ShareContent` (`Id`, `TableName`) VALUES (1, 'CUS_Conta
 
 -- 分享生成的权限按固定字段Id写入条件：3渠道客户、9终端客户、42产品试用、44联系人、45日拜访(各表单的Id字段)
 INSERT IGNORE INTO `DataPerm_FormColInfo` (`Id`, `FormId`, `FormCol`, `FormColDescript`, `ConColType`) VALUES (3, 6, 'Id', '客户', 'selectvalue'), (9, 7, 'Id', '客户', 'selectvalue'), (42, 21, 'Id', '产品试用', 'selectvalue'), (44, 18, 'Id', '联系人', 'selectvalue'), (45, 15, 'Id', '日拜访', 'selectvalue');
+
+-- 客户类型：代码按固定Id 86分销/直供、87渠道、88终端判断(其余代码写死的枚举Id均小于1000，新增从1000起)
+INSERT IGNORE INTO `BA_SysEnType` (`Id`, `Name`, `Describe`) VALUES (86, '分销/直供', '客户类型'), (87, '渠道', '客户类型'), (88, '终端', '客户类型');

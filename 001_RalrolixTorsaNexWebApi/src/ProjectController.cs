@@ -118,7 +118,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 //查询用户在动态控制表中符合当前实体的具体条件选项
                 List<IConditionalModel> conModels = DataControlMethod.ConvertDynamicPermissions(DataControlMethod.DynamicPermissions(User.Identity.Name,psnId, 7, this,ref isAdmin));
                 var query = AllCore.sqlContext.Queryable<CUS_Customer>()
-                    .WhereIF(conModels.Count == 0, x => false)//为空则不开放权限
+                    .WhereIF(!isAdmin && conModels.Count == 0, x => false)//为空则不开放权限
                     .Where(conModels)
                     .Where(w =>
                     w.BusinessDivision == model.buid//事业部

@@ -111,7 +111,7 @@ namespace SqlSugar
         }
 
         /// <summary>
-        /// 条件：穿过 null 的条件如同 SQL 的 NULL，视为不成立
+        /// 条件：穿过 null 的条件如同 SQL 的 NULL，视为不成立；转换不了的值(如Convert.ToInt64("abc"))同样不成立
         /// </summary>
         internal static Func<object[], bool> Predicate(LambdaExpression e)
         {
@@ -122,6 +122,7 @@ namespace SqlSugar
                 catch (NullReferenceException) { return false; }
                 catch (InvalidOperationException) { return false; }
                 catch (ArgumentNullException) { return false; }
+                catch (FormatException) { return false; }
             };
         }
 

@@ -129,7 +129,6 @@ namespace Ralrolix.Tests
         [Fact]
         public async Task SharedCustomerAppearsInTheTargetsCustomerPicker()
         {
-            Db.Execute("INSERT IGNORE INTO BA_SysEnType (Id, Name, `Describe`) VALUES (87, '渠道', '客户类型')");
             decimal shared = Customer("渠道A", 87);
             Customer("渠道B", 87);
             var target = People.Create();
