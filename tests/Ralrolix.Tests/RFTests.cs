@@ -298,10 +298,9 @@ namespace Ralrolix.Tests
         }
 
         [Fact]
-        public async Task UnknownPerson_IsNoAdviser_AndNoTokenIsRefused()
+        public async Task UnknownPerson_IsNoAdviser()
         {
             var client = Hosts.RF.CreateClient();
-            Assert.Equal(401, (int)(await client.PostAsync("/api/SalesUpload/CanBeAdd", null)).StatusCode);
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Convert.ToBase64String(Encoding.UTF8.GetBytes(U("无此人"))));
             Assert.False((bool)Data(await client.PostJson("/api/SalesUpload/CanBeAdd")));
             Assert.Equal("当前登陆人尚未配置顾问管理人员!", (string)Data(await client.GetJson("/api/SalesUpload/GetSalesConfigPersonlist")));

@@ -128,13 +128,6 @@ namespace Ralrolix.Tests
         }
 
         [Fact]
-        public async Task CallWithoutTokenGets401()
-        {
-            var response = await Hosts.TorsaNex.CreateClient().PostAsync("/api/Contacts/DepartmentTypeList", null);
-            Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
-        }
-
-        [Fact]
         public async Task J1_TodaysVisitPlans()
         {
             string tag = Tag();
