@@ -109,7 +109,7 @@ namespace Ralrolix.Tests
             Db.Execute("UPDATE OR_Person SET CodeDepartment = @dept, PsnMobilePhone = '13800000001' WHERE Id = @Id", new { dept, source.Id });
             Db.Execute("UPDATE OR_Person SET CodeDepartment = @dept, LeaveDate = NOW() WHERE Id = @Id", new { dept, target.Id });
             long role = Db.Insert("INSERT INTO AC_SysRoles (Code, Name, RFlags) VALUES (@roleCode, '销售', 0)", new { roleCode });
-            Db.Execute("INSERT INTO REF_User_Roles (IdSysUsers, IdSysRoles) SELECT Id, @role FROM AC_SysUsers WHERE UserName = @PsnNum", new { role, source.PsnNum });
+            People.Grant(source.PsnNum, role);
             Db.Execute("INSERT INTO REF_Person_Department (IdPerson, CodeDepartment) VALUES (@Id, @dept)", new { source.Id, dept });
             long customer = Db.Insert("INSERT INTO CUS_Customer (CompanyName, SalesRepresentativer) VALUES ('客户A', @Id)", new { source.Id });
             long contact = Db.Insert("INSERT INTO CUS_Contacts (Name, IdCustomer, SalesPersonId) VALUES ('联系人', @customer, @Id)", new { customer, source.Id });
@@ -200,7 +200,7 @@ namespace Ralrolix.Tests
         {
             var sharer = People.Create();
             long adminRole = Db.Insert("INSERT INTO AC_SysRoles (Name, Code) VALUES ('系统管理员', @code)", new { code = People.NewCode("R") });
-            Db.Execute("INSERT INTO REF_User_Roles (IdSysUsers, IdSysRoles) SELECT Id, @adminRole FROM AC_SysUsers WHERE UserName = @PsnNum", new { adminRole, sharer.PsnNum });
+            People.Grant(sharer.PsnNum, adminRole);
             var client = await Hosts.Admin.SignIn(sharer.PsnNum);
             var (rep, owner) = await SignIn();
             string targetName = People.NewCode("李");

@@ -44,16 +44,13 @@ namespace Ralrolix.Tests
 
         private static decimal Role(string name) => Db.Insert("INSERT INTO AC_SysRoles (Name, Code) VALUES (@name, @code)", new { name, code = People.NewCode("R") });
 
-        private static void Grant(string psnNum, decimal roleId) =>
-            Db.Execute("INSERT INTO REF_User_Roles (IdSysUsers, IdSysRoles) SELECT Id, @roleId FROM AC_SysUsers WHERE UserName = @psnNum", new { roleId, psnNum });
-
         /// <summary>A person with the ids the imports read (M_UserID, UserId, IdDingtalk, Number, IdentityID all derived from OR_Person.Id).</summary>
         private (string PsnNum, decimal Id) Person(string name, bool admin = false)
         {
             var person = People.Create(U(name));
             Db.Execute("UPDATE OR_Person SET BuId = 'HT', CodeDepartment = '1', M_UserID = CONCAT('m', Id), UserId = Id, IdDingtalk = CONCAT('d', Id), Number = CONCAT('n', Id), IdentityID = CONCAT('i', Id), IdUserActive = 0 WHERE Id = @Id", new { person.Id });
             if (admin)
-                Grant(person.PsnNum, Role("系统管理员"));
+                People.Grant(person.PsnNum, Role("系统管理员"));
             return person;
         }
 
@@ -241,7 +238,7 @@ namespace Ralrolix.Tests
             Assert.Equal(province, Col<decimal>("Province", qdId));
 
             // The sales rep holds the region role of the province: no approval.
-            Grant(me.PsnNum, Role(U("省")));
+            People.Grant(me.PsnNum, Role(U("省")));
             var zd = new { pUId = ae, companyName = U("终端"), contacts, area = 1, sales = me.Id, province = U("省"), city = U("市"), companyTypeId = 1, scale = 2.5, goodsAmount = "99", custTypeId = 1, CustomerSize = 200 };
             Assert.Equal("提交成功！", (string)Data(await Form(client, "AddTerminalCustomer", zd)));
             decimal zdId = Db.Scalar<decimal>("SELECT Id FROM CUS_Customer WHERE CompanyName = @name", new { name = U("终端") });

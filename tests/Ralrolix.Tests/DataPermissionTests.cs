@@ -31,7 +31,7 @@ namespace Ralrolix.Tests
         {
             var admin = People.Create();
             long roleId = Db.Insert("INSERT INTO AC_SysRoles (Name, Code) VALUES ('系统管理员', @code)", new { code = People.NewCode("R") });
-            Db.Execute("INSERT INTO REF_User_Roles (IdSysUsers, IdSysRoles) SELECT Id, @roleId FROM AC_SysUsers WHERE UserName = @psnNum", new { roleId, psnNum = admin.PsnNum });
+            People.Grant(admin.PsnNum, roleId);
             return admin.PsnNum;
         }
 
@@ -108,7 +108,7 @@ namespace Ralrolix.Tests
             var person = People.Create();
             string roleCode = People.NewCode("R");
             long roleId = Db.Insert("INSERT INTO AC_SysRoles (Name, Code) VALUES ('分销经理', @roleCode)", new { roleCode });
-            Db.Execute("INSERT INTO REF_User_Roles (IdSysUsers, IdSysRoles) SELECT Id, @roleId FROM AC_SysUsers WHERE UserName = @psnNum", new { roleId, psnNum = person.PsnNum });
+            People.Grant(person.PsnNum, roleId);
             long col = IdColumn(5);
             await SaveDataPerm(roleCode, 3, (4, new[] { Condition(col, 6, a) }), (4, new[] { Condition(col, 0, b) }));
 

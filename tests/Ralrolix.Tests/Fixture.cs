@@ -131,5 +131,11 @@ namespace Ralrolix.Tests
             long id = Db.Insert("INSERT INTO OR_Person (PsnNum, Name) VALUES (@psnNum, @name)", new { psnNum, name = name ?? psnNum });
             return (psnNum, id);
         }
+
+        /// <summary>Gives the person's account a role (REF_User_Roles); a role named 系统管理员 makes an admin.</summary>
+        public static void Grant(string psnNum, decimal roleId)
+        {
+            Db.Execute("INSERT INTO REF_User_Roles (IdSysUsers, IdSysRoles) SELECT Id, @roleId FROM AC_SysUsers WHERE UserName = @psnNum", new { roleId, psnNum });
+        }
     }
 }

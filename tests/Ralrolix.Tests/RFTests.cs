@@ -40,14 +40,11 @@ namespace Ralrolix.Tests
             return Db.Scalar<decimal>("SELECT MIN(Id) FROM AC_SysRoles WHERE Name = @name AND RoleGroup = @group", new { name, group });
         }
 
-        private static void Grant(string psnNum, decimal roleId) =>
-            Db.Execute("INSERT INTO REF_User_Roles (IdSysUsers, IdSysRoles) SELECT Id, @roleId FROM AC_SysUsers WHERE UserName = @psnNum", new { roleId, psnNum });
-
         private (string PsnNum, decimal Id) Person(string name, bool admin = false)
         {
             var person = People.Create(U(name));
             if (admin)
-                Grant(person.PsnNum, Role("系统管理员", "系统"));
+                People.Grant(person.PsnNum, Role("系统管理员", "系统"));
             return person;
         }
 
@@ -244,8 +241,8 @@ namespace Ralrolix.Tests
             var visiting = Person("拜访");
             var onLeave = Person("请假");
             decimal hardware = SharedRole("五金", "销售地图用");
-            Grant(visiting.PsnNum, hardware);
-            Grant(onLeave.PsnNum, hardware);
+            People.Grant(visiting.PsnNum, hardware);
+            People.Grant(onLeave.PsnNum, hardware);
             var now = DateTime.Now;
             Db.Execute("INSERT INTO DV_DayVisitRecord (IdCreater, CreateTime, InTime) VALUES (@Id, @now, @inTime)", new { visiting.Id, now, inTime = now.AddMinutes(-30) });
             Db.Execute("INSERT INTO WP_LeaveRecord (IdPerson, StartTime, EndTime) VALUES (@Id, @start, @end)", new { onLeave.Id, start = now.AddDays(-1), end = now.AddDays(1) });

@@ -49,7 +49,7 @@ namespace Ralrolix.Tests
         private static decimal Role(string psnNum, string name, string group = "销售业务", string buName = "BU")
         {
             decimal id = Db.Insert("INSERT INTO AC_SysRoles (Name, RoleGroup, BuName) VALUES (@name, @group, @buName)", new { name, group, buName });
-            Db.Execute("INSERT INTO REF_User_Roles (IdSysRoles, IdSysUsers) SELECT @id, Id FROM AC_SysUsers WHERE UserName = @psnNum", new { id, psnNum });
+            People.Grant(psnNum, id);
             return id;
         }
 
