@@ -395,7 +395,7 @@ CREATE TABLE IF NOT EXISTS `OR_Person` (
   `Number` VARCHAR(255) NULL,
   `PsnMobilePhone` VARCHAR(255) NULL,
   `PsnNum` VARCHAR(255) NULL,
-  `UserId` BIGINT NULL
+  `UserId` VARCHAR(255) NULL
 ) DEFAULT CHARSET=utf8mb4;
 
 -- 人员扩展信息
@@ -796,5 +796,5 @@ INSERT IGNORE INTO `Enum_ShareContent` (`Id`, `TableName`) VALUES (1, 'CUS_Conta
 -- 分享生成的权限按固定字段Id写入条件：3渠道客户、9终端客户、42产品试用、44联系人、45日拜访(各表单的Id字段)
 INSERT IGNORE INTO `DataPerm_FormColInfo` (`Id`, `FormId`, `FormCol`, `FormColDescript`, `ConColType`) VALUES (3, 6, 'Id', '客户', 'selectvalue'), (9, 7, 'Id', '客户', 'selectvalue'), (42, 21, 'Id', '产品试用', 'selectvalue'), (44, 18, 'Id', '联系人', 'selectvalue'), (45, 15, 'Id', '日拜访', 'selectvalue');
 
--- 客户类型：代码按固定Id 86分销/直供、87渠道、88终端判断(其余代码写死的枚举Id均小于1000，新增从1000起)
-INSERT IGNORE INTO `BA_SysEnType` (`Id`, `Name`, `Describe`) VALUES (86, '分销/直供', '客户类型'), (87, '渠道', '客户类型'), (88, '终端', '客户类型');
+-- 客户类型：代码按固定Id 86分销/直供、87渠道、88终端判断，父级为 Name = Describe = '客户类型' 的85(其余代码写死的枚举Id均小于1000，新增从1000起)
+INSERT IGNORE INTO `BA_SysEnType` (`Id`, `Name`, `Describe`, `IdParent`) VALUES (85, '客户类型', '客户类型', NULL), (86, '分销/直供', '客户类型', 85), (87, '渠道', '客户类型', 85), (88, '终端', '客户类型', 85);

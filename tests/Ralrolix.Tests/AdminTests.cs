@@ -232,10 +232,9 @@ namespace Ralrolix.Tests
         public async Task J7_ConfigureStageRequiredFields()
         {
             var (client, _) = await SignIn();
-            Db.Execute("INSERT INTO BA_SysEnType (Name, `Describe`) SELECT '客户类型', '客户类型' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM BA_SysEnType WHERE Name = '客户类型' AND `Describe` = '客户类型')");
-            long parent = Db.Scalar<long>("SELECT MIN(Id) FROM BA_SysEnType WHERE Name = '客户类型' AND `Describe` = '客户类型'");
-            Db.Execute("INSERT INTO BA_SysEnType (Name, `Describe`, IdParent) SELECT '终端', '客户类型', @parent FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM BA_SysEnType WHERE Name = '终端' AND IdParent = @parent)", new { parent });
-            Assert.Contains(Data(await client.PostJson("/api/TaskStageRequired/StageTypeSelectList")), x => (string)x["stageTypename"] == "终端" && (int)x["formid"] == 7);
+            // the seeded customer types under their parent 客户类型
+            var stageTypes = Data(await client.PostJson("/api/TaskStageRequired/StageTypeSelectList"));
+            Assert.Equal(new[] { "87 渠道 6", "88 终端 7" }, stageTypes.Select(x => $"{(int)x["stageTypeId"]} {x["stageTypename"]} {x["formid"]}"));
             long type = new Random().Next(100000, 900000);
             long s1 = Db.Insert("INSERT INTO DV_VisitStage (IdType, Name, Sn) VALUES (@type, '初访', 1)", new { type });
             long s2 = Db.Insert("INSERT INTO DV_VisitStage (IdType, Name, Sn) VALUES (@type, '需求', 2)", new { type });
