@@ -14,6 +14,7 @@ namespace Ralrolix.TorsaNex.WebApi
         {
             //导出与压缩包文件名使用GBK
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = Encoding.GetEncoding("gbk").CodePage;
             var builder = WebApplication.CreateBuilder(args);
             AllCore.Load(builder.Configuration);
             builder.Services.AddControllers().AddNewtonsoftJson();

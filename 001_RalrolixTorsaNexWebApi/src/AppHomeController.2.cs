@@ -143,7 +143,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                 // Each WhereIF filter applies only when its input is given. With no TypeId, BuId
                 // or SaleIdList, every person is kept.
-                List<decimal> personlist = personinfolist.WhereIF(model.TypeId != null, x=>useridlist.Contains(x.UserId)).WhereIF(model.BuId != null, x=> useridxlist.Contains(x.UserId)).WhereIF(model.SaleIdList != null, x => model.SaleIdList.Contains(x.Id)).Select(x => x.Id).ToList();
+                List<decimal> personlist = personinfolist.WhereIF(model.TypeId != null, x=>useridlist.Select(s => s.ToString()).Contains(x.UserId)).WhereIF(model.BuId != null, x=> useridxlist.Select(s => s.ToString()).Contains(x.UserId)).WhereIF(model.SaleIdList != null, x => model.SaleIdList.Contains(x.Id)).Select(x => x.Id).ToList();
 
                 decimal personid = GetIdPerson();
                 bool isadmin = DataControlMethod.GetIsAdmin(personid);

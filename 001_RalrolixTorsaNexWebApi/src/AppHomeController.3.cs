@@ -164,13 +164,13 @@ namespace Ralrolix.TorsaNex.WebApi
                 int tuanunapproval = 0;
                 int benunapproval = 0;
                 tuanunapproval = tuanunapproval + visitInfo.Where(x => x.IdVisitType == 87).Where(x => SqlFunc.HasValue(x.VisitResult) && (x.VisitResult.Contains("M3") || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5"))).Count();
-                benunapproval = benunapproval + visitInfo.Where(x => x.IdVisitType == 88).Where(x => SqlFunc.HasValue(x.VisitResult) && ((x.VisitResult.Contains("M3") 
+                benunapproval = benunapproval + visitInfo1.Where(x => x.IdCreater == personid && x.IdVisitType == 88).Where(x => SqlFunc.HasValue(x.VisitResult) && ((x.VisitResult.Contains("M3") 
                     && x.VisitResult.Contains("100")) || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5") 
-                    || x.VisitResult.Contains("M6"))).Count();
+                    || x.VisitResult.Contains("M6"))).Where(x => x.stoptime != "" && Convert.ToDouble(x.stoptime) > 30).Count();
                 tuanunapproval = tuanunapproval + visitInfo1.Where(x => x.IdVisitType == 88).Where(x => SqlFunc.HasValue(x.VisitResult) && ((x.VisitResult.Contains("M3") 
                     && x.VisitResult.Contains("100")) || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5") 
                     || x.VisitResult.Contains("M6"))).Where(x=>x.stoptime != "" && Convert.ToDouble(x.stoptime) > 30).Count();
-                benunapproval = benunapproval + visitInfo1.Where(x => x.IdVisitType == 87).Where(x => SqlFunc.HasValue(x.VisitResult) && (x.VisitResult.Contains("M3") || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5"))).Where(x => x.stoptime != "" && Convert.ToDouble(x.stoptime) > 30).Count();
+                benunapproval = benunapproval + visitInfo.Where(x => x.IdCreater == personid && x.IdVisitType == 87).Where(x => SqlFunc.HasValue(x.VisitResult) && (x.VisitResult.Contains("M3") || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5"))).Count();
                 model2.VisitUnapproved = tuanunapproval;
                 model1.VisitUnapproved = benunapproval;
 

@@ -292,7 +292,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         #region 效验文本
 
                         //效验销售代表UserID
-                        var countUserId = allOtherPersons.Where(w => w.UserId.ToString() == item.salesUserId && w.BuId == item.BUName).Count();
+                        var countUserId = allOtherPersons.Where(w => w.UserId == item.salesUserId && w.BuId == item.BUName).Count();
                         // A sales rep is accepted only when an OR_Person row has this UserId and a
                         // BuId equal to the business unit name exactly as written in the sheet.
                         // The same pair is used to resolve personId when the record is saved.
@@ -322,7 +322,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             // any other business unit a filled-in area passes without a lookup.
                             if (item.BUName == "HT")
                             {
-                                var countArea = allList.Where(w => w.IdParent == idParentAreaHT && w.Name == item.area).Count();
+                                var countArea = allList.Where(w => w.ParentId == idParentAreaHT && w.Name == item.area).Count();
                                 if (countArea == 0)
                                 {
                                     resData = ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -331,7 +331,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "PPE")
                             {
-                                var countArea = allList.Where(w => w.IdParent == idParentAreaPPE && w.Name == item.area).Count();
+                                var countArea = allList.Where(w => w.ParentId == idParentAreaPPE && w.Name == item.area).Count();
                                 if (countArea == 0)
                                 {
                                     resData = ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -340,7 +340,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "AE")
                             {
-                                var countArea = allList.Where(w => w.IdParent == idParentAreaAE && w.Name == item.area).Count();
+                                var countArea = allList.Where(w => w.ParentId == idParentAreaAE && w.Name == item.area).Count();
                                 if (countArea == 0)
                                 {
                                     resData = ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -349,7 +349,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "Cleco")
                             {
-                                var countArea = allList.Where(w => w.IdParent == idParentAreaC && w.Name == item.area).Count();
+                                var countArea = allList.Where(w => w.ParentId == idParentAreaC && w.Name == item.area).Count();
                                 if (countArea == 0)
                                 {
                                     resData = ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -358,7 +358,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "Weller")
                             {
-                                var countArea = allList.Where(w => w.IdParent == idParentAreaW && w.Name == item.area).Count();
+                                var countArea = allList.Where(w => w.ParentId == idParentAreaW && w.Name == item.area).Count();
                                 if (countArea == 0)
                                 {
                                     resData = ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -371,7 +371,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         {
                             // The company nature must be a child of the "公司性质" parent. Blank is
                             // allowed and is saved as Id 0.
-                            var countCPNature = allList.Where(w => w.Name == item.companyNature && w.IdParent == idParentNature).Count();
+                            var countCPNature = allList.Where(w => w.Name == item.companyNature && w.ParentId == idParentNature).Count();
                             if (countCPNature == 0)
                             {
                                 resData = ResultData.Fail($"公司性质：{item.companyNature}，系统不存在！");
@@ -434,7 +434,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             //事业部电气
                             if (item.BUName == "HT" || item.BUName == "PPE")
                             {
-                                var countBuHT = allList.Where(w => w.IdParent == idParentHTPPE && w.Name == item.dealerType).Count();
+                                var countBuHT = allList.Where(w => w.ParentId == idParentHTPPE && w.Name == item.dealerType).Count();
                                 if (countBuHT == 0)
                                 {
                                     resData = ResultData.Fail($"事业部{item.BUName}，不存在经销商类型：{item.dealerType}");
@@ -444,7 +444,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             //事业部 AUTO
                             if (item.BUName == "AUTO")
                             {
-                                var countBuAUTO = allList.Where(w => w.IdParent == idParentAUTO && w.Name == item.dealerType).Count();
+                                var countBuAUTO = allList.Where(w => w.ParentId == idParentAUTO && w.Name == item.dealerType).Count();
                                 if (countBuAUTO == 0)
                                 {
                                     resData = ResultData.Fail($"事业部{item.BUName}不存在经销商类型：{item.dealerType}");
@@ -454,7 +454,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             //事业部 CWA
                             if (item.BUName == "CWA")
                             {
-                                var countBuCWA = allList.Where(w => w.IdParent == idParentCWA && w.Name == item.dealerType).Count();
+                                var countBuCWA = allList.Where(w => w.ParentId == idParentCWA && w.Name == item.dealerType).Count();
                                 if (countBuCWA == 0)
                                 {
                                     resData = ResultData.Fail($"事业部{item.BUName}不存在经销商类型：{item.dealerType}");
@@ -519,7 +519,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             var custPowers = item.custPower.Replace(",", "，").Split('，');
                             foreach (var custPower in custPowers)
                             {
-                                var countCustPower = allList.Where(w => w.Name == custPower && w.IdParent == idParentCustPowers).Count();
+                                var countCustPower = allList.Where(w => w.Name == custPower && w.ParentId == idParentCustPowers).Count();
                                 if (countCustPower == 0)
                                 {
                                     resData = ResultData.Fail($"客户能力：{custPower}，系统不存在！");
@@ -534,7 +534,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             //效验级
                             if (item.BUName == "PPE" || item.BUName == "CWA")
                             {
-                                var countLevelPPECWA = allList.Where(w => w.IdParent == idParentLevelPPECWA && w.Name == item.level).Count();
+                                var countLevelPPECWA = allList.Where(w => w.ParentId == idParentLevelPPECWA && w.Name == item.level).Count();
                                 if (countLevelPPECWA == 0)
                                 {
                                     resData = ResultData.Fail($"事业部{item.BUName}不存在客户级别：{item.level}");
@@ -543,7 +543,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "AUTO")
                             {
-                                var countLevelAUTO = allList.Where(w => w.IdParent == idParentLevelAUTO && w.Name == item.level).Count();
+                                var countLevelAUTO = allList.Where(w => w.ParentId == idParentLevelAUTO && w.Name == item.level).Count();
                                 if (countLevelAUTO == 0)
                                 {
                                     resData = ResultData.Fail($"事业部{item.BUName}不存在客户级别：{item.level}");
@@ -552,7 +552,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "HT")
                             {
-                                var countLevelHT = allList.Where(w => w.IdParent == idParentLevelHT && w.Name == item.level).Count();
+                                var countLevelHT = allList.Where(w => w.ParentId == idParentLevelHT && w.Name == item.level).Count();
                                 if (countLevelHT == 0)
                                 {
                                     resData = ResultData.Fail($"事业部{item.BUName}不存在客户级别：{item.level}");
@@ -563,7 +563,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         //业务分类
                         if (!string.IsNullOrWhiteSpace(item.businessType) && item.BUName == "HT")
                         {
-                            var countBusinessType = allList.Where(w => w.IdParent == idParentTypeHT && w.Name == item.businessType).Count();
+                            var countBusinessType = allList.Where(w => w.ParentId == idParentTypeHT && w.Name == item.businessType).Count();
                             if (countBusinessType == 0)
                             {
                                 resData = ResultData.Fail($"事业部{item.BUName}不存在业务分类：{item.businessType}");
@@ -711,10 +711,10 @@ namespace Ralrolix.TorsaNex.WebApi
                     // This cannot be null here, because every row passed the business unit check
                     // above.
                     var BUName = sysRolelist.FirstOrDefault(s => s.BuName == item.BUName).BuName;
-                    var personId = allOtherPersons.Where(w => w.BuId == BUName && w.UserId.ToString() == item.salesUserId)
+                    var personId = allOtherPersons.Where(w => w.BuId == BUName && w.UserId == item.salesUserId)
                         .Select(s => s.Id).FirstOrDefault();
                     var buId = sysRolelist.Where(w => w.BuName == BUName).Select(s => s.Id).FirstOrDefault();
-                    var pId = allList.Where(w => w.IdParent == idParentNature && w.Name == item.companyNature).Select(s => s.Id).FirstOrDefault();
+                    var pId = allList.Where(w => w.ParentId == idParentNature && w.Name == item.companyNature).Select(s => s.Id).FirstOrDefault();
                     // A geocoding call is made for each row that has an address. If it returns
                     // null, longitude and latitude are saved as empty strings.
                     var loactionInfo = string.IsNullOrWhiteSpace(item.address) ? null : Distance.GetLongLatByAddress(item.address);
@@ -723,11 +723,11 @@ namespace Ralrolix.TorsaNex.WebApi
                     // The parent is chosen by business unit: AUTO and CWA use their own lists, and
                     // every other business unit falls back to the HT/PPE list. An unmatched or
                     // blank value saves as "0", because the Id is stored as text.
-                    var dealerTypeId = allList.Where(s => s.IdParent == (BUName == "AUTO" ? idParentAUTO : BUName == "CWA" ? idParentCWA : idParentHTPPE) && s.Name == item.dealerType).Select(s => s.Id).FirstOrDefault();
+                    var dealerTypeId = allList.Where(s => s.ParentId == (BUName == "AUTO" ? idParentAUTO : BUName == "CWA" ? idParentCWA : idParentHTPPE) && s.Name == item.dealerType).Select(s => s.Id).FirstOrDefault();
                     // This follows the same pattern as dealer types: AUTO and HT have their own
                     // lists, and everything else uses the PPE/CWA list.
-                    var levelId = allList.Where(s => s.IdParent == (BUName == "AUTO" ? idParentLevelAUTO : BUName == "HT" ? idParentLevelHT : idParentLevelPPECWA) && s.Name == item.level).Select(s => s.Id).FirstOrDefault();
-                    var businessTypeId = allList.Where(s => s.IdParent == idParentTypeHT && s.Name == item.businessType).Select(s => s.Id).FirstOrDefault();
+                    var levelId = allList.Where(s => s.ParentId == (BUName == "AUTO" ? idParentLevelAUTO : BUName == "HT" ? idParentLevelHT : idParentLevelPPECWA) && s.Name == item.level).Select(s => s.Id).FirstOrDefault();
+                    var businessTypeId = allList.Where(s => s.ParentId == idParentTypeHT && s.Name == item.businessType).Select(s => s.Id).FirstOrDefault();
 
                     var cpHT_PPE = "";
                     if (!string.IsNullOrWhiteSpace(item.cP_Channel))
@@ -785,7 +785,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     // A stage name that is blank or not found maps to Id 0.
                     var visitStageId = visitStage.Where(w => w.Name == item.funnelState).FirstOrDefault()?.Id ?? 0;
                     var visitStageId2 = visitStage.Where(w => w.Name == item.visitStage).FirstOrDefault()?.Id ?? 0;
-                    var priceBrand = allList.Where(s => (s.IdParent == idParentAreaHT || s.IdParent == idParentAreaPPE || s.IdParent == idParentAreaAE || s.IdParent == idParentAreaC || s.IdParent == idParentAreaW) && s.Name == item.area)
+                    var priceBrand = allList.Where(s => s.ParentId == (BUName == "HT" ? idParentAreaHT : BUName == "PPE" ? idParentAreaPPE : BUName == "AE" ? idParentAreaAE : BUName == "Cleco" ? idParentAreaC : idParentAreaW) && s.Name == item.area)
                         .Select(s => s.Id).FirstOrDefault();
 
 

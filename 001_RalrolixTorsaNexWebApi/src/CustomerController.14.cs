@@ -202,7 +202,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         {
                             if (item.BUName == "HT")
                             {
-                                int countAreaHT = lstBA_SysType.Where(w => w.IdParent == idParentAreaHT && w.Name == item.area).Count();
+                                int countAreaHT = lstBA_SysType.Where(w => w.ParentId == idParentAreaHT && w.Name == item.area).Count();
                                 if (countAreaHT == 0)
                                 {
                                     return ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -210,7 +210,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "PPE")
                             {
-                                int countAreaPPE = lstBA_SysType.Where(w => w.IdParent == idParentAreaPPE && w.Name == item.area).Count();
+                                int countAreaPPE = lstBA_SysType.Where(w => w.ParentId == idParentAreaPPE && w.Name == item.area).Count();
                                 if (countAreaPPE == 0)
                                 {
                                     return ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -218,7 +218,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "AE")
                             {
-                                int countAreaAE = lstBA_SysType.Where(w => w.IdParent == idParentAreaAE && w.Name == item.area).Count();
+                                int countAreaAE = lstBA_SysType.Where(w => w.ParentId == idParentAreaAE && w.Name == item.area).Count();
                                 if (countAreaAE == 0)
                                 {
                                     return ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -226,7 +226,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "Cleco")
                             {
-                                int countAreaC = lstBA_SysType.Where(w => w.IdParent == idParentAreaC && w.Name == item.area).Count();
+                                int countAreaC = lstBA_SysType.Where(w => w.ParentId == idParentAreaC && w.Name == item.area).Count();
                                 if (countAreaC == 0)
                                 {
                                     return ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -234,7 +234,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (item.BUName == "Weller")
                             {
-                                int countAreaW = lstBA_SysType.Where(w => w.IdParent == idParentAreaW && w.Name == item.area).Count();
+                                int countAreaW = lstBA_SysType.Where(w => w.ParentId == idParentAreaW && w.Name == item.area).Count();
                                 if (countAreaW == 0)
                                 {
                                     return ResultData.Fail($"事业部{item.BUName}，不存在地区/组织：{item.area}");
@@ -243,7 +243,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         }
                         if (!string.IsNullOrWhiteSpace(item.companyNature))
                         {
-                            int countNature = lstBA_SysType.Where(w => w.IdParent == idParentNature && w.Name == item.companyNature).Count();
+                            int countNature = lstBA_SysType.Where(w => w.ParentId == idParentNature && w.Name == item.companyNature).Count();
                             if (countNature == 0)
                             {
                                 return ResultData.Fail($"公司性质：{item.companyNature}，系统不存在！");
@@ -342,7 +342,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         }
                         if (!string.IsNullOrWhiteSpace(item.terminalLevel))
                         {
-                            int countBA_SysType = lstBA_SysType.Where(w => w.IdParent == idParentZhongLevel && w.Name == item.terminalLevel).Count();
+                            int countBA_SysType = lstBA_SysType.Where(w => w.ParentId == idParentZhongLevel && w.Name == item.terminalLevel).Count();
                             if (countBA_SysType == 0)
                             {
                                 return ResultData.Fail($"终端级别：{item.terminalLevel}，系统不存在！");
@@ -350,7 +350,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         }
                         if (!string.IsNullOrWhiteSpace(item.sourceInfo))
                         {
-                            int countBA_SysType = lstBA_SysType.Where(w => w.IdParent == idParentSourceInfo && w.Name == item.sourceInfo).Count();
+                            int countBA_SysType = lstBA_SysType.Where(w => w.ParentId == idParentSourceInfo && w.Name == item.sourceInfo).Count();
                             if (countBA_SysType == 0)
                             {
                                 return ResultData.Fail($"信息来源：{item.sourceInfo}，系统不存在！");
@@ -364,7 +364,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             // role's BuName prefixes the Describe filter, giving a value such as
                             // "HT--终端类型".
                             string yuanBU = sqlContext.Queryable<AC_SysRoles>().First(f => f.Name == item.BUName).BuName;
-                            int countBA_SysType = lstBA_SysType.Where(w => w.Name == item.type && w.IdParent == typeIds && w.Describe == yuanBU + "--终端类型").Count();
+                            int countBA_SysType = lstBA_SysType.Where(w => w.Name == item.type && w.ParentId == typeIds && w.Describe == yuanBU + "--终端类型").Count();
                             if (countBA_SysType == 0)
                             {
                                 return ResultData.Fail($"分类：{item.type}，系统不存在！");
@@ -467,7 +467,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         //事业部
                         decimal yuanBU = lstAC_SysRoles.Where(w => w.BuName == item.BUName).Select(s => s.Id).FirstOrDefault();
                         //客户性质
-                        decimal nature = lstBA_SysType.Where(w => w.IdParent == idParentNature && w.Name == item.companyNature).Select(s => s.Id).FirstOrDefault();
+                        decimal nature = lstBA_SysType.Where(w => w.ParentId == idParentNature && w.Name == item.companyNature).Select(s => s.Id).FirstOrDefault();
                         // The address is geocoded once per row that has one, before anything is
                         // saved. A null result, or a blank address, stores empty longitude and
                         // latitude strings.
@@ -477,7 +477,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         //行业
                         decimal Industry = lstSFA_Industry.Where(w => w.Name == item.industry).Select(s => s.Id).FirstOrDefault();
                         //地区/组织
-                        decimal areaId = lstBA_SysType.Where(w => w.Name == item.area && (w.IdParent == idParentAreaHT || w.IdParent == idParentAreaPPE || w.IdParent == idParentAreaAE || w.IdParent == idParentAreaC || w.IdParent == idParentAreaW)).Select(s => s.Id).FirstOrDefault();
+                        decimal areaId = lstBA_SysType.Where(w => w.Name == item.area && w.ParentId == (item.BUName == "HT" ? idParentAreaHT : item.BUName == "PPE" ? idParentAreaPPE : item.BUName == "AE" ? idParentAreaAE : item.BUName == "Cleco" ? idParentAreaC : idParentAreaW)).Select(s => s.Id).FirstOrDefault();
                         //省
                         decimal? province = lstBA_SysArea.Where(w => w.Name == item.province).Select(s => s.Id).FirstOrDefault();
                         //市
@@ -487,11 +487,11 @@ namespace Ralrolix.TorsaNex.WebApi
                         //拜访阶段
                         decimal visitStage = lstDV_VisitStage.Where(w => w.Name == item.visitStage)?.Select(s => s.Id).FirstOrDefault() ?? 0;
                         //终端级别
-                        decimal teminalLevel = lstBA_SysType.Where(w => w.IdParent == idParentZhongLevel && w.Name == item.terminalLevel).Select(s => s.Id).FirstOrDefault();
+                        decimal teminalLevel = lstBA_SysType.Where(w => w.ParentId == idParentZhongLevel && w.Name == item.terminalLevel).Select(s => s.Id).FirstOrDefault();
                         //分类
-                        decimal type = lstBA_SysType.Where(w => w.IdParent == typeIds && w.Name == item.type).Select(s => s.Id).FirstOrDefault();
+                        decimal type = lstBA_SysType.Where(w => w.ParentId == typeIds && w.Name == item.type).Select(s => s.Id).FirstOrDefault();
                         //信息来源
-                        decimal infomationSource = lstBA_SysType.Where(w => w.IdParent == idParentSourceInfo && w.Name == item.sourceInfo).Select(s => s.Id).FirstOrDefault();
+                        decimal infomationSource = lstBA_SysType.Where(w => w.ParentId == idParentSourceInfo && w.Name == item.sourceInfo).Select(s => s.Id).FirstOrDefault();
                         string Channel = "";
                         if (!string.IsNullOrWhiteSpace(item.cP_Terminal))
                         {

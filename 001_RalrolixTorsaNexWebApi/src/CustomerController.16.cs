@@ -299,7 +299,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         var customerTypeId = enTypes.Where(w => w.Describe == "客户类型" && w.Name == "分销/直供").Select(s => s.Id).FirstOrDefault();
                         var province = string.IsNullOrWhiteSpace(item.province) ? custData.Province : areaData.Where(w => w.Code == item.province).Select(s => s.Id).FirstOrDefault();
                         var city = string.IsNullOrWhiteSpace(item.city) ? custData.City : areaData.Where(w => w.Code == item.city).Select(s => s.Id).FirstOrDefault();
-                        var AreaId = string.IsNullOrWhiteSpace(item.area) ? custData.AreaId : enTypes.Where(w => w.Name == item.area && (w.IdParent == idParentAreaHT || w.IdParent == idParentAreaPPE || w.IdParent == idParentAreaAE || w.IdParent == idParentAreaC || w.IdParent == idParentAreaW)).Select(s => s.Id).FirstOrDefault();
+                        var AreaId = string.IsNullOrWhiteSpace(item.area) ? custData.AreaId : enTypes.Where(w => w.Name == item.area && w.IdParent == (BUName == "HT" ? idParentAreaHT : BUName == "PPE" ? idParentAreaPPE : BUName == "AE" ? idParentAreaAE : BUName == "Cleco" ? idParentAreaC : idParentAreaW)).Select(s => s.Id).FirstOrDefault();
 
                         // Any non-blank value other than "启用" becomes false, but validation has
                         // already limited it to "启用" or "禁用".

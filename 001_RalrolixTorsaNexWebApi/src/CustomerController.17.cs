@@ -254,7 +254,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 // area text.
                                 if (BUName == "HT")
                                 {
-                                    var listareas = listBA_SysEnType.Where(w => w.IdParent == idParentAreaHT && w.Name == item.area).Count();
+                                    var listareas = listBA_SysEnType.Where(w => w.ParentId == idParentAreaHT && w.Name == item.area).Count();
                                     if (listareas == 0)
                                     {
                                         return ResultData.Fail("事业部" + BUName + "，不存在地区/组织：" + item.area);
@@ -263,7 +263,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                                 if (BUName == "PPE")
                                 {
-                                    var listareas = listBA_SysEnType.Where(w => w.IdParent == idParentAreaPPE && w.Name == item.area).Count();
+                                    var listareas = listBA_SysEnType.Where(w => w.ParentId == idParentAreaPPE && w.Name == item.area).Count();
                                     if (listareas == 0)
                                     {
                                         return ResultData.Fail("事业部" + BUName + "，不存在地区/组织：" + item.area);
@@ -272,7 +272,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                                 if (BUName == "AE")
                                 {
-                                    var listareas = listBA_SysEnType.Where(w => w.IdParent == idParentAreaAE && w.Name == item.area).Count();
+                                    var listareas = listBA_SysEnType.Where(w => w.ParentId == idParentAreaAE && w.Name == item.area).Count();
                                     if (listareas == 0)
                                     {
                                         return ResultData.Fail("事业部" + BUName + "，不存在地区/组织：" + item.area);
@@ -281,7 +281,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                                 if (BUName == "Cleco")
                                 {
-                                    var listareas = listBA_SysEnType.Where(w => w.IdParent == idParentAreaC && w.Name == item.area).Count();
+                                    var listareas = listBA_SysEnType.Where(w => w.ParentId == idParentAreaC && w.Name == item.area).Count();
                                     if (listareas == 0)
                                     {
                                         return ResultData.Fail("事业部" + BUName + "，不存在地区/组织：" + item.area);
@@ -290,7 +290,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                                 if (BUName == "Weller")
                                 {
-                                    var listareas = listBA_SysEnType.Where(w => w.IdParent == idParentAreaW && w.Name == item.area).Count();
+                                    var listareas = listBA_SysEnType.Where(w => w.ParentId == idParentAreaW && w.Name == item.area).Count();
                                     if (listareas == 0)
                                     {
                                         return ResultData.Fail("事业部" + BUName + "，不存在地区/组织：" + item.area);
@@ -300,7 +300,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                             if (!string.IsNullOrWhiteSpace(item.companyNature))
                             {
-                                var listcompanyNatures = listBA_SysEnType.Where(w => w.IdParent == idParentNature && w.Name == item.companyNature).Count();
+                                var listcompanyNatures = listBA_SysEnType.Where(w => w.ParentId == idParentNature && w.Name == item.companyNature).Count();
                                 if (listcompanyNatures == 0)
                                 {
                                     return ResultData.Fail("公司性质：" + item.companyNature + "，系统不存在！");
@@ -343,7 +343,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             {
                                 if (BUName == "HT" || BUName == "PPE")
                                 {
-                                    var listdealerTypes = listBA_SysEnType.Where(w => w.IdParent == idParentHTPPE && w.Name == item.dealerType).Count();
+                                    var listdealerTypes = listBA_SysEnType.Where(w => w.ParentId == idParentHTPPE && w.Name == item.dealerType).Count();
                                     if (listdealerTypes == 0)
                                     {
                                         return ResultData.Fail("事业部" + BUName + "，不存在经销商类型：" + item.dealerType);
@@ -351,7 +351,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 }
                                 if (BUName == "AE")
                                 {
-                                    var listdealerTypes = listBA_SysEnType.Where(w => w.IdParent == idParentAUTO && w.Name == item.dealerType).Count();
+                                    var listdealerTypes = listBA_SysEnType.Where(w => w.ParentId == idParentAUTO && w.Name == item.dealerType).Count();
                                     if (listdealerTypes == 0)
                                     {
                                         return ResultData.Fail("事业部" + BUName + "不存在经销商类型：" + item.dealerType);
@@ -359,7 +359,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 }
                                 if (BUName == "Cleco")
                                 {
-                                    var listdealerTypes = listBA_SysEnType.Where(w => w.IdParent == idParentCWA && w.Name == item.dealerType).Count();
+                                    var listdealerTypes = listBA_SysEnType.Where(w => w.ParentId == idParentCWA && w.Name == item.dealerType).Count();
                                     if (listdealerTypes == 0)
                                     {
                                         return ResultData.Fail("事业部：Cleco，不存在经销商类型：" + item.dealerType);
@@ -367,7 +367,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 }
                                 if (BUName == "Weller")
                                 {
-                                    var listdealerTypes = listBA_SysEnType.Where(w => w.IdParent == idParentCWA && w.Name == item.dealerType).Count();
+                                    var listdealerTypes = listBA_SysEnType.Where(w => w.ParentId == idParentCWA && w.Name == item.dealerType).Count();
                                     if (listdealerTypes == 0)
                                     {
                                         return ResultData.Fail("事业部：Weller，不存在经销商类型：" + item.dealerType);
@@ -375,7 +375,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 }
                                 if (BUName == "Apex")
                                 {
-                                    var listdealerTypes = listBA_SysEnType.Where(w => w.IdParent == idParentCWA && w.Name == item.dealerType).Count();
+                                    var listdealerTypes = listBA_SysEnType.Where(w => w.ParentId == idParentCWA && w.Name == item.dealerType).Count();
                                     if (listdealerTypes == 0)
                                     {
                                         return ResultData.Fail("事业部：Apex，不存在经销商类型：" + item.dealerType);
@@ -431,7 +431,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 var listcustPowers = item.custPower.Replace(",", "，").Split("，");//客户能力
                                 foreach (var custPower in listcustPowers)
                                 {
-                                    var listcustPowersCount = listBA_SysEnType.Where(w => w.IdParent == idParentCustPowers && w.Name == custPower).Count();
+                                    var listcustPowersCount = listBA_SysEnType.Where(w => w.ParentId == idParentCustPowers && w.Name == custPower).Count();
                                     if (listcustPowersCount == 0)
                                     {
                                         return ResultData.Fail("客户能力：" + custPower + "，系统不存在！");
@@ -445,7 +445,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             {
                                 if (BUName == "PPE" || BUName == "Cleco" || BUName == "Weller" || BUName == "Apex")
                                 {
-                                    var listlevels = listBA_SysEnType.Where(w => w.IdParent == idParentLevelPPECWA && w.Name == item.level).Count();
+                                    var listlevels = listBA_SysEnType.Where(w => w.ParentId == idParentLevelPPECWA && w.Name == item.level).Count();
                                     if (listlevels == 0)
                                     {
                                         return ResultData.Fail("事业部：" + BUName + "，不存在客户级别：" + item.level);
@@ -453,7 +453,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 }
                                 if (BUName == "AE")
                                 {
-                                    var listlevels = listBA_SysEnType.Where(w => w.IdParent == idParentLevelAUTO && w.Name == item.level).Count();
+                                    var listlevels = listBA_SysEnType.Where(w => w.ParentId == idParentLevelAUTO && w.Name == item.level).Count();
                                     if (listlevels == 0)
                                     {
                                         return ResultData.Fail("事业部：" + BUName + "，不存在客户级别：" + item.level);
@@ -461,7 +461,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 }
                                 if (BUName == "HT")
                                 {
-                                    var listlevels = listBA_SysEnType.Where(w => w.IdParent == idParentLevelHT && w.Name == item.level).Count();
+                                    var listlevels = listBA_SysEnType.Where(w => w.ParentId == idParentLevelHT && w.Name == item.level).Count();
                                     if (listlevels == 0)
                                     {
                                         return ResultData.Fail("事业部：" + BUName + "，不存在客户级别：" + item.level);
@@ -471,7 +471,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             // Business type is validated only for HT.
                             if (!string.IsNullOrWhiteSpace(item.businessType) && BUName == "HT")
                             {
-                                var listbusinessTypes = listBA_SysEnType.Where(w => w.IdParent == idParentTypeHT && w.Name == item.businessType).Count();
+                                var listbusinessTypes = listBA_SysEnType.Where(w => w.ParentId == idParentTypeHT && w.Name == item.businessType).Count();
                                 if (listbusinessTypes == 0)
                                 {
                                     return ResultData.Fail("事业部：" + BUName + "，不存在业务分类：" + item.businessType);
@@ -548,7 +548,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         }
                         var idparent = listups.Where(s => s.Id == getBuId).Select(s => s.Id).FirstOrDefault();
                         //公司性质
-                        decimal? idNature = string.IsNullOrWhiteSpace(item.companyNature) ? custData.Nature : listBA_SysEnType.Where(w => w.IdParent == idParentNature && w.Name == item.companyNature).Select(s => s.Id).FirstOrDefault();
+                        decimal? idNature = string.IsNullOrWhiteSpace(item.companyNature) ? custData.Nature : listBA_SysEnType.Where(w => w.ParentId == idParentNature && w.Name == item.companyNature).Select(s => s.Id).FirstOrDefault();
                         //系统配置表的经销商分类ID
                         var typeId = listBA_SysEnType.Where(w => w.Describe == "客户类型" && w.Name == "渠道").Select(s => s.Id).FirstOrDefault();
 
@@ -562,10 +562,10 @@ namespace Ralrolix.TorsaNex.WebApi
                         // invoice date and parent Id are then kept from the stored customer.
                         var listCUSCustomer = listCUSCustomers;
                         //经销商HT/PPE ID，AUTO ID，CWA ID//经销商类型
-                        string distributorType = string.IsNullOrWhiteSpace(item.dealerType) ? custData.DistributorType : listBA_SysEnType.Where(w => w.IdParent == (BUName == "AE" ? idParentAUTO : BUName == "HT" || BUName == "PPE" ? idParentHTPPE : idParentCWA) && w.Name == item.dealerType).Select(s => s.Id).FirstOrDefault().ToString();
+                        string distributorType = string.IsNullOrWhiteSpace(item.dealerType) ? custData.DistributorType : listBA_SysEnType.Where(w => w.ParentId == (BUName == "AE" ? idParentAUTO : BUName == "HT" || BUName == "PPE" ? idParentHTPPE : idParentCWA) && w.Name == item.dealerType).Select(s => s.Id).FirstOrDefault().ToString();
 
-                        string level = string.IsNullOrWhiteSpace(item.level) ? custData.Level : listBA_SysEnType.Where(w => w.IdParent == (BUName == "AE" ? idParentLevelAUTO : BUName == "HT" ? idParentLevelHT : idParentLevelPPECWA) && w.Name == item.level).Select(s => s.Id).FirstOrDefault().ToString();//客户级别
-                        string businessType = string.IsNullOrWhiteSpace(item.businessType) ? custData.BusinessType : listBA_SysEnType.Where(w => w.IdParent == idParentTypeHT && w.Name == item.businessType).Select(s => s.Id).FirstOrDefault().ToString();//业务类型HT
+                        string level = string.IsNullOrWhiteSpace(item.level) ? custData.Level : listBA_SysEnType.Where(w => w.ParentId == (BUName == "AE" ? idParentLevelAUTO : BUName == "HT" ? idParentLevelHT : idParentLevelPPECWA) && w.Name == item.level).Select(s => s.Id).FirstOrDefault().ToString();//客户级别
+                        string businessType = string.IsNullOrWhiteSpace(item.businessType) ? custData.BusinessType : listBA_SysEnType.Where(w => w.ParentId == idParentTypeHT && w.Name == item.businessType).Select(s => s.Id).FirstOrDefault().ToString();//业务类型HT
                         string competingGoods = "";
                         if (!string.IsNullOrWhiteSpace(item.cP_Channel))
                         {

@@ -201,7 +201,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             // the current representative is kept.
                             if (!string.IsNullOrWhiteSpace(item.salesUserId))
                             {
-                                var dataCount = oRPersonDatas.Where(w => w.UserId.ToString() == item.salesUserId).Count();
+                                var dataCount = oRPersonDatas.Where(w => w.UserId == item.salesUserId).Count();
                                 if (dataCount == 0)
                                 {
                                     return ResultData.Fail("销售代表UserID：" + item.salesUserId + "，系统无法识别！");
@@ -279,7 +279,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (!string.IsNullOrWhiteSpace(item.companyNature))
                             {
-                                var dataCount = orLists.Where(w => w.Name == item.companyNature && w.IdParent == idParentNature).Count();
+                                var dataCount = orLists.Where(w => w.Name == item.companyNature && w.ParentId == idParentNature).Count();
                                 if (dataCount == 0)
                                 {
                                     return ResultData.Fail("公司性质：" + item.companyNature + "，系统不存在！");
@@ -382,7 +382,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                             if (!string.IsNullOrWhiteSpace(item.terminalLevel))
                             {
-                                var dataCount = orLists.Where(w => w.Name == item.terminalLevel && w.IdParent == idParentZhongLevel).Count();
+                                var dataCount = orLists.Where(w => w.Name == item.terminalLevel && w.ParentId == idParentZhongLevel).Count();
                                 if (dataCount == 0) {
                                     return ResultData.Fail("终端级别：" + item.terminalLevel + "，系统不存在！");
                                 }
@@ -390,7 +390,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                             if (!string.IsNullOrWhiteSpace(item.sourceInfo))
                             {
-                                var dataCount = orLists.Where(w => w.Name == item.sourceInfo && w.IdParent == idParentSourceInfo).Count();
+                                var dataCount = orLists.Where(w => w.Name == item.sourceInfo && w.ParentId == idParentSourceInfo).Count();
                                 if (dataCount == 0) {
                                     return ResultData.Fail("信息来源：" + item.sourceInfo + "，系统不存在！");
                                 }
@@ -402,7 +402,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 // ChildTypeId that idCustType gives for this division's BuName. A
                                 // division with no BuName match there throws, and the outer catch
                                 // reports it.
-                                var dataCount = orLists.Where(w => w.Name == item.type && w.IdParent == idCustType.FirstOrDefault(f => f.BUName == yuanBU).ChildTypeId).Count();
+                                var dataCount = orLists.Where(w => w.Name == item.type && w.ParentId == idCustType.FirstOrDefault(f => f.BUName == yuanBU).ChildTypeId).Count();
                                 if (dataCount == 0) {
                                     return ResultData.Fail("分类：" + item.type + "，系统不存在！");
                                 }
@@ -459,7 +459,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                         // The spreadsheet gives a person's UserId, but the customer stores the
                         // person's record Id. An empty cell keeps the current representative.
-                        var salesId = string.IsNullOrWhiteSpace(item.salesUserId) ? custData.SalesRepresentativer : oRPersonDatas.Where(w => w.UserId.ToString() == item.salesUserId).Select(s => s.Id).FirstOrDefault();
+                        var salesId = string.IsNullOrWhiteSpace(item.salesUserId) ? custData.SalesRepresentativer : oRPersonDatas.Where(w => w.UserId == item.salesUserId).Select(s => s.Id).FirstOrDefault();
 
                         // When the representative changes, only contacts owned by the old
                         // representative move to the new one. Contacts owned by anyone else stay
@@ -473,7 +473,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                         var BusinessDivision = roleDatas.Where(w => w.Name == BUName).Select(s => s.Id).FirstOrDefault();
 
-                        var Nature = string.IsNullOrWhiteSpace(item.companyNature) ? custData.Nature : orLists.Where(w => w.Name == item.companyNature && w.IdParent == idParentNature).Select(s => s.Id).FirstOrDefault();
+                        var Nature = string.IsNullOrWhiteSpace(item.companyNature) ? custData.Nature : orLists.Where(w => w.Name == item.companyNature && w.ParentId == idParentNature).Select(s => s.Id).FirstOrDefault();
 
                         // Every imported customer is set to the "终端" customer type, whatever type
                         // it had before.
@@ -483,10 +483,10 @@ namespace Ralrolix.TorsaNex.WebApi
 
                         // The level and information source fields are stored as strings, so the
                         // decimal Id is converted to text.
-                        var TeminalLevel = string.IsNullOrWhiteSpace(item.terminalLevel) ? custData.TeminalLevel : orLists.Where(w => w.Name == item.terminalLevel && w.IdParent == idParentZhongLevel).Select(s => s.Id).FirstOrDefault().ToString();
+                        var TeminalLevel = string.IsNullOrWhiteSpace(item.terminalLevel) ? custData.TeminalLevel : orLists.Where(w => w.Name == item.terminalLevel && w.ParentId == idParentZhongLevel).Select(s => s.Id).FirstOrDefault().ToString();
 
-                        var InfomationSource =string.IsNullOrWhiteSpace(item.sourceInfo)? custData.InfomationSource : orLists.Where(w => w.Name == item.sourceInfo && w.IdParent == idParentSourceInfo).Select(s => s.Id).FirstOrDefault().ToString();
-                        var Type = string.IsNullOrWhiteSpace(item.type)? custData.Type:orLists.Where(w => w.Name == item.type && w.IdParent ==idCustType.FirstOrDefault(f => f.BUName == yuanBUName).ChildTypeId).Select(s => s.Id).FirstOrDefault();
+                        var InfomationSource =string.IsNullOrWhiteSpace(item.sourceInfo)? custData.InfomationSource : orLists.Where(w => w.Name == item.sourceInfo && w.ParentId == idParentSourceInfo).Select(s => s.Id).FirstOrDefault().ToString();
+                        var Type = string.IsNullOrWhiteSpace(item.type)? custData.Type:orLists.Where(w => w.Name == item.type && w.ParentId ==idCustType.FirstOrDefault(f => f.BUName == yuanBUName).ChildTypeId).Select(s => s.Id).FirstOrDefault();
 
                         var TeminalCo = "";
                         if (!string.IsNullOrWhiteSpace(item.cP_Terminal))

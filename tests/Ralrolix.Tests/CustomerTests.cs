@@ -302,6 +302,7 @@ namespace Ralrolix.Tests
             Assert.Equal(new[] { me.Id, ht, south, nature }, new[] { Col<decimal>("SalesRepresentativer", f1), Col<decimal>("BusinessDivision", f1), Col<decimal>("AreaId", f1), Col<decimal>("Nature", f1) });
             Assert.False(string.IsNullOrEmpty(Col<string>("Longtiude", f1)));
             Assert.Equal(U("分销乙"), Col<string>("CompanyName", IdOf(U("F2"))));
+            Assert.Null(Col<DateTime?>("UpdateTime", f1));
 
             En(U("采购部"), "部门类别", Parent("部门类别"));
             En(U("经理"), "职位类别", Parent("职位类别"));
@@ -309,7 +310,7 @@ namespace Ralrolix.Tests
             var contacts = Sheet(new[] { (3, d), (4, "HT"), (5, U("分销甲")), (6, "周九"), (7, U("采购部")), (9, U("经理")), (12, "13500000001") },
                                  new[] { (3, d), (4, "HT"), (5, U("分销甲")), (6, "John Smith"), (7, U("采购部")), (9, U("经理")), (12, "13500000002") });
             Assert.Equal("导入成功！", (string)Data(await Upload(client, "InputContactsExcel", contacts)));
-            Assert.Equal(2, Db.Scalar<int>("SELECT COUNT(*) FROM CUS_Contacts WHERE IdCustomer = @f1 AND SalesPersonId = @sales", new { f1, sales = me.Id }));
+            Assert.Equal(2, Db.Scalar<int>("SELECT COUNT(*) FROM CUS_Contacts WHERE IdCustomer = @f1 AND SalesPersonId = @sales AND UpdateTime IS NULL", new { f1, sales = me.Id }));
         }
 
         [Fact]
@@ -321,6 +322,7 @@ namespace Ralrolix.Tests
             En("分销/直供", "客户类型");
             En("渠道", "客户类型");
             decimal zd = En("终端", "客户类型"), areaParent = Parent("地区/组织HT");
+            En(U("华东"), "地区/组织PPE", Parent("地区/组织PPE"));
             decimal south = En(U("华南"), "地区/组织HT", areaParent), east = En(U("华东"), "地区/组织HT", areaParent);
             decimal level = En(U("A级"), "级别HT", Parent("级别HT")), type = En(U("制造业"), "HT--终端类型", zd);
             string userId = me.Id.ToString();
@@ -367,6 +369,13 @@ namespace Ralrolix.Tests
             Assert.Equal("导入成功！", (string)Data(await Upload(client, "UpdateTerminalExcel", terminal)));
             Assert.Equal(new[] { type, 800m, next.Id }, new[] { Col<decimal>("Type", z1), Col<decimal>("CustomerSize", z1), Col<decimal>("SalesRepresentativer", z1) });
             Assert.Equal("供应商", Col<string>("Supplier", z2));
+
+            // a region name that two divisions share is stored under the row's division
+            decimal f1 = Customer(U("分销甲"), En("分销/直供", "客户类型"), ht, me.Id, U("F1"));
+            En(U("华东"), "地区/组织PPE", Parent("地区/组织PPE"));
+            decimal east = En(U("华东"), "地区/组织HT", Parent("地区/组织HT"));
+            Assert.Equal("导入成功！", (string)Data(await Upload(client, "UpdateDistributionExcel", Sheet(new[] { (2, U("F1")), (5, "n" + next.Id), (7, U("华东")), (16, "禁用") }))));
+            Assert.Equal(new[] { east, next.Id, 0m }, new[] { Col<decimal>("AreaId", f1), Col<decimal>("SalesRepresentativer", f1), Col<decimal>("Status", f1) });
         }
 
         [Fact]

@@ -160,7 +160,7 @@ namespace Ralrolix.Tests
             var yesterday = DateTime.Now.AddDays(-1);
             Plan("WP_VisitPlanRecord", me.Id, c31, 101, "00:00", yesterday);
             Plan("WP_ReturnVisitPlanRecord", m1.Id, c56, 212, "00:00", yesterday);
-            long v1 = Visit(me.Id, 88, c56, 100, "M3-100", 40);
+            long v1 = Visit(me.Id, 88, c56, 100, "M3-100", 20);
             Visit(me.Id, 87, c31, 50, "M4", 10);
             Visit(m1.Id, 88, c56, 30, "M5", 60);
             Visit(m2.Id, 87, c31, 20, "M1", 5);
@@ -170,8 +170,8 @@ namespace Ralrolix.Tests
             var rows = Data(await client.PostJson("/api/AppHome/GetVisitInfo", new { Day = true }));
             var (personal, team) = (rows[0], rows[1]);
             Assert.False((bool)personal["isTeam"]);
-            Assert.Equal(new[] { 1, 1, 0, 1, 1, 2, 1 }, new[] { "plan", "channelplan", "terminalplan", "visitZD", "visitQD", "visitUnapproved", "visitReviewed" }.Select(k => (int)personal[k]));
-            Assert.Equal(new[] { 2, 1, 1, 2, 2, 3, 1 }, new[] { "plan", "channelplan", "terminalplan", "visitZD", "visitQD", "visitUnapproved", "visitReviewed" }.Select(k => (int)team[k]));
+            Assert.Equal(new[] { 1, 1, 0, 1, 1, 1, 1 }, new[] { "plan", "channelplan", "terminalplan", "visitZD", "visitQD", "visitUnapproved", "visitReviewed" }.Select(k => (int)personal[k]));
+            Assert.Equal(new[] { 2, 1, 1, 2, 2, 2, 1 }, new[] { "plan", "channelplan", "terminalplan", "visitZD", "visitQD", "visitUnapproved", "visitReviewed" }.Select(k => (int)team[k]));
             Assert.Equal(new[] { 150m, 1000m }, new[] { (decimal)personal["money"], (decimal)personal["approvalMoney"] });
             Assert.Equal(new[] { 200m, 1500m }, new[] { (decimal)team["money"], (decimal)team["approvalMoney"] });
             // a visit of an earlier year leaves this year's figures as they are

@@ -9,6 +9,8 @@ namespace HH.Project.Dtos
         public decimal Id { get; set; }
         public string Describe { get; set; }
         public decimal? IdParent { get; set; }
+        /// <summary>父级Id（IdParent 的别名）</summary>
+        public decimal? ParentId => IdParent;
         public string Name { get; set; }
     }
 }

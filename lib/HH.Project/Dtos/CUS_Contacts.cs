@@ -26,6 +26,6 @@ namespace HH.Project.Dtos.世达
         public decimal SalesPersonId { get; set; }
         public string SN { get; set; }
         public bool State { get; set; }
-        public DateTime UpdateTime { get; set; }
+        public DateTime? UpdateTime { get; set; }
     }
 }

@@ -51,7 +51,7 @@ namespace HH.Project.Dtos.世达
         public string Memo { get; set; }
         public string MicrofilmId { get; set; }
         public string Modifier { get; set; }
-        public DateTime ModifyTime { get; set; }
+        public DateTime? ModifyTime { get; set; }
         public decimal? Nature { get; set; }
         public DateTime? OpenAccountData { get; set; }
         public string PlatForm { get; set; }
@@ -72,7 +72,7 @@ namespace HH.Project.Dtos.世达
         public string TeminalCompetingGoods { get; set; }
         public string TeminalLevel { get; set; }
         public decimal? Type { get; set; }
-        public DateTime UpdateTime { get; set; }
+        public DateTime? UpdateTime { get; set; }
         public decimal visitStage { get; set; }
     }
 }

@@ -20,6 +20,6 @@ namespace HH.Project.Dtos
         public string Number { get; set; }
         public string PsnMobilePhone { get; set; }
         public string PsnNum { get; set; }
-        public decimal UserId { get; set; }
+        public string UserId { get; set; }
     }
 }
