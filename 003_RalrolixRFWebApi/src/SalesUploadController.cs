@@ -454,11 +454,11 @@ namespace Ralrolix.RF.WebApi
         {
             //设置文件格式
             Encoding gbk = Encoding.GetEncoding("gbk");
-            ZipStrings.CodePage = gbk.CodePage;
+            ZipConstants.DefaultCodePage = gbk.CodePage;
             //获得一个随机编码用于文件命名
             var filename = Guid.NewGuid().ToString();
             //拿到文件流
-            FileStream fileStream = System.IO.File.Create(Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "/UploadFiles/zip/").FullName + filename + ".zip");
+            FileStream fileStream = System.IO.File.Create(AppDomain.CurrentDomain.BaseDirectory + "/UploadFiles/zip/" + filename + ".zip");
             //声明一个zip输出流对象
             ZipOutputStream zipStream = new ZipOutputStream(fileStream);
             zipStream.SetLevel(6);
@@ -545,11 +545,11 @@ namespace Ralrolix.RF.WebApi
         {
             //设置文件格式
             Encoding gbk = Encoding.GetEncoding("gbk");
-            ZipStrings.CodePage = gbk.CodePage;
+            ZipConstants.DefaultCodePage = gbk.CodePage;
             //获得一个随机编码用于文件命名
             var filename = Guid.NewGuid().ToString();
             //拿到文件流
-            FileStream fileStream = System.IO.File.Create(Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "/UploadFiles/zip/").FullName + filename + ".zip");
+            FileStream fileStream = System.IO.File.Create(AppDomain.CurrentDomain.BaseDirectory + "/UploadFiles/zip/" + filename + ".zip");
             //声明一个zip输出流对象
             ZipOutputStream zipStream = new ZipOutputStream(fileStream);
             zipStream.SetLevel(6);
