@@ -175,17 +175,22 @@ namespace Ralrolix.Tests
             using (var book = await Workbook(client, "/api/FollowUp/ExportFollowUpForm_fen" + query))
             {
                 var sheet = book.Worksheet(U("D"));
+                Assert.Equal("2026年1月" + U("BU") + "分销商跟进表", sheet.Cell(1, 1).GetString());
                 Assert.Equal("90.0%", Row(sheet, U("J"), "完成率", 4)[5]);
                 Assert.Equal(new[] { "100%", "/" }, Row(sheet, "总计", "增长率", 4).Skip(5).Take(2));
             }
             using (var book = await Workbook(client, "/api/FollowUp/ExportFollowUpFormByArea" + query))
             {
+                Assert.Equal("2026年1月东区分销商跟进表", book.Worksheet("东区").Cell(1, 1).GetString());
                 var row = Row(book.Worksheet("东区"), U("D"), "完成率", 3);
                 Assert.Equal(new[] { "90.0%", "90.0%", "" }, new[] { row[3], row[4], row[5] });
                 Assert.Equal("45.0000", Row(book.Worksheet("东区"), U("D"), "实际（出货）", 3)[4]);
             }
             using (var book = await Workbook(client, "/api/FollowUp/ExportFollowUpFormNational" + query))
+            {
+                Assert.Equal("2026年1月分销商跟进表", book.Worksheet(1).Cell(1, 1).GetString());
                 Assert.Equal("100%", Row(book.Worksheet(1), U("D"), "增长率", 3)[4]);
+            }
         }
 
         [Fact]
