@@ -121,15 +121,17 @@ namespace Ralrolix.Tests
             Assert.Equal(9m, Db.Scalar<decimal>("SELECT MonthReality FROM FU_MonthInput WHERE IdCustomer = @dealer AND YearMonth = '2024-09'", new { dealer }));
         }
 
-        [Fact]
-        public async Task J3_MonthTemplateDownloadThenImport()
+        [Theory]
+        [InlineData("1", "InputMonthPD_fen", 15)]
+        [InlineData("2", "InputMonthPD_jing", 0)]
+        public async Task J3_MonthTemplateDownloadThenImport(string type, string route, int stock)
         {
             var person = Person("跟进员");
             var client = await Hosts.RF.SignIn(person.PsnNum);
-            decimal bu = Role(U("BU")), distributor = Customer("D", Fen, bu);
+            decimal bu = Role(U("BU")), distributor = Customer("D", type == "1" ? Fen : Jing, bu);
             Db.Execute("INSERT INTO FU_YearStartPD (IdCustomer, Year, MarPD) VALUES (@distributor, 2026, 120)", new { distributor });
 
-            using var book = await Workbook(client, $"/api/FollowUp/ExportMonthInputTemplate?month=2026-03&buId={bu}&type=1");
+            using var book = await Workbook(client, $"/api/FollowUp/ExportMonthInputTemplate?month=2026-03&buId={bu}&type={type}");
             var sheet = book.Worksheet(1);
             Assert.Equal(new[] { "1", U("D"), U("D"), "2026-03", "120.0000" }, Enumerable.Range(1, 5).Select(c => sheet.Cell(2, c).GetString()));
             sheet.Cell(2, 6).Value = "100";
@@ -139,9 +141,9 @@ namespace Ralrolix.Tests
             using var filled = new MemoryStream();
             book.SaveAs(filled);
 
-            Data(await Upload(client, "InputMonthPD_fen", filled.ToArray()));
-            Assert.Equal(100m, Db.Scalar<decimal>("SELECT MonthReality FROM FU_MonthInput WHERE IdCustomer = @distributor AND YearMonth = '2026-03' AND Stock = 15 AND Question = '缺货' AND IdPerson = @Id", new { distributor, person.Id }));
-            Assert.Equal(1, Db.Scalar<int>("SELECT Type FROM FU_MonthInputLog WHERE IdCreater = @Id", new { person.Id }));
+            Data(await Upload(client, route, filled.ToArray()));
+            Assert.Equal(100m, Db.Scalar<decimal>("SELECT MonthReality FROM FU_MonthInput WHERE IdCustomer = @distributor AND YearMonth = '2026-03' AND Stock = @stock AND Question = '缺货' AND IdPerson = @Id", new { distributor, stock, person.Id }));
+            Assert.Equal(int.Parse(type), Db.Scalar<int>("SELECT Type FROM FU_MonthInputLog WHERE IdCreater = @Id", new { person.Id }));
         }
 
         [Fact]
