@@ -7,6 +7,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using Xunit;
+using static Ralrolix.Tests.Results;
 
 namespace Ralrolix.Tests
 {
@@ -27,12 +28,6 @@ namespace Ralrolix.Tests
             var client = Hosts.Admin.CreateClient();
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials)));
             return client;
-        }
-
-        private static JToken Data(JToken result)
-        {
-            Assert.True((bool)result["success"], result.ToString());
-            return result["data"];
         }
 
         private static decimal[] Ids(JToken list, string key) => list.Select(x => (decimal)x[key]).OrderBy(x => x).ToArray();
@@ -198,9 +193,7 @@ namespace Ralrolix.Tests
         [Fact]
         public async Task J6_ShareCustomerChangeModulesAndCancel()
         {
-            var sharer = People.Create();
-            long adminRole = Db.Insert("INSERT INTO AC_SysRoles (Name, Code) VALUES ('系统管理员', @code)", new { code = People.NewCode("R") });
-            People.Grant(sharer.PsnNum, adminRole);
+            var sharer = People.Admin(People.Create());
             var client = await Hosts.Admin.SignIn(sharer.PsnNum);
             var (rep, owner) = await SignIn();
             string targetName = People.NewCode("李");

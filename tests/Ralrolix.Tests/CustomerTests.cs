@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xunit;
+using static Ralrolix.Tests.Results;
 
 namespace Ralrolix.Tests
 {
@@ -49,9 +50,7 @@ namespace Ralrolix.Tests
         {
             var person = People.Create(U(name));
             Db.Execute("UPDATE OR_Person SET BuId = 'HT', CodeDepartment = '1', M_UserID = CONCAT('m', Id), UserId = Id, IdDingtalk = CONCAT('d', Id), Number = CONCAT('n', Id), IdentityID = CONCAT('i', Id), IdUserActive = 0 WHERE Id = @Id", new { person.Id });
-            if (admin)
-                People.Grant(person.PsnNum, Role("系统管理员"));
-            return person;
+            return admin ? People.Admin(person) : person;
         }
 
         private static decimal Area(string name, int level, decimal? parent, string code = null) =>
@@ -61,14 +60,6 @@ namespace Ralrolix.Tests
         private static decimal Customer(string name, decimal typeId, decimal bu, decimal sales, string code = null) =>
             Db.Insert("INSERT INTO CUS_Customer (CusCode, CompanyName, CustomerTypeId, BusinessDivision, SalesRepresentativer, Status, ApprovalStatus, Ps, SAPCode, OpenAccountData, Tel, CreateTime) VALUES (@code, @name, @typeId, @bu, @sales, 1, 1, 0, 'SAP1', '2024-03-05', '020-1', NOW())",
                 new { code = code ?? People.NewCode("K"), name, typeId, bu, sales });
-
-        private static JToken Data(JToken result)
-        {
-            Assert.True((bool)result["success"], result.ToString());
-            return result["data"];
-        }
-
-        private static string[] Names(JToken list) => list.Select(x => (string)x["name"]).ToArray();
 
         private static T Col<T>(string column, decimal id) => Db.Scalar<T>($"SELECT {column} FROM CUS_Customer WHERE Id = @id", new { id });
 

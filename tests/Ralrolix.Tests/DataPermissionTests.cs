@@ -27,18 +27,10 @@ namespace Ralrolix.Tests
             return Db.Insert("INSERT INTO CUS_Customer (CompanyName, CustomerTypeId, BusinessDivision, Status, ApprovalStatus) VALUES (@name, @typeId, @buId, 1, 1)", new { name = prefix + name, typeId, buId });
         }
 
-        private static string Admin()
-        {
-            var admin = People.Create();
-            long roleId = Db.Insert("INSERT INTO AC_SysRoles (Name, Code) VALUES ('系统管理员', @code)", new { code = People.NewCode("R") });
-            People.Grant(admin.PsnNum, roleId);
-            return admin.PsnNum;
-        }
-
         /// <summary>Saves a permission set for form 5 through POST api/DateAuth/SaveDataPerm; each range is a list of (FormColId, ColOpeId, Value).</summary>
         private static async Task SaveDataPerm(string memberCode, int memberIdType, params (int RangeType, object[] Contents)[] ranges)
         {
-            var admin = await Hosts.Admin.SignIn(Admin());
+            var admin = await Hosts.Admin.SignIn(People.Admin(People.Create()).PsnNum);
             var result = await admin.PostJson("/api/DateAuth/SaveDataPerm", new
             {
                 FormId = 5,
@@ -87,7 +79,7 @@ namespace Ralrolix.Tests
             decimal type = DistributionType();
             decimal a = Customer("A", type), b = Customer("B", type);
 
-            Assert.Equal(new[] { a, b }, await DistributionCustomers(Admin()));
+            Assert.Equal(new[] { a, b }, await DistributionCustomers(People.Admin(People.Create()).PsnNum));
         }
 
         [Fact]
@@ -136,7 +128,7 @@ namespace Ralrolix.Tests
             Func<Task<JToken>> picker = () => targetClient.PostJson("/api/CustomerShare/CustomerSelectList", new { value = prefix });
             Assert.Empty((await picker())["data"]);
 
-            var admin = await Hosts.Admin.SignIn(Admin());
+            var admin = await Hosts.Admin.SignIn(People.Admin(People.Create()).PsnNum);
             var share = await admin.PostJson("/api/CustomerShare/ShareCustomer", new { ShareCustomerList = new[] { shared }, SalesPersonList = new[] { target.Id } });
             Assert.True((bool)share["success"], share.ToString());
 

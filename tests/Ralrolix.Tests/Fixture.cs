@@ -4,10 +4,12 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -49,10 +51,15 @@ namespace Ralrolix.Tests
             return client;
         }
 
+        /// <summary>Posts the body as JSON and returns the response itself, for answers that are files.</summary>
+        public static Task<HttpResponseMessage> Post(this HttpClient client, string url, object body = null)
+        {
+            return client.PostAsync(url, new StringContent(JsonConvert.SerializeObject(body ?? new { }), Encoding.UTF8, "application/json"));
+        }
+
         public static async Task<JToken> PostJson(this HttpClient client, string url, object body = null)
         {
-            var response = await client.PostAsync(url, new StringContent(JsonConvert.SerializeObject(body ?? new { }), Encoding.UTF8, "application/json"));
-            return Parse(await response.Content.ReadAsStringAsync());
+            return Parse(await (await client.Post(url, body)).Content.ReadAsStringAsync());
         }
 
         public static async Task<JToken> GetJson(this HttpClient client, string url)
@@ -76,6 +83,19 @@ namespace Ralrolix.Tests
             try { return JToken.Parse(text); }
             catch (JsonReaderException) { return new JValue(text); }
         }
+    }
+
+    /// <summary>Reading the services' answers (ResultData: success, msg, data).</summary>
+    public static class Results
+    {
+        /// <summary>The data of a successful answer; fails the test on any other answer.</summary>
+        public static JToken Data(JToken result)
+        {
+            Assert.True((bool)result["success"], result.ToString());
+            return result["data"];
+        }
+
+        public static string[] Names(JToken list) => list.Select(x => (string)x["name"]).ToArray();
     }
 
     /// <summary>Rows a test needs, written straight into ralrolix_test; an anonymous object's properties are the @parameters.</summary>
@@ -136,6 +156,13 @@ namespace Ralrolix.Tests
         public static void Grant(string psnNum, decimal roleId)
         {
             Db.Execute("INSERT INTO REF_User_Roles (IdSysUsers, IdSysRoles) SELECT Id, @roleId FROM AC_SysUsers WHERE UserName = @psnNum", new { roleId, psnNum });
+        }
+
+        /// <summary>Makes the person an administrator (a new role named 系统管理员) and returns the person.</summary>
+        public static (string PsnNum, decimal Id) Admin((string PsnNum, decimal Id) person)
+        {
+            Grant(person.PsnNum, Db.Insert("INSERT INTO AC_SysRoles (Name, Code, RoleGroup) VALUES ('系统管理员', @code, '系统')", new { code = NewCode("R") }));
+            return person;
         }
     }
 }

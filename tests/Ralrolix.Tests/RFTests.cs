@@ -10,6 +10,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using Xunit;
+using static Ralrolix.Tests.Results;
 
 namespace Ralrolix.Tests
 {
@@ -43,9 +44,7 @@ namespace Ralrolix.Tests
         private (string PsnNum, decimal Id) Person(string name, bool admin = false)
         {
             var person = People.Create(U(name));
-            if (admin)
-                People.Grant(person.PsnNum, Role("系统管理员", "系统"));
-            return person;
+            return admin ? People.Admin(person) : person;
         }
 
         private decimal Customer(string code, decimal type, decimal bu, decimal? distributor = null, decimal area = 0) =>
@@ -54,12 +53,6 @@ namespace Ralrolix.Tests
 
         private static void Month(decimal customer, string yearMonth, decimal pd, decimal reality, decimal stock = 0) =>
             Db.Execute("INSERT INTO FU_MonthInput (IdCustomer, YearMonth, MonthPD, MonthReality, Stock, CreateTime) VALUES (@customer, @yearMonth, @pd, @reality, @stock, NOW())", new { customer, yearMonth, pd, reality, stock });
-
-        private static JToken Data(JToken result)
-        {
-            Assert.True((bool)result["success"], result.ToString());
-            return result["data"];
-        }
 
         /// <summary>A one-sheet workbook: the header row, then the rows.</summary>
         private static byte[] Sheet(string[] header, params string[][] rows)

@@ -9,6 +9,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xunit;
+using static Ralrolix.Tests.Results;
 
 namespace Ralrolix.Tests
 {
@@ -25,14 +26,6 @@ namespace Ralrolix.Tests
             var me = People.Create(name);
             return (await Hosts.TorsaNex.SignIn(me.PsnNum), me);
         }
-
-        private static JToken Data(JToken result)
-        {
-            Assert.True((bool)result["success"], result.ToString());
-            return result["data"];
-        }
-
-        private static string[] Names(JToken list) => list.Select(x => (string)x["name"]).ToArray();
 
         /// <summary>The first BA_SysEnType of that name (and description, and parent), made when missing; the code looks them up by name.</summary>
         private static decimal En(string name, string describe = null, decimal? parent = null)
@@ -314,9 +307,7 @@ namespace Ralrolix.Tests
         {
             string tag = Tag();
             var (client, me) = await SignIn();
-            var admin = People.Create();
-            Role(admin.PsnNum, "系统管理员", "系统", null);
-            var adminClient = await Hosts.TorsaNex.SignIn(admin.PsnNum);
+            var adminClient = await Hosts.TorsaNex.SignIn(People.Admin(People.Create()).PsnNum);
             var sales = People.Create("销售甲" + tag);
             var other = People.Create("销售乙" + tag);
             decimal bu = NamedRole("汽保BU" + tag), dept = En("采购部" + tag), position = En("工程师" + tag);
@@ -654,9 +645,7 @@ namespace Ralrolix.Tests
             Assert.Equal(new[] { 2, 3, 1, 1 }, detail["files"].Select(x => (int)x["type"]));
             Assert.All(detail["files"], x => Assert.Contains("?IdAttachment=", (string)x["url"]));
 
-            var admin = People.Create();
-            Role(admin.PsnNum, "系统管理员", "系统", null);
-            var adminClient = await Hosts.TorsaNex.SignIn(admin.PsnNum);
+            var adminClient = await Hosts.TorsaNex.SignIn(People.Admin(People.Create()).PsnNum);
             var filter = new { plantype = new[] { 102 }, submitperson = "员工" + tag, starttime = "2000-01-01", endtime = "2100-01-01" };
             var zip = await Zip(await adminClient.PostAsync("/api/SpecialPlanRecord/BatchListDownload", new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(filter), System.Text.Encoding.UTF8, "application/json")));
             Assert.Equal(new[] { "1", "2", "I", "O" }, zip.OrderBy(x => x));
