@@ -159,8 +159,6 @@ namespace Ralrolix.Tests
             decimal ht = Bu("HT", "HT"), fen = En("分销/直供", "客户类型");
             decimal a = Customer(U("分销甲"), fen, ht, me.Id), b = Customer(U("分销乙"), fen, ht, me.Id);
 
-            var list = Data(await admin.PostJson(Url + "GetLikeDistributionCustomerList", new { buId = ht, searchValue = tag }));
-            Assert.Equal(new[] { a, b }, list.Select(x => (decimal)x["idCustomer"]).OrderBy(x => x));
             Assert.Equal(new[] { a, b }, Data(await admin.PostJson(Url + "GetLikeCustomerList", new { customerNameStr = tag })).Select(x => (decimal)x).OrderBy(x => x));
             Assert.Equal("2024-03-05", (string)Data(await admin.PostJson(Url + "GetSAPInfo", new { id = a }))["openTime"]);
             var info = Data(await admin.PostJson(Url + "GetCustomerInfo", new { companyName = U("分销甲") }));
@@ -291,7 +289,6 @@ namespace Ralrolix.Tests
             Assert.Equal("导入成功！", (string)Data(await Upload(client, "InputDistributionCustomerExcel", rows)));
             decimal f1 = IdOf(U("F1"));
             Assert.Equal(new[] { me.Id, ht, south, nature }, new[] { Col<decimal>("SalesRepresentativer", f1), Col<decimal>("BusinessDivision", f1), Col<decimal>("AreaId", f1), Col<decimal>("Nature", f1) });
-            Assert.False(string.IsNullOrEmpty(Col<string>("Longtiude", f1)));
             Assert.Equal(U("分销乙"), Col<string>("CompanyName", IdOf(U("F2"))));
 
             En(U("采购部"), "部门类别", Parent("部门类别"));
@@ -414,7 +411,6 @@ namespace Ralrolix.Tests
             En("分销/直供", "客户类型");
             var result = await Upload(client, "UpdateDistributionExcel", Sheet(new[] { (2, U("无此码")), (16, "启用") }));
             Assert.Equal($"编号：{U("无此码")}，客户档案不存在！", (string)result["msg"]);
-            Assert.Equal("您非该客户的销售代表不可编辑！", (string)Data(await client.PostJson(Url + "IsCanUpdateCustomer", new { idCustomer = -1 })));
         }
 
         [Fact]

@@ -211,8 +211,7 @@ namespace Ralrolix.Tests
 
             foreach (var (type, template) in new[] { ("终端", 10), ("渠道", 16) })
             {
-                var response = await client.PostAsync("/api/AppHome/ExportVisitInfolist", new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(
-                    new { StartTime = month, EndTime = month, SaleIdList = new[] { me.Id, m1.Id }, visittype = type }), System.Text.Encoding.UTF8, "application/json"));
+                var response = await client.Post("/api/AppHome/ExportVisitInfolist", new { StartTime = month, EndTime = month, SaleIdList = new[] { me.Id, m1.Id }, visittype = type });
                 Assert.Equal("首页数据导出.xlsx", response.Content.Headers.ContentDisposition.FileNameStar);
                 using var workbook = new XLWorkbook(new MemoryStream(await response.Content.ReadAsByteArrayAsync()));
                 var sheet = workbook.Worksheet("首页数据导出");
@@ -232,7 +231,8 @@ namespace Ralrolix.Tests
                     Assert.Equal(new[] { "1/1", "1/1", "0/0", "0/0" }, Enumerable.Range(6, 4).Select(c => sheet.Cell(2, c).GetText()));
                 }
             }
-            Assert.Contains("Index was out of range", (string)await client.PostJson("/api/AppHome/ExportVisitInfolist", new { StartTime = "2024", EndTime = month, visittype = "终端" }));
+            // a month without its "-MM" part gets a message in place of the workbook
+            Assert.Null((await client.Post("/api/AppHome/ExportVisitInfolist", new { StartTime = "2024", EndTime = month, visittype = "终端" })).Content.Headers.ContentDisposition);
         }
 
         [Fact]
