@@ -258,35 +258,54 @@ namespace Ralrolix.Tests
             Db.Execute("DELETE FROM BA_Attachment WHERE FilePath LIKE @p", new { p = $"/UploadFiles/SalesOrder/so_{tag}_%" });
         }
 
+        /// <summary>Sets the state of a new row of the table through the service's state endpoint; returns the answer and the state stored afterwards.</summary>
+        private static async Task<(string Answer, int State)> SetState(string table, string url, bool state)
+        {
+            var (client, _) = await SignIn();
+            decimal id = Db.Insert($"INSERT INTO {table} (State) VALUES (@state)", new { state = !state });
+            string answer = (string)Data(await client.PostJson(url, new { Id = id, state }));
+            return (answer, Db.Scalar<int>($"SELECT State FROM {table} WHERE Id = @id", new { id }));
+        }
+
         [Fact]
-        public async Task J6_J8_CompetingGoodsListMaintainAndToggle()
+        public async Task J6_ListCompetingGoods()
+        {
+            string tag = Tag();
+            var (client, _) = await SignIn();
+            decimal bu1 = NamedRole("五金BU" + tag), bu2 = NamedRole("劳保BU" + tag);
+            Db.Execute("INSERT INTO SFA_CompetingGoods (BrandName, BUid, State) VALUES (@open, @both, 1), (@closed, @bu2, 0)", new { open = "品牌" + tag, both = $"{bu1},{bu2}", closed = "品牌" + tag + "B", bu2 = bu2.ToString() });
+            static string Row(JToken x) => $"{x["brandName"]}|{x["buName"]}|{x["stateName"]}";
+
+            var page = Data(await client.PostJson("/api/CompetingGoods/GetCompetingGoodsList", new { brandName = "品牌" + tag, buId = 0, pageIndex = 2, pageSize = 1 }));
+            Assert.Equal(new[] { 2, 2 }, new[] { (int)page["totalItemCount"], (int)page["pageCount"] });
+            Assert.Equal($"品牌{tag}B|劳保BU{tag}|关闭", Row(page["dataList"].Single()));
+            var byBu = Data(await client.PostJson("/api/CompetingGoods/GetCompetingGoodsList", new { brandName = tag, buId = (long)bu1, pageIndex = 1, pageSize = 10 }));
+            Assert.Equal($"品牌{tag}|五金BU{tag}、劳保BU{tag}|打开", Row(byBu["dataList"].Single()));
+        }
+
+        [Fact]
+        public async Task J7_MaintainCompetingGoods()
         {
             string tag = Tag();
             var (client, me) = await SignIn("竞品员" + tag);
             decimal bu1 = NamedRole("五金BU" + tag), bu2 = NamedRole("劳保BU" + tag);
             Assert.Equal("提交成功", (string)Data(await client.PostJson("/api/CompetingGoods/AddCompetingGoods", new { brandName = "品牌" + tag, buId = new[] { (long)bu1, (long)bu2 } })));
-            Data(await client.PostJson("/api/CompetingGoods/AddCompetingGoods", new { brandName = "品牌" + tag + "B", buId = new[] { (long)bu2 } }));
             Assert.Equal("请输入品牌名称！", (string)Data(await client.PostJson("/api/CompetingGoods/AddCompetingGoods", new { brandName = " ", buId = new[] { (long)bu2 } })));
             Assert.Equal("请选择事业部！", (string)Data(await client.PostJson("/api/CompetingGoods/AddCompetingGoods", new { brandName = "x", buId = new decimal[0] })));
+            decimal id = Db.Scalar<decimal>("SELECT Id FROM SFA_CompetingGoods WHERE BrandName = @name", new { name = "品牌" + tag });
 
-            var page = Data(await client.PostJson("/api/CompetingGoods/GetCompetingGoodsList", new { brandName = "品牌" + tag, buId = 0, pageIndex = 1, pageSize = 1 }));
-            Assert.Equal(new[] { 2, 2 }, new[] { (int)page["totalItemCount"], (int)page["pageCount"] });
-            Assert.Equal($"五金BU{tag}、劳保BU{tag}", (string)page["dataList"][0]["buName"]);
-            Assert.Equal("打开", (string)page["dataList"][0]["stateName"]);
-            decimal id = (decimal)page["dataList"][0]["id"];
-            var byBu = Data(await client.PostJson("/api/CompetingGoods/GetCompetingGoodsList", new { brandName = tag, buId = (long)bu1, pageIndex = 1, pageSize = 10 }));
-            Assert.Equal(id, (decimal)byBu["dataList"].Single()["id"]);
-
-            var details = Data(await client.PostJson("/api/CompetingGoods/CompetingGoodsDetails", new { id }));
-            Assert.Equal(new[] { bu1, bu2 }, details["buId"].Select(x => (decimal)x));
+            Assert.Equal(new[] { bu1, bu2 }, Data(await client.PostJson("/api/CompetingGoods/CompetingGoodsDetails", new { id }))["buId"].Select(x => (decimal)x));
             Assert.Equal("提交成功", (string)Data(await client.PostJson("/api/CompetingGoods/UpdateCompetingGoods", new { id, brandName = "改" + tag, buId = new[] { (long)bu2 } })));
             // the edit leaves the creator and the state as they were
             Assert.Equal($"改{tag}|{bu2}|竞品员{tag}|{me.Id}|1", Db.Scalar<string>("SELECT CONCAT_WS('|', BrandName, BUid, Creater, IdCreater, State) FROM SFA_CompetingGoods WHERE Id = @id", new { id }));
+        }
 
-            Assert.Equal("修改成功", (string)Data(await client.PostJson("/api/CompetingGoods/UpdateGoodsState", new { Id = id, state = false })));
+        [Fact]
+        public async Task J8_ToggleCompetingGoods()
+        {
+            Assert.Equal(("修改成功", 0), await SetState("SFA_CompetingGoods", "/api/CompetingGoods/UpdateGoodsState", false));
+            var (client, _) = await SignIn();
             Assert.Equal("修改失败", (string)Data(await client.PostJson("/api/CompetingGoods/UpdateGoodsState", new { Id = -1, state = false })));
-            var after = Data(await client.PostJson("/api/CompetingGoods/GetCompetingGoodsList", new { brandName = "改" + tag, buId = 0, pageIndex = 1, pageSize = 10 }));
-            Assert.Equal("关闭", (string)after["dataList"].Single()["stateName"]);
         }
 
         [Fact]
@@ -303,10 +322,10 @@ namespace Ralrolix.Tests
         }
 
         [Fact]
-        public async Task J10_J11_MaintainAndToggleContact()
+        public async Task J10_MaintainContact()
         {
             string tag = Tag();
-            var (client, me) = await SignIn();
+            var (client, _) = await SignIn();
             var adminClient = await Hosts.TorsaNex.SignIn(People.Admin(People.Create()).PsnNum);
             var sales = People.Create("销售甲" + tag);
             var other = People.Create("销售乙" + tag);
@@ -328,9 +347,12 @@ namespace Ralrolix.Tests
             Data(await adminClient.PostJson("/api/Contacts/UpdateContacts", edit));
             Assert.Equal("销售乙" + tag, (string)Data(await client.PostJson("/api/Contacts/ContactsDetails", new { id }))["salesName"]);
             Assert.Equal("名字只能填写中文或字母且不可混用", (string)(await client.PostJson("/api/Contacts/UpdateContacts", new { id, idDivision = bu, name = "123" }))["msg"]);
+        }
 
-            Assert.Equal("修改成功", (string)Data(await client.PostJson("/api/Contacts/UpdateState", new { Id = id, state = false })));
-            Assert.Equal(0, Db.Scalar<int>("SELECT State FROM CUS_Contacts WHERE Id = @id", new { id }));
+        [Fact]
+        public async Task J11_ToggleContact()
+        {
+            Assert.Equal(("修改成功", 0), await SetState("CUS_Contacts", "/api/Contacts/UpdateState", false));
         }
 
         [Fact]
@@ -351,26 +373,36 @@ namespace Ralrolix.Tests
         }
 
         [Fact]
-        public async Task J13_J15_IndustryListMaintainAndToggle()
+        public async Task J13_ListIndustries()
         {
             string tag = Tag();
             var (client, _) = await SignIn();
             decimal root = En("行业库分类"), gb = En("GB/T 4754-2017", null, root), own = En("自定义" + tag, null, root);
-            decimal i1 = Db.Insert("INSERT INTO SFA_Industry (IndustryCode, IndustryName, BUName, State, TypeId, Memo) VALUES (@code, @name, @bu, 1, @gb, 'm')", new { code = tag + "1", name = "制造" + tag, bu = "BU" + tag, gb });
-            decimal i2 = Db.Insert("INSERT INTO SFA_Industry (IndustryCode, IndustryName, BUName, State, TypeId) VALUES (@code, @name, @bu, 0, @own)", new { code = tag + "2", name = "零售" + tag, bu = "BU" + tag, own });
+            Db.Execute("INSERT INTO SFA_Industry (IndustryName, BUName, State, TypeId) VALUES (@gbName, @bu, 1, @gb), (@ownName, @bu, 0, @own)", new { gbName = "制造" + tag, ownName = "零售" + tag, bu = "BU" + tag, gb, own });
 
             var page = Data(await client.PostJson("/api/Industry/GetIndustryList", new { industryName = tag, buName = "BU" + tag, pageIndex = 1, pageSize = 10 }));
             Assert.Equal(2, (int)page["totalItemCount"]);
-            Assert.Equal(new[] { "打开:False", "关闭:True" }, page["dataList"].Select(x => $"{x["state"]}:{x["isUpdate"]}"));
-            Assert.Equal("制造" + tag, (string)Data(await client.PostJson("/api/Industry/IndustryDetails", new { id = i1 }))["industryName"]);
+            // industries of the national standard (GB/T 4754-2017) are not to be edited
+            Assert.Equal(new[] { $"制造{tag}:打开:False", $"零售{tag}:关闭:True" }, page["dataList"].Select(x => $"{x["industryName"]}:{x["state"]}:{x["isUpdate"]}"));
+        }
 
-            Assert.Equal("提交成功", (string)Data(await client.PostJson("/api/Industry/UpdateIndustry", new { id = i2, industryCode = "12.345", industryName = "零售改" + tag, memo = "mm", firstClass = "F", secondClass = "S", thirdClass = "T" })));
-            Assert.Equal("行业代码格式输入不对，请重新输入", (string)(await client.PostJson("/api/Industry/UpdateIndustry", new { id = i2, industryCode = "A01", industryName = "x" }))["msg"]);
-            var details = Data(await client.PostJson("/api/Industry/IndustryDetails", new { id = i2 }));
+        [Fact]
+        public async Task J14_MaintainIndustry()
+        {
+            string tag = Tag();
+            var (client, _) = await SignIn();
+            decimal id = Db.Insert("INSERT INTO SFA_Industry (IndustryCode, IndustryName) VALUES (@tag, @name)", new { tag, name = "零售" + tag });
+
+            Assert.Equal("提交成功", (string)Data(await client.PostJson("/api/Industry/UpdateIndustry", new { id, industryCode = "12.345", industryName = "零售改" + tag, memo = "mm", firstClass = "F", secondClass = "S", thirdClass = "T" })));
+            Assert.Equal("行业代码格式输入不对，请重新输入", (string)(await client.PostJson("/api/Industry/UpdateIndustry", new { id, industryCode = "A01", industryName = "x" }))["msg"]);
+            var details = Data(await client.PostJson("/api/Industry/IndustryDetails", new { id }));
             Assert.Equal("12.345|零售改" + tag + "|mm|F|S|T", string.Join("|", new[] { "industryCode", "industryName", "memo", "firstClass", "secondClass", "thirdClass" }.Select(k => (string)details[k])));
+        }
 
-            Assert.Equal("修改成功", (string)Data(await client.PostJson("/api/Industry/UpdateIndustryState", new { Id = i2, state = true })));
-            Assert.Equal(1, Db.Scalar<int>("SELECT State FROM SFA_Industry WHERE Id = @i2", new { i2 }));
+        [Fact]
+        public async Task J15_ToggleIndustry()
+        {
+            Assert.Equal(("修改成功", 1), await SetState("SFA_Industry", "/api/Industry/UpdateIndustryState", true));
         }
 
         [Fact]
@@ -396,38 +428,59 @@ namespace Ralrolix.Tests
         }
 
         [Fact]
-        public async Task J17_J20_ProductListDropdownsMaintainAndToggle()
+        public async Task J17_ListProducts()
         {
             string tag = Tag();
-            var (client, me) = await SignIn("产品经理" + tag);
+            var (client, _) = await SignIn();
+            decimal cleco = NamedRole("Cleco"), other = NamedRole("其他" + tag);
+            Db.Execute("INSERT INTO SFA_Product (ProductCode, ProductName, BuId, State) VALUES (@first, '扳手', @cleco, 1), (@second, '螺丝刀', @other, 0)", new { first = tag + "1", second = tag + "2", cleco, other });
+
+            var page = Data(await client.PostJson("/api/Product/GetProductList", new { productCode = tag, pageIndex = 1, pageSize = 10 }));
+            // only products of Cleco, Weller and Apex are to be edited
+            Assert.Equal(new[] { "Cleco:True:启用", $"其他{tag}:False:停用" }, page["dataList"].Select(x => $"{x["buName"]}:{x["isUpdate"]}:{x["state"]}"));
+            var byName = Data(await client.PostJson("/api/Product/GetProductList", new { productCode = tag, productName = "螺丝", pageIndex = 1, pageSize = 10 }));
+            Assert.Equal(tag + "2", (string)byName["dataList"].Single()["productCode"]);
+        }
+
+        [Fact]
+        public async Task J18_ProductFormDropdowns()
+        {
+            var (client, me) = await SignIn();
             var left = People.Create();
             Db.Execute("UPDATE OR_Person SET LeaveDate = NOW() WHERE Id = @Id", new { left.Id });
-            decimal cleco = NamedRole("Cleco"), weller = NamedRole("Weller"), other = NamedRole("其他" + tag);
+            NamedRole("Cleco");
+            decimal other = NamedRole("其他" + Tag());
 
-            var bus = Data(await client.PostJson("/api/Product/GetBUList", new { isAll = true }));
-            Assert.Contains("Cleco", Names(bus));
-            Assert.Subset(new HashSet<string> { "Cleco", "Weller", "Apex" }, Names(bus).ToHashSet());
+            var bus = Names(Data(await client.PostJson("/api/Product/GetBUList", new { isAll = true })));
+            Assert.Contains("Cleco", bus);
+            Assert.Subset(new HashSet<string> { "Cleco", "Weller", "Apex" }, bus.ToHashSet());
             Assert.Contains(other, Data(await client.PostJson("/api/Product/GetBUList", new { isAll = false })).Select(x => (decimal)x["id"]));
             var persons = Data(await client.PostJson("/api/Product/GetPersonList")).Select(x => (decimal)x["id"]).ToList();
             Assert.Contains(me.Id, persons);
             Assert.DoesNotContain(left.Id, persons);
+        }
 
-            Assert.Equal("提交成功！", (string)Data(await client.PostJson("/api/Product/AddProduct", new { productCode = tag + "1", productName = "扳手", buId = cleco, productInfo = "i", planlistedDate = "2026-01-01", mangerId = me.Id, productPrice = 12.5, listedDate = "2026-02-01" })));
-            Data(await client.PostJson("/api/Product/AddProduct", new { productCode = tag + "2", productName = "螺丝刀", buId = other, mangerId = me.Id, productPrice = 3 }));
-            var page = Data(await client.PostJson("/api/Product/GetProductList", new { productCode = tag, pageIndex = 1, pageSize = 10 }));
-            Assert.Equal(new[] { "Cleco:True", $"其他{tag}:False" }, page["dataList"].Select(x => $"{x["buName"]}:{x["isUpdate"]}"));
-            decimal id = (decimal)page["dataList"][0]["id"];
+        [Fact]
+        public async Task J19_MaintainProduct()
+        {
+            string tag = Tag();
+            var (client, me) = await SignIn("产品经理" + tag);
+            decimal cleco = NamedRole("Cleco"), weller = NamedRole("Weller");
+            Assert.Equal("提交成功！", (string)Data(await client.PostJson("/api/Product/AddProduct", new { productCode = tag, productName = "扳手", buId = cleco, productInfo = "i", planlistedDate = "2026-01-01", mangerId = me.Id, productPrice = 12.5, listedDate = "2026-02-01" })));
+            decimal id = Db.Scalar<decimal>("SELECT Id FROM SFA_Product WHERE ProductCode = @tag", new { tag });
 
             var details = Data(await client.PostJson("/api/Product/ProductDetails", new { id }));
             Assert.Equal(new[] { "扳手", "产品经理" + tag }, new[] { (string)details["productName"], (string)details["mangername"] });
             Assert.Equal(12.5m, (decimal)details["productPrice"]);
-            Assert.Equal("提交成功！", (string)Data(await client.PostJson("/api/Product/UpdateProduct", new { id, productCode = tag + "1", productName = "扳手改", buId = weller, mangerId = me.Id, productPrice = 20, downDate = "2027-01-01" })));
+            Assert.Equal("提交成功！", (string)Data(await client.PostJson("/api/Product/UpdateProduct", new { id, productCode = tag, productName = "扳手改", buId = weller, mangerId = me.Id, productPrice = 20, downDate = "2027-01-01" })));
             details = Data(await client.PostJson("/api/Product/ProductDetails", new { id }));
-            Assert.Equal(new[] { "扳手改", "" }, new[] { (string)details["productName"], (string)details["listedDate"] ?? "" });
+            Assert.Equal($"扳手改|{weller}|", $"{details["productName"]}|{(decimal)details["buId"]}|{details["listedDate"]}");
+        }
 
-            Assert.Equal("修改成功", (string)Data(await client.PostJson("/api/Product/UpdateProductState", new { Id = id, state = true })));
-            var enabled = Data(await client.PostJson("/api/Product/GetProductList", new { productCode = tag, productName = "改", pageIndex = 1, pageSize = 10 }));
-            Assert.Equal("Weller:启用", enabled["dataList"].Select(x => $"{x["buName"]}:{x["state"]}").Single());
+        [Fact]
+        public async Task J20_ToggleProduct()
+        {
+            Assert.Equal(("修改成功", 1), await SetState("SFA_Product", "/api/Product/UpdateProductState", true));
         }
 
         /// <summary>A project type with two stages of unique Sn, tasks on the first, and the lookups a project form uses.</summary>
@@ -469,7 +522,7 @@ namespace Ralrolix.Tests
         private static async Task<decimal> Cover(HttpClient client, decimal project, string name, string text) =>
             (decimal)Data(await Form(client, "/api/project/ProjectUploadAtta", new Dictionary<string, string> { ["idProject"] = project.ToString() }, ("picFile", name, System.Text.Encoding.UTF8.GetBytes(text))))["idAtta"];
 
-        private static async Task<decimal> AddProject(HttpClient client, (string PsnNum, decimal Id) m, ProjectSetup s, decimal cover)
+        private static async Task<decimal> AddProject(HttpClient client, (string PsnNum, decimal Id) m, ProjectSetup s, decimal cover = 0)
         {
             Assert.Equal("提交成功！", (string)Data(await client.PostJson("/api/project/AddProject", new
             {
@@ -481,6 +534,17 @@ namespace Ralrolix.Tests
             })));
             return Db.Scalar<decimal>("SELECT Id FROM PR_Project WHERE ProjectName = @name", new { name = "项目" + s.Tag });
         }
+
+        /// <summary>
+        /// What is stored of a project: name|type|cooperation|persons|dealers|stage, then its person rows, contacts (contact:function),
+        /// progress chart (task:number) and stage tasks (finished:memo), each in the order written; what is missing is left out.
+        /// </summary>
+        private static string Stored(decimal id) => Db.Scalar<string>(
+            "SELECT CONCAT_WS('|', ProjectName, IdProjectType, IdCooperateType, IdProjectPersonStr, IdDealerStr, IdStage, " +
+            "(SELECT GROUP_CONCAT(IdPerson ORDER BY Id) FROM PR_ProjectPerson WHERE IdProject = @id), " +
+            "(SELECT GROUP_CONCAT(CONCAT(IdContacts, ':', IdContactsFunction) ORDER BY Id) FROM PR_ProjectContacts WHERE IdProject = @id), " +
+            "(SELECT GROUP_CONCAT(CONCAT(Task, ':', CAST(FinishNumber AS SIGNED)) ORDER BY Id) FROM PR_ProjectProgressChart WHERE IdProject = @id), " +
+            "(SELECT GROUP_CONCAT(CONCAT(IsFinish, ':', Memo) ORDER BY Id) FROM PR_ProjectTask WHERE IdProject = @id)) FROM PR_Project WHERE Id = @id", new { id });
 
         [Fact]
         public async Task J21_ProjectFormDropdownsAndLookups()
@@ -510,9 +574,9 @@ namespace Ralrolix.Tests
         }
 
         [Fact]
-        public async Task J22_J23_CreateProjectWithCoverAndViewIt()
+        public async Task J22_CreateProjectWithCover()
         {
-            var (client, me, m, s) = await Project();
+            var (client, _, m, s) = await Project();
             decimal cover = await Cover(client, 0, "cover.png", "PNG");
             decimal spare = await Cover(client, 0, "spare.png", "X");
             string sparePath = AppContext.BaseDirectory + Db.Scalar<string>("SELECT FilePath FROM BA_Attachment WHERE Id = @spare", new { spare });
@@ -521,7 +585,19 @@ namespace Ralrolix.Tests
             Assert.False(File.Exists(sparePath));
 
             decimal id = await AddProject(client, m, s, cover);
+            Assert.Equal($"项目{s.Tag}|{s.Ind1}|{s.Coop1}|{m.Id}|{s.Dealer}|{s.Stage1}|{m.Id}|{s.Contact1}:{s.Func1},{s.Contact2}:{s.Func2}|任务一:1,任务二:2", Stored(id));
             Assert.Equal(id.ToString(), Db.Scalar<string>("SELECT SourceId FROM BA_Attachment WHERE Id = @cover", new { cover }));
+            // a new cover replaces the old one
+            decimal next = await Cover(client, id, "new.jpg", "JPG");
+            Assert.Equal(next, Db.Scalar<decimal>("SELECT Id FROM BA_Attachment WHERE CodeBusinessType = 'Project_atta' AND SourceId = @id", new { id = id.ToString() }));
+        }
+
+        [Fact]
+        public async Task J23_ViewProjectAndItsStages()
+        {
+            var (client, _, m, s) = await Project();
+            decimal id = await AddProject(client, m, s);
+            decimal cover = Db.Insert("INSERT INTO BA_Attachment (CodeBusinessType, SourceId) VALUES ('Project_atta', @id)", new { id = id.ToString() });
             Db.Execute("INSERT INTO DV_DayVisitRecord (IdProject, IdVisitStage, Creater, Memo, VisitTime, IdVisitType, VisitState, VisitCustomerId) VALUES (@id, @Stage1, '访客', '纪要', NOW(), 88, 1, @Terminal)", new { id, s.Stage1, s.Terminal });
 
             var p = Data(await client.PostJson("/api/project/ProjectDetails", new { id }));
@@ -537,17 +613,13 @@ namespace Ralrolix.Tests
             var stages = Data(await client.PostJson("/api/project/VisitStageShow", new { idProject = id }));
             Assert.Equal(s.Sn, (decimal)stages["sn"]);
             Assert.Equal(new[] { "立项" + s.Tag + ":True", "方案" + s.Tag + ":False" }, stages["visitStageList"].Where(x => ((string)x["stageName"]).EndsWith(s.Tag)).Select(x => $"{x["stageName"]}:{x["isNowStage"]}"));
-
-            // a new cover replaces the old one
-            decimal next = await Cover(client, id, "new.jpg", "JPG");
-            Assert.Equal(next.ToString(), Db.Scalar<decimal>("SELECT Id FROM BA_Attachment WHERE CodeBusinessType = 'Project_atta' AND SourceId = @id", new { id = id.ToString() }).ToString());
         }
 
         [Fact]
-        public async Task J24_J25_EditAdvanceAndViewPastStage()
+        public async Task J24_EditProject()
         {
             var (client, me, m, s) = await Project();
-            decimal id = await AddProject(client, m, s, await Cover(client, 0, "c.png", "PNG"));
+            decimal id = await AddProject(client, m, s);
             decimal chart = Db.Scalar<decimal>("SELECT MIN(Id) FROM PR_ProjectProgressChart WHERE IdProject = @id", new { id });
             var tasks = new[] { new { idTask = s.Task1, isFinish = true, memo = "完成" }, new { idTask = s.Task2, isFinish = false, memo = "未完" } };
             object Edit(object taskList) => new
@@ -558,24 +630,27 @@ namespace Ralrolix.Tests
                 ProgressChartList = new[] { new { id = chart, date = "2026-03-01", idPerson = m.Id, task = "任务一改", finishNumber = 5, memo = "改" }, new { id = 0m, date = "2026-04-01", idPerson = me.Id, task = "任务三", finishNumber = 3, memo = "新" } },
                 projectTaskList = taskList
             };
+            // the answer says whether every task of the stage is finished, so that the project may go on to the next stage
             Assert.False((bool)Data(await client.PostJson("/api/project/UpdateProject", Edit(tasks))));
             tasks[1] = new { idTask = s.Task2, isFinish = true, memo = "完成" };
             Assert.True((bool)Data(await client.PostJson("/api/project/UpdateProject", Edit(tasks))));
 
-            var p = Data(await client.PostJson("/api/project/ProjectDetails", new { id }));
-            Assert.Equal($"改{s.Tag}|电子{s.Tag}|代理{s.Tag}", $"{p["projectName"]}|{p["projectTypeName"]}|{p["cooperateTypename"]}");
-            Assert.Equal(new[] { m.Id, me.Id }, p["idProjectPersonStr"].Select(x => (decimal)x));
-            Assert.Equal("赵工:决策人" + s.Tag, p["contactsList"].Select(x => $"{x["contactsname"]}:{x["contactsFunctionname"]}").Single());
-            Assert.Equal(new[] { "任务一改:5", "任务三:3" }, p["progressChartList"].Select(x => $"{x["task"]}:{(decimal)x["finishNumber"]}"));
-            Assert.Equal(new[] { "True:完成", "True:完成" }, p["projectTaskList"].Select(x => $"{x["isFinish"]}:{x["memo"]}"));
+            Assert.Equal($"改{s.Tag}|{s.Ind2}|{s.Coop2}|{m.Id},{me.Id}|{s.Dealer}|{s.Stage1}|{m.Id},{me.Id}|{s.Contact2}:{s.Func1}|任务一改:5,任务三:3|1:完成,1:完成", Stored(id));
+        }
+
+        [Fact]
+        public async Task J25_AdvanceProjectStageAndViewThePastStage()
+        {
+            var (client, _, m, s) = await Project();
+            decimal id = await AddProject(client, m, s);
+            Db.Execute("INSERT INTO BA_Attachment (CodeBusinessType, SourceId, FileName) VALUES ('Project_atta', @id, @name)", new { id = id.ToString(), name = "封面" + s.Tag });
 
             Assert.Equal("操作成功", (string)Data(await client.PostJson("/api/project/EnterNextStage", new { id = (long)id, sn = s.Sn })));
             Assert.Equal(s.Stage2, Db.Scalar<decimal>("SELECT IdStage FROM PR_Project WHERE Id = @id", new { id }));
             var history = Data(await client.PostJson("/api/project/ProjectHistoryDetails", new { id, idStage = s.Stage1 }));
-            Assert.Equal($"改{s.Tag}|{s.Stage1}|电子{s.Tag}|成员{s.Tag}", $"{history["projectName"]}|{(decimal)history["idStage"]}|{history["projectTypeName"]}|{history["channelSales"]}");
-            Assert.Equal(new[] { "任务一改", "任务三" }, history["progressChartList"].Select(x => (string)x["task"]));
-            Assert.Equal(s.Contact2, (decimal)history["contactsList"].Single()["idContacts"]);
-            Assert.Equal("c", ((string)history["attaData"]["name"]).Substring(0, 1));
+            Assert.Equal($"项目{s.Tag}|{s.Stage1}|汽车{s.Tag}|成员{s.Tag}|封面{s.Tag}", $"{history["projectName"]}|{(decimal)history["idStage"]}|{history["projectTypeName"]}|{history["channelSales"]}|{history["attaData"]["name"]}");
+            Assert.Equal(new[] { "任务一", "任务二" }, history["progressChartList"].Select(x => (string)x["task"]));
+            Assert.Equal(new[] { s.Contact1, s.Contact2 }, history["contactsList"].Select(x => (decimal)x["idContacts"]));
             Assert.Equal("该项目无此阶段记录！", (string)(await client.PostJson("/api/project/ProjectHistoryDetails", new { id, idStage = s.Stage2 }))["msg"]);
         }
 
@@ -625,64 +700,124 @@ namespace Ralrolix.Tests
             Assert.Equal($"{Db.Scalar<string>("SELECT Name FROM BA_SysEnType WHERE Id = 226")}|供应商{tag}||88.5|2小时", $"{detail["plantype"]}|{detail["supplierSelect"]}|{detail["terminalSelect"]}|{(decimal)detail["intendedAmount"]}|{detail["intentionTime"]}");
         }
 
-        [Fact]
-        public async Task J28_J30_MeetingCheckInOutSubmitDetailsAndZip()
+        /// <summary>The record's state|check-in place|check-out place|copied people|memo|title|its files' kinds, leaving out what is empty.</summary>
+        private static string Record(string id) => Db.Scalar<string>("SELECT CONCAT_WS('|', VisitState, inaddress, outaddress, CcIdStr, Memo, plantitle, " +
+            "(SELECT GROUP_CONCAT(Type ORDER BY Id) FROM REF_Specialplanrecord_Img WHERE SpecialplanrecordId = @id)) FROM WP_SpecialPlanRecord WHERE Id = @id", new { id });
+
+        /// <summary>
+        /// A meeting (plan type 102) of the person in that state, planned now; returns its id. The ids start above 1000000: the service
+        /// files the record's attachments under its id (BA_Attachment.SourceId), which must not be the id of another test's row.
+        /// </summary>
+        private static string Meeting(decimal person, int state)
         {
-            var (client, me, manager, tag) = await Staff();
-            Data(await Form(client, "/api/SpecialPlanRecord/AddSpecialPlan", new Dictionary<string, string> { ["IdPlanType"] = "102" }));
-            string id = Last(me.Id).ToString();
-            Assert.Equal("签入非拜访", (string)Data(await Form(client, "/api/SpecialPlanRecord/SignInSpecialPlan", new Dictionary<string, string> { ["specialid"] = id, ["address"] = "会场" }, ("file", "in.jpg", new byte[] { 73 }))));
-            Assert.Equal(2, Db.Scalar<int>("SELECT VisitState FROM WP_SpecialPlanRecord WHERE Id = @id", new { id }));
-            Assert.Equal("签出非拜访", (string)Data(await Form(client, "/api/SpecialPlanRecord/SignOutSpecialPlan", new Dictionary<string, string> { ["specialid"] = id, ["address"] = "场外" }, ("file", "out.jpg", new byte[] { 79 }))));
-            Assert.Equal(3, Db.Scalar<int>("SELECT VisitState FROM WP_SpecialPlanRecord WHERE Id = @id", new { id }));
-
-            Assert.Equal("提交非拜访成功!", (string)Data(await Form(client, "/api/SpecialPlanRecord/SubmitSpecialPlan", new Dictionary<string, string> { ["specialid"] = id, ["Memo"] = "总结", ["plantitle"] = "培训" + tag },
-                ("files", "s1.txt", new byte[] { 49 }), ("files", "s2.txt", new byte[] { 50 }))));
-            Assert.Equal($"4|,{manager.Id},|总结", Db.Scalar<string>("SELECT CONCAT_WS('|', VisitState, CcIdStr, Memo) FROM WP_SpecialPlanRecord WHERE Id = @id", new { id }));
-
-            var detail = Data(await client.GetJson("/api/SpecialPlanRecord/GetSpecialPlanDetail?specialid=" + id));
-            Assert.Equal($"员工{tag}|{Db.Scalar<string>("SELECT Name FROM BA_SysEnType WHERE Id = 102")}|培训{tag}|会场|场外", string.Join("|", new[] { "person", "plantype", "title", "inaddress", "outaddress" }.Select(k => (string)detail[k])));
-            Assert.Equal(new[] { 2, 3, 1, 1 }, detail["files"].Select(x => (int)x["type"]));
-            Assert.All(detail["files"], x => Assert.Contains("?IdAttachment=", (string)x["url"]));
-
-            var adminClient = await Hosts.TorsaNex.SignIn(People.Admin(People.Create()).PsnNum);
-            var filter = new { plantype = new[] { 102 }, submitperson = "员工" + tag, starttime = "2000-01-01", endtime = "2100-01-01" };
-            var zip = await Zip(await adminClient.PostAsync("/api/SpecialPlanRecord/BatchListDownload", new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(filter), System.Text.Encoding.UTF8, "application/json")));
-            Assert.Equal(new[] { "1", "2", "I", "O" }, zip.OrderBy(x => x));
-            // someone without a data permission on non-visit records gets an empty archive
-            var none = await Zip(await client.PostAsync("/api/SpecialPlanRecord/BatchListDownload", new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(filter), System.Text.Encoding.UTF8, "application/json")));
-            Assert.Empty(none);
+            long id = Db.Scalar<long>("SELECT GREATEST(IFNULL(MAX(Id), 0), 1000000) + 1 FROM WP_SpecialPlanRecord");
+            Db.Execute("INSERT INTO WP_SpecialPlanRecord (Id, IdPerson, IdPlanType, VisitState, PlanDate) VALUES (@id, @person, 102, @state, @date)", new { id, person, state, date = DateTime.Now.ToString("yyyy-MM-dd HH:mm") });
+            return id.ToString();
         }
 
         [Fact]
-        public async Task J31_J34_VehicleListDropdownsMaintainAndToggle()
+        public async Task J28_MeetingCheckInAndCheckOut()
+        {
+            var (client, me, _, _) = await Staff();
+            string id = Meeting(me.Id, 1);
+            Assert.Equal("签入非拜访", (string)Data(await Form(client, "/api/SpecialPlanRecord/SignInSpecialPlan", new Dictionary<string, string> { ["specialid"] = id, ["address"] = "会场" }, ("file", "in.jpg", new byte[] { 73 }))));
+            Assert.Equal("2|会场|2", Record(id));
+            Assert.Equal("签出非拜访", (string)Data(await Form(client, "/api/SpecialPlanRecord/SignOutSpecialPlan", new Dictionary<string, string> { ["specialid"] = id, ["address"] = "场外" }, ("file", "out.jpg", new byte[] { 79 }))));
+            Assert.Equal("3|会场|场外|2,3", Record(id));
+        }
+
+        [Fact]
+        public async Task J29_SubmitNonVisitRecord()
+        {
+            var (client, me, manager, tag) = await Staff();
+            string id = Meeting(me.Id, 3);
+            Assert.Equal("提交非拜访成功!", (string)Data(await Form(client, "/api/SpecialPlanRecord/SubmitSpecialPlan", new Dictionary<string, string> { ["specialid"] = id, ["Memo"] = "总结", ["plantitle"] = "培训" + tag },
+                ("files", "s1.txt", new byte[] { 49 }), ("files", "s2.txt", new byte[] { 50 }))));
+            // submitted, with its direct manager copied
+            Assert.Equal($"4|,{manager.Id},|总结|培训{tag}|1,1", Record(id));
+        }
+
+        [Fact]
+        public async Task J30_ViewNonVisitRecordAndDownloadItsFiles()
+        {
+            var (client, me, _, tag) = await Staff();
+            string id = Meeting(me.Id, 4);
+            Db.Execute("UPDATE WP_SpecialPlanRecord SET plantitle = @title, inaddress = '会场', outaddress = '场外' WHERE Id = @id", new { title = "培训" + tag, id });
+            Directory.CreateDirectory(AppContext.BaseDirectory + "UploadFiles/NoDayVisit");
+            foreach (var (type, text) in new[] { (2, "I"), (3, "O"), (1, "1") })
+            {
+                string path = $"/UploadFiles/NoDayVisit/{tag}_{type}.txt";
+                File.WriteAllText(AppContext.BaseDirectory + path, text);
+                long file = Db.Insert("INSERT INTO BA_Attachment (CodeBusinessType, FilePath) VALUES ('NoDayVisit_atta', @path)", new { path });
+                Db.Execute("INSERT INTO REF_Specialplanrecord_Img (ImageId, SpecialplanrecordId, Type) VALUES (@file, @id, @type)", new { file, id, type });
+            }
+
+            var detail = Data(await client.GetJson("/api/SpecialPlanRecord/GetSpecialPlanDetail?specialid=" + id));
+            Assert.Equal($"员工{tag}|{Db.Scalar<string>("SELECT Name FROM BA_SysEnType WHERE Id = 102")}|培训{tag}|会场|场外", string.Join("|", new[] { "person", "plantype", "title", "inaddress", "outaddress" }.Select(k => (string)detail[k])));
+            Assert.Equal(new[] { 2, 3, 1 }, detail["files"].Select(x => (int)x["type"]));
+            Assert.All(detail["files"], x => Assert.Contains("?IdAttachment=", (string)x["url"]));
+
+            var admin = await Hosts.TorsaNex.SignIn(People.Admin(People.Create()).PsnNum);
+            var filter = new { plantype = new[] { 102 }, submitperson = "员工" + tag, starttime = "2000-01-01", endtime = "2100-01-01" };
+            Assert.Equal(new[] { "1", "I", "O" }, (await Zip(await admin.Post("/api/SpecialPlanRecord/BatchListDownload", filter))).OrderBy(x => x));
+            // someone without a data permission on non-visit records gets an empty archive
+            Assert.Empty(await Zip(await client.Post("/api/SpecialPlanRecord/BatchListDownload", filter)));
+        }
+
+        /// <summary>New BA_SysEnType rows of these names under the named parent.</summary>
+        private static decimal[] Children(string parent, params string[] names) => names.Select(name => En(name, null, En(parent))).ToArray();
+
+        [Fact]
+        public async Task J31_ListVehicles()
         {
             string tag = Tag();
-            var (client, me) = await SignIn("车管" + tag);
+            var (client, _) = await SignIn();
             var driver = People.Create("司机" + tag);
-            Db.Execute("INSERT INTO OR_PersonExtension (UserId, OfficeSpace) VALUES (@PsnNum, '上海')", new { driver.PsnNum });
-            decimal plate = En("牌照类型"), blue = En("蓝牌" + tag, null, plate), yellow = En("黄牌" + tag, null, plate);
-            decimal engine = En("发动机标准"), e5 = En("国五" + tag, null, engine), e6 = En("国六" + tag, null, engine);
-            Assert.Equal(new[] { blue, yellow }, Data(await client.PostJson("/api/Vehicle/LicensePlateTypeList")).Where(x => ((string)x["name"]).EndsWith(tag)).Select(x => (decimal)x["id"]));
-            Assert.Equal(new[] { e5, e6 }, Data(await client.PostJson("/api/Vehicle/EngineStandardList")).Where(x => ((string)x["name"]).EndsWith(tag)).Select(x => (decimal)x["id"]));
-            Assert.Equal("上海", (string)Data(await client.PostJson("/api/Vehicle/GetPersonWorkCity", new { id = driver.Id })));
+            decimal[] plates = Children("牌照类型", "蓝牌" + tag, "黄牌" + tag), engines = Children("发动机标准", "国五" + tag, "国六" + tag);
+            Db.Execute("INSERT INTO SFA_Vehicle (VehicleNumber, LicensePlateTypeId, EngineStandardId, DriverId, Location, State, CreateTime) VALUES (@older, @blue, @e5, @Id, '上海', 1, @earlier), (@newer, @yellow, @e6, @Id, '苏州', 0, NOW())",
+                new { older = tag + "1", newer = tag + "2", blue = plates[0], yellow = plates[1], e5 = engines[0], e6 = engines[1], driver.Id, earlier = DateTime.Now.AddMinutes(-1) });
 
-            Assert.Equal("提交成功！", (string)Data(await client.PostJson("/api/Vehicle/AddVehicle", new { vehicleNumber = tag + "1", licensePlateTypeId = blue, insuranceDate = "2026-05-01", engineStandardId = e5, vehicleType = "轿车", driverId = driver.Id, vehicleResidence = "上海" })));
-            Db.Execute("UPDATE SFA_Vehicle SET CreateTime = DATE_SUB(CreateTime, INTERVAL 1 MINUTE) WHERE VehicleNumber = @v", new { v = tag + "1" });
-            Data(await client.PostJson("/api/Vehicle/AddVehicle", new { vehicleNumber = tag + "2", licensePlateTypeId = yellow, engineStandardId = e6, vehicleType = "货车", driverId = driver.Id, vehicleResidence = "苏州" }));
             var page = Data(await client.PostJson("/api/Vehicle/GetVehicleList", new { VehicleNumber = tag, driver = "司机" + tag, pageIndex = 1, pageSize = 10 }));
-            Assert.Equal(new[] { $"{tag}2|黄牌{tag}|国六{tag}|苏州|正常", $"{tag}1|蓝牌{tag}|国五{tag}|上海|正常" },
+            Assert.Equal(new[] { $"{tag}2|黄牌{tag}|国六{tag}|苏州|关闭", $"{tag}1|蓝牌{tag}|国五{tag}|上海|正常" },
                 page["dataList"].Select(x => $"{x["vehicleNumber"]}|{x["licensePlateType"]}|{x["engineStandard"]}|{x["location"]}|{x["state"]}"));
-            decimal id = (decimal)page["dataList"][1]["id"];
-
-            Assert.Equal("司机" + tag, (string)Data(await client.PostJson("/api/Vehicle/VehicleDetails", new { id }))["driverName"]);
-            Assert.Equal("提交成功！", (string)Data(await client.PostJson("/api/Vehicle/UpdateVehicle", new { id, vehicleNumber = tag + "1改", licensePlateTypeId = yellow, engineStandardId = e6, vehicleType = "SUV", driverId = driver.Id, vehicleResidence = "杭州" })));
-            var details = Data(await client.PostJson("/api/Vehicle/VehicleDetails", new { id }));
-            Assert.Equal($"{tag}1改|SUV|杭州|{yellow}", $"{details["vehicleNumber"]}|{details["vehicleType"]}|{details["vehicleResidence"]}|{(decimal)details["licensePlateTypeId"]}");
-
-            Assert.Equal("修改成功", (string)Data(await client.PostJson("/api/Vehicle/UpdateVehicleState", new { Id = id, state = false })));
             var last = Data(await client.PostJson("/api/Vehicle/GetVehicleList", new { VehicleNumber = tag, pageIndex = 2, pageSize = 1 }));
-            Assert.Equal("2|关闭", $"{last["pageCount"]}|{last["dataList"].Single()["state"]}");
+            Assert.Equal($"2|{tag}1", $"{last["pageCount"]}|{last["dataList"].Single()["vehicleNumber"]}");
+        }
+
+        [Fact]
+        public async Task J32_VehicleFormDropdowns()
+        {
+            string tag = Tag();
+            var (client, _) = await SignIn();
+            var driver = People.Create();
+            Db.Execute("INSERT INTO OR_PersonExtension (UserId, OfficeSpace) VALUES (@PsnNum, '上海')", new { driver.PsnNum });
+            decimal[] plates = Children("牌照类型", "蓝牌" + tag, "黄牌" + tag), engines = Children("发动机标准", "国五" + tag, "国六" + tag);
+
+            Assert.Equal(plates, Data(await client.PostJson("/api/Vehicle/LicensePlateTypeList")).Where(x => ((string)x["name"]).EndsWith(tag)).Select(x => (decimal)x["id"]));
+            Assert.Equal(engines, Data(await client.PostJson("/api/Vehicle/EngineStandardList")).Where(x => ((string)x["name"]).EndsWith(tag)).Select(x => (decimal)x["id"]));
+            Assert.Equal("上海", (string)Data(await client.PostJson("/api/Vehicle/GetPersonWorkCity", new { id = driver.Id })));
+        }
+
+        [Fact]
+        public async Task J33_MaintainVehicle()
+        {
+            string tag = Tag();
+            var (client, _) = await SignIn();
+            var driver = People.Create("司机" + tag);
+            Assert.Equal("提交成功！", (string)Data(await client.PostJson("/api/Vehicle/AddVehicle", new { vehicleNumber = tag, licensePlateTypeId = 11, insuranceDate = "2026-05-01", engineStandardId = 21, vehicleType = "轿车", driverId = driver.Id, vehicleResidence = "上海" })));
+            decimal id = Db.Scalar<decimal>("SELECT Id FROM SFA_Vehicle WHERE VehicleNumber = @tag", new { tag });
+            // the residence is the vehicle's first location, and a new vehicle is in use
+            Assert.Equal($"11|21|轿车|{driver.Id}|上海|上海|1", Db.Scalar<string>("SELECT CONCAT_WS('|', LicensePlateTypeId, EngineStandardId, VehicleType, DriverId, VehicleResidence, Location, State) FROM SFA_Vehicle WHERE Id = @id", new { id }));
+
+            Assert.Equal("提交成功！", (string)Data(await client.PostJson("/api/Vehicle/UpdateVehicle", new { id, vehicleNumber = tag + "改", licensePlateTypeId = 12, engineStandardId = 22, vehicleType = "SUV", driverId = driver.Id, vehicleResidence = "杭州" })));
+            var details = Data(await client.PostJson("/api/Vehicle/VehicleDetails", new { id }));
+            Assert.Equal($"{tag}改|12|22|SUV|杭州|司机{tag}", $"{details["vehicleNumber"]}|{(decimal)details["licensePlateTypeId"]}|{(decimal)details["engineStandardId"]}|{details["vehicleType"]}|{details["vehicleResidence"]}|{details["driverName"]}");
+        }
+
+        [Fact]
+        public async Task J34_ToggleVehicle()
+        {
+            Assert.Equal(("修改成功", 0), await SetState("SFA_Vehicle", "/api/Vehicle/UpdateVehicleState", false));
         }
     }
 }
