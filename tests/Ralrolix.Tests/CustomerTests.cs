@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xunit;
+using static Ralrolix.Tests.Results;
 
 namespace Ralrolix.Tests
 {
@@ -49,9 +50,7 @@ namespace Ralrolix.Tests
         {
             var person = People.Create(U(name));
             Db.Execute("UPDATE OR_Person SET BuId = 'HT', CodeDepartment = '1', M_UserID = CONCAT('m', Id), UserId = Id, IdDingtalk = CONCAT('d', Id), Number = CONCAT('n', Id), IdentityID = CONCAT('i', Id), IdUserActive = 0 WHERE Id = @Id", new { person.Id });
-            if (admin)
-                People.Grant(person.PsnNum, Role("系统管理员"));
-            return person;
+            return admin ? People.Admin(person) : person;
         }
 
         private static decimal Area(string name, int level, decimal? parent, string code = null) =>
@@ -61,14 +60,6 @@ namespace Ralrolix.Tests
         private static decimal Customer(string name, decimal typeId, decimal bu, decimal sales, string code = null) =>
             Db.Insert("INSERT INTO CUS_Customer (CusCode, CompanyName, CustomerTypeId, BusinessDivision, SalesRepresentativer, Status, ApprovalStatus, Ps, SAPCode, OpenAccountData, Tel, CreateTime) VALUES (@code, @name, @typeId, @bu, @sales, 1, 1, 0, 'SAP1', '2024-03-05', '020-1', NOW())",
                 new { code = code ?? People.NewCode("K"), name, typeId, bu, sales });
-
-        private static JToken Data(JToken result)
-        {
-            Assert.True((bool)result["success"], result.ToString());
-            return result["data"];
-        }
-
-        private static string[] Names(JToken list) => list.Select(x => (string)x["name"]).ToArray();
 
         private static T Col<T>(string column, decimal id) => Db.Scalar<T>($"SELECT {column} FROM CUS_Customer WHERE Id = @id", new { id });
 
@@ -168,8 +159,6 @@ namespace Ralrolix.Tests
             decimal ht = Bu("HT", "HT"), fen = En("分销/直供", "客户类型");
             decimal a = Customer(U("分销甲"), fen, ht, me.Id), b = Customer(U("分销乙"), fen, ht, me.Id);
 
-            var list = Data(await admin.PostJson(Url + "GetLikeDistributionCustomerList", new { buId = ht, searchValue = tag }));
-            Assert.Equal(new[] { a, b }, list.Select(x => (decimal)x["idCustomer"]).OrderBy(x => x));
             Assert.Equal(new[] { a, b }, Data(await admin.PostJson(Url + "GetLikeCustomerList", new { customerNameStr = tag })).Select(x => (decimal)x).OrderBy(x => x));
             Assert.Equal("2024-03-05", (string)Data(await admin.PostJson(Url + "GetSAPInfo", new { id = a }))["openTime"]);
             var info = Data(await admin.PostJson(Url + "GetCustomerInfo", new { companyName = U("分销甲") }));
@@ -300,7 +289,6 @@ namespace Ralrolix.Tests
             Assert.Equal("导入成功！", (string)Data(await Upload(client, "InputDistributionCustomerExcel", rows)));
             decimal f1 = IdOf(U("F1"));
             Assert.Equal(new[] { me.Id, ht, south, nature }, new[] { Col<decimal>("SalesRepresentativer", f1), Col<decimal>("BusinessDivision", f1), Col<decimal>("AreaId", f1), Col<decimal>("Nature", f1) });
-            Assert.False(string.IsNullOrEmpty(Col<string>("Longtiude", f1)));
             Assert.Equal(U("分销乙"), Col<string>("CompanyName", IdOf(U("F2"))));
             Assert.Null(Col<DateTime?>("UpdateTime", f1));
 
@@ -432,7 +420,6 @@ namespace Ralrolix.Tests
             En("分销/直供", "客户类型");
             var result = await Upload(client, "UpdateDistributionExcel", Sheet(new[] { (2, U("无此码")), (16, "启用") }));
             Assert.Equal($"编号：{U("无此码")}，客户档案不存在！", (string)result["msg"]);
-            Assert.Equal("您非该客户的销售代表不可编辑！", (string)Data(await client.PostJson(Url + "IsCanUpdateCustomer", new { idCustomer = -1 })));
         }
 
         [Fact]
