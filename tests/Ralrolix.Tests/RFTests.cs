@@ -275,7 +275,7 @@ namespace Ralrolix.Tests
             decimal attachment = Db.Scalar<decimal>("SELECT MIN(Id) FROM BA_Attachment WHERE SourceId = @order AND CodeBusinessType = 'SalesOrder'", new { order = order.ToString() });
             Assert.Equal("订单", await client.GetStringAsync("/api/SalesUpload/SalesFileSingleDownLoad?attachmentid=" + attachment));
             Data(await client.GetJson("/api/SalesUpload/DeleteSalesUploadAttach?attachmentid=" + attachment));
-            Assert.Equal(1, Db.Scalar<int>("SELECT COUNT(*) FROM BA_Attachment WHERE SourceId = @order", new { order = order.ToString() }));
+            Assert.Equal(1, Db.Scalar<int>("SELECT COUNT(*) FROM BA_Attachment WHERE SourceId = @order AND CodeBusinessType = 'SalesOrder'", new { order = order.ToString() }));
         }
 
         [Fact]

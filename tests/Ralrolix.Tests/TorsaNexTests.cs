@@ -704,16 +704,9 @@ namespace Ralrolix.Tests
         private static string Record(string id) => Db.Scalar<string>("SELECT CONCAT_WS('|', VisitState, inaddress, outaddress, CcIdStr, Memo, plantitle, " +
             "(SELECT GROUP_CONCAT(Type ORDER BY Id) FROM REF_Specialplanrecord_Img WHERE SpecialplanrecordId = @id)) FROM WP_SpecialPlanRecord WHERE Id = @id", new { id });
 
-        /// <summary>
-        /// A meeting (plan type 102) of the person in that state, planned now; returns its id. The ids start above 1000000: the service
-        /// files the record's attachments under its id (BA_Attachment.SourceId), which must not be the id of another test's row.
-        /// </summary>
-        private static string Meeting(decimal person, int state)
-        {
-            long id = Db.Scalar<long>("SELECT GREATEST(IFNULL(MAX(Id), 0), 1000000) + 1 FROM WP_SpecialPlanRecord");
-            Db.Execute("INSERT INTO WP_SpecialPlanRecord (Id, IdPerson, IdPlanType, VisitState, PlanDate) VALUES (@id, @person, 102, @state, @date)", new { id, person, state, date = DateTime.Now.ToString("yyyy-MM-dd HH:mm") });
-            return id.ToString();
-        }
+        /// <summary>A meeting (plan type 102) of the person in that state, planned now; returns its id.</summary>
+        private static string Meeting(decimal person, int state) =>
+            Db.Insert("INSERT INTO WP_SpecialPlanRecord (IdPerson, IdPlanType, VisitState, PlanDate) VALUES (@person, 102, @state, @date)", new { person, state, date = DateTime.Now.ToString("yyyy-MM-dd HH:mm") }).ToString();
 
         [Fact]
         public async Task J28_MeetingCheckInAndCheckOut()
