@@ -275,10 +275,11 @@ namespace Ralrolix.RF.WebApi
 
 
                     #region 文件校验
-                    // The dealer template has the distributor one's columns. Its stock column is
-                    // left blank and not read, and the responsible-person header is in column 12.
+                    // The dealer template has one column fewer than the distributor one, with no
+                    // stock column. That is why the responsible-person header is checked in column
+                    // 11 here.
                     var check1 = worksheet[1, 3].DisplayText.Trim();
-                    var check2 = worksheet[1, 12].DisplayText.Trim();
+                    var check2 = worksheet[1, 11].DisplayText.Trim();
                     if (check1 != "经销商名称" || check2 != "责任人")
                     {
                         LogHelper.WriteLog("导入模板错误", "OP");
@@ -303,11 +304,11 @@ namespace Ralrolix.RF.WebApi
                             month = worksheet[i, 4].DisplayText.Trim(),
                             monthPD = worksheet[i, 5].DisplayText.Trim(),
                             monthReality = worksheet[i, 6].DisplayText.Trim(),
-                            question = worksheet[i, 8].DisplayText.Trim(),
-                            measure = worksheet[i, 9].DisplayText.Trim(),
-                            finishTime = worksheet[i, 10].DisplayText.Trim(),
-                            userid = worksheet[i, 11].DisplayText.Trim(),
-                            person = worksheet[i, 12].DisplayText.Trim(),
+                            question = worksheet[i, 7].DisplayText.Trim(),
+                            measure = worksheet[i, 8].DisplayText.Trim(),
+                            finishTime = worksheet[i, 9].DisplayText.Trim(),
+                            userid = worksheet[i, 10].DisplayText.Trim(),
+                            person = worksheet[i, 11].DisplayText.Trim(),
                         };
                         if (model.customerCode != "")
                             list.Add(model);

@@ -127,10 +127,11 @@ namespace Ralrolix.Tests
             using var book = await Workbook(client, $"/api/FollowUp/ExportMonthInputTemplate?month=2026-03&buId={bu}&type={type}");
             var sheet = book.Worksheet(1);
             Assert.Equal(new[] { "1", U("D"), U("D"), "2026-03", "120.0000" }, Enumerable.Range(1, 5).Select(c => sheet.Cell(2, c).GetString()));
-            sheet.Cell(2, 6).Value = "100";
-            sheet.Cell(2, 7).Value = "15";
-            sheet.Cell(2, 8).Value = "缺货";
-            sheet.Cell(2, 11).Value = person.PsnNum;
+            var column = sheet.Row(1).CellsUsed().ToDictionary(c => c.GetString(), c => c.Address.ColumnNumber);
+            sheet.Cell(2, column["实际"]).Value = "100";
+            if (stock != 0) sheet.Cell(2, column["库存"]).Value = stock.ToString();
+            sheet.Cell(2, column["问题"]).Value = "缺货";
+            sheet.Cell(2, column["用户ID"]).Value = person.PsnNum;
             using var filled = new MemoryStream();
             book.SaveAs(filled);
 
