@@ -22,17 +22,20 @@ namespace Ralrolix.TorsaNex.WebApi
     /// </summary>
     public partial class CustomerController : ControllerBase
     {
+        private List<CustTypeDataModel> custTypes;
         /// <summary>
-        /// 各事业部（BuName）终端分类的父级Id
+        /// 各事业部（BuName）终端分类的父级Id，每个请求只查一次
         /// </summary>
         private List<CustTypeDataModel> idCustType
         {
             get
             {
+                if (custTypes != null)
+                    return custTypes;
                 var enTypes = AllCore.sqlContext.Queryable<BA_SysEnType>().Where(w => w.Name == "分类HT/PPE/CWA" || w.Name == "分类AUTO").ToList();
                 decimal idTypeHT = enTypes.Where(w => w.Name == "分类HT/PPE/CWA").Select(s => s.Id).FirstOrDefault();
                 decimal idTypeAUTO = enTypes.Where(w => w.Name == "分类AUTO").Select(s => s.Id).FirstOrDefault();
-                return new List<CustTypeDataModel>
+                return custTypes = new List<CustTypeDataModel>
                 {
                     new CustTypeDataModel { BUName = "HT", ChildTypeId = idTypeHT },
                     new CustTypeDataModel { BUName = "PPE", ChildTypeId = idTypeHT },
