@@ -17,11 +17,11 @@ namespace Ralrolix.Tests
 {
     /// <summary>
     /// The three services, each hosted in-process through its own Program, against the database ralrolix_test
-    /// (made fresh by database/up.sh).
+    /// (made fresh by database/up.sh; RALROLIX_TEST_DATABASE names another).
     /// </summary>
     public static class Hosts
     {
-        public const string ConnectionString = "Server=127.0.0.1;Port=3306;Database=ralrolix_test;User ID=ralrolix;Password=ralrolix;CharSet=utf8mb4";
+        public static readonly string ConnectionString = "Server=127.0.0.1;Port=3306;Database=" + (Environment.GetEnvironmentVariable("RALROLIX_TEST_DATABASE") ?? "ralrolix_test") + ";User ID=ralrolix;Password=ralrolix;CharSet=utf8mb4";
         public const string ClientCredentials = "ralrolix:ralrolix-secret";
         private static readonly bool environment = SetEnvironment();
         public static readonly WebApplicationFactory<Admin.WebApi.Program> Admin = new WebApplicationFactory<Admin.WebApi.Program>();
