@@ -68,6 +68,12 @@ namespace Ralrolix.TorsaNex.WebApi
                 else
                 {
                     personid = db.Queryable<OR_Person>().Where(x => x.PsnNum == select.code).First()?.Id ?? 0;
+                    //只能查看本人、本人团队成员的数据，管理员可查看全部
+                    decimal myid = GetIdPerson();
+                    if (personid != myid && !HH.Project.Data.DataControlMethod.GetIsAdmin(myid) && !HH.Project.Data.DataControlMethod.GetProjectLeaderNum(myid).Contains(personid))
+                    {
+                        return ResultData.Fail("无权查看该人员的数据");
+                    }
                 }
                 
 

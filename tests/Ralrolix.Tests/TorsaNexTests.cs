@@ -142,6 +142,9 @@ namespace Ralrolix.Tests
             Assert.Equal("00:02", (string)mine[1]["time"]);
             var his = Data(await client.PostJson("/api/AppHome/GetCurrentVisitPlan", new { code = m1.PsnNum }));
             Assert.Equal("渠道丙" + tag, (string)his.Single()["customer"]);
+            // a team member may not read the leader's plans
+            var member = await Hosts.TorsaNex.SignIn(m1.PsnNum);
+            Assert.False((bool)(await member.PostJson("/api/AppHome/GetCurrentVisitPlan", new { code = me.PsnNum }))["success"]);
         }
 
         [Fact]
