@@ -84,6 +84,12 @@ namespace Ralrolix.TorsaNex.WebApi
                 else
                 {
                     personid = context.Queryable<OR_Person>().First(x => x.PsnNum == model.code)?.Id ?? 0;
+                    //只能查看本人、本人团队成员的数据，管理员可查看全部
+                    decimal myid = GetIdPerson();
+                    if (personid != myid && !DataControlMethod.GetIsAdmin(myid) && !DataControlMethod.GetProjectLeaderNum(myid).Contains(personid))
+                    {
+                        return ResultData.Fail("无权查看该人员的数据");
+                    }
                 }
                 LogHelper.WriteLog(personid.ToString(), "OP");
                 List<decimal> personlist = new List<decimal>();

@@ -174,6 +174,9 @@ namespace Ralrolix.Tests
             Db.Execute("UPDATE DV_DayVisitRecord SET VisitTime = '2000-01-01' WHERE Id = @v1", new { v1 });
             var year = Data(await client.PostJson("/api/AppHome/GetVisitInfo", new { Year = true, code = me.PsnNum }));
             Assert.Equal(new[] { 0, 1 }, new[] { (int)year[0]["visitZD"], (int)year[1]["visitZD"] });
+            // a team member may not read the leader's overview
+            var member = await Hosts.TorsaNex.SignIn(m1.PsnNum);
+            Assert.False((bool)(await member.PostJson("/api/AppHome/GetVisitInfo", new { Day = true, code = me.PsnNum }))["success"]);
         }
 
         [Fact]
