@@ -169,23 +169,23 @@ namespace Ralrolix.TorsaNex.WebApi
                 List<decimal> approvallist = approvalInfo.Select(x => x.DayVistId).ToList();
                 int tuanunapproval = 0;
                 int benunapproval = 0;
-                tuanunapproval = tuanunapproval + visitInfo.Where(x => x.IdVisitType == 87).Where(x => SqlFunc.HasValue(x.VisitResult) && (x.VisitResult.Contains("M3") || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5"))).Count();
-                benunapproval = benunapproval + visitInfo1.Where(x => x.IdCreater == personid && x.IdVisitType == 88).Where(x => SqlFunc.HasValue(x.VisitResult) && ((x.VisitResult.Contains("M3") 
+                tuanunapproval = tuanunapproval + visitInfo.Where(x => x.IdVisitType == 87 && !approvallist.Contains(x.Id)).Where(x => !string.IsNullOrEmpty(x.VisitResult) && (x.VisitResult.Contains("M3") || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5"))).Count();
+                benunapproval = benunapproval + visitInfo1.Where(x => x.IdCreater == personid && x.IdVisitType == 88 && !approvallist.Contains(x.Id)).Where(x => !string.IsNullOrEmpty(x.VisitResult) && ((x.VisitResult.Contains("M3") 
                     && x.VisitResult.Contains("100")) || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5") 
                     || x.VisitResult.Contains("M6"))).Where(x => x.stoptime != "" && Convert.ToDouble(x.stoptime) > 30).Count();
-                tuanunapproval = tuanunapproval + visitInfo1.Where(x => x.IdVisitType == 88).Where(x => SqlFunc.HasValue(x.VisitResult) && ((x.VisitResult.Contains("M3") 
+                tuanunapproval = tuanunapproval + visitInfo1.Where(x => x.IdVisitType == 88 && !approvallist.Contains(x.Id)).Where(x => !string.IsNullOrEmpty(x.VisitResult) && ((x.VisitResult.Contains("M3") 
                     && x.VisitResult.Contains("100")) || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5") 
                     || x.VisitResult.Contains("M6"))).Where(x=>x.stoptime != "" && Convert.ToDouble(x.stoptime) > 30).Count();
-                benunapproval = benunapproval + visitInfo.Where(x => x.IdCreater == personid && x.IdVisitType == 87).Where(x => SqlFunc.HasValue(x.VisitResult) && (x.VisitResult.Contains("M3") || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5"))).Count();
+                benunapproval = benunapproval + visitInfo.Where(x => x.IdCreater == personid && x.IdVisitType == 87 && !approvallist.Contains(x.Id)).Where(x => !string.IsNullOrEmpty(x.VisitResult) && (x.VisitResult.Contains("M3") || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5"))).Count();
                 model2.VisitUnapproved = tuanunapproval;
                 model1.VisitUnapproved = benunapproval;
 
                 int tuanapproval = 0;
                 int benapproval = 0;
                 List<decimal> approvedlist = approvalInfo.Where(x => x.ApprovalStatues == 1).Select(x => x.DayVistId).ToList();
-                tuanapproval = tuanapproval + visitInfo.Where(x => x.IdVisitType == 87 && !string.IsNullOrEmpty(x.VisitResult)
+                tuanapproval = tuanapproval + visitInfo.Where(x => x.IdVisitType == 87 && approvedlist.Contains(x.Id) && !string.IsNullOrEmpty(x.VisitResult)
                 && (x.VisitResult.Contains("M3") || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5"))).Count();
-                benapproval = benapproval + visitInfo.Where(x => x.IdCreater == personid).Where(x => x.IdVisitType == 87 && !string.IsNullOrEmpty(x.VisitResult)
+                benapproval = benapproval + visitInfo.Where(x => x.IdCreater == personid).Where(x => x.IdVisitType == 87 && approvedlist.Contains(x.Id) && !string.IsNullOrEmpty(x.VisitResult)
 && (x.VisitResult.Contains("M3") || x.VisitResult.Contains("M4") || x.VisitResult.Contains("M5"))).Count();
                 //团队审批
                 model2.VisitReviewed = tuanapproval;

@@ -157,16 +157,18 @@ namespace Ralrolix.Tests
             Plan("WP_VisitPlanRecord", me.Id, c31, 101, "00:00", yesterday);
             Plan("WP_ReturnVisitPlanRecord", m1.Id, c56, 212, "00:00", yesterday);
             long v1 = Visit(me.Id, 88, c56, 100, "M3-100", 20);
-            Visit(me.Id, 87, c31, 50, "M4", 10);
+            long v2 = Visit(me.Id, 87, c31, 50, "M4", 10);
             Visit(m1.Id, 88, c56, 30, "M5", 60);
-            Visit(m2.Id, 87, c31, 20, "M1", 5);
+            Visit(m2.Id, 87, c31, 20, "M3", 5);
+            // an approved visit counts as reviewed, no longer as unapproved
+            Db.Execute("INSERT INTO DV_DailyVisitApproval (DayVistId, ApprovalStatues) VALUES (@v2, 1)", new { v2 });
             Db.Execute("INSERT INTO SU_OrderUpload (approvalprocessstate, auditstate, ordermoney, refsalesmangerpersonid, time) VALUES (2, 1, 1000, @Id, NOW())", new { me.Id });
             Db.Execute("INSERT INTO SU_OrderUpload (approvalprocessstate, auditstate, ordermoney, refsalesmangerpersonid, time) VALUES (1, 1, 500, @Id, NOW())", new { m1.Id });
 
             var rows = Data(await client.PostJson("/api/AppHome/GetVisitInfo", new { Day = true }));
             var (personal, team) = (rows[0], rows[1]);
             Assert.False((bool)personal["isTeam"]);
-            Assert.Equal(new[] { 1, 1, 0, 1, 1, 1, 1 }, new[] { "plan", "channelplan", "terminalplan", "visitZD", "visitQD", "visitUnapproved", "visitReviewed" }.Select(k => (int)personal[k]));
+            Assert.Equal(new[] { 1, 1, 0, 1, 1, 0, 1 }, new[] { "plan", "channelplan", "terminalplan", "visitZD", "visitQD", "visitUnapproved", "visitReviewed" }.Select(k => (int)personal[k]));
             Assert.Equal(new[] { 2, 1, 1, 2, 2, 2, 1 }, new[] { "plan", "channelplan", "terminalplan", "visitZD", "visitQD", "visitUnapproved", "visitReviewed" }.Select(k => (int)team[k]));
             Assert.Equal(new[] { 150m, 1000m }, new[] { (decimal)personal["money"], (decimal)personal["approvalMoney"] });
             Assert.Equal(new[] { 200m, 1500m }, new[] { (decimal)team["money"], (decimal)team["approvalMoney"] });
