@@ -36,6 +36,16 @@ namespace Ralrolix.RF.WebApi
             return PersonId;
         }
 
+        //登录人可否操作该单据：管理员(含数据权限为全部数据)、单据的销售顾问或销售人员、或数据权限(表单20)内的单据
+        private bool CanOperateOrder(decimal personid, string orderid)
+        {
+            var dbContext = AllCore.sqlContext;
+            bool IsAdmin = DataControlMethod.GetIsAdmin(personid);
+            var conditionalModels = DataControlMethod.ConvertDynamicPermissions(DataControlMethod.DynamicPermissions(User.Identity.Name, personid, 20, this, ref IsAdmin));
+            var list = dbContext.Queryable<SU_OrderUpload>().Where(a => SqlSugar.SqlFunc.ToString(a.Id) == orderid);
+            return IsAdmin || list.Clone().Where(a => a.salesmanagersetid == personid || a.refsalesmangerpersonid == personid).Count() > 0 || (conditionalModels.Count > 0 && list.Where(conditionalModels).Count() > 0);
+        }
+
         /// <summary>
         /// 根据销售顾问获取其管理的销售人员列表
         /// </summary>
@@ -56,6 +66,11 @@ namespace Ralrolix.RF.WebApi
                 if (personid == null)
                 {
                     idperson = GetIdPerson();
+                }
+                //非管理员只可查询本人管理的人员
+                else if (personid != idperson && !DataControlMethod.GetIsAdmin(idperson))
+                {
+                    return ResultData.Fail("无权查询他人管理的人员!");
                 }
                 else
                 {
@@ -120,6 +135,11 @@ namespace Ralrolix.RF.WebApi
             {
                 //获取当前使用数据库对象
                 var dbContext = AllCore.sqlContext;
+                //只可上传本人可操作的单据的附件
+                if (!CanOperateOrder(GetIdPerson(), param.OrderUploadid.ToString()))
+                {
+                    return ResultData.Fail("无权操作该单据!");
+                }
                 List<string> filenamelist = new List<string>();
                 var NAME = "[" + param.SalesName + "]-订单ID[" + param.OrderUploadid + "]-[" + param.Time + "]-";
                 //获取每个订单下上传文件的名称，查询最后一次序号进行+1
@@ -210,6 +230,11 @@ namespace Ralrolix.RF.WebApi
             {
                 //获取当前使用数据库对象
                 var dbContext = AllCore.sqlContext;
+                //只可删除本人可操作的单据的附件
+                if (!CanOperateOrder(GetIdPerson(), dbContext.Queryable<BA_Attachment>().Where(x => x.Id == attachmentid && x.CodeBusinessType == "SalesOrder").First()?.SourceId))
+                {
+                    return ResultData.Fail("无权操作该单据!");
+                }
 
                 var filepath = dbContext.Queryable<BA_Attachment>().Where(x => x.Id == attachmentid).First().FilePath;
                 //拼接结果
@@ -303,6 +328,11 @@ namespace Ralrolix.RF.WebApi
                 var dbContext = AllCore.sqlContext;
                 //获取网站的根目录地址object
                 var root = AppDomain.CurrentDomain.BaseDirectory;
+                //只可下载本人可操作的单据的附件
+                if (!CanOperateOrder(GetIdPerson(), dbContext.Queryable<BA_Attachment>().Where(x => x.Id == attachmentid && x.CodeBusinessType == "SalesOrder").First()?.SourceId))
+                {
+                    return ResultData.Fail("无权操作该单据!");
+                }
                 //文件的地址
                 var filepath = root + dbContext.Queryable<BA_Attachment>().Where(x => x.Id == attachmentid).First().FilePath;
                 //检查文件是否存在
@@ -375,6 +405,11 @@ namespace Ralrolix.RF.WebApi
             {
                 //获取当前使用数据库对象
                 var dbContext = AllCore.sqlContext;
+                //只可查看本人可操作的单据
+                if (!CanOperateOrder(GetIdPerson(), salesorderid.ToString()))
+                {
+                    return ResultData.Fail("无权操作该单据!");
+                }
 
                 var list = dbContext.Queryable<SU_OrderUpload>()
                                       .LeftJoin<OR_Person>((a, b) => a.refsalesmangerpersonid == b.Id)
@@ -420,6 +455,11 @@ namespace Ralrolix.RF.WebApi
             {
                 //获取当前使用数据库对象
                 var dbContext = AllCore.sqlContext;
+                //只可修改本人可操作的单据
+                if (!CanOperateOrder(GetIdPerson(), model.Id.ToString()))
+                {
+                    return ResultData.Fail("无权操作该单据!");
+                }
 
                 model.createtime = Convert.ToDateTime(model.createtime);
                 //修改
@@ -521,14 +561,11 @@ namespace Ralrolix.RF.WebApi
                 FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 4096, true);
                 return File(fs1, "application/octet-stream", shortname);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                zipStream.Finish();
                 zipStream.Close();
-                var shortname = Path.GetFileName(AppDomain.CurrentDomain.BaseDirectory + "/UploadFiles/zip/" + filename + ".zip");
-                FileStream fs1 = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "/UploadFiles/zip/" + filename + ".zip",
-                FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 4096, true);
-                return File(fs1, "application/octet-stream", shortname);
+                LogHelper.WriteLog(e.Message, "销售顾问订单上传附件批量下载");
+                return ResultData.Fail(e.Message);
 
 
             }
@@ -560,6 +597,8 @@ namespace Ralrolix.RF.WebApi
                 //获取当前登录人的Id
                 decimal personid = GetIdPerson();
                 bool IsAdmin = DataControlMethod.GetIsAdmin(personid);
+                //非管理员只下载本人可操作的单据
+                idlist.idlist = idlist.idlist.Where(x => IsAdmin || CanOperateOrder(personid, x.ToString())).ToList();
 
                 //查找附件集合对象
                 List<string> filepathlist = dbContext.Queryable<BA_Attachment>().Where(x => idlist.idlist.Contains(Convert.ToInt64(x.SourceId)) && x.CodeBusinessType == "SalesOrder").Select(x => x.FilePath).ToList();
@@ -595,14 +634,11 @@ namespace Ralrolix.RF.WebApi
                 FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 4096, true);
                 return File(fs1, "application/octet-stream", shortname);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                zipStream.Finish();
                 zipStream.Close();
-                var shortname = Path.GetFileName(AppDomain.CurrentDomain.BaseDirectory + "/UploadFiles/zip/" + filename + ".zip");
-                FileStream fs1 = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "/UploadFiles/zip/" + filename + ".zip",
-                FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 4096, true);
-                return File(fs1, "application/octet-stream", shortname);
+                LogHelper.WriteLog(e.Message, "销售顾问订单上传附件批量下载[选中]");
+                return ResultData.Fail(e.Message);
 
 
             }

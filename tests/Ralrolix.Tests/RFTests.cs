@@ -274,6 +274,18 @@ namespace Ralrolix.Tests
                 Assert.Equal(new[] { "-1.txt", "-2.txt" }, archive.Entries.Select(e => e.Name.Substring(e.Name.Length - 6)).OrderBy(n => n));
 
             decimal attachment = Db.Scalar<decimal>("SELECT MIN(Id) FROM BA_Attachment WHERE SourceId = @order AND CodeBusinessType = 'SalesOrder'", new { order = order.ToString() });
+            // the order's sales person zips it; someone else gets none of it, and edits, deletes and staff lists of others are refused
+            var mine = await (await Hosts.RF.SignIn(sales.PsnNum)).PostAsync("/api/SalesUpload/SalesFileBatchDownLoadSelected", new StringContent("{\"idlist\":[" + order + "]}", Encoding.UTF8, "application/json"));
+            using (var archive = new ZipArchive(await mine.Content.ReadAsStreamAsync()))
+                Assert.Equal(2, archive.Entries.Count);
+            var other = await Hosts.RF.SignIn(Person("外人").PsnNum);
+            var theirs = await other.PostAsync("/api/SalesUpload/SalesFileBatchDownLoadSelected", new StringContent("{\"idlist\":[" + order + "]}", Encoding.UTF8, "application/json"));
+            using (var archive = new ZipArchive(await theirs.Content.ReadAsStreamAsync()))
+                Assert.Empty(archive.Entries);
+            Assert.False((bool)(await other.PostJson("/api/SalesUpload/EditSalesUpload", new { Id = order, ordermoney = 1m, refsalesmangerpersonid = sales.Id, salesmanagersetid = adviser.Id }))["success"]);
+            Assert.False((bool)(await other.GetJson("/api/SalesUpload/DeleteSalesUploadAttach?attachmentid=" + attachment))["success"]);
+            Assert.False((bool)(await other.GetJson("/api/SalesUpload/GetSalesConfigPersonlist?personid=" + adviser.Id))["success"]);
+            Assert.Equal(88.5m, Db.Scalar<decimal>("SELECT ordermoney FROM SU_OrderUpload WHERE Id = @order", new { order }));
             Assert.Equal("订单", await client.GetStringAsync("/api/SalesUpload/SalesFileSingleDownLoad?attachmentid=" + attachment));
             Data(await client.GetJson("/api/SalesUpload/DeleteSalesUploadAttach?attachmentid=" + attachment));
             Assert.Equal(1, Db.Scalar<int>("SELECT COUNT(*) FROM BA_Attachment WHERE SourceId = @order AND CodeBusinessType = 'SalesOrder'", new { order = order.ToString() }));
