@@ -132,8 +132,7 @@ namespace Ralrolix.RF.WebApi
             {
                 LogHelper.WriteLog(ex.Message, "销售地图用 事业部下拉");
 
-                // Errors are wrapped as a success result whose data is the exception message.
-                return ResultData.Success(ex.Message);
+                return ResultData.Fail(ex.Message);
             }
         }
     }
