@@ -3,6 +3,7 @@ using HH.Project.Data;
 using HH.Project.Dtos;
 using HH.Project.Dtos.世达;
 using HH.Project.Utils;
+using Ralrolix.AppBase.Dtos.ResDtos;
 using Ralrolix.AppBase.Filters;
 using Ralrolix.TorsaNex.Dtos;
 using Syncfusion.XlsIO;
@@ -63,6 +64,13 @@ namespace Ralrolix.TorsaNex.WebApi
                 if (!string.IsNullOrEmpty(code) && code != "null")
                 {
                     personid = db.Queryable<OR_Person>().Where(x => x.PsnNum == code).First()?.Id ?? 0;
+                    //非管理员只可下载本人及所带人员的附件
+                    decimal idperson = GetIdPerson();
+                    if (personid != idperson && !HH.Project.Data.DataControlMethod.GetIsAdmin(idperson) && !HH.Project.Data.DataControlMethod.GetProjectLeaderNum(idperson).Contains(personid))
+                    {
+                        _ZipOutputStream.Close();
+                        return ResultData.Fail("无权下载该人员的附件!");
+                    }
                 }
                 else
                 {
@@ -104,6 +112,11 @@ namespace Ralrolix.TorsaNex.WebApi
 
                 foreach (var itemfile in list)
                 {
+                    //没有附件的订单
+                    if (itemfile == null)
+                    {
+                        continue;
+                    }
                     FileStream file = System.IO.File.OpenRead(AppDomain.CurrentDomain.BaseDirectory + itemfile);
                     byte[] buffer = new byte[file.Length];
                     file.Read(buffer, 0, buffer.Length);
@@ -127,14 +140,12 @@ namespace Ralrolix.TorsaNex.WebApi
                 return File(file1, "application/octet-stream", name1);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                _ZipOutputStream.Finish();
                 _ZipOutputStream.Close();
 
-                var name1 = Path.GetFileName(AppDomain.CurrentDomain.BaseDirectory + "/UploadFiles/zip/" + zipFileId + ".zip");
-                FileStream file1 = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "/UploadFiles/zip/" + zipFileId + ".zip", FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 4096, true);
-                return File(file1, "application/octet-stream", name1);
+                LogHelper.WriteLog(ex.Message, "App批量下载附件");
+                return ResultData.Fail(ex.Message);
             }
         }
 

@@ -241,6 +241,8 @@ namespace Ralrolix.Tests
             string tag = Tag();
             var (client, me, m1, _) = await Team(tag);
             Directory.CreateDirectory(AppContext.BaseDirectory + "UploadFiles/SalesOrder");
+            // an order of the year without an attachment comes first in the join
+            Db.Execute("INSERT INTO SU_OrderUpload (auditstate, ordermoney, refsalesmangerpersonid, time) VALUES (1, 1, @Id, NOW())", new { me.Id });
             foreach (var who in new[] { me, m1 })
             {
                 long order = Db.Insert("INSERT INTO SU_OrderUpload (auditstate, ordermoney, refsalesmangerpersonid, time) VALUES (1, 1, @Id, NOW())", new { who.Id });
@@ -254,6 +256,8 @@ namespace Ralrolix.Tests
             Assert.Equal(new[] { "PDF" + m1.PsnNum, "PDF" + me.PsnNum }, team.OrderBy(x => x == "PDF" + me.PsnNum));
             var his = await Zip(await client.GetAsync("/api/AppHome/AppBatchDownLoad?isteam=n&code=" + m1.PsnNum));
             Assert.Equal(new[] { "PDF" + m1.PsnNum }, his);
+            var stranger = await Hosts.TorsaNex.SignIn(People.Create().PsnNum);
+            Assert.False((bool)Hosts.Parse(await stranger.GetStringAsync("/api/AppHome/AppBatchDownLoad?isteam=n&code=" + m1.PsnNum))["success"]);
             // an administrator's download elsewhere covers every order: the files stay in this test
             Db.Execute("DELETE FROM BA_Attachment WHERE FilePath LIKE @p", new { p = $"/UploadFiles/SalesOrder/so_{tag}_%" });
         }
