@@ -4,6 +4,7 @@ using HH.Project.Data;
 using HH.Project.Dtos;
 using HH.Project.Utils.Log;
 using Ralrolix.AppBase.Dtos.ResDtos;
+using Ralrolix.AppBase.Filters;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System;
@@ -79,7 +80,7 @@ namespace Ralrolix.Admin.WebApi
                             return ResultData.Fail("密码不正确!");
                         }
                         byte[] bytes = Encoding.Default.GetBytes(userData.UserName);
-                        string token = Convert.ToBase64String(bytes);
+                        string token = Convert.ToBase64String(bytes) + "." + HHAuthIdentityAttribute.Signature(bytes);
                         return ResultData.Success(token);
                     }
                     else
@@ -110,7 +111,7 @@ namespace Ralrolix.Admin.WebApi
 
                         }
                         byte[] bytes = Encoding.Default.GetBytes(response.Userid);
-                        string token = Convert.ToBase64String(bytes);
+                        string token = Convert.ToBase64String(bytes) + "." + HHAuthIdentityAttribute.Signature(bytes);
                         return ResultData.Success(token);
 
                     }
@@ -119,8 +120,8 @@ namespace Ralrolix.Admin.WebApi
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(ex.StackTrace, "获取token异常");
-                return ex.ToString();
+                LogHelper.WriteLog(ex.ToString(), "获取token异常");
+                return ResultData.Fail("获取token异常！");
             }
         }
 

@@ -299,7 +299,8 @@ namespace Ralrolix.Tests
         public async Task UnknownPerson_IsNoAdviser()
         {
             var client = Hosts.RF.CreateClient();
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Convert.ToBase64String(Encoding.UTF8.GetBytes(U("无此人"))));
+            byte[] account = Encoding.UTF8.GetBytes(U("无此人"));
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Convert.ToBase64String(account) + "." + Ralrolix.AppBase.Filters.HHAuthIdentityAttribute.Signature(account));
             Assert.False((bool)Data(await client.PostJson("/api/SalesUpload/CanBeAdd")));
             Assert.Equal("当前登陆人尚未配置顾问管理人员!", (string)Data(await client.GetJson("/api/SalesUpload/GetSalesConfigPersonlist")));
         }
