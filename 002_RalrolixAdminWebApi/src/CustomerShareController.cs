@@ -195,7 +195,7 @@ namespace Ralrolix.Admin.WebApi
                     {
                         selectchangping.WhereIF(conModels.Count == 0, x => false).Where(conModels);
                     }
-                    var listchangping = selectchangping.Where(w => w.Customer.Contains(customername)).Select(s => s.Id).ToList();
+                    var listchangping = selectchangping.Where(w => w.Customer == customername).Select(s => s.Id).ToList();
                     return listchangping;
                 }
             }
@@ -301,6 +301,12 @@ namespace Ralrolix.Admin.WebApi
                 var sugarContext = new SqlSugarContext();
                 using (var db = sugarContext.DbContext)
                 {
+                    //管理员或销售主管或客户的销售代表才可分享客户
+                    var canbeshare = CustomerCanBeSare(new CustomerCanBeSareReq { CustomerIdList = value.ShareCustomerList });
+                    if (!(canbeshare is ResultData && ((ResultData)canbeshare).success))
+                    {
+                        return canbeshare;
+                    }
                     var sharepersonlist = db.Queryable<OR_Person>().Select(x => new { Id = x.Id, PsnNum = x.PsnNum, Name = x.Name }).ToList();
                     var sharecustomerlist = db.Queryable<CUS_Customer>().Where(x => value.ShareCustomerList.Contains(x.Id)).Select(x => new { ID = x.Id, TYPE = x.CustomerTypeId, CompanyName = x.CompanyName }).ToList();
                     var sharemodellist = db.Queryable<Enum_ShareContent>().ToList();
@@ -456,6 +462,10 @@ namespace Ralrolix.Admin.WebApi
                     }
                     if (value.ShareDetailId != null)
                     {
+                        if (db.Queryable<Share_DetailInfo>().Where(x => x.Id == value.ShareDetailId && x.SharePerson != shareperson).Count() > 0)
+                        {
+                            return ResultData.Fail("分享人非当前操作人无法取消分享");
+                        }
                         var sdlist = db.Queryable<Share_DetailInfo, CUS_Customer>((sd, cc) => new JoinQueryInfos(JoinType.Left, sd.ShareCustomer == cc.Id)).Where((sd, cc) => sd.Id == value.ShareDetailId).Select((sd, cc) => new { Id = sd.Id, CustomerType = cc.CustomerTypeId }).ToList();
                         var model = db.Queryable<Share_DetailInfo_Model>().Where(x => x.ShareDetailInfoId == value.ShareDetailId).ToList();
                         var delmodelid = db.Deleteable<Share_DetailInfo_Model>().Where(x => x.ShareDetailInfoId == value.ShareDetailId).ExecuteCommand();
@@ -517,6 +527,10 @@ namespace Ralrolix.Admin.WebApi
                     var sharepersonlist = db.Queryable<OR_Person>().Select(x => new { Id = x.Id, PsnNum = x.PsnNum, Name = x.Name }).ToList();
                     var sharecustomerlist = db.Queryable<CUS_Customer>().Where(x => x.Id == sharecutomer.ShareCustomer).Select(x => new { ID = x.Id, TYPE = x.CustomerTypeId, CompanyName = x.CompanyName }).ToList();
                     var shareperson = GetIdPerson();
+                    if (sharecutomer.SharePerson != shareperson)
+                    {
+                        return ResultData.Fail("分享人非当前操作人无法改变共享模块");
+                    }
                     var modelon = db.Queryable<Share_DetailInfo_Model>().Where(x => x.ShareDetailInfoId == value.ShareDetailId).Select(x => x.ShareModelid).ToList();
                     var modelnew = value.ShareModelIdList;
                     //原来的中但不在现在的
