@@ -717,6 +717,9 @@ namespace Ralrolix.Admin.WebApi
                     setvalue.FormId = perm.FormId;
                     setvalue.PermDescribe = perm.PermDescribe;
                     setvalue.PermName = perm.PermName;
+                    // The edit runs in one transaction: an exception leaves the using block before
+                    // CommitTran, and disposing the client rolls every change back.
+                    db.BeginTran();
                     // Only the name and description are written. FormId in the request is not
                     // changed on an existing set.
                     db.Updateable<DataPerm_Setting>(setvalue).UpdateColumns(it => new { it.PermDescribe, it.PermName }).ExecuteCommand();
@@ -796,6 +799,7 @@ namespace Ralrolix.Admin.WebApi
                                 break;
                         }
                     }
+                    db.CommitTran();
                     return ResultData.Success("更新成功!");
                 }
             }

@@ -195,6 +195,8 @@ namespace Ralrolix.Admin.WebApi
                     var menuDatas = db.Queryable<BA_SysMenu>().ToList();
                     var funcDatas = db.Queryable<BA_FunctionAuth>().ToList();
                     List<string> newFuncList = new List<string>();
+                    //出错时未提交的事务随db释放回滚，原角色功能保留
+                    db.BeginTran();
                     db.Ado.ExecuteCommand("delete from  AUTH_Role_Command where IdSysRoles=@Id", new { Id = model.id });
                     foreach (var func in model.funcs)
                     {
@@ -208,6 +210,7 @@ namespace Ralrolix.Admin.WebApi
                     var operationString = $"操作人【{personData.Name} | {personData.PsnNum}】将【{roleData.Name} | {roleData.Code}】的角色功能更新为了【{string.Join(",", newFuncList)}】";
 
                     LogHelper.WriteLog(operationString, "OP");
+                    db.CommitTran();
                     result = ResultData.Success("分配成功！");
                 }
             }
