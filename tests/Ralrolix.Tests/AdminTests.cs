@@ -38,7 +38,8 @@ namespace Ralrolix.Tests
             var person = People.Create();
             Assert.Equal("Hello Word", await Hosts.Admin.CreateClient().GetStringAsync("/System"));
             var client = BasicClient(Hosts.ClientCredentials);
-            string expected = Convert.ToBase64String(Encoding.UTF8.GetBytes(person.PsnNum));
+            byte[] account = Encoding.UTF8.GetBytes(person.PsnNum);
+            string expected = Convert.ToBase64String(account) + "." + Ralrolix.AppBase.Filters.HHAuthIdentityAttribute.Signature(account);
 
             Assert.Equal(expected, (string)Data(await client.PostJson("/System/Token", new { grant_type = "password", account = person.PsnNum, password = "<password>" })));
             Assert.Equal(expected, (string)Data(await client.PostJson("/System/Token", new { grant_type = "authorization_code", code = person.PsnNum })));
@@ -52,6 +53,9 @@ namespace Ralrolix.Tests
             var result = await BasicClient("ralrolix:wrong").PostJson("/System/Token", new { grant_type = "password", account = person.PsnNum, password = "<password>" });
             Assert.False((bool)result["success"]);
             Assert.Equal("clientId或clientSecret不正确！", (string)result["msg"]);
+            var plain = Hosts.Admin.CreateClient();
+            plain.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Hosts.ClientCredentials);
+            Assert.Equal("获取token异常！", (string)(await plain.PostJson("/System/Token", new { grant_type = "password", account = person.PsnNum, password = "<password>" }))["msg"]);
         }
 
         [Fact]
@@ -68,6 +72,9 @@ namespace Ralrolix.Tests
         {
             var response = await Hosts.Admin.CreateClient().GetAsync("/api/PersonRole/GetModule");
             Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+            var client = Hosts.Admin.CreateClient();
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Convert.ToBase64String(Encoding.UTF8.GetBytes(People.Create().PsnNum)));
+            Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/PersonRole/GetModule")).StatusCode);
         }
 
         [Fact]
@@ -89,6 +96,8 @@ namespace Ralrolix.Tests
             Assert.Equal(2, funcs["data"].Count());
             Assert.Equal(new decimal[] { add, edit }, Ids(funcs["dataMap"].Single()["funcs"], "id"));
             Assert.Equal("分配成功！", (string)Data(await client.PostJson("/api/PersonRole/Save", new { id = role, funcs = new[] { edit } })));
+            Assert.Equal(new decimal[] { edit }, Data(await client.GetJson("/api/PersonRole/GetRoleFunc?id=" + role)).Select(x => (decimal)x).ToArray());
+            Assert.False((bool)(await client.PostJson("/api/PersonRole/Save", new { id = role, funcs = new[] { 0 } }))["success"]);
             Assert.Equal(new decimal[] { edit }, Data(await client.GetJson("/api/PersonRole/GetRoleFunc?id=" + role)).Select(x => (decimal)x).ToArray());
         }
 
@@ -166,6 +175,9 @@ namespace Ralrolix.Tests
             Assert.Equal(f.Edit2, Db.Scalar<long>("SELECT EditColId FROM Ref_DataPerm_ColPerm WHERE DataPermId = @perm", new { perm }));
             Assert.Equal(2, Db.Scalar<int>("SELECT COUNT(*) FROM Ref_DataPerm_Range WHERE DataPermId = @perm", new { perm }));
             Assert.Equal(1, Db.Scalar<int>("SELECT COUNT(*) FROM Ref_RefRange_Content c JOIN Ref_DataPerm_Range r ON r.Id = c.RefDataPermRangeId WHERE r.DataPermId = @perm", new { perm }));
+            set["permRange"] = new JArray(JObject.FromObject(new { RangeType = 4 }));
+            Assert.False((bool)(await client.PostJson("/api/DateAuth/EditSinglePermInfo", set))["success"]);
+            Assert.Equal(1, Db.Scalar<int>("SELECT COUNT(*) FROM Ref_DataPerm_Range WHERE DataPermId = @perm AND RangeType = 1", new { perm }));
         }
 
         [Fact]
@@ -202,6 +214,8 @@ namespace Ralrolix.Tests
             long customer = Db.Insert("INSERT INTO CUS_Customer (CompanyName, CustomerTypeId, Status, ApprovalStatus, SalesRepresentativer) VALUES (@name, 87, 1, 1, @Id)", new { name, owner.Id });
             long other = Db.Insert("INSERT INTO CUS_Customer (CompanyName, CustomerTypeId, Status, ApprovalStatus) VALUES ('其他', 88, 1, 1)");
             long contact = Db.Insert("INSERT INTO CUS_Contacts (Name, IdCustomer) VALUES ('联系人', @customer)", new { customer });
+            long trial = Db.Insert("INSERT INTO ABP_ProductTrial (Customer) VALUES (@name)", new { name });
+            Db.Execute("INSERT INTO ABP_ProductTrial (Customer) VALUES (CONCAT(@name, '分公司'))", new { name });
 
             Assert.Equal(target.Id, (decimal)Data(await client.GetJson("/api/CustomerShare/SalePersonList?value=" + Uri.EscapeDataString(targetName))).Single()["salespersonid"]);
             Assert.Equal(new decimal[] { customer }, Ids(Data(await client.PostJson("/api/CustomerShare/CustomerSelectList", new { CustomerIdList = new[] { customer, other }, value = name })), "customerid"));
@@ -210,12 +224,16 @@ namespace Ralrolix.Tests
 
             Assert.Equal("分享成功!", (string)Data(await client.PostJson("/api/CustomerShare/ShareCustomer", new { ShareCustomerList = new[] { customer }, SalesPersonList = new[] { target.Id }, ShareModelList = new[] { 1 } })));
             long share = Db.Scalar<long>("SELECT Id FROM Share_DetailInfo WHERE ShareCustomer = @customer AND SharePerson = @Id AND TargetPerson = @target", new { customer, sharer.Id, target = target.Id });
+            var stranger = await Hosts.Admin.SignIn(target.PsnNum);
+            Assert.Equal($"客户【{name}】的销售代表非当前操作人无法分享", (string)(await stranger.PostJson("/api/CustomerShare/ShareCustomer", new { ShareCustomerList = new[] { customer }, SalesPersonList = new[] { owner.Id } }))["msg"]);
+            Assert.False((bool)(await stranger.PostJson("/api/CustomerShare/ChangeShareModel", new { ShareDetailId = share, ShareModelIdList = new int[0] }))["success"]);
+            Assert.False((bool)(await stranger.PostJson("/api/CustomerShare/CancelShare", new { ShareDetailId = share }))["success"]);
             Func<int, string> generated = form => Db.Scalar<string>("SELECT c.Value FROM DataPerm_Setting s JOIN Ref_DataPerm_Range r ON r.DataPermId = s.Id JOIN Ref_RefRange_Content c ON c.RefDataPermRangeId = r.Id JOIN Ref_DataPerm_Member m ON m.DataPermId = s.Id WHERE s.ShareID = @share AND s.FormId = @form AND s.IsShare = 1 AND m.MemberCode = @PsnNum", new { share, form, target.PsnNum });
             Assert.Equal((customer.ToString(), contact.ToString()), (generated(6), generated(18)));
 
             Data(await client.PostJson("/api/CustomerShare/ChangeShareModel", new { ShareDetailId = share, ShareModelIdList = new[] { 3 } }));
             Assert.Equal(3, Db.Scalar<long>("SELECT ShareModelid FROM Share_DetailInfo_Model WHERE ShareDetailInfoId = @share", new { share }));
-            Assert.Equal(((string)null, ""), (generated(18), generated(21)));
+            Assert.Equal(((string)null, trial.ToString()), (generated(18), generated(21)));
 
             Assert.Equal("取消分享成功!", (string)Data(await client.PostJson("/api/CustomerShare/CancelShare", new { CustomerIdList = new[] { customer } })));
             Assert.Equal(0, Db.Scalar<int>("SELECT COUNT(*) FROM Share_DetailInfo WHERE Id = @share", new { share }) + Db.Scalar<int>("SELECT COUNT(*) FROM DataPerm_Setting WHERE ShareID = @share", new { share }));
