@@ -227,7 +227,7 @@ namespace Ralrolix.Admin.WebApi
             catch (Exception e)
             {
                 LogHelper.WriteLog(e.Message, @"销售人员列表");
-                return e.Message;
+                return ResultData.Fail(e.Message);
             }
         }
         /// <summary>
@@ -259,7 +259,7 @@ namespace Ralrolix.Admin.WebApi
             catch (Exception e)
             {
                 LogHelper.WriteLog(e.Message, @"客户下拉列表 【注意搜索时才调用】");
-                return e.Message;
+                return ResultData.Fail(e.Message);
             }
 
         }
@@ -284,7 +284,7 @@ namespace Ralrolix.Admin.WebApi
             catch (Exception e)
             {
                 LogHelper.WriteLog(e.Message, @"分享内容下拉");
-                return e.Message;
+                return ResultData.Fail(e.Message);
             }
         }
         /// <summary>
@@ -407,7 +407,7 @@ namespace Ralrolix.Admin.WebApi
             catch (Exception e)
             {
                 LogHelper.WriteLog(e.Message, @"分享客户");
-                return e.Message;
+                return ResultData.Fail(e.Message);
             }
 
         }
@@ -504,7 +504,7 @@ namespace Ralrolix.Admin.WebApi
             catch (Exception e)
             {
                 LogHelper.WriteLog(e.Message, @"取消分享");
-                return e.Message;
+                return ResultData.Fail(e.Message);
             }
 
         }
@@ -624,7 +624,7 @@ namespace Ralrolix.Admin.WebApi
             catch (Exception e)
             {
                 LogHelper.WriteLog(e.Message, @"改变共享模块");
-                return e.Message;
+                return ResultData.Fail(e.Message);
             }
 
         }
@@ -675,7 +675,7 @@ namespace Ralrolix.Admin.WebApi
             catch(Exception e)
             {
                 LogHelper.WriteLog(e.Message, "分享前判断客户是否可被共享");
-                return e.Message;
+                return ResultData.Fail(e.Message);
             }
         }
     }

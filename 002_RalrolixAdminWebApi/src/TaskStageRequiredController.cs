@@ -56,7 +56,7 @@ namespace Ralrolix.Admin.WebApi
             catch (Exception err)
             {
                 LogHelper.WriteLog(err.Message, "阶段分类及表单id下拉");
-                return err.Message;
+                return ResultData.Fail(err.Message);
             }
         }
 
@@ -81,7 +81,7 @@ namespace Ralrolix.Admin.WebApi
             catch (Exception err)
             {
                 LogHelper.WriteLog(err.Message, "获取拜访阶段下拉列表");
-                return err.Message;
+                return ResultData.Fail(err.Message);
             }
         }
 

@@ -221,6 +221,7 @@ namespace Ralrolix.Tests
             Assert.Equal(new decimal[] { customer }, Ids(Data(await client.PostJson("/api/CustomerShare/CustomerSelectList", new { CustomerIdList = new[] { customer, other }, value = name })), "customerid"));
             Assert.True((bool)Data(await rep.PostJson("/api/CustomerShare/CustomerCanBeSare", new { CustomerIdList = new[] { customer } })));
             Assert.Equal("客户【其他】的销售代表非当前操作人无法分享", (string)(await rep.PostJson("/api/CustomerShare/CustomerCanBeSare", new { CustomerIdList = new[] { customer, other } }))["msg"]);
+            Assert.False((bool)(await rep.PostJson("/api/CustomerShare/CustomerCanBeSare", new { CustomerIdList = new[] { 0 } }))["success"]);
 
             Assert.Equal("分享成功!", (string)Data(await client.PostJson("/api/CustomerShare/ShareCustomer", new { ShareCustomerList = new[] { customer }, SalesPersonList = new[] { target.Id }, ShareModelList = new[] { 1 } })));
             long share = Db.Scalar<long>("SELECT Id FROM Share_DetailInfo WHERE ShareCustomer = @customer AND SharePerson = @Id AND TargetPerson = @target", new { customer, sharer.Id, target = target.Id });
