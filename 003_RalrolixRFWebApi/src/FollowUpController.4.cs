@@ -33,7 +33,6 @@ namespace Ralrolix.RF.WebApi
         /// <param name="buId">业务单元ID</param>
         [HttpGet]
         [Route("ExportFollowUpForm_fen")]
-        [AllowAnonymous]
         public object ExportFollowUpForm_fen(string year, string month, string buId)
         {
             try

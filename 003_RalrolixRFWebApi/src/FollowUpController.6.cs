@@ -29,7 +29,6 @@ namespace Ralrolix.RF.WebApi
         /// <param name="buId"></param>
         /// <returns></returns>
         [HttpGet("ExportFollowUpFormByArea")]
-        [AllowAnonymous]
         public object ExportFollowUpFormByArea(string year, string month,string buId)
         {
             try

@@ -18,7 +18,6 @@ namespace Ralrolix.RF.WebApi
     public partial class FollowUpController : ControllerBase
     {
         [HttpGet("ExportFollowUpFormNational")]
-        [AllowAnonymous]
         public object ExportFollowUpFormNational(string year,string month,string buId)
         {
             try

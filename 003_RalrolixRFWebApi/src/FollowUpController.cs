@@ -413,7 +413,6 @@ namespace Ralrolix.RF.WebApi
         /// <param name="type">事业部 1 分销/直供  2渠道</param>
         [HttpGet]
         [Route("ExportMonthInputTemplate")]
-        [AllowAnonymous]
         public object ExportMonthInputTemplate(string month, string buId, string type)
         {
             try

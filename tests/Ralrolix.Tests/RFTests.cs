@@ -157,7 +157,7 @@ namespace Ralrolix.Tests
         [Fact]
         public async Task J5_FollowUpExports_ByDistributorAreaAndNational()
         {
-            var client = Hosts.RF.CreateClient();
+            var client = await Hosts.RF.SignIn(Person("跟进员").PsnNum);
             decimal bu = Role(U("BU")), east = En("东区", "区域");
             decimal distributor = Customer("D", Fen, bu, null, east), dealer = Customer("J", Jing, bu, distributor, east);
             Db.Execute("INSERT INTO FU_YearStartPD (IdCustomer, Year, JanPD, FebPD, MarPD, AprPD, MayPD, JunPD, JulPD, AugPD, SeptPD, OctPD, NovPD, DecPD) VALUES (@dealer, 2026, 50, 50, 50, 50, 50, 50, 50, 50, 50, 50, 50, 50)", new { dealer });
@@ -167,6 +167,8 @@ namespace Ralrolix.Tests
                 Month(customer, "2025-01", 0, reality / 2);
             }
             string query = $"?year=2026&month=1&buId={bu}";
+            foreach (var route in new[] { "ExportFollowUpForm_fen", "ExportFollowUpFormByArea", "ExportFollowUpFormNational" })
+                Assert.Equal(401, (int)(await Hosts.RF.CreateClient().GetAsync("/api/FollowUp/" + route + query)).StatusCode);
 
             using (var book = await Workbook(client, "/api/FollowUp/ExportFollowUpForm_fen" + query))
             {
