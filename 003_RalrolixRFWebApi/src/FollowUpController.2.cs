@@ -339,12 +339,12 @@ namespace Ralrolix.RF.WebApi
 
                             IdCustomer = db.Queryable<CUS_Customer>().First(f => f.CusCode == item.customerCode)?.Id ?? 0,
                             YearMonth = item.month,
-                            MonthPD = Convert.ToDecimal(item.monthPD),
-                            MonthReality = Convert.ToDecimal(item.monthReality),
+                            MonthPD = string.IsNullOrWhiteSpace(item.monthPD) ? 0 : Convert.ToDecimal(item.monthPD),
+                            MonthReality = string.IsNullOrWhiteSpace(item.monthReality) ? 0 : Convert.ToDecimal(item.monthReality),
                             Question = item.question,
                             Measure = item.measure,
                             FinishTime = item.finishTime,
-                            IdPerson = userList.FirstOrDefault(f => f.PsnNum == item.userid).Id,
+                            IdPerson = userList.FirstOrDefault(f => f.PsnNum == item.userid)?.Id ?? 0,
                         });
                     }
                     LogHelper.WriteLog("44", "OP");
@@ -498,6 +498,7 @@ namespace Ralrolix.RF.WebApi
                             // must match one of JanPD through DecPD exactly, or GetProperty
                             // returns null.
                             var monthPD = MonthContrast(yearMonth);
+                            var monthReality = item.GetType().GetProperty(monthPD).GetValue(item)?.ToString();
 
                             modelList.Add(
                             new FU_MonthInput()
@@ -507,7 +508,7 @@ namespace Ralrolix.RF.WebApi
                                 CreateTime = dt,
                                 IdCustomer = idCustomer,
                                 YearMonth = yearMonth,
-                                MonthReality = Convert.ToDecimal(item.GetType().GetProperty(monthPD).GetValue(item)),
+                                MonthReality = string.IsNullOrWhiteSpace(monthReality) ? 0 : Convert.ToDecimal(monthReality),
                             }
                             );
                         }

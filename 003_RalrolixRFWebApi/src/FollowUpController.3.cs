@@ -124,6 +124,7 @@ namespace Ralrolix.RF.WebApi
 							// "2021-12".
 							var YearMonth = Convert.ToDateTime(item.year + "-" + i.ToString()).ToString("yyyy-MM");
 							var year = MonthContrast(YearMonth);
+							var monthReality = item.GetType().GetProperty(year).GetValue(item)?.ToString();
 							Inputs.Add(
 								new FU_MonthInput()
 								{
@@ -132,7 +133,7 @@ namespace Ralrolix.RF.WebApi
 									CreateTime = timezd,	
 									IdCustomer= cusId,
 									YearMonth = YearMonth,
-									MonthReality = Convert.ToDecimal(item.GetType().GetProperty(year).GetValue(item)),
+									MonthReality = string.IsNullOrWhiteSpace(monthReality) ? 0 : Convert.ToDecimal(monthReality),
 								}
 						);
 						}

@@ -96,8 +96,9 @@ namespace Ralrolix.Tests
             var client = await Hosts.RF.SignIn(person.PsnNum);
             decimal distributor = Customer("D", Fen, Role(U("BU")));
 
-            Data(await Upload(client, "InputYearMonthPD_fen", Sheet(YearHeader, YearRow("D", "2026", "1", "2", "3", "4", "5", "6", "7", "8", "9.5", "10", "11", "12"))));
+            Data(await Upload(client, "InputYearMonthPD_fen", Sheet(YearHeader, YearRow("D", "2026", "1", "", "3", "4", "5", "6", "7", "8", "9.5", "10", "11", "12"))));
 
+            Assert.Equal(0m, Db.Scalar<decimal>("SELECT FebPD FROM FU_YearStartPD WHERE IdCustomer = @distributor", new { distributor }));
             Assert.Equal(9.5m, Db.Scalar<decimal>("SELECT SeptPD FROM FU_YearStartPD WHERE IdCustomer = @distributor AND Year = 2026 AND CustomerTypeId = @Fen AND Creater = @name", new { distributor, Fen, name = U("计划员") }));
             Assert.Equal(1, Db.Scalar<int>("SELECT Type FROM FU_YearStartPDLog WHERE IdCreater = @Id", new { person.Id }));
         }
@@ -108,10 +109,11 @@ namespace Ralrolix.Tests
             var client = await Hosts.RF.SignIn(Person("录入员").PsnNum);
             decimal dealer = Customer("J", Jing, Role(U("BU")));
 
-            Data(await Upload(client, "InputLastYearMonthPD_jing", Sheet(YearHeader, YearRow("J", "2024", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12"))));
+            Data(await Upload(client, "InputLastYearMonthPD_jing", Sheet(YearHeader, YearRow("J", "2024", "1", "", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12"))));
 
             Assert.Equal(12, Db.Scalar<int>("SELECT COUNT(*) FROM FU_MonthInput WHERE IdCustomer = @dealer AND YearMonth LIKE '2024-%'", new { dealer }));
             Assert.Equal(9m, Db.Scalar<decimal>("SELECT MonthReality FROM FU_MonthInput WHERE IdCustomer = @dealer AND YearMonth = '2024-09'", new { dealer }));
+            Assert.Equal(0m, Db.Scalar<decimal>("SELECT MonthReality FROM FU_MonthInput WHERE IdCustomer = @dealer AND YearMonth = '2024-02'", new { dealer }));
         }
 
         [Theory]
@@ -138,6 +140,17 @@ namespace Ralrolix.Tests
             Data(await Upload(client, route, filled.ToArray()));
             Assert.Equal(100m, Db.Scalar<decimal>("SELECT MonthReality FROM FU_MonthInput WHERE IdCustomer = @distributor AND YearMonth = '2026-03' AND Stock = @stock AND Question = '缺货' AND IdPerson = @Id", new { distributor, stock, person.Id }));
             Assert.Equal(int.Parse(type), Db.Scalar<int>("SELECT Type FROM FU_MonthInputLog WHERE IdCreater = @Id", new { person.Id }));
+        }
+
+        [Fact]
+        public async Task J3_DealerMonthImport_TakesABlankPdAndAnUnknownPerson()
+        {
+            var client = await Hosts.RF.SignIn(Person("跟进员").PsnNum);
+            decimal dealer = Customer("J", Jing, Role(U("BU")));
+            var header = new[] { "序号", "经销商编码", "经销商名称", "月份", "月度PD", "实际", "问题", "对策", "预计完成时间", "用户ID", "责任人" };
+
+            Data(await Upload(client, "InputMonthPD_jing", Sheet(header, new[] { "1", U("J"), U("J"), "2026-03", "", "100", "", "", "", U("无此人"), "" })));
+            Assert.Equal(100m, Db.Scalar<decimal>("SELECT MonthReality FROM FU_MonthInput WHERE IdCustomer = @dealer AND YearMonth = '2026-03' AND MonthPD = 0 AND IdPerson = 0", new { dealer }));
         }
 
         [Fact]
