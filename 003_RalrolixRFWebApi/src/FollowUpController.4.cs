@@ -350,7 +350,7 @@ namespace Ralrolix.RF.WebApi
                         if (item.Type == "PD")
                         {
                             // 当年年初PD客户访问总计划表
-                            var thisYearPD = allFUYearStartPDList.FirstOrDefault(f => f.IdCustomer == item.idCustomer);
+                            var thisYearPD = allFUYearStartPDList.FirstOrDefault(f => f.IdCustomer == item.idCustomer && f.Year == Convert.ToDecimal(year));
                             decimal total = 0, ytd = 0;
                             // 循环12个月；获取PD的字段数据，改字段是动态的；分3个类别，当月、ytd、表格累计
                             for (int i = 1; i <= 12; i++)
@@ -424,7 +424,7 @@ namespace Ralrolix.RF.WebApi
                         if (item.Type == "完成率")
                         {
                             // 当年年初PD客户访问总计划表
-                            var thisYearPD = allFUYearStartPDList.FirstOrDefault(f => f.IdCustomer == item.idCustomer);
+                            var thisYearPD = allFUYearStartPDList.FirstOrDefault(f => f.IdCustomer == item.idCustomer && f.Year == Convert.ToDecimal(year));
                             decimal total = 0, total2 = 0, ytd = 0, ytd2 = 0;
                             // 循环到所选月份；获取PD的字段数据，改字段是动态的；分3个类别，当月、ytd、表格累计
                             for (int i = 1; i <= Convert.ToDecimal(month); i++)

@@ -433,7 +433,7 @@ namespace Ralrolix.RF.WebApi
                 {
                     var idcust = item;
                     var Customer = PersonSugar.Queryable<CUS_Customer>().First(f => f.Id == idcust);
-                    var Person = FU_YearStartPD.FirstOrDefault(f => f.IdCustomer == idcust);
+                    var Person = FU_YearStartPD.FirstOrDefault(f => f.IdCustomer == idcust && f.Year == Convert.ToDateTime(month).Year);
 
                     demoData.Add(new Template_MonthInput.Sheet1.Item()
                     {

@@ -124,7 +124,7 @@ namespace Ralrolix.Tests
             var person = Person("跟进员");
             var client = await Hosts.RF.SignIn(person.PsnNum);
             decimal bu = Role(U("BU")), distributor = Customer("D", type == "1" ? Fen : Jing, bu);
-            Db.Execute("INSERT INTO FU_YearStartPD (IdCustomer, Year, MarPD) VALUES (@distributor, 2026, 120)", new { distributor });
+            Db.Execute("INSERT INTO FU_YearStartPD (IdCustomer, Year, MarPD) VALUES (@distributor, 2025, 80), (@distributor, 2026, 120)", new { distributor });
 
             using var book = await Workbook(client, $"/api/FollowUp/ExportMonthInputTemplate?month=2026-03&buId={bu}&type={type}");
             var sheet = book.Worksheet(1);
@@ -173,7 +173,9 @@ namespace Ralrolix.Tests
             var client = await Hosts.RF.SignIn(Person("跟进员").PsnNum);
             decimal bu = Role(U("BU")), east = En("东区", "区域");
             decimal distributor = Customer("D", Fen, bu, null, east), dealer = Customer("J", Jing, bu, distributor, east);
-            Db.Execute("INSERT INTO FU_YearStartPD (IdCustomer, Year, JanPD, FebPD, MarPD, AprPD, MayPD, JunPD, JulPD, AugPD, SeptPD, OctPD, NovPD, DecPD) VALUES (@dealer, 2026, 50, 50, 50, 50, 50, 50, 50, 50, 50, 50, 50, 50)", new { dealer });
+            Customer("K", Jing, bu, distributor, east);
+            Db.Execute("INSERT INTO FU_YearStartPD (IdCustomer, Year, JanPD) VALUES (@dealer, 2025, 90)", new { dealer });
+            Db.Execute("INSERT INTO FU_YearStartPD (IdCustomer, Year, JanPD, FebPD, MarPD, AprPD, MayPD, JunPD, JulPD, AugPD, SeptPD, OctPD, NovPD, DecPD) VALUES (@dealer, 2026, 50, 50, 50, 50, 50, 50, 50, 50, 50, 50, 50, 0)", new { dealer });
             foreach (var (customer, pd, reality) in new[] { (distributor, 100m, 90m), (dealer, 50m, 45m) })
             {
                 Month(customer, "2026-01", pd, reality, 10);
@@ -188,7 +190,9 @@ namespace Ralrolix.Tests
                 var sheet = book.Worksheet(U("D"));
                 Assert.Equal("2026年1月" + U("BU") + "分销商跟进表", sheet.Cell(1, 1).GetString());
                 Assert.Equal("90.0%", Row(sheet, U("J"), "完成率", 4)[5]);
+                Assert.Equal(new[] { "0", "/" }, new[] { Row(sheet, U("K"), "PD", 4)[5], Row(sheet, U("K"), "增长率", 4)[5] });
                 Assert.Equal(new[] { "100%", "/" }, Row(sheet, "总计", "增长率", 4).Skip(5).Take(2));
+                Assert.Equal("/", Row(sheet, "总计", "完成率", 4)[16]);
             }
             using (var book = await Workbook(client, "/api/FollowUp/ExportFollowUpFormByArea" + query))
             {
@@ -202,6 +206,21 @@ namespace Ralrolix.Tests
                 Assert.Equal("2026年1月分销商跟进表", book.Worksheet(1).Cell(1, 1).GetString());
                 Assert.Equal("100%", Row(book.Worksheet(1), U("D"), "增长率", 3)[4]);
             }
+        }
+
+        [Fact]
+        public async Task J5_HTFollowUpExport_ShowsASlashForAGroupWithoutBase()
+        {
+            var client = await Hosts.RF.SignIn(Person("跟进员").PsnNum);
+            Db.Execute("INSERT INTO AC_SysRoles (Name, BuName, BelongBU, OrgId, RoleGroup, Code) SELECT 'HT', 'HT', 'HT', 'HT', '销售业务', 'HT' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM AC_SysRoles WHERE Name = 'HT')");
+            decimal ht = Db.Scalar<decimal>("SELECT MIN(Id) FROM AC_SysRoles WHERE Name = 'HT'");
+            foreach (var name in new[] { "设备商", "其他汽保", "核心" })
+                En(name, "业务分类HT");
+            Customer("H", Fen, ht);
+
+            using var book = await Workbook(client, $"/api/FollowUp/ExportFollowUpForm_fen?year=2026&month=1&buId={ht}");
+            var sheet = book.Worksheet(U("H"));
+            Assert.Equal(new[] { "/", "/" }, new[] { Row(sheet, "五金合计", "完成率", 4)[5], Row(sheet, "核心合计", "增长率", 4)[6] });
         }
 
         [Fact]
