@@ -213,18 +213,18 @@ namespace Ralrolix.RF.WebApi
                             CustomerName = item.customerName,
                             CustomerTypeId = FXSType,
                             Year = Convert.ToDecimal(item.year),
-                            JanPD = Convert.ToDecimal(item.JanPD),
-                            FebPD = Convert.ToDecimal(item.FebPD),
-                            MarPD = Convert.ToDecimal(item.MarPD),
-                            AprPD = Convert.ToDecimal(item.AprPD),
-                            MayPD = Convert.ToDecimal(item.MayPD),
-                            JunPD = Convert.ToDecimal(item.JunPD),
-                            JulPD = Convert.ToDecimal(item.JulPD),
-                            AugPD = Convert.ToDecimal(item.AugPD),
-                            SeptPD = Convert.ToDecimal(item.SeptPD),
-                            OctPD = Convert.ToDecimal(item.OctPD),
-                            NovPD = Convert.ToDecimal(item.NovPD),
-                            DecPD = Convert.ToDecimal(item.DecPD),
+                            JanPD = string.IsNullOrWhiteSpace(item.JanPD) ? 0 : Convert.ToDecimal(item.JanPD),
+                            FebPD = string.IsNullOrWhiteSpace(item.FebPD) ? 0 : Convert.ToDecimal(item.FebPD),
+                            MarPD = string.IsNullOrWhiteSpace(item.MarPD) ? 0 : Convert.ToDecimal(item.MarPD),
+                            AprPD = string.IsNullOrWhiteSpace(item.AprPD) ? 0 : Convert.ToDecimal(item.AprPD),
+                            MayPD = string.IsNullOrWhiteSpace(item.MayPD) ? 0 : Convert.ToDecimal(item.MayPD),
+                            JunPD = string.IsNullOrWhiteSpace(item.JunPD) ? 0 : Convert.ToDecimal(item.JunPD),
+                            JulPD = string.IsNullOrWhiteSpace(item.JulPD) ? 0 : Convert.ToDecimal(item.JulPD),
+                            AugPD = string.IsNullOrWhiteSpace(item.AugPD) ? 0 : Convert.ToDecimal(item.AugPD),
+                            SeptPD = string.IsNullOrWhiteSpace(item.SeptPD) ? 0 : Convert.ToDecimal(item.SeptPD),
+                            OctPD = string.IsNullOrWhiteSpace(item.OctPD) ? 0 : Convert.ToDecimal(item.OctPD),
+                            NovPD = string.IsNullOrWhiteSpace(item.NovPD) ? 0 : Convert.ToDecimal(item.NovPD),
+                            DecPD = string.IsNullOrWhiteSpace(item.DecPD) ? 0 : Convert.ToDecimal(item.DecPD),
                         });
                     }
                     var InsertNum = PersonSugar.Insertable(FU_YearStartPDs).ExecuteCommand();
@@ -352,18 +352,18 @@ namespace Ralrolix.RF.WebApi
                             CustomerName = item.customerName,
                             CustomerTypeId = Type,
                             Year = Convert.ToDecimal(item.year),
-                            JanPD = Convert.ToDecimal(item.JanPD),
-                            FebPD = Convert.ToDecimal(item.FebPD),
-                            MarPD = Convert.ToDecimal(item.MarPD),
-                            AprPD = Convert.ToDecimal(item.AprPD),
-                            MayPD = Convert.ToDecimal(item.MayPD),
-                            JunPD = Convert.ToDecimal(item.JunPD),
-                            JulPD = Convert.ToDecimal(item.JulPD),
-                            AugPD = Convert.ToDecimal(item.AugPD),
-                            SeptPD = Convert.ToDecimal(item.SeptPD),
-                            OctPD = Convert.ToDecimal(item.OctPD),
-                            NovPD = Convert.ToDecimal(item.NovPD),
-                            DecPD = Convert.ToDecimal(item.DecPD),
+                            JanPD = string.IsNullOrWhiteSpace(item.JanPD) ? 0 : Convert.ToDecimal(item.JanPD),
+                            FebPD = string.IsNullOrWhiteSpace(item.FebPD) ? 0 : Convert.ToDecimal(item.FebPD),
+                            MarPD = string.IsNullOrWhiteSpace(item.MarPD) ? 0 : Convert.ToDecimal(item.MarPD),
+                            AprPD = string.IsNullOrWhiteSpace(item.AprPD) ? 0 : Convert.ToDecimal(item.AprPD),
+                            MayPD = string.IsNullOrWhiteSpace(item.MayPD) ? 0 : Convert.ToDecimal(item.MayPD),
+                            JunPD = string.IsNullOrWhiteSpace(item.JunPD) ? 0 : Convert.ToDecimal(item.JunPD),
+                            JulPD = string.IsNullOrWhiteSpace(item.JulPD) ? 0 : Convert.ToDecimal(item.JulPD),
+                            AugPD = string.IsNullOrWhiteSpace(item.AugPD) ? 0 : Convert.ToDecimal(item.AugPD),
+                            SeptPD = string.IsNullOrWhiteSpace(item.SeptPD) ? 0 : Convert.ToDecimal(item.SeptPD),
+                            OctPD = string.IsNullOrWhiteSpace(item.OctPD) ? 0 : Convert.ToDecimal(item.OctPD),
+                            NovPD = string.IsNullOrWhiteSpace(item.NovPD) ? 0 : Convert.ToDecimal(item.NovPD),
+                            DecPD = string.IsNullOrWhiteSpace(item.DecPD) ? 0 : Convert.ToDecimal(item.DecPD),
                         });
                     }
                     var InsertNum = PersonSugar.Insertable(FU_YearStartPDs).ExecuteCommand();
@@ -413,7 +413,6 @@ namespace Ralrolix.RF.WebApi
         /// <param name="type">事业部 1 分销/直供  2渠道</param>
         [HttpGet]
         [Route("ExportMonthInputTemplate")]
-        [AllowAnonymous]
         public object ExportMonthInputTemplate(string month, string buId, string type)
         {
             try
@@ -434,7 +433,7 @@ namespace Ralrolix.RF.WebApi
                 {
                     var idcust = item;
                     var Customer = PersonSugar.Queryable<CUS_Customer>().First(f => f.Id == idcust);
-                    var Person = FU_YearStartPD.FirstOrDefault(f => f.IdCustomer == idcust);
+                    var Person = FU_YearStartPD.FirstOrDefault(f => f.IdCustomer == idcust && f.Year == Convert.ToDateTime(month).Year);
 
                     demoData.Add(new Template_MonthInput.Sheet1.Item()
                     {

@@ -96,8 +96,9 @@ namespace Ralrolix.Tests
             var client = await Hosts.RF.SignIn(person.PsnNum);
             decimal distributor = Customer("D", Fen, Role(U("BU")));
 
-            Data(await Upload(client, "InputYearMonthPD_fen", Sheet(YearHeader, YearRow("D", "2026", "1", "2", "3", "4", "5", "6", "7", "8", "9.5", "10", "11", "12"))));
+            Data(await Upload(client, "InputYearMonthPD_fen", Sheet(YearHeader, YearRow("D", "2026", "1", "", "3", "4", "5", "6", "7", "8", "9.5", "10", "11", "12"))));
 
+            Assert.Equal(0m, Db.Scalar<decimal>("SELECT FebPD FROM FU_YearStartPD WHERE IdCustomer = @distributor", new { distributor }));
             Assert.Equal(9.5m, Db.Scalar<decimal>("SELECT SeptPD FROM FU_YearStartPD WHERE IdCustomer = @distributor AND Year = 2026 AND CustomerTypeId = @Fen AND Creater = @name", new { distributor, Fen, name = U("计划员") }));
             Assert.Equal(1, Db.Scalar<int>("SELECT Type FROM FU_YearStartPDLog WHERE IdCreater = @Id", new { person.Id }));
         }
@@ -108,10 +109,11 @@ namespace Ralrolix.Tests
             var client = await Hosts.RF.SignIn(Person("录入员").PsnNum);
             decimal dealer = Customer("J", Jing, Role(U("BU")));
 
-            Data(await Upload(client, "InputLastYearMonthPD_jing", Sheet(YearHeader, YearRow("J", "2024", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12"))));
+            Data(await Upload(client, "InputLastYearMonthPD_jing", Sheet(YearHeader, YearRow("J", "2024", "1", "", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12"))));
 
             Assert.Equal(12, Db.Scalar<int>("SELECT COUNT(*) FROM FU_MonthInput WHERE IdCustomer = @dealer AND YearMonth LIKE '2024-%'", new { dealer }));
             Assert.Equal(9m, Db.Scalar<decimal>("SELECT MonthReality FROM FU_MonthInput WHERE IdCustomer = @dealer AND YearMonth = '2024-09'", new { dealer }));
+            Assert.Equal(0m, Db.Scalar<decimal>("SELECT MonthReality FROM FU_MonthInput WHERE IdCustomer = @dealer AND YearMonth = '2024-02'", new { dealer }));
         }
 
         [Theory]
@@ -122,7 +124,7 @@ namespace Ralrolix.Tests
             var person = Person("跟进员");
             var client = await Hosts.RF.SignIn(person.PsnNum);
             decimal bu = Role(U("BU")), distributor = Customer("D", type == "1" ? Fen : Jing, bu);
-            Db.Execute("INSERT INTO FU_YearStartPD (IdCustomer, Year, MarPD) VALUES (@distributor, 2026, 120)", new { distributor });
+            Db.Execute("INSERT INTO FU_YearStartPD (IdCustomer, Year, MarPD) VALUES (@distributor, 2025, 80), (@distributor, 2026, 120)", new { distributor });
 
             using var book = await Workbook(client, $"/api/FollowUp/ExportMonthInputTemplate?month=2026-03&buId={bu}&type={type}");
             var sheet = book.Worksheet(1);
@@ -138,6 +140,17 @@ namespace Ralrolix.Tests
             Data(await Upload(client, route, filled.ToArray()));
             Assert.Equal(100m, Db.Scalar<decimal>("SELECT MonthReality FROM FU_MonthInput WHERE IdCustomer = @distributor AND YearMonth = '2026-03' AND Stock = @stock AND Question = '缺货' AND IdPerson = @Id", new { distributor, stock, person.Id }));
             Assert.Equal(int.Parse(type), Db.Scalar<int>("SELECT Type FROM FU_MonthInputLog WHERE IdCreater = @Id", new { person.Id }));
+        }
+
+        [Fact]
+        public async Task J3_DealerMonthImport_TakesABlankPdAndAnUnknownPerson()
+        {
+            var client = await Hosts.RF.SignIn(Person("跟进员").PsnNum);
+            decimal dealer = Customer("J", Jing, Role(U("BU")));
+            var header = new[] { "序号", "经销商编码", "经销商名称", "月份", "月度PD", "实际", "问题", "对策", "预计完成时间", "用户ID", "责任人" };
+
+            Data(await Upload(client, "InputMonthPD_jing", Sheet(header, new[] { "1", U("J"), U("J"), "2026-03", "", "100", "", "", "", U("无此人"), "" })));
+            Assert.Equal(100m, Db.Scalar<decimal>("SELECT MonthReality FROM FU_MonthInput WHERE IdCustomer = @dealer AND YearMonth = '2026-03' AND MonthPD = 0 AND IdPerson = 0", new { dealer }));
         }
 
         [Fact]
@@ -157,23 +170,29 @@ namespace Ralrolix.Tests
         [Fact]
         public async Task J5_FollowUpExports_ByDistributorAreaAndNational()
         {
-            var client = Hosts.RF.CreateClient();
+            var client = await Hosts.RF.SignIn(Person("跟进员").PsnNum);
             decimal bu = Role(U("BU")), east = En("东区", "区域");
             decimal distributor = Customer("D", Fen, bu, null, east), dealer = Customer("J", Jing, bu, distributor, east);
-            Db.Execute("INSERT INTO FU_YearStartPD (IdCustomer, Year, JanPD, FebPD, MarPD, AprPD, MayPD, JunPD, JulPD, AugPD, SeptPD, OctPD, NovPD, DecPD) VALUES (@dealer, 2026, 50, 50, 50, 50, 50, 50, 50, 50, 50, 50, 50, 50)", new { dealer });
+            Customer("K", Jing, bu, distributor, east);
+            Db.Execute("INSERT INTO FU_YearStartPD (IdCustomer, Year, JanPD) VALUES (@dealer, 2025, 90)", new { dealer });
+            Db.Execute("INSERT INTO FU_YearStartPD (IdCustomer, Year, JanPD, FebPD, MarPD, AprPD, MayPD, JunPD, JulPD, AugPD, SeptPD, OctPD, NovPD, DecPD) VALUES (@dealer, 2026, 50, 50, 50, 50, 50, 50, 50, 50, 50, 50, 50, 0)", new { dealer });
             foreach (var (customer, pd, reality) in new[] { (distributor, 100m, 90m), (dealer, 50m, 45m) })
             {
                 Month(customer, "2026-01", pd, reality, 10);
                 Month(customer, "2025-01", 0, reality / 2);
             }
             string query = $"?year=2026&month=1&buId={bu}";
+            foreach (var route in new[] { "ExportFollowUpForm_fen", "ExportFollowUpFormByArea", "ExportFollowUpFormNational" })
+                Assert.Equal(401, (int)(await Hosts.RF.CreateClient().GetAsync("/api/FollowUp/" + route + query)).StatusCode);
 
             using (var book = await Workbook(client, "/api/FollowUp/ExportFollowUpForm_fen" + query))
             {
                 var sheet = book.Worksheet(U("D"));
                 Assert.Equal("2026年1月" + U("BU") + "分销商跟进表", sheet.Cell(1, 1).GetString());
                 Assert.Equal("90.0%", Row(sheet, U("J"), "完成率", 4)[5]);
+                Assert.Equal(new[] { "0", "/" }, new[] { Row(sheet, U("K"), "PD", 4)[5], Row(sheet, U("K"), "增长率", 4)[5] });
                 Assert.Equal(new[] { "100%", "/" }, Row(sheet, "总计", "增长率", 4).Skip(5).Take(2));
+                Assert.Equal("/", Row(sheet, "总计", "完成率", 4)[16]);
             }
             using (var book = await Workbook(client, "/api/FollowUp/ExportFollowUpFormByArea" + query))
             {
@@ -187,6 +206,21 @@ namespace Ralrolix.Tests
                 Assert.Equal("2026年1月分销商跟进表", book.Worksheet(1).Cell(1, 1).GetString());
                 Assert.Equal("100%", Row(book.Worksheet(1), U("D"), "增长率", 3)[4]);
             }
+        }
+
+        [Fact]
+        public async Task J5_HTFollowUpExport_ShowsASlashForAGroupWithoutBase()
+        {
+            var client = await Hosts.RF.SignIn(Person("跟进员").PsnNum);
+            Db.Execute("INSERT INTO AC_SysRoles (Name, BuName, BelongBU, OrgId, RoleGroup, Code) SELECT 'HT', 'HT', 'HT', 'HT', '销售业务', 'HT' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM AC_SysRoles WHERE Name = 'HT')");
+            decimal ht = Db.Scalar<decimal>("SELECT MIN(Id) FROM AC_SysRoles WHERE Name = 'HT'");
+            foreach (var name in new[] { "设备商", "其他汽保", "核心" })
+                En(name, "业务分类HT");
+            Customer("H", Fen, ht);
+
+            using var book = await Workbook(client, $"/api/FollowUp/ExportFollowUpForm_fen?year=2026&month=1&buId={ht}");
+            var sheet = book.Worksheet(U("H"));
+            Assert.Equal(new[] { "/", "/" }, new[] { Row(sheet, "五金合计", "完成率", 4)[5], Row(sheet, "核心合计", "增长率", 4)[6] });
         }
 
         [Fact]
