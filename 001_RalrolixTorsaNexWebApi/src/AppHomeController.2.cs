@@ -176,13 +176,12 @@ namespace Ralrolix.TorsaNex.WebApi
                     AppHomeExportModel.Sheet1.Item ExportItem = new AppHomeExportModel.Sheet1.Item();
                     AppHomeExportModelQuDao.Sheet1.Item ExportItem2 = new AppHomeExportModelQuDao.Sheet1.Item();
                     // personitem comes from personinfolist, so Person is found. If no user has
-                    // UserName equal to PsnNum, userid2 is null and the next line throws into the
-                    // catch.
+                    // UserName equal to PsnNum, userid2 is null and the person has no roles.
                     var Person = personinfolist.Where(x => x.Id == personitem).FirstOrDefault();
 
                     var userid2 = userlist.Where(x => x.UserName == Person.PsnNum).FirstOrDefault();
 
-                    var rul2 = REFlist.Where(x => x.IdSysUsers == userid2.Id).Select(x => x.IdSysRoles).ToList();
+                    var rul2 = REFlist.Where(x => x.IdSysUsers == userid2?.Id).Select(x => x.IdSysRoles).ToList();
                     // Bu holds the matching role names joined by commas, and is an empty string
                     // when there are none.
                     var userroles2 = syslist.Where(x => rul2.Contains(x.Id)).Where(x => (x.RoleGroup == "销售业务" && x.BuName != null) || (x.RoleGroup == "销售地图用" && (x.Name == "五金" || x.Name == "劳保" || x.Name == "汽保" || x.Name == "PT"))).Select(x => x.Name).ToList();
@@ -252,7 +251,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     {
                         if (ExportItem2.Bu.Contains("五金"))
                         {
-                            List<decimal> customeridlist = VisitModelOther.Where(x => x.IdCreater == personitem).Distinct().Select(x => x.customer).ToList();//获取有效拜访情况下渠道拜访过五金
+                            List<decimal> customeridlist = VisitModelOther.Where(x => x.IdCreater == personitem).Select(x => x.customer).Distinct().ToList();//获取有效拜访情况下渠道拜访过五金
 
                             // These are the customers of type 86 or 87 assigned to this person,
                             // grouped by level. A level outside 38/39/40, including null, counts
@@ -300,8 +299,8 @@ namespace Ralrolix.TorsaNex.WebApi
                         {
                             List<decimal> customeridlist = VisitModelOther
                                 .Where(x => x.IdCreater == personitem)
-                                .Distinct()
-                                .Select(x => x.customer).ToList();
+                                .Select(x => x.customer)
+                                .Distinct().ToList();
 
                             var list2498 = db.Queryable<CUS_Customer>().Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && x.SalesRepresentativer == personitem).Select(x => new { x.Level, x.SalesRepresentativer }).ToList();
 
@@ -338,7 +337,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         }
                         else if (ExportItem2.Bu.Contains("汽保") || ExportItem2.Bu.Contains("PT"))
                         {
-                            List<decimal> customeridlist = VisitModelOther.Where(x => x.IdCreater == personitem).Distinct().Select(x => x.customer).ToList();
+                            List<decimal> customeridlist = VisitModelOther.Where(x => x.IdCreater == personitem).Select(x => x.customer).Distinct().ToList();
                             var list2498 = db.Queryable<CUS_Customer>().Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && x.SalesRepresentativer == personitem).Select(x => new { x.Level, x.SalesRepresentativer }).ToList();
 
                             // This branch has only two named levels, 45 and 46. Everything else
@@ -404,8 +403,8 @@ namespace Ralrolix.TorsaNex.WebApi
                         // amount add nothing.
                         ExportItem.Money += VisitModels.Where(x => x.IdCreater == personitem).Sum(d => Convert.ToDecimal(d.OrderAmount));
                         var approvelist2 = orderlist.Where(x => x.auditstate).ToList();
-                        var approvelist3 = approvelist2.Where(x => Convert.ToDateTime(x.time).ToString("yyyy") == DateTime.Now.ToString("yyyy")).ToList();
-                        ExportItem.ApprovalMoney += approvelist3.Where(x => asulist.Contains(x.createperson)).Sum(x => x.ordermoney);
+                        var approvelist3 = approvelist2.Where(x => x.time >= starttime && x.time <= dateTime).ToList();
+                        ExportItem.ApprovalMoney += approvelist3.Where(x => x.refsalesmangerpersonid == personitem).Sum(x => x.ordermoney);
 
                     }
 

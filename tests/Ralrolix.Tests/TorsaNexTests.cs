@@ -199,7 +199,7 @@ namespace Ralrolix.Tests
         public async Task J4_ExportVisitSummary()
         {
             string tag = Tag();
-            var (client, me, m1, _) = await Team(tag);
+            var (client, me, m1, m2) = await Team(tag);
             Role(me.PsnNum, "五金", "销售地图用", null);
             Role(me.PsnNum, "SFA渠道", "销售地图用", null);
             decimal a = Customer("A级" + tag, 87, me.Id, 57, "38"), b = Customer("B级" + tag, 87, me.Id, 57, "39");
@@ -207,6 +207,7 @@ namespace Ralrolix.Tests
             Visit(me.Id, 87, b, 50, "M4", 5);
             Visit(m1.Id, 88, a, 30, "M5", 5);
             Db.Execute("INSERT INTO DV_DailyVisitApproval (DayVistId, ApprovalStatues) VALUES (@v1, 1)", new { v1 });
+            Db.Execute("INSERT INTO SU_OrderUpload (auditstate, ordermoney, refsalesmangerpersonid, time) VALUES (1, 1000, @Id, NOW())", new { me.Id });
             string month = DateTime.Now.ToString("yyyy-MM");
 
             foreach (var (type, template) in new[] { ("终端", 10), ("渠道", 16) })
@@ -220,9 +221,9 @@ namespace Ralrolix.Tests
                 Assert.Equal($"{month}到{month}", sheet.Cell(2, 4).GetText());
                 if (type == "终端")
                 {
-                    // terminal and channel visits, unapproved, reviewed, amount
-                    Assert.Equal(new[] { 1, 1, 1, 1, 150 }, Enumerable.Range(5, 5).Select(c => (int)sheet.Cell(2, c).GetDouble()));
-                    Assert.Equal(new[] { 1, 0, 1, 0, 30 }, Enumerable.Range(5, 5).Select(c => (int)sheet.Cell(3, c).GetDouble()));
+                    // terminal and channel visits, unapproved, reviewed, amount, the person's approved orders
+                    Assert.Equal(new[] { 1, 1, 1, 1, 150, 1000 }, Enumerable.Range(5, 6).Select(c => (int)sheet.Cell(2, c).GetDouble()));
+                    Assert.Equal(new[] { 1, 0, 1, 0, 30, 0 }, Enumerable.Range(5, 6).Select(c => (int)sheet.Cell(3, c).GetDouble()));
                 }
                 else
                 {
@@ -231,6 +232,12 @@ namespace Ralrolix.Tests
                     Assert.Equal(new[] { "1/1", "1/1", "0/0", "0/0" }, Enumerable.Range(6, 4).Select(c => sheet.Cell(2, c).GetText()));
                 }
             }
+            // a customer visited again counts once; a person without an account still gets a row
+            Visit(me.Id, 87, a, 0, "M4", 5);
+            Db.Execute("DELETE FROM AC_SysUsers WHERE UserName = @PsnNum", new { m2.PsnNum });
+            var again = await client.Post("/api/AppHome/ExportVisitInfolist", new { StartTime = month, EndTime = month, SaleIdList = new[] { me.Id, m2.Id }, visittype = "渠道" });
+            var rows = new XLWorkbook(new MemoryStream(await again.Content.ReadAsByteArrayAsync())).Worksheet("首页数据导出");
+            Assert.Equal(new[] { "1/1", "组员二" + tag }, new[] { rows.Cell(2, 6).GetText(), rows.Cell(3, 3).GetText() });
             // a month without its "-MM" part gets a message in place of the workbook
             Assert.Null((await client.Post("/api/AppHome/ExportVisitInfolist", new { StartTime = "2024", EndTime = month, visittype = "终端" })).Content.Headers.ContentDisposition);
         }
