@@ -166,7 +166,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 var DV_DayVistiList2Qudao = DV_DayVistiList2.Where(x => x.IdVisitType == 87 || x.IdVisitType == 86).Count();
 
                 qudaoall.VisitQD = DV_DayVistiList2Qudao;
-                qudaowork.VisitQD = DV_DayVistiList2.Where(x => personlistreal.Contains(x.IdCreater ?? 0)).Count();
+                qudaowork.VisitQD = DV_DayVistiList2.Where(x => x.IdVisitType == 87 || x.IdVisitType == 86).Where(x => personlistreal.Contains(x.IdCreater ?? 0)).Count();
                 //去重后的实际拜访数
 
                 var DV_DayVistiListIdCustomer = DV_DayVistiList2.Where(x => x.IdVisitType == 87 || x.IdVisitType == 86).Distinct().Select(x => x.customer).ToList();
@@ -192,7 +192,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         CustomerTypeId = x.CustomerTypeId
                     }).ToList();
 
-                    var peronCustomerRole = ThisPeronCustomerRole.Where(x => DV_DayVistiListIdCustomer.Contains(x.SalesRepresentativer)).ToList();
+                    var peronCustomerRole = ThisPeronCustomerRole.Where(x => personlist.Contains(x.SalesRepresentativer)).ToList();
                     int aNum1 = peronCustomerRole.Where(x => x.level == "38").Where(x => x.CustomerTypeId != 86).Count();
                     int bNum1 = peronCustomerRole.Where(x => x.level == "39").Where(x => x.CustomerTypeId != 86).Count();
                     int cNum1 = peronCustomerRole.Where(x => x.level == "40").Where(x => x.CustomerTypeId != 86).Count();
@@ -244,7 +244,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                     //被管理人
 
-                    var peronCustomerRoleA = ThisPeronCustomerRole.Where(x => DV_DayVistiListIdCustomer.Contains(x.SalesRepresentativer)).ToList();
+                    var peronCustomerRoleA = ThisPeronCustomerRole.Where(x => personlistreal.Contains(x.SalesRepresentativer)).ToList();
                     int aNumA1 = peronCustomerRoleA.Where(x => x.level == "38").Where(x => x.CustomerTypeId != 86).Count();
                     int bNumA1 = peronCustomerRoleA.Where(x => x.level == "39").Where(x => x.CustomerTypeId != 86).Count();
                     int cNumA1 = peronCustomerRoleA.Where(x => x.level == "40").Where(x => x.CustomerTypeId != 86).Count();
@@ -307,13 +307,13 @@ namespace Ralrolix.TorsaNex.WebApi
                         SalesRepresentativer = x.SalesRepresentativer,
                         CustomerTypeId = x.CustomerTypeId
                     }).ToList();
-                    var peronCustomerRole = ThisPeronCustomerRole.Where(x => DV_DayVistiListIdCustomer.Contains(x.SalesRepresentativer)).ToList();
+                    var peronCustomerRole = ThisPeronCustomerRole.Where(x => personlist.Contains(x.SalesRepresentativer)).ToList();
 
-                    int aNum1 = peronCustomerRole.Where(x => x.level == "50").Count();
-                    int bNum1 = peronCustomerRole.Where(x => x.level == "51").Count();
-                    int cNum1 = peronCustomerRole.Where(x => x.level == "52").Count();
+                    int aNum1 = peronCustomerRole.Where(x => x.level == "50").Where(x => x.CustomerTypeId != 86).Count();
+                    int bNum1 = peronCustomerRole.Where(x => x.level == "51").Where(x => x.CustomerTypeId != 86).Count();
+                    int cNum1 = peronCustomerRole.Where(x => x.level == "52").Where(x => x.CustomerTypeId != 86).Count();
                     int fxsNum1 = peronCustomerRole.Where(x => x.CustomerTypeId == 86).Count();
-                    int cNum3 = ThisPeronCustomerRole.Count() - aNum1 - bNum1 - cNum1;
+                    int cNum3 = ThisPeronCustomerRole.Count() - aNum1 - bNum1 - cNum1 - fxsNum1;
                     aNum1 = aNum1 + cNum3;
 
                     int aNum3 = 0, bNum3 = 0, cNum4 = 0, fxsNum3 = 0;
@@ -360,13 +360,13 @@ namespace Ralrolix.TorsaNex.WebApi
                     webtitleall.Add("分销商");
 
                     //被管理
-                    var peronCustomerRoleA = ThisPeronCustomerRole.Where(x => DV_DayVistiListIdCustomer.Contains(x.SalesRepresentativer)).ToList();
+                    var peronCustomerRoleA = ThisPeronCustomerRole.Where(x => personlistreal.Contains(x.SalesRepresentativer)).ToList();
 
-                    int aNumA1 = peronCustomerRoleA.Where(x => x.level == "50").Count();
-                    int bNumA1 = peronCustomerRoleA.Where(x => x.level == "51").Count();
-                    int cNumA1 = peronCustomerRoleA.Where(x => x.level == "52").Count();
+                    int aNumA1 = peronCustomerRoleA.Where(x => x.level == "50").Where(x => x.CustomerTypeId != 86).Count();
+                    int bNumA1 = peronCustomerRoleA.Where(x => x.level == "51").Where(x => x.CustomerTypeId != 86).Count();
+                    int cNumA1 = peronCustomerRoleA.Where(x => x.level == "52").Where(x => x.CustomerTypeId != 86).Count();
                     int fxsNumA1 = peronCustomerRoleA.Where(x => x.CustomerTypeId == 86).Count();
-                    int cNumA3 = ThisPeronCustomerRole.Count() - aNumA1 - bNumA1 - cNumA1;
+                    int cNumA3 = ThisPeronCustomerRole.Count() - aNumA1 - bNumA1 - cNumA1 - fxsNumA1;
                     aNumA1 = aNumA1 + cNumA3;
 
                     int aNumA3 = 0, bNumA3 = 0, cNumA4 = 0, fxsNumA3 = 0;
@@ -429,7 +429,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     int aNum1 = ThisPeronCustomerRole.Where(x => x.level == "45").Where(x => x.CustomerTypeId != 86).Count();
                     int bNum1 = ThisPeronCustomerRole.Where(x => x.level == "46").Where(x => x.CustomerTypeId != 86).Count();
                     int fxsNum1 = ThisPeronCustomerRole.Where(x => x.CustomerTypeId == 86).Count();
-                    int cNum3 = ThisPeronCustomerRole.Count() - aNum1 - bNum1;
+                    int cNum3 = ThisPeronCustomerRole.Count() - aNum1 - bNum1 - fxsNum1;
                     bNum1 = bNum1 + cNum3;
                     int aNum3 = 0, bNum3 = 0, fxsNum3 = 0;
 
@@ -475,7 +475,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     int aNumA1 = ThisPeronCustomerRole.Where(x => x.level == "45").Where(x => x.CustomerTypeId != 86).Count();
                     int bNumA1 = ThisPeronCustomerRole.Where(x => x.level == "46").Where(x => x.CustomerTypeId != 86).Count();
                     int fxsNumA1 = ThisPeronCustomerRole.Where(x => x.CustomerTypeId == 86).Count();
-                    int cNumA3 = ThisPeronCustomerRole.Count() - aNumA1 - bNumA1;
+                    int cNumA3 = ThisPeronCustomerRole.Count() - aNumA1 - bNumA1 - fxsNumA1;
                     bNumA1 = bNumA1 + cNumA3;
 
                     int aNumA3 = 0, bNumA3 = 0, fxsNumA3 = 0;

@@ -184,6 +184,7 @@ namespace Ralrolix.Tests
             Plan("WP_VisitPlanRecord", m1.Id, d, 101, "00:00", DateTime.Now.AddDays(-1));
             Visit(me.Id, 87, a, 0, "M1", 5);
             Visit(m1.Id, 87, d, 0, "M1", 5);
+            Visit(me.Id, 88, a, 0, "M1", 5);
 
             var rows = Data(await client.PostJson("/api/AppHome/GetQuDaoVisitInfo", new { Day = true }));
             Assert.Equal(new[] { 1, 2 }, rows.Select(x => (int)x["plan"]));
@@ -193,6 +194,27 @@ namespace Ralrolix.Tests
             string Strip(JToken x) => System.Text.RegularExpressions.Regex.Replace((string)x, @"\(\d+家\)", "");
             Assert.Equal(new[] { "1家次 100%", "0家次 0%", "0家次 0%", "1家次 100%" }, rows[0]["colValue"].Select(Strip));
             Assert.Equal(new[] { "1家次 50%", "0家次 0%", "1家次 50%", "0家次 0%" }, rows[1]["colValue"].Select(Strip));
+            // assigned customers by level: the A customer and the distributor
+            Assert.All(rows, r => Assert.Equal(new[] { "(1家)", "(0家)", "(0家)", "(1家)" }, r["colValue"].Select(x => System.Text.RegularExpressions.Regex.Match((string)x, @"\(\d+家\)").Value)));
+        }
+
+        [Fact]
+        public async Task J3_ChannelVisitStatisticsOtherDivisions()
+        {
+            string tag = Tag();
+            var (client, me, m1, _) = await Team(tag);
+            Role(me.PsnNum, "汽保", "销售地图用", null);
+            Role(m1.PsnNum, "劳保", "销售地图用", null);
+            decimal q = Customer("百万" + tag, 87, me.Id, 59, "51");
+            Customer("汽保分销" + tag, 86, me.Id, 59);
+            Customer("劳保分销" + tag, 86, m1.Id, 58);
+            Visit(me.Id, 87, q, 0, "M1", 5);
+
+            // a distributor counts only under 分销商
+            var rows = Data(await client.PostJson("/api/AppHome/GetQuDaoVisitInfo", new { Day = true }));
+            Assert.All(rows, r => Assert.Equal(new[] { "0家次(0家) 0%", "1家次(1家) 100%", "0家次(0家) 0%", "0家次(1家) 0%" }, r["colValue"].Select(x => (string)x)));
+            var his = Data(await client.PostJson("/api/AppHome/GetQuDaoVisitInfo", new { Day = true, code = m1.PsnNum }));
+            Assert.All(his, r => Assert.Equal(new[] { "0家次(0家) ", "0家次(0家) ", "0家次(1家) " }, r["colValue"].Select(x => (string)x)));
         }
 
         [Fact]
