@@ -192,6 +192,7 @@ namespace Ralrolix.Tests
             Plan("WP_VisitPlanRecord", m1.Id, d, 101, "00:00", DateTime.Now.AddDays(-1));
             Visit(me.Id, 87, a, 0, "M1", 5);
             Visit(m1.Id, 87, d, 0, "M1", 5);
+            Visit(me.Id, 88, a, 0, "M1", 5);
 
             var rows = Data(await client.PostJson("/api/AppHome/GetQuDaoVisitInfo", new { Day = true }));
             Assert.Equal(new[] { 1, 2 }, rows.Select(x => (int)x["plan"]));
@@ -201,13 +202,34 @@ namespace Ralrolix.Tests
             string Strip(JToken x) => System.Text.RegularExpressions.Regex.Replace((string)x, @"\(\d+家\)", "");
             Assert.Equal(new[] { "1家次 100%", "0家次 0%", "0家次 0%", "1家次 100%" }, rows[0]["colValue"].Select(Strip));
             Assert.Equal(new[] { "1家次 50%", "0家次 0%", "1家次 50%", "0家次 0%" }, rows[1]["colValue"].Select(Strip));
+            // assigned customers by level: the A customer and the distributor
+            Assert.All(rows, r => Assert.Equal(new[] { "(1家)", "(0家)", "(0家)", "(1家)" }, r["colValue"].Select(x => System.Text.RegularExpressions.Regex.Match((string)x, @"\(\d+家\)").Value)));
+        }
+
+        [Fact]
+        public async Task J3_ChannelVisitStatisticsOtherDivisions()
+        {
+            string tag = Tag();
+            var (client, me, m1, _) = await Team(tag);
+            Role(me.PsnNum, "汽保", "销售地图用", null);
+            Role(m1.PsnNum, "劳保", "销售地图用", null);
+            decimal q = Customer("百万" + tag, 87, me.Id, 59, "51");
+            Customer("汽保分销" + tag, 86, me.Id, 59);
+            Customer("劳保分销" + tag, 86, m1.Id, 58);
+            Visit(me.Id, 87, q, 0, "M1", 5);
+
+            // a distributor counts only under 分销商
+            var rows = Data(await client.PostJson("/api/AppHome/GetQuDaoVisitInfo", new { Day = true }));
+            Assert.All(rows, r => Assert.Equal(new[] { "0家次(0家) 0%", "1家次(1家) 100%", "0家次(0家) 0%", "0家次(1家) 0%" }, r["colValue"].Select(x => (string)x)));
+            var his = Data(await client.PostJson("/api/AppHome/GetQuDaoVisitInfo", new { Day = true, code = m1.PsnNum }));
+            Assert.All(his, r => Assert.Equal(new[] { "0家次(0家) ", "0家次(0家) ", "0家次(1家) " }, r["colValue"].Select(x => (string)x)));
         }
 
         [Fact]
         public async Task J4_ExportVisitSummary()
         {
             string tag = Tag();
-            var (client, me, m1, _) = await Team(tag);
+            var (client, me, m1, m2) = await Team(tag);
             Role(me.PsnNum, "五金", "销售地图用", null);
             Role(me.PsnNum, "SFA渠道", "销售地图用", null);
             decimal a = Customer("A级" + tag, 87, me.Id, 57, "38"), b = Customer("B级" + tag, 87, me.Id, 57, "39");
@@ -215,6 +237,7 @@ namespace Ralrolix.Tests
             Visit(me.Id, 87, b, 50, "M4", 5);
             Visit(m1.Id, 88, a, 30, "M5", 5);
             Db.Execute("INSERT INTO DV_DailyVisitApproval (DayVistId, ApprovalStatues) VALUES (@v1, 1)", new { v1 });
+            Db.Execute("INSERT INTO SU_OrderUpload (auditstate, ordermoney, refsalesmangerpersonid, time) VALUES (1, 1000, @Id, NOW())", new { me.Id });
             string month = DateTime.Now.ToString("yyyy-MM");
 
             foreach (var (type, template) in new[] { ("终端", 10), ("渠道", 16) })
@@ -228,9 +251,9 @@ namespace Ralrolix.Tests
                 Assert.Equal($"{month}到{month}", sheet.Cell(2, 4).GetText());
                 if (type == "终端")
                 {
-                    // terminal and channel visits, unapproved, reviewed, amount
-                    Assert.Equal(new[] { 1, 1, 1, 1, 150 }, Enumerable.Range(5, 5).Select(c => (int)sheet.Cell(2, c).GetDouble()));
-                    Assert.Equal(new[] { 1, 0, 1, 0, 30 }, Enumerable.Range(5, 5).Select(c => (int)sheet.Cell(3, c).GetDouble()));
+                    // terminal and channel visits, unapproved, reviewed, amount, the person's approved orders
+                    Assert.Equal(new[] { 1, 1, 1, 1, 150, 1000 }, Enumerable.Range(5, 6).Select(c => (int)sheet.Cell(2, c).GetDouble()));
+                    Assert.Equal(new[] { 1, 0, 1, 0, 30, 0 }, Enumerable.Range(5, 6).Select(c => (int)sheet.Cell(3, c).GetDouble()));
                 }
                 else
                 {
@@ -239,6 +262,12 @@ namespace Ralrolix.Tests
                     Assert.Equal(new[] { "1/1", "1/1", "0/0", "0/0" }, Enumerable.Range(6, 4).Select(c => sheet.Cell(2, c).GetText()));
                 }
             }
+            // a customer visited again counts once; a person without an account still gets a row
+            Visit(me.Id, 87, a, 0, "M4", 5);
+            Db.Execute("DELETE FROM AC_SysUsers WHERE UserName = @PsnNum", new { m2.PsnNum });
+            var again = await client.Post("/api/AppHome/ExportVisitInfolist", new { StartTime = month, EndTime = month, SaleIdList = new[] { me.Id, m2.Id }, visittype = "渠道" });
+            var rows = new XLWorkbook(new MemoryStream(await again.Content.ReadAsByteArrayAsync())).Worksheet("首页数据导出");
+            Assert.Equal(new[] { "1/1", "组员二" + tag }, new[] { rows.Cell(2, 6).GetText(), rows.Cell(3, 3).GetText() });
             // a month without its "-MM" part gets a message in place of the workbook
             Assert.Null((await client.Post("/api/AppHome/ExportVisitInfolist", new { StartTime = "2024", EndTime = month, visittype = "终端" })).Content.Headers.ContentDisposition);
         }
