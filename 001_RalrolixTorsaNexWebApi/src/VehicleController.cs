@@ -371,7 +371,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 }
                 else
                 {
-                    return ResultData.Success("修改失败");
+                    return ResultData.Fail("修改失败");
                 }
             }
             catch (Exception ex)
