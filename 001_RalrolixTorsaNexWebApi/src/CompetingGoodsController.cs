@@ -53,10 +53,9 @@ namespace Ralrolix.TorsaNex.WebApi
                 // An empty string, a trailing comma or a doubled comma reaches here as an empty
                 // part and throws.
                 var ids = Convert.ToDecimal(id);
-                // First throws when no role has this id, so one unknown id in the BUid column
-                // fails the whole list request.
-                var name = db.Queryable<AC_SysRoles>().First(f => f.Id == ids).Name;
-                userList.Add(name);
+                // First returns null when no role has this id; such an id adds no name.
+                var name = db.Queryable<AC_SysRoles>().First(f => f.Id == ids)?.Name;
+                if (name != null) userList.Add(name);
             }
             // Role names are joined with the Chinese enumeration comma; for example ids "3,7" give
             // "A、B" when those roles are named A and B.
@@ -79,7 +78,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 var roleList = db.Queryable<AC_SysRoles>().ToList();
                 var inputDtos = db.Queryable<SFA_CompetingGoods>()
                  .WhereIF(!string.IsNullOrWhiteSpace(model.brandName), w => w.BrandName.Contains(model.brandName))
-                 .WhereIF(model.buId != 0, w => w.BUid.Contains(model.buId.ToString()))
+                 .WhereIF(model.buId != 0, w => ("," + w.BUid + ",").Contains("," + model.buId.ToString() + ","))
                  .Select(s => new GetCompetingGoodsListDataModel
                  {
                      id = s.Id,
