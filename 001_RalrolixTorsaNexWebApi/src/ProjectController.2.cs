@@ -52,9 +52,9 @@ namespace Ralrolix.TorsaNex.WebApi
                     {
                         LogHelper.WriteLog(item.name + item.id.ToString(), "OP");
                         var person = sqlClient.Queryable<OR_Person>().First(f => f.Id == item.id);
-                        // If the person has no matching system user, user is null and reading its
-                        // Id throws, so the whole list call fails into the catch.
-                        var user = sqlClient.Queryable<AC_SysUsers>().First(f => f.UserName == person.PsnNum);
+                        // If the person has no matching system user, an empty user stands in, so no
+                        // role is found and the bare name is shown.
+                        var user = sqlClient.Queryable<AC_SysUsers>().First(f => f.UserName == person.PsnNum) ?? new AC_SysUsers();
                         var roleIdList = sqlClient.Queryable<REF_User_Roles>().Where(w => w.IdSysUsers == user.Id).Select(s => s.IdSysRoles).ToList();
                         // Only roles in the sales group are shown; a duplicate with no such role
                         // keeps the bare name.

@@ -165,14 +165,14 @@ namespace Ralrolix.TorsaNex.WebApi
             {
                 var sqlContext = AllCore.sqlContext;
                 #region 终端级别
-                var idlist = sqlContext.Queryable<CUS_Customer>().First(f => f.Id == model.idTerminal).TeminalLevel?.Replace("，", ",")?.Split(',');
+                var idlist = sqlContext.Queryable<CUS_Customer>().First(f => f.Id == model.idTerminal)?.TeminalLevel?.Replace("，", ",")?.Split(',') ?? new string[] { };
                 List<string> temList = sqlContext.Queryable<BA_SysEnType>().Where(w => idlist.Contains(w.Id.ToString())).Select(s => s.Name).ToList();
                 var levelStr = String.Join("、", temList);
                 #endregion
 
                 #region 终端负责人
                 var salesId = sqlContext.Queryable<CUS_Customer>().First(f => f.Id == model.idTerminal)?.SalesRepresentativer ?? 0;
-                var salesName = sqlContext.Queryable<OR_Person>().First(f => f.Id == salesId).Name;//销售代表
+                var salesName = sqlContext.Queryable<OR_Person>().First(f => f.Id == salesId)?.Name ?? "";//销售代表
                 #endregion
 
                 var query = new ProjectDto.GetTerminalLevelAndSalesDataModel
