@@ -169,8 +169,8 @@ namespace Ralrolix.TorsaNex.WebApi
                     FailCause = model.failCause
                 };
                 int idProject = _sugar.Insertable<PR_Project>(data).ExecuteReturnIdentity();
-                // Only a positive identity counts as a saved project; on this branch the
-                // transaction opened above is left without commit or rollback before returning.
+                // Only a positive identity counts as a saved project; otherwise the transaction
+                // opened above is rolled back before returning.
                 if (idProject > 0)
                 {
                     #region //添加项目人员
@@ -274,13 +274,15 @@ namespace Ralrolix.TorsaNex.WebApi
                 }
                 else
                 {
+                    _sugar.RollbackTran();
                     return ResultData.Fail("提交失败！");
                 }
             }
             catch (Exception exc)
             {
-                // An exception after BeginTran leaves here without a rollback call, and the
+                // An exception after BeginTran rolls the transaction back here, and the
                 // message text goes straight back to the client.
+                AllCore.sqlContext.RollbackTran();
                 LogHelper.WriteLog(exc.Message, "项目新增");
                 return ResultData.Fail(exc.Message);
             }
