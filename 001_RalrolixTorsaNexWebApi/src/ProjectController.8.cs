@@ -191,6 +191,10 @@ namespace Ralrolix.TorsaNex.WebApi
             try
             {
                 SqlSugarScope storageable = AllCore.sqlContext;
+                if (picFile == null)
+                {
+                    return ResultData.Fail("没有识别到附件!");
+                }
                 var projectOld = storageable.Queryable<PR_Project>().First(f => f.Id == param.idProject);
                 // 先查询是否已存在，如果已存在则删除原图片
                 var atta = storageable.Queryable<BA_Attachment>().First(f => f.CodeBusinessType == "Project_atta" && f.SourceId == param.idProject.ToString());
@@ -236,7 +240,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     FileName = fileName,
                     FileSize = Convert.ToDecimal(length),
                     FileSource = null,
-                    FileType = extension.Substring(1),
+                    FileType = extension.TrimStart('.'),
                     FileHash = Guid.NewGuid(),
                     FilePath = filePathFront
                 };
