@@ -70,7 +70,7 @@ namespace  Ralrolix.TorsaNex.WebApi
                         FileName = newFileName,
                         FileSize = Convert.ToDecimal(attachmentsize),
                         FileSource = null,
-                        FileType = newFileType.Substring(1),
+                        FileType = newFileType.TrimStart('.'),
                         FileHash = Guid.NewGuid(),
                         FilePath = filepath
                     };
@@ -181,6 +181,7 @@ namespace  Ralrolix.TorsaNex.WebApi
                         }
 
                         db.Insertable(list).ExecuteCommand();
+                    }
 
                         //消息推送的处理
                         List<decimal> ccpersonlist = new List<decimal>();
@@ -215,7 +216,6 @@ namespace  Ralrolix.TorsaNex.WebApi
                         WP_SpecialPlanRecord _specialplan = db.Queryable<WP_SpecialPlanRecord>().First(f => f.Id == specialid);
                         _specialplan.CcIdStr = "," + string.Join(",", ccpersonlist) + ",";
                         db.Updateable(_specialplan).ExecuteCommand();
-                    }
 
                    
                 }
@@ -252,6 +252,10 @@ namespace  Ralrolix.TorsaNex.WebApi
             {
                 SqlSugarScope db = AllCore.sqlContext;
                 var temobj = db.Queryable<WP_SpecialPlanRecord>().Where(x => x.Id == param.specialid).First();
+                if (temobj.IdPerson != GetIdPerson() && !DataControlMethod.GetIsAdmin(GetIdPerson()))
+                {
+                    return ResultData.Fail("无权操作他人的非拜访!");
+                }
                 temobj.inlatitude = param.latitude;
                 temobj.inlongitude = param.longitude;
                 temobj.inaddress = param.address;
@@ -287,7 +291,7 @@ namespace  Ralrolix.TorsaNex.WebApi
                     FileName = newFileName,
                     FileSize = Convert.ToDecimal(attachmentsize),
                     FileSource = null,
-                    FileType = newFileType.Substring(1),
+                    FileType = newFileType.TrimStart('.'),
                     FileHash = Guid.NewGuid(),
                     FilePath = filepath
                 };
@@ -325,6 +329,10 @@ namespace  Ralrolix.TorsaNex.WebApi
             {
                 SqlSugarScope db = AllCore.sqlContext;
                 var temobj = db.Queryable<WP_SpecialPlanRecord>().Where(x => x.Id == param.specialid).First();
+                if (temobj.IdPerson != GetIdPerson() && !DataControlMethod.GetIsAdmin(GetIdPerson()))
+                {
+                    return ResultData.Fail("无权操作他人的非拜访!");
+                }
                 temobj.outlatitude = param.latitude;
                 temobj.outlongitude = param.longitude;
                 temobj.outaddress = param.address;
@@ -361,7 +369,7 @@ namespace  Ralrolix.TorsaNex.WebApi
                     FileName = newFileName,
                     FileSize = Convert.ToDecimal(attachmentsize),
                     FileSource = null,
-                    FileType = newFileType.Substring(1),
+                    FileType = newFileType.TrimStart('.'),
                     FileHash = Guid.NewGuid(),
                     FilePath = filepath
                 };
@@ -413,12 +421,16 @@ namespace  Ralrolix.TorsaNex.WebApi
             {
                 SqlSugarScope db = AllCore.sqlContext;
                 WP_SpecialPlanRecord tem = db.Queryable<WP_SpecialPlanRecord>().Where(x => x.Id == specialidx.specialid).First();
+                if (tem.IdPerson != GetIdPerson() && !DataControlMethod.GetIsAdmin(GetIdPerson()))
+                {
+                    return ResultData.Fail("无权操作他人的非拜访!");
+                }
                 string planDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                 int id = 1;
                 foreach (var file in Request.Form.Files)
                 {
                     var name = "非拜访附件[普通]-[" + User.Identity.Name + "]-非拜访ID[" + specialidx.specialid + 
-                        "]-[" + DateTime.Now.ToString("yyyy-MM-dd") + "]"+id;
+                        "]-[" + DateTime.Now.ToString("yyyy-MM-dd") + "]"+id + "-" + Guid.NewGuid().ToString("N");
 
                     string newFileType = Path.GetExtension(file.FileName);
                     //文件大小，单位 Byte
@@ -443,7 +455,7 @@ namespace  Ralrolix.TorsaNex.WebApi
                         FileName = newFileName,
                         FileSize = Convert.ToDecimal(attachmentsize),
                         FileSource = null,
-                        FileType = newFileType.Substring(1),
+                        FileType = newFileType.TrimStart('.'),
                         FileHash = Guid.NewGuid(),
                         FilePath = filepath
                     };
