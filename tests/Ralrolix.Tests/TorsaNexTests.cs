@@ -279,8 +279,12 @@ namespace Ralrolix.Tests
             var page = Data(await client.PostJson("/api/CompetingGoods/GetCompetingGoodsList", new { brandName = "品牌" + tag, buId = 0, pageIndex = 2, pageSize = 1 }));
             Assert.Equal(new[] { 2, 2 }, new[] { (int)page["totalItemCount"], (int)page["pageCount"] });
             Assert.Equal($"品牌{tag}B|劳保BU{tag}|关闭", Row(page["dataList"].Single()));
+            // a division no longer there shows no name; an id that only contains the division's id is another division
+            decimal gone = NamedRole("撤销BU" + tag);
+            Db.Execute("DELETE FROM AC_SysRoles WHERE Id = @gone", new { gone });
+            Db.Execute("INSERT INTO SFA_CompetingGoods (BrandName, BUid, State) VALUES (@old, @ids, 1), (@other, @longer, 1)", new { old = "旧" + tag, ids = $"{bu1},{gone}", other = "他" + tag, longer = "9" + bu1 });
             var byBu = Data(await client.PostJson("/api/CompetingGoods/GetCompetingGoodsList", new { brandName = tag, buId = (long)bu1, pageIndex = 1, pageSize = 10 }));
-            Assert.Equal($"品牌{tag}|五金BU{tag}、劳保BU{tag}|打开", Row(byBu["dataList"].Single()));
+            Assert.Equal(new[] { $"品牌{tag}|五金BU{tag}、劳保BU{tag}|打开", $"旧{tag}|五金BU{tag}|打开" }, byBu["dataList"].Select(Row));
         }
 
         [Fact]
@@ -560,6 +564,8 @@ namespace Ralrolix.Tests
             Assert.Equal(new[] { "终端" + s.Tag }, Names(terminals["dataList"]));
             var level = await Post("GetTerminalLevelAndSales", new { idTerminal = s.Terminal });
             Assert.Equal($"A级{s.Tag}、B级{s.Tag}|项目经理{s.Tag}", $"{level["levelStr"]}|{level["salesName"]}");
+            var none = await Post("GetTerminalLevelAndSales", new { idTerminal = -1 });
+            Assert.Equal("|", $"{none["levelStr"]}|{none["salesName"]}");
             Assert.Equal(new[] { "成员" + s.Tag, $"成员{s.Tag}华东{s.Tag}" }, Names(await Post("GetPersonList", new { searchValue = "成员" + s.Tag })));
             Assert.Equal(new[] { "汽车" + s.Tag, "电子" + s.Tag }, Names(await Post("GetIndustryListSearch", new { buid = s.Bu })));
             var industries = await Post("GetIndustryListSearch_Page", new { buid = s.Bu, searchValue = s.Tag, pageIndex = 2, pageSize = 1 });
@@ -590,6 +596,17 @@ namespace Ralrolix.Tests
             // a new cover replaces the old one
             decimal next = await Cover(client, id, "new.jpg", "JPG");
             Assert.Equal(next, Db.Scalar<decimal>("SELECT Id FROM BA_Attachment WHERE CodeBusinessType = 'Project_atta' AND SourceId = @id", new { id = id.ToString() }));
+            // a request without a file keeps the cover; a file without extension replaces it
+            Assert.False((bool)(await Form(client, "/api/project/ProjectUploadAtta", new Dictionary<string, string> { ["idProject"] = id.ToString() }))["success"]);
+            Assert.Equal(next, Db.Scalar<decimal>("SELECT Id FROM BA_Attachment WHERE CodeBusinessType = 'Project_atta' AND SourceId = @id", new { id = id.ToString() }));
+            decimal plain = await Cover(client, id, "readme", "R");
+            Assert.Equal(plain, Db.Scalar<decimal>("SELECT Id FROM BA_Attachment WHERE CodeBusinessType = 'Project_atta' AND SourceId = @id", new { id = id.ToString() }));
+
+            // a failed creation leaves no transaction open that holds the tables it read
+            var (gone, who) = await SignIn();
+            Db.Execute("DELETE FROM OR_Person WHERE Id = @Id", new { who.Id });
+            Assert.False((bool)(await gone.PostJson("/api/project/AddProject", new { projectName = "无人" + s.Tag }))["success"]);
+            Db.Execute("SET SESSION lock_wait_timeout = 1; LOCK TABLES OR_Person WRITE; UNLOCK TABLES");
         }
 
         [Fact]
@@ -680,7 +697,7 @@ namespace Ralrolix.Tests
         {
             var (client, me, manager, tag) = await Staff();
             var images = new List<decimal>();
-            foreach (var name in new[] { "a.jpg", "b.png" })
+            foreach (var name in new[] { "a.jpg", "b.png", "readme" })
                 images.Add((decimal)Data(await Form(client, "/api/SpecialPlanRecord/SpecialPlanUploadImg", new Dictionary<string, string>(), ("file", name, new byte[] { 1 }))));
             Assert.Equal("没有识别到附件!", (string)(await Form(client, "/api/SpecialPlanRecord/SpecialPlanUploadImg", new Dictionary<string, string> { ["x"] = "1" }))["msg"]);
 
@@ -696,6 +713,8 @@ namespace Ralrolix.Tests
             Assert.Equal("1|", Db.Scalar<string>("SELECT CONCAT(VisitState, '|', IFNULL(CcIdStr, '')) FROM WP_SpecialPlanRecord WHERE Id = @id", new { id = Last(me.Id) }));
             decimal supplier = Customer("供应商" + tag);
             Data(await Form(client, "/api/SpecialPlanRecord/AddSpecialPlan", new Dictionary<string, string> { ["IdPlanType"] = "226", ["SupplierSelect"] = supplier.ToString(), ["IntendedAmount"] = "88.5", ["IntentionTime"] = "2小时" }));
+            // without attachments the direct manager is copied too
+            Assert.Equal($",{manager.Id},", Db.Scalar<string>("SELECT CcIdStr FROM WP_SpecialPlanRecord WHERE Id = @id", new { id = Last(me.Id) }));
             var detail = Data(await client.GetJson("/api/SpecialPlanRecord/GetSpecialPlanDetail?specialid=" + Last(me.Id)));
             Assert.Equal($"{Db.Scalar<string>("SELECT Name FROM BA_SysEnType WHERE Id = 226")}|供应商{tag}||88.5|2小时", $"{detail["plantype"]}|{detail["supplierSelect"]}|{detail["terminalSelect"]}|{(decimal)detail["intendedAmount"]}|{detail["intentionTime"]}");
         }
@@ -713,6 +732,8 @@ namespace Ralrolix.Tests
         {
             var (client, me, _, _) = await Staff();
             string id = Meeting(me.Id, 1);
+            var (other, _) = await SignIn();
+            Assert.Equal("无权操作他人的非拜访!", (string)(await Form(other, "/api/SpecialPlanRecord/SignInSpecialPlan", new Dictionary<string, string> { ["specialid"] = id, ["address"] = "别处" }, ("file", "x.jpg", new byte[] { 88 })))["msg"]);
             Assert.Equal("签入非拜访", (string)Data(await Form(client, "/api/SpecialPlanRecord/SignInSpecialPlan", new Dictionary<string, string> { ["specialid"] = id, ["address"] = "会场" }, ("file", "in.jpg", new byte[] { 73 }))));
             Assert.Equal("2|会场|2", Record(id));
             Assert.Equal("签出非拜访", (string)Data(await Form(client, "/api/SpecialPlanRecord/SignOutSpecialPlan", new Dictionary<string, string> { ["specialid"] = id, ["address"] = "场外" }, ("file", "out.jpg", new byte[] { 79 }))));
@@ -728,6 +749,14 @@ namespace Ralrolix.Tests
                 ("files", "s1.txt", new byte[] { 49 }), ("files", "s2.txt", new byte[] { 50 }))));
             // submitted, with its direct manager copied
             Assert.Equal($"4|,{manager.Id},|总结|培训{tag}|1,1", Record(id));
+            // someone else may not submit it
+            var (other, _) = await SignIn();
+            Assert.Equal("无权操作他人的非拜访!", (string)(await Form(other, "/api/SpecialPlanRecord/SubmitSpecialPlan", new Dictionary<string, string> { ["specialid"] = id, ["Memo"] = "他人" }))["msg"]);
+            Assert.Equal($"4|,{manager.Id},|总结|培训{tag}|1,1", Record(id));
+            // submitted again the same day, the earlier files keep their contents
+            Data(await Form(client, "/api/SpecialPlanRecord/SubmitSpecialPlan", new Dictionary<string, string> { ["specialid"] = id, ["Memo"] = "总结" }, ("files", "s1.txt", new byte[] { 51 })));
+            Assert.Equal("123", string.Concat(Db.Scalar<string>("SELECT GROUP_CONCAT(a.FilePath ORDER BY a.Id) FROM BA_Attachment a JOIN REF_Specialplanrecord_Img r ON r.ImageId = a.Id WHERE r.SpecialplanrecordId = @id", new { id })
+                .Split(',').Select(path => File.ReadAllText(AppContext.BaseDirectory + path))));
         }
 
         [Fact]
@@ -811,6 +840,8 @@ namespace Ralrolix.Tests
         public async Task J34_ToggleVehicle()
         {
             Assert.Equal(("修改成功", 0), await SetState("SFA_Vehicle", "/api/Vehicle/UpdateVehicleState", false));
+            var (client, _) = await SignIn();
+            Assert.False((bool)(await client.PostJson("/api/Vehicle/UpdateVehicleState", new { Id = -1, state = false }))["success"]);
         }
     }
 }
