@@ -373,6 +373,10 @@ namespace Ralrolix.TorsaNex.WebApi
         {
             try
             {
+                if (!DataControlMethod.GetIsAdmin(GetIdPerson()))
+                {
+                    return ResultData.Fail("当前人员不是管理员无法修改销售代表！");
+                }
                 var files = file;
                 if (files.Length > 0)
                 {

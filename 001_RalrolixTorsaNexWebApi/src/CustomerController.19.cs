@@ -157,9 +157,17 @@ namespace Ralrolix.TorsaNex.WebApi
             try
             {
                 var result = 0;
+                var idPer = GetIdPerson();
+                var isAdministrator = DataControlMethod.GetIsAdmin(idPer);
+                var conModels = DataControlMethod.ConvertDynamicPermissions(DataControlMethod.DynamicPermissions(User.Identity.Name, idPer, 21, this, ref isAdministrator));
                 sqlSugar.BeginTran();
                 foreach (var item in model)
                 {
+                    //只修改本人有权查看的产品试用记录
+                    if (!isAdministrator && sqlSugar.Queryable<ABP_ProductTrial>().WhereIF(conModels.Count == 0, x => false).Where(conModels).Where(w => w.formInstanceId == item.formInstanceId).Count() == 0)
+                    {
+                        continue;
+                    }
                     DateTime? date = new DateTime();
                     if (string.IsNullOrWhiteSpace(item.recoveryDate))
                     {

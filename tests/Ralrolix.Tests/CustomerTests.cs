@@ -399,6 +399,10 @@ namespace Ralrolix.Tests
             Assert.Equal("操作成功!", (string)Data(await admin.PostJson(Url + "SetProductInfo", new[] { new { formInstanceId = f1, IsRecycle = "是", recoveryDate = "2024-07-01" }, new { formInstanceId = f2, IsRecycle = "是", recoveryDate = "" } })));
             Assert.Equal(2, Db.Scalar<int>("SELECT COUNT(*) FROM ABP_ProductTrial WHERE formInstanceId IN (@f1, @f2) AND IsRecycle = '是'", new { f1, f2 }));
             Assert.Equal(new DateTime(2024, 7, 1), Db.Scalar<DateTime>("SELECT RecycleDate FROM ABP_ProductTrial WHERE formInstanceId = @f1", new { f1 }));
+            // a person who may not see the records changes none of them
+            var user = await Hosts.TorsaNex.SignIn(Person("甲").PsnNum);
+            Assert.Equal("操作失败!", (string)(await user.PostJson(Url + "SetProductInfo", new[] { new { formInstanceId = f1, IsRecycle = "否", recoveryDate = "" } }))["msg"]);
+            Assert.Equal("是", Db.Scalar<string>("SELECT IsRecycle FROM ABP_ProductTrial WHERE formInstanceId = @f1", new { f1 }));
         }
 
         [Fact]

@@ -359,10 +359,14 @@ namespace Ralrolix.Tests
         public async Task J12_ReassignContactsFromExcel()
         {
             string tag = Tag();
-            var (client, _) = await SignIn();
+            var (user, _) = await SignIn();
+            var client = await Hosts.TorsaNex.SignIn(People.Admin(People.Create()).PsnNum);
             var sales = People.Create();
             decimal c1 = Db.Insert("INSERT INTO CUS_Contacts (Name) VALUES (@tag)", new { tag }), c2 = Db.Insert("INSERT INTO CUS_Contacts (Name) VALUES (@tag)", new { tag });
             var ok = Sheet(new[] { "序号", "联系人ID", "销售工号" }, new[] { "1", c1.ToString(), sales.PsnNum }, new[] { "2", c2.ToString(), sales.PsnNum });
+            // only an administrator moves contacts to another sales representative
+            Assert.Equal("当前人员不是管理员无法修改销售代表！", (string)Hosts.Parse(await (await user.PostFile("/api/Contacts/UploadContactsUpdate", "file", "c.xlsx", ok)).Content.ReadAsStringAsync())["msg"]);
+            Assert.Equal(0, Db.Scalar<int>("SELECT COUNT(*) FROM CUS_Contacts WHERE Name = @tag AND SalesPersonId = @Id", new { tag, sales.Id }));
             Assert.Equal("导入成功！", (string)Data(Hosts.Parse(await (await client.PostFile("/api/Contacts/UploadContactsUpdate", "file", "c.xlsx", ok)).Content.ReadAsStringAsync())));
             Assert.Equal(2, Db.Scalar<int>("SELECT COUNT(*) FROM CUS_Contacts WHERE Name = @tag AND SalesPersonId = @Id", new { tag, sales.Id }));
 
