@@ -255,7 +255,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     var customerlist  =   orderCustomerRequiredData.Select(x => x.CustomerColid).ToList();
                     if (customerlist.Count>0) {
                         LogHelper.WriteLog(JsonConvert.SerializeObject(customerlist),"OP");
-                        db.Deleteable<Order_Customer_Required>().Where(x => customerlist.Contains(x.CustomerColid)).ExecuteCommand();
+                        db.Deleteable<Order_Customer_Required>().Where(x => customerlist.Contains(x.CustomerColid) && x.CustomerId == param.id && x.personid == idperson).ExecuteCommand();
                     }
 
                     return ResultData.Success("提交成功！");
@@ -267,8 +267,8 @@ namespace Ralrolix.TorsaNex.WebApi
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(ex.Message, "客户编辑");
-                return ResultData.Fail(ex.StackTrace);
+                LogHelper.WriteLog(ex.ToString(), "客户编辑");
+                return ResultData.Fail(ex.Message);
             }
         }
 

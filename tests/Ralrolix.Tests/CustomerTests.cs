@@ -260,18 +260,24 @@ namespace Ralrolix.Tests
             Assert.Equal(0, Db.Scalar<int>("SELECT COUNT(*) FROM CUS_Customer WHERE Id IN (@id, @id2) AND Status = 1", new { id, id2 }));
             Assert.Equal("操作成功", (string)Data(await client.PostJson(Url + "DeleteCustomer", new { id })));
             Assert.True(Col<bool>("Ps", id));
+            // an unknown customer is refused with a plain message, not the stack trace
+            Assert.DoesNotContain(" at ", (string)(await Form(client, "UpdateCustomer", new { id = -1, companyName = U("无"), contacts = "[]" }))["msg"]);
         }
 
         [Fact]
         public async Task UpdateCustomerRefusesAMissingRequiredField()
         {
             var me = Person("销售");
-            decimal id = Customer(U("客户"), En("分销/直供", "客户类型"), Bu("HT", "HT"), me.Id);
+            decimal id = Customer(U("客户"), En("分销/直供", "客户类型"), Bu("HT", "HT"), me.Id), other = Customer(U("客户二"), En("分销/直供", "客户类型"), Bu("HT", "HT"), me.Id);
             decimal col = Db.Insert("INSERT INTO DataPerm_FormEditColInfo (FormCol, FormColDescript) VALUES ('sAPNumber', 'SAP编号')");
-            Db.Execute("INSERT INTO Order_Customer_Required (CustomerColid, CustomerId, personid) VALUES (@col, @id, @person)", new { col, id, person = me.Id });
+            Db.Execute("INSERT INTO Order_Customer_Required (CustomerColid, CustomerId, personid) VALUES (@col, @id, @person), (@col, @other, @person)", new { col, id, other, person = me.Id });
 
-            var result = await Form(await Hosts.TorsaNex.SignIn(me.PsnNum), "UpdateCustomer", new { id, pUId = 1, companyName = U("客户"), contacts = "[]", sales = me.Id, sAPNumber = " " });
+            var client = await Hosts.TorsaNex.SignIn(me.PsnNum);
+            var result = await Form(client, "UpdateCustomer", new { id, pUId = 1, companyName = U("客户"), contacts = "[]", sales = me.Id, sAPNumber = " " });
             Assert.Equal("该客户的[SAP编号]字段未维护数据请维护!\r\n", (string)result["msg"]);
+            // once filled, only this customer's entry is done with
+            Assert.Equal("提交成功！", (string)Data(await Form(client, "UpdateCustomer", new { id, pUId = 1, companyName = U("客户"), contacts = "[]", sales = me.Id, sAPNumber = "S1" })));
+            Assert.Equal(other.ToString(), Db.Scalar<string>("SELECT GROUP_CONCAT(CustomerId) FROM Order_Customer_Required WHERE CustomerColid = @col", new { col }));
         }
 
         [Fact]
