@@ -160,11 +160,10 @@ namespace Ralrolix.TorsaNex.WebApi
             try
             {
                 var sqlcontext = AllCore.sqlContext;
-                // BUid on SFA_CompetingGoods is matched as a substring of the stored text, so a
-                // short id also matches longer ids that contain its digits, for example 1 matching
-                // 12 or 21. Only rows with State true are listed.
+                // BUid on SFA_CompetingGoods is a comma-separated list of business unit ids; the
+                // id has to equal one of its items. Only rows with State true are listed.
                 List<GetDropDownListDataModel> CompetingProducts_Channel = sqlcontext.Queryable<SFA_CompetingGoods>()
-                    .Where(w => w.State == true && w.BUid.Contains(model.BUid.ToString()))
+                    .Where(w => w.State == true && ("," + w.BUid + ",").Contains("," + model.BUid.ToString() + ","))
                     .Select(s => new GetDropDownListDataModel
                     {
                         Id = s.Id,
@@ -190,9 +189,9 @@ namespace Ralrolix.TorsaNex.WebApi
             {
                 var sqlcontext = AllCore.sqlContext;
                 // Same query as the channel list: both dropdowns read the same brand rows,
-                // filtered by active state and the BU substring match.
+                // filtered by active state and the BU id in the list.
                 List<GetDropDownListDataModel> CompetingProducts_Terminal = sqlcontext.Queryable<SFA_CompetingGoods>()
-                    .Where(w => w.State == true && w.BUid.Contains(model.BUid.ToString()))
+                    .Where(w => w.State == true && ("," + w.BUid + ",").Contains("," + model.BUid.ToString() + ","))
                     .Select(s => new GetDropDownListDataModel
                     {
                         Id = s.Id,

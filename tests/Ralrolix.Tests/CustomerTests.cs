@@ -139,13 +139,14 @@ namespace Ralrolix.Tests
         {
             var client = await Hosts.TorsaNex.SignIn(Person("甲").PsnNum);
             decimal ht = Bu("HT", "HT"), ae = Bu("AE", "AUTO");
-            Db.Execute("INSERT INTO SFA_CompetingGoods (BrandName, BUid, State) VALUES (@on, @bu, 1), (@off, @bu, 0)", new { on = U("博世"), off = U("停用"), bu = "," + ht + "," });
+            Db.Execute("INSERT INTO SFA_CompetingGoods (BrandName, BUid, State) VALUES (@on, @bu, 1), (@off, @bu, 0), (@other, @otherBu, 1)", new { on = U("博世"), off = U("停用"), bu = "," + ht + ",", other = U("他部"), otherBu = (long)ht + "0" });
             Db.Execute("INSERT INTO SFA_Industry (IndustryName, Name, BUName, State, ThirdClass) VALUES (@a, @a, 'HT', 1, 'x'), (@b, @b, 'AE', 1, @brand)", new { a = U("电子"), b = U("汽配"), brand = U("品牌") });
             En(U("手动工具"), "竞品类型", Parent("竞品类型"));
 
             var brands = Names(Data(await client.PostJson(Url + "CompetingProducts_Channel", new { BUid = (long)ht })));
             Assert.Contains(U("博世"), brands);
             Assert.DoesNotContain(U("停用"), brands);
+            Assert.DoesNotContain(U("他部"), brands);
             Assert.Equal(new[] { U("电子") }, Names(Data(await client.PostJson(Url + "GetIndustryListSearch", new { BUid = ht, SearchValues = U("电子") }))));
             Assert.Equal(new[] { U("手动工具") }, Names(Data(await client.PostJson(Url + "ProductDemandListSearch", new { SearchValue = U("工具") }))));
             Assert.Equal(new[] { U("品牌") }, Names(Data(await client.PostJson(Url + "OperatingBrandListSearch", new { BUid = ae, SearchValues = U("汽配") }))));
