@@ -127,6 +127,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     DisplayRackNumber = param.displayRackNumber,
                     ApprovalStatus = 1
                 };
+                db.BeginTran();
                 int id = db.Insertable<CUS_Customer>(customer).ExecuteReturnIdentity();
 
                 LogHelper.WriteLog("联系人：" + JsonConvert.SerializeObject(param.contacts), "OP");
@@ -174,15 +175,18 @@ namespace Ralrolix.TorsaNex.WebApi
                         }
 
                     }
+                    db.CommitTran();
                     return ResultData.Success("提交成功！");
                 }
                 else
                 {
+                    db.RollbackTran();
                     return ResultData.Success("提交失败！");
                 }
             }
             catch (Exception e)
             {
+                HH.Dingtalk.Core.AllCore.sqlContext.RollbackTran();
                 LogHelper.WriteLog(e.Message, "新增客户");
                 return e.Message;
 

@@ -196,7 +196,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         var dealerTypeName = customerDataList.FirstOrDefault(f => f.Id == param.dealerTypeId)?.Name ?? "";
                         var levelName= customerDataList.FirstOrDefault(f => f.Id == param.levelId)?.Name ?? "";
                         var businessTypeName = customerDataList.FirstOrDefault(f => f.Id == param.businessTypeId)?.Name ?? "";
-                        var cusBrandIds = param.cP_ChannelId.Split(",");
+                        var cusBrandIds = (param.cP_ChannelId ?? "").Split(",");
                         var idList = new List<decimal>();
                         if (cusBrandIds.Count() != 0)
                         {
@@ -320,6 +320,7 @@ namespace Ralrolix.TorsaNex.WebApi
             }
             catch (Exception ex)
             {
+                AllCore.sqlContext.RollbackTran();
                 LogHelper.WriteLog(ex.Message, "新增客户");
                 return ex.Message;
             }

@@ -222,7 +222,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             idProTypeList = new List<decimal>(),
                         };
                         var pU = db.Queryable<AC_SysRoles>().First(f => f.Id == param.pUId)?.Name ?? "";
-                        var coType = dicData.FirstOrDefault(f => f.Id == param.custTypeId)?.Name ?? "";
+                        var coType = dicData.FirstOrDefault(f => f.Id == param.companyTypeId)?.Name ?? "";
                         var orgName = dicData.FirstOrDefault(f => f.Id == param.orgType)?.Name ?? "";
                         var persName = db.Queryable<OR_Person>().First(f => f.Id == param.sales)?.Name ?? "";
 
@@ -381,6 +381,7 @@ namespace Ralrolix.TorsaNex.WebApi
             }
             catch (Exception ex)
             {
+                AllCore.sqlContext.RollbackTran();
                 LogHelper.WriteLog(ex.Message, "新增 终端 客户");
                 return ex.Message;
             }

@@ -238,6 +238,27 @@ namespace Ralrolix.Tests
         }
 
         [Fact]
+        public async Task CustomerIsCreatedOnceTheAttachmentListIsRight()
+        {
+            var me = Person("销售");
+            var client = await Hosts.TorsaNex.SignIn(me.PsnNum);
+            decimal ht = Bu("HT", "HT"), nature = En(U("民企"), "公司性质", Parent("公司性质"));
+            En("分销/直供", "客户类型");
+            En("渠道", "客户类型");
+            En("终端", "客户类型");
+            foreach (var (route, name) in new[] { ("AddDistributionCustomer", U("分销")), ("AddChannelCustomer", U("渠道")), ("AddTerminalCustomer", U("终端")) })
+            {
+                decimal atta = Db.Insert("INSERT INTO BA_Attachment (CodeBusinessType, SourceId) VALUES ('Customer', '0')");
+                object Fields(string idAttaList) => new { pUId = ht, companyName = name, contacts = "[]", sales = me.Id, area = 1, companyTypeId = nature, custTypeId = 1, signContractTime = "2024-08-01", idAttaList };
+                await Form(client, route, Fields(atta + ",-1"));
+                Assert.Equal("提交成功！", (string)Data(await Form(client, route, Fields(atta.ToString()))));
+                Assert.Equal(Db.Scalar<decimal>("SELECT Id FROM CUS_Customer WHERE CompanyName = @name", new { name }).ToString(), Db.Scalar<string>("SELECT SourceId FROM BA_Attachment WHERE Id = @atta", new { atta }));
+            }
+            // the terminal customer's approval names its company nature
+            Assert.Contains(U("民企"), File.ReadLines(AppDomain.CurrentDomain.BaseDirectory + "Log/DingTalk/" + DateTime.Now.ToString("yyyy-MM-dd") + ".log").Last(l => l.Contains(U("终端"))));
+        }
+
+        [Fact]
         public async Task J9_EditEnableAndDeleteCustomer()
         {
             var me = Person("销售");
