@@ -139,13 +139,14 @@ namespace Ralrolix.Tests
         {
             var client = await Hosts.TorsaNex.SignIn(Person("甲").PsnNum);
             decimal ht = Bu("HT", "HT"), ae = Bu("AE", "AUTO");
-            Db.Execute("INSERT INTO SFA_CompetingGoods (BrandName, BUid, State) VALUES (@on, @bu, 1), (@off, @bu, 0)", new { on = U("博世"), off = U("停用"), bu = "," + ht + "," });
+            Db.Execute("INSERT INTO SFA_CompetingGoods (BrandName, BUid, State) VALUES (@on, @bu, 1), (@off, @bu, 0), (@other, @otherBu, 1)", new { on = U("博世"), off = U("停用"), bu = "," + ht + ",", other = U("他部"), otherBu = (long)ht + "0" });
             Db.Execute("INSERT INTO SFA_Industry (IndustryName, Name, BUName, State, ThirdClass) VALUES (@a, @a, 'HT', 1, 'x'), (@b, @b, 'AE', 1, @brand)", new { a = U("电子"), b = U("汽配"), brand = U("品牌") });
             En(U("手动工具"), "竞品类型", Parent("竞品类型"));
 
             var brands = Names(Data(await client.PostJson(Url + "CompetingProducts_Channel", new { BUid = (long)ht })));
             Assert.Contains(U("博世"), brands);
             Assert.DoesNotContain(U("停用"), brands);
+            Assert.DoesNotContain(U("他部"), brands);
             Assert.Equal(new[] { U("电子") }, Names(Data(await client.PostJson(Url + "GetIndustryListSearch", new { BUid = ht, SearchValues = U("电子") }))));
             Assert.Equal(new[] { U("手动工具") }, Names(Data(await client.PostJson(Url + "ProductDemandListSearch", new { SearchValue = U("工具") }))));
             Assert.Equal(new[] { U("品牌") }, Names(Data(await client.PostJson(Url + "OperatingBrandListSearch", new { BUid = ae, SearchValues = U("汽配") }))));
@@ -237,6 +238,27 @@ namespace Ralrolix.Tests
         }
 
         [Fact]
+        public async Task CustomerIsCreatedOnceTheAttachmentListIsRight()
+        {
+            var me = Person("销售");
+            var client = await Hosts.TorsaNex.SignIn(me.PsnNum);
+            decimal ht = Bu("HT", "HT"), nature = En(U("民企"), "公司性质", Parent("公司性质"));
+            En("分销/直供", "客户类型");
+            En("渠道", "客户类型");
+            En("终端", "客户类型");
+            foreach (var (route, name) in new[] { ("AddDistributionCustomer", U("分销")), ("AddChannelCustomer", U("渠道")), ("AddTerminalCustomer", U("终端")) })
+            {
+                decimal atta = Db.Insert("INSERT INTO BA_Attachment (CodeBusinessType, SourceId) VALUES ('Customer', '0')");
+                object Fields(string idAttaList) => new { pUId = ht, companyName = name, contacts = "[]", sales = me.Id, area = 1, companyTypeId = nature, custTypeId = 1, signContractTime = "2024-08-01", idAttaList };
+                await Form(client, route, Fields(atta + ",-1"));
+                Assert.Equal("提交成功！", (string)Data(await Form(client, route, Fields(atta.ToString()))));
+                Assert.Equal(Db.Scalar<decimal>("SELECT Id FROM CUS_Customer WHERE CompanyName = @name", new { name }).ToString(), Db.Scalar<string>("SELECT SourceId FROM BA_Attachment WHERE Id = @atta", new { atta }));
+            }
+            // the terminal customer's approval names its company nature
+            Assert.Contains(U("民企"), File.ReadLines(AppDomain.CurrentDomain.BaseDirectory + "Log/DingTalk/" + DateTime.Now.ToString("yyyy-MM-dd") + ".log").Last(l => l.Contains(U("终端"))));
+        }
+
+        [Fact]
         public async Task J9_EditEnableAndDeleteCustomer()
         {
             var me = Person("销售");
@@ -260,18 +282,24 @@ namespace Ralrolix.Tests
             Assert.Equal(0, Db.Scalar<int>("SELECT COUNT(*) FROM CUS_Customer WHERE Id IN (@id, @id2) AND Status = 1", new { id, id2 }));
             Assert.Equal("操作成功", (string)Data(await client.PostJson(Url + "DeleteCustomer", new { id })));
             Assert.True(Col<bool>("Ps", id));
+            // an unknown customer is refused with a plain message, not the stack trace
+            Assert.DoesNotContain(" at ", (string)(await Form(client, "UpdateCustomer", new { id = -1, companyName = U("无"), contacts = "[]" }))["msg"]);
         }
 
         [Fact]
         public async Task UpdateCustomerRefusesAMissingRequiredField()
         {
             var me = Person("销售");
-            decimal id = Customer(U("客户"), En("分销/直供", "客户类型"), Bu("HT", "HT"), me.Id);
+            decimal id = Customer(U("客户"), En("分销/直供", "客户类型"), Bu("HT", "HT"), me.Id), other = Customer(U("客户二"), En("分销/直供", "客户类型"), Bu("HT", "HT"), me.Id);
             decimal col = Db.Insert("INSERT INTO DataPerm_FormEditColInfo (FormCol, FormColDescript) VALUES ('sAPNumber', 'SAP编号')");
-            Db.Execute("INSERT INTO Order_Customer_Required (CustomerColid, CustomerId, personid) VALUES (@col, @id, @person)", new { col, id, person = me.Id });
+            Db.Execute("INSERT INTO Order_Customer_Required (CustomerColid, CustomerId, personid) VALUES (@col, @id, @person), (@col, @other, @person)", new { col, id, other, person = me.Id });
 
-            var result = await Form(await Hosts.TorsaNex.SignIn(me.PsnNum), "UpdateCustomer", new { id, pUId = 1, companyName = U("客户"), contacts = "[]", sales = me.Id, sAPNumber = " " });
+            var client = await Hosts.TorsaNex.SignIn(me.PsnNum);
+            var result = await Form(client, "UpdateCustomer", new { id, pUId = 1, companyName = U("客户"), contacts = "[]", sales = me.Id, sAPNumber = " " });
             Assert.Equal("该客户的[SAP编号]字段未维护数据请维护!\r\n", (string)result["msg"]);
+            // once filled, only this customer's entry is done with
+            Assert.Equal("提交成功！", (string)Data(await Form(client, "UpdateCustomer", new { id, pUId = 1, companyName = U("客户"), contacts = "[]", sales = me.Id, sAPNumber = "S1" })));
+            Assert.Equal(other.ToString(), Db.Scalar<string>("SELECT GROUP_CONCAT(CustomerId) FROM Order_Customer_Required WHERE CustomerColid = @col", new { col }));
         }
 
         [Fact]
@@ -399,6 +427,10 @@ namespace Ralrolix.Tests
             Assert.Equal("操作成功!", (string)Data(await admin.PostJson(Url + "SetProductInfo", new[] { new { formInstanceId = f1, IsRecycle = "是", recoveryDate = "2024-07-01" }, new { formInstanceId = f2, IsRecycle = "是", recoveryDate = "" } })));
             Assert.Equal(2, Db.Scalar<int>("SELECT COUNT(*) FROM ABP_ProductTrial WHERE formInstanceId IN (@f1, @f2) AND IsRecycle = '是'", new { f1, f2 }));
             Assert.Equal(new DateTime(2024, 7, 1), Db.Scalar<DateTime>("SELECT RecycleDate FROM ABP_ProductTrial WHERE formInstanceId = @f1", new { f1 }));
+            // a person who may not see the records changes none of them
+            var user = await Hosts.TorsaNex.SignIn(Person("甲").PsnNum);
+            Assert.Equal("操作失败!", (string)(await user.PostJson(Url + "SetProductInfo", new[] { new { formInstanceId = f1, IsRecycle = "否", recoveryDate = "" } }))["msg"]);
+            Assert.Equal("是", Db.Scalar<string>("SELECT IsRecycle FROM ABP_ProductTrial WHERE formInstanceId = @f1", new { f1 }));
         }
 
         [Fact]
