@@ -362,11 +362,11 @@ namespace Ralrolix.TorsaNex.WebApi
                         //客户类型
                         decimal postCustomerTypeId = typeDto.Where(w => w.Describe == "客户类型" && w.Name == "分销/直供").Select(s => s.Id).FirstOrDefault();
                         //省
-                        decimal postProvince = typeBA_SysArea.Where(w => w.IsProvInCity == 0 && w.Name.Contains(item.province)).Select(s => s.Id).FirstOrDefault();
+                        decimal postProvince = string.IsNullOrWhiteSpace(item.province) ? 0 : typeBA_SysArea.Where(w => w.IsProvInCity == 0 && w.Name.Contains(item.province)).Select(s => s.Id).FirstOrDefault();
                         //市
-                        decimal postCity = typeBA_SysArea.Where(w => w.IsProvInCity == 1 && w.Name.Contains(item.city)).Select(s => s.Id).FirstOrDefault();
+                        decimal postCity = string.IsNullOrWhiteSpace(item.city) ? 0 : typeBA_SysArea.Where(w => w.IsProvInCity == 1 && w.Name.Contains(item.city)).Select(s => s.Id).FirstOrDefault();
                         //地区/组织
-                        decimal postAreaId = typeDto.Where(w => w.Name.ToUpper() == item.area.ToUpper() && (w.IdParent == idParentAreaHT || w.IdParent == idParentAreaPPE || w.IdParent == idParentAreaAE || w.IdParent == idParentAreaC || w.IdParent == idParentAreaW)).Select(s => s.Id).FirstOrDefault();
+                        decimal postAreaId = typeDto.Where(w => w.Name.ToUpper() == item.area.ToUpper() && w.IdParent == (item.BUName == "HT" ? idParentAreaHT : item.BUName == "PPE" ? idParentAreaPPE : item.BUName == "AE" ? idParentAreaAE : item.BUName == "Cleco" ? idParentAreaC : idParentAreaW)).Select(s => s.Id).FirstOrDefault();
                         //日期
                         DateTime? openAccountTimeNullAble = null;
                         if (!string.IsNullOrWhiteSpace(item.openAccountTime))

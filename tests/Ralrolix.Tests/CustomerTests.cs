@@ -281,6 +281,7 @@ namespace Ralrolix.Tests
             var client = await Hosts.TorsaNex.SignIn(me.PsnNum);
             decimal ht = Bu("HT", "HT");
             En("分销/直供", "客户类型");
+            En(U("华南"), "地区/组织PPE", Parent("地区/组织PPE"));
             decimal south = En(U("华南"), "地区/组织HT", Parent("地区/组织HT")), nature = En(U("民企"), "公司性质", Parent("公司性质"));
             Area(U("省"), 1, null);
             string m = "m" + me.Id;
@@ -290,6 +291,7 @@ namespace Ralrolix.Tests
             decimal f1 = IdOf(U("F1"));
             Assert.Equal(new[] { me.Id, ht, south, nature }, new[] { Col<decimal>("SalesRepresentativer", f1), Col<decimal>("BusinessDivision", f1), Col<decimal>("AreaId", f1), Col<decimal>("Nature", f1) });
             Assert.Equal(U("分销乙"), Col<string>("CompanyName", IdOf(U("F2"))));
+            Assert.Equal(new[] { 0m, 0m }, new[] { Col<decimal>("Province", IdOf(U("F2"))), Col<decimal>("City", IdOf(U("F2"))) });
             Assert.Null(Col<DateTime?>("UpdateTime", f1));
 
             En(U("采购部"), "部门类别", Parent("部门类别"));
