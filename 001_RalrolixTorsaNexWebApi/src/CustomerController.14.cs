@@ -313,7 +313,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             string[] goodsType = item.goodsType.Replace(",", "，").Split('，');
                             foreach (var goods in goodsType)
                             {
-                                int countGoodsType = lstBA_SysType.Where(w => w.Name == goods && w.Describe == "产品类型").Count();
+                                int countGoodsType = lstBA_SysType.Where(w => w.Name == goods && w.Describe == "竞品类型").Count();
                                 if (countGoodsType == 0)
                                 {
                                     return ResultData.Fail($"竞品类型：{goods}，系统不存在！");
@@ -325,7 +325,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             string[] goodsType = item.productDemand.Replace(",", "，").Split('，');
                             foreach (var goods in goodsType)
                             {
-                                int countGoodsType = lstBA_SysType.Where(w => w.Name == goods && w.Describe == "产品类型").Count();
+                                int countGoodsType = lstBA_SysType.Where(w => w.Name == goods && w.Describe == "竞品类型").Count();
                                 if (countGoodsType == 0)
                                 {
                                     return ResultData.Fail($"产品需求：{goods}，系统不存在！");
@@ -358,12 +358,11 @@ namespace Ralrolix.TorsaNex.WebApi
                         }
                         if (!string.IsNullOrWhiteSpace(item.type))
                         {
-                            // This is a database round trip per row that matches the role by Name,
-                            // not BuName. First throws when no role has that name, and the
-                            // exception ends up in the generic failure response. The matched
+                            // This is a database round trip per row that matches the role by
+                            // BuName, as the business division check above does. The matched
                             // role's BuName prefixes the Describe filter, giving a value such as
                             // "HT--终端类型".
-                            string yuanBU = sqlContext.Queryable<AC_SysRoles>().First(f => f.Name == item.BUName).BuName;
+                            string yuanBU = sqlContext.Queryable<AC_SysRoles>().First(f => f.BuName == item.BUName).BuName;
                             int countBA_SysType = lstBA_SysType.Where(w => w.Name == item.type && w.ParentId == typeIds && w.Describe == yuanBU + "--终端类型").Count();
                             if (countBA_SysType == 0)
                             {
@@ -520,9 +519,6 @@ namespace Ralrolix.TorsaNex.WebApi
                             List<decimal> lst = new List<decimal>();
                             foreach (var item2 in goodsType)
                             {
-                                // This lookup filters on Describe "竞品类型", while validation checked
-                                // "产品类型". Names found only under the latter give 0 and are dropped
-                                // from the stored list.
                                 decimal goodsTypeid = lstBA_SysType.Where(w => w.Name == item2 && w.Describe == "竞品类型")?.FirstOrDefault()?.Id ?? 0;
                                 if (goodsTypeid > 0)
                                 {

@@ -315,6 +315,7 @@ namespace Ralrolix.Tests
             En(U("华东"), "地区/组织PPE", Parent("地区/组织PPE"));
             decimal south = En(U("华南"), "地区/组织HT", areaParent), east = En(U("华东"), "地区/组织HT", areaParent);
             decimal level = En(U("A级"), "级别HT", Parent("级别HT")), type = En(U("制造业"), "HT--终端类型", zd);
+            decimal ae = Bu("AE", "AUTO"), autoType = En(U("汽车厂"), "AUTO--终端类型", zd), tool = En(U("手动工具"), "竞品类型", Parent("竞品类型"));
             string userId = me.Id.ToString();
             var channel = Sheet(new[] { (2, U("Q1")), (3, U("渠道甲")), (5, userId), (6, "HT"), (7, U("华东")), (25, U("A级")), (28, "新") },
                                 new[] { (2, U("Q2")), (3, U("渠道乙")), (5, userId), (6, "HT"), (7, U("华南")), (28, "老") });
@@ -322,11 +323,14 @@ namespace Ralrolix.Tests
             Assert.Equal(new[] { east, south }, new[] { Col<decimal>("AreaId", IdOf(U("Q1"))), Col<decimal>("AreaId", IdOf(U("Q2"))) });
             Assert.Equal(level.ToString(), Col<string>("Level", IdOf(U("Q1"))));
 
-            var terminal = Sheet(new[] { (2, U("Z1")), (3, U("终端甲")), (4, "销售"), (5, userId), (6, "HT"), (7, U("华东")), (24, U("制造业")), (26, "新"), (29, "500") },
-                                 new[] { (2, U("Z2")), (3, U("终端乙")), (4, "销售"), (5, userId), (6, "HT"), (26, "老") });
+            var terminal = Sheet(new[] { (2, U("Z1")), (3, U("终端甲")), (4, "销售"), (5, userId), (6, "HT"), (7, U("华东")), (18, U("手动工具")), (21, U("手动工具")), (24, U("制造业")), (26, "新"), (29, "500") },
+                                 new[] { (2, U("Z2")), (3, U("终端乙")), (4, "销售"), (5, userId), (6, "HT"), (26, "老") },
+                                 new[] { (2, U("Z4")), (3, U("终端丁")), (4, "销售"), (5, userId), (6, "AUTO"), (24, U("汽车厂")), (26, "新") });
             Assert.Equal("导入成功！", (string)Data(await Upload(client, "InputTerminalCustomerExcel", terminal)));
             decimal z1 = IdOf(U("Z1"));
             Assert.Equal(new[] { ht, east, type, 500m }, new[] { Col<decimal>("BusinessDivision", z1), Col<decimal>("AreaId", z1), Col<decimal>("Type", z1), Col<decimal>("CustomerSize", z1) });
+            Assert.Equal(new[] { tool.ToString(), tool.ToString() }, new[] { Col<string>("GoodsTypeId", z1), Col<string>("ProductDemand", z1) });
+            Assert.Equal(new[] { ae, autoType }, new[] { Col<decimal>("BusinessDivision", IdOf(U("Z4"))), Col<decimal>("Type", IdOf(U("Z4"))) });
 
             var unknownArea = Sheet(new[] { (2, U("Z3")), (3, U("终端丙")), (4, "销售"), (5, userId), (6, "HT"), (7, U("无此区")), (26, "新") });
             Assert.Equal($"事业部HT，不存在地区/组织：{U("无此区")}", (string)(await Upload(client, "InputTerminalCustomerExcel", unknownArea))["msg"]);
