@@ -424,6 +424,15 @@ namespace Ralrolix.TorsaNex.WebApi
                                 }
                             }
 
+                            if (!string.IsNullOrWhiteSpace(item.signContractTime))
+                            {
+                                DateTime dateValue = default;
+                                if (!DateTime.TryParse(item.signContractTime, out dateValue))
+                                {
+                                    return ResultData.Fail("经销合同起止时间：" + item.signContractTime + "，填写错误！");
+                                }
+                            }
+
                             // Customer ability is validated only for AE. For other divisions the
                             // text is not checked here.
                             if (!string.IsNullOrWhiteSpace(item.custPower) && BUName == "AE")
@@ -546,7 +555,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             // transaction.
                             sqlContext.Updateable<CUS_Contacts>().SetColumns(x => x.SalesPersonId == salesId).Where(x => oldIdList.Contains(x.Id)).ExecuteCommand();
                         }
-                        var idparent = listups.Where(s => s.Id == getBuId).Select(s => s.Id).FirstOrDefault();
+                        var idparent = listups.Where(s => s.Name == BUName).Select(s => s.Id).FirstOrDefault();
                         //公司性质
                         decimal? idNature = string.IsNullOrWhiteSpace(item.companyNature) ? custData.Nature : listBA_SysEnType.Where(w => w.ParentId == idParentNature && w.Name == item.companyNature).Select(s => s.Id).FirstOrDefault();
                         //系统配置表的经销商分类ID
@@ -615,7 +624,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         var FunnelStatus = string.IsNullOrWhiteSpace(item.funnelState) ? custData.FunnelStatus : listDV_VisitStage.Where(w => w.Name == item.funnelState).FirstOrDefault()?.Id ?? 0;
                         var visitStage = string.IsNullOrWhiteSpace(item.visitStage) ? custData.visitStage : listDV_VisitStage.Where(w => w.Name == item.visitStage).FirstOrDefault()?.Id ?? 0;
 
-                        var areaId = string.IsNullOrWhiteSpace(item.area) ? custData.AreaId : listBA_SysEnType.Where(w => w.Name == item.area).Select(s => s.Id).FirstOrDefault();//地区/组织
+                        var areaId = string.IsNullOrWhiteSpace(item.area) ? custData.AreaId : listBA_SysEnType.Where(w => w.Name == item.area && w.ParentId == (BUName == "HT" ? idParentAreaHT : BUName == "PPE" ? idParentAreaPPE : BUName == "AE" ? idParentAreaAE : BUName == "Cleco" ? idParentAreaC : idParentAreaW)).Select(s => s.Id).FirstOrDefault();//地区/组织
 
                         // An empty status keeps the stored value. Otherwise 启用 maps to true and
                         // any other text to false. Validation allows only 启用 or 禁用.

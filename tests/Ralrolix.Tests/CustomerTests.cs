@@ -343,14 +343,22 @@ namespace Ralrolix.Tests
             var next = Person("接手");
             var client = await Hosts.TorsaNex.SignIn(me.PsnNum);
             decimal ht = Bu("HT", "HT"), qd = En("渠道", "客户类型"), zd = En("终端", "客户类型");
+            decimal ppe = Bu("PPE", "PPE"), ae = Bu("AE", "AUTO"), autoType = En(U("4S店"), "分类AUTO", Parent("分类AUTO")), tool = En(U("手动工具"), "竞品类型", Parent("竞品类型"));
+            En(U("华东"), "地区/组织PPE", Parent("地区/组织PPE"));
+            decimal east = En(U("华东"), "地区/组织HT", Parent("地区/组织HT"));
             decimal dealer = En(U("一级"), "经销商类型HT/PPE", Parent("经销商类型HT/PPE")), level = En(U("A级"), "级别HT", Parent("级别HT"));
             decimal type = En(U("制造业"), "分类HT/PPE/CWA", Parent("分类HT/PPE/CWA"));
             decimal q1 = Customer(U("渠道甲"), qd, ht, me.Id, U("Q1")), q2 = Customer(U("渠道乙"), qd, ht, me.Id, U("Q2"));
             decimal contact = Db.Insert("INSERT INTO CUS_Contacts (IdCustomer, Name, SalesPersonId) VALUES (@q1, '联系人', @sales)", new { q1, sales = me.Id });
 
-            var channel = Sheet(new[] { (2, U("Q1")), (5, "i" + next.Id), (16, U("一级")), (25, U("A级")), (32, "禁用") },
-                                new[] { (2, U("Q2")), (3, U("渠道乙")), (16, U("一级")), (20, "8") });
+            var badDate = Sheet(new[] { (2, U("Q1")), (5, "i" + next.Id) }, new[] { (2, U("Q2")), (23, "2024-01-01至2025-01-01") });
+            Assert.Equal("经销合同起止时间：2024-01-01至2025-01-01，填写错误！", (string)(await Upload(client, "UpdateChannelExcel", badDate))["msg"]);
+            Assert.Equal(me.Id, Db.Scalar<decimal>("SELECT SalesPersonId FROM CUS_Contacts WHERE Id = @contact", new { contact }));
+
+            var channel = Sheet(new[] { (2, U("Q1")), (5, "i" + next.Id), (7, U("华东")), (16, U("一级")), (25, U("A级")), (32, "禁用") },
+                                new[] { (2, U("Q2")), (3, U("渠道乙")), (6, "PPE"), (16, U("一级")), (20, "8") });
             Assert.Equal("导入成功！", (string)Data(await Upload(client, "UpdateChannelExcel", channel)));
+            Assert.Equal(new[] { east, ppe }, new[] { Col<decimal>("AreaId", q1), Col<decimal>("BusinessDivision", q2) });
             Assert.Equal(new[] { dealer.ToString(), level.ToString() }, new[] { Col<string>("DistributorType", q1), Col<string>("Level", q1) });
             Assert.Equal(next.Id, Col<decimal>("SalesRepresentativer", q1));
             Assert.Equal(next.Id, Db.Scalar<decimal>("SELECT SalesPersonId FROM CUS_Contacts WHERE Id = @contact", new { contact }));
