@@ -354,7 +354,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                                 foreach (var goods in arrgoodsType)
                                 {
-                                    var dataCount = orLists.Where(w => w.Name == goods && w.Describe == "产品类型").Count();
+                                    var dataCount = orLists.Where(w => w.Name == goods && w.Describe == "竞品类型").Count();
                                     if (dataCount == 0) {
                                         return ResultData.Fail("竞品类型：" + goods + "，系统不存在！");
                                     }
@@ -366,7 +366,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 string[] arrgoodsType = item.productDemand.Replace(",", "，").Split('，');
                                 foreach (var goods in arrgoodsType)
                                 {
-                                    var dataCount = orLists.Where(w => w.Name == goods && w.Describe == "产品类型").Count();
+                                    var dataCount = orLists.Where(w => w.Name == goods && w.Describe == "竞品类型").Count();
                                     if (dataCount == 0)
                                     {
                                         return ResultData.Fail("产品需求：" + goods + "，系统不存在！");
@@ -436,6 +436,14 @@ namespace Ralrolix.TorsaNex.WebApi
                                     return ResultData.Fail("拜访阶段：" + item.visitStage + "，系统不存在！");
                                 }
                             }
+                            if (!string.IsNullOrWhiteSpace(item.CustomerSize))
+                            {
+                                long customerSize = 0;
+                                if (!long.TryParse(item.CustomerSize, out customerSize))
+                                {
+                                    return ResultData.Fail("客户规模：" + item.CustomerSize + "，填写错误！");
+                                }
+                            }
                         }
                         else
                         {
@@ -458,7 +466,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                         var getBuId = custData.BusinessDivision;
                         string BUName = string.IsNullOrWhiteSpace(item.BUName) ? roleDatas.FirstOrDefault(f => f.Id == getBuId).Name : item.BUName;
-                        string yuanBUName = roleDatas.FirstOrDefault(f => f.Id == getBuId).BuName;
+                        string yuanBUName = roleDatas.FirstOrDefault(f => f.Name == BUName).BuName;
 
                         // The spreadsheet gives a person's UserId, but the customer stores the
                         // person's record Id. An empty cell keeps the current representative.
@@ -563,17 +571,15 @@ namespace Ralrolix.TorsaNex.WebApi
                         var funnelStatus = string.IsNullOrWhiteSpace(item.funnelState) ? custData.FunnelStatus : VisitStageList.FirstOrDefault(f => f.StageName == item.funnelState)?.Id ?? 0;
                         var visitStage = string.IsNullOrWhiteSpace(item.visitStage) ? custData.visitStage : VisitStageList.FirstOrDefault(f => f.StageName == item.visitStage)?.Id ?? 0;
 
-                        // The area Id is looked up by name alone over all entries, and the first
-                        // match wins. This is unlike the check above, which limits the lookup to
-                        // the division's area list.
-                        var AreaId = string.IsNullOrWhiteSpace(item.area) ? custData.AreaId : orLists.Where(w => w.Name == item.area).Select(s => s.Id).FirstOrDefault();
+                        // The area Id is looked up in the division's area list, as the check above
+                        // does.
+                        var AreaId = string.IsNullOrWhiteSpace(item.area) ? custData.AreaId : orLists.Where(w => w.Name == item.area && w.Describe == "地区/组织" + BUName).Select(s => s.Id).FirstOrDefault();
 
                         long? CustomerSize = null;
                         if (!string.IsNullOrWhiteSpace(item.CustomerSize))
                         {
 
-                            // This column is not checked above. A non-integer value throws here,
-                            // and the catch below returns the exception message as the failure.
+                            // The check above has already rejected a non-integer value.
                             CustomerSize = Convert.ToInt64(item.CustomerSize);
 
                         }

@@ -366,16 +366,20 @@ namespace Ralrolix.Tests
             Assert.Equal(8m, Col<decimal>("PriceDiscount", q2));
 
             decimal z1 = Customer(U("终端甲"), zd, ht, me.Id, U("Z1")), z2 = Customer(U("终端乙"), zd, ht, me.Id, U("Z2"));
-            var terminal = Sheet(new[] { (2, U("Z1")), (5, next.Id.ToString()), (24, U("制造业")), (29, "800") },
-                                 new[] { (2, U("Z2")), (24, U("制造业")), (33, "供应商") });
+            decimal z1Contact = Db.Insert("INSERT INTO CUS_Contacts (IdCustomer, Name, SalesPersonId) VALUES (@z1, '联系人', @sales)", new { z1, sales = me.Id });
+            var badSize = Sheet(new[] { (2, U("Z1")), (5, next.Id.ToString()) }, new[] { (2, U("Z2")), (29, "1.5") });
+            Assert.Equal("客户规模：1.5，填写错误！", (string)(await Upload(client, "UpdateTerminalExcel", badSize))["msg"]);
+            Assert.Equal(me.Id, Db.Scalar<decimal>("SELECT SalesPersonId FROM CUS_Contacts WHERE Id = @z1Contact", new { z1Contact }));
+
+            var terminal = Sheet(new[] { (2, U("Z1")), (5, next.Id.ToString()), (7, U("华东")), (24, U("制造业")), (29, "800") },
+                                 new[] { (2, U("Z2")), (6, "AE"), (18, U("手动工具")), (21, U("手动工具")), (24, U("4S店")), (33, "供应商") });
             Assert.Equal("导入成功！", (string)Data(await Upload(client, "UpdateTerminalExcel", terminal)));
-            Assert.Equal(new[] { type, 800m, next.Id }, new[] { Col<decimal>("Type", z1), Col<decimal>("CustomerSize", z1), Col<decimal>("SalesRepresentativer", z1) });
-            Assert.Equal("供应商", Col<string>("Supplier", z2));
+            Assert.Equal(new[] { type, 800m, next.Id, east }, new[] { Col<decimal>("Type", z1), Col<decimal>("CustomerSize", z1), Col<decimal>("SalesRepresentativer", z1), Col<decimal>("AreaId", z1) });
+            Assert.Equal(new[] { ae, autoType }, new[] { Col<decimal>("BusinessDivision", z2), Col<decimal>("Type", z2) });
+            Assert.Equal(new[] { tool.ToString(), tool.ToString(), "供应商" }, new[] { Col<string>("GoodsTypeId", z2), Col<string>("ProductDemand", z2), Col<string>("Supplier", z2) });
 
             // a region name that two divisions share is stored under the row's division
             decimal f1 = Customer(U("分销甲"), En("分销/直供", "客户类型"), ht, me.Id, U("F1"));
-            En(U("华东"), "地区/组织PPE", Parent("地区/组织PPE"));
-            decimal east = En(U("华东"), "地区/组织HT", Parent("地区/组织HT"));
             Assert.Equal("导入成功！", (string)Data(await Upload(client, "UpdateDistributionExcel", Sheet(new[] { (2, U("F1")), (5, "n" + next.Id), (7, U("华东")), (16, "禁用") }))));
             Assert.Equal(new[] { east, next.Id, 0m }, new[] { Col<decimal>("AreaId", f1), Col<decimal>("SalesRepresentativer", f1), Col<decimal>("Status", f1) });
         }
