@@ -235,7 +235,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                             if (!string.IsNullOrWhiteSpace(item.companyName))
                             {
-                                var buId = listups.Where(s => s.Id == BusinessDivision).Select(s => s.Id).FirstOrDefault();//业务线ID
+                                var buId = listups.Where(s => s.Name == BUName).Select(s => s.Id).FirstOrDefault();//业务线ID
                                 // This check queries the database for each row. A duplicate name
                                 // within the division fails only when the row changes the
                                 // customer's name. Keeping the current name passes even though it
@@ -429,7 +429,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 DateTime dateValue = default;
                                 if (!DateTime.TryParse(item.signContractTime, out dateValue))
                                 {
-                                    return ResultData.Fail("经销合同起止时间：" + item.signContractTime + "，填写错误！");
+                                    return ResultData.Fail("签约时间：" + item.signContractTime + "，格式填写错误！");
                                 }
                             }
 

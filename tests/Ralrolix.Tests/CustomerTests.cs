@@ -351,8 +351,11 @@ namespace Ralrolix.Tests
             decimal q1 = Customer(U("渠道甲"), qd, ht, me.Id, U("Q1")), q2 = Customer(U("渠道乙"), qd, ht, me.Id, U("Q2"));
             decimal contact = Db.Insert("INSERT INTO CUS_Contacts (IdCustomer, Name, SalesPersonId) VALUES (@q1, '联系人', @sales)", new { q1, sales = me.Id });
 
+            Customer(U("渠道丙"), qd, ppe, me.Id);
+            var taken = Sheet(new[] { (2, U("Q2")), (3, U("渠道丙")), (6, "PPE") });
+            Assert.Equal($"事业部：PPE，已存在分销/直供客户：{U("渠道丙")}", (string)(await Upload(client, "UpdateChannelExcel", taken))["msg"]);
             var badDate = Sheet(new[] { (2, U("Q1")), (5, "i" + next.Id) }, new[] { (2, U("Q2")), (23, "2024-01-01至2025-01-01") });
-            Assert.Equal("经销合同起止时间：2024-01-01至2025-01-01，填写错误！", (string)(await Upload(client, "UpdateChannelExcel", badDate))["msg"]);
+            Assert.Equal("签约时间：2024-01-01至2025-01-01，格式填写错误！", (string)(await Upload(client, "UpdateChannelExcel", badDate))["msg"]);
             Assert.Equal(me.Id, Db.Scalar<decimal>("SELECT SalesPersonId FROM CUS_Contacts WHERE Id = @contact", new { contact }));
 
             var channel = Sheet(new[] { (2, U("Q1")), (5, "i" + next.Id), (7, U("华东")), (16, U("一级")), (25, U("A级")), (32, "禁用") },
