@@ -334,6 +334,9 @@ namespace Ralrolix.Tests
 
             var unknownArea = Sheet(new[] { (2, U("Z3")), (3, U("终端丙")), (4, "销售"), (5, userId), (6, "HT"), (7, U("无此区")), (26, "新") });
             Assert.Equal($"事业部HT，不存在地区/组织：{U("无此区")}", (string)(await Upload(client, "InputTerminalCustomerExcel", unknownArea))["msg"]);
+            En(U("国企"), "公司性质", Parent("公司性质")); En(U("一级"), "终端级别", Parent("终端级别")); En(U("展会"), "信息来源", Parent("信息来源"));
+            foreach (var (col, label) in new[] { (13, "公司性质"), (20, "终端级别"), (23, "信息来源") })
+                Assert.Equal($"{label}：{U("无此值")}，系统不存在！", (string)(await Upload(client, "InputTerminalCustomerExcel", Sheet(new[] { (2, U("Z5")), (3, U("终端戊")), (4, "销售"), (5, userId), (6, "HT"), (col, U("无此值")), (26, "新") })))["msg"]);
         }
 
         [Fact]
@@ -383,7 +386,8 @@ namespace Ralrolix.Tests
 
             // a region name that two divisions share is stored under the row's division
             decimal f1 = Customer(U("分销甲"), En("分销/直供", "客户类型"), ht, me.Id, U("F1"));
-            Assert.Equal("导入成功！", (string)Data(await Upload(client, "UpdateDistributionExcel", Sheet(new[] { (2, U("F1")), (5, "n" + next.Id), (7, U("华东")), (16, "禁用") }))));
+            Assert.Equal("导入成功！", (string)Data(await Upload(client, "UpdateDistributionExcel", Sheet(new[] { (2, U("F1")), (3, U("分销改")), (5, "n" + next.Id), (7, U("华东")), (16, "禁用") }))));
+            Assert.Equal(U("分销改"), Col<string>("CompanyName", f1));
             Assert.Equal(new[] { east, next.Id, 0m }, new[] { Col<decimal>("AreaId", f1), Col<decimal>("SalesRepresentativer", f1), Col<decimal>("Status", f1) });
         }
 
