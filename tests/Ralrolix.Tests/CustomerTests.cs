@@ -309,6 +309,7 @@ namespace Ralrolix.Tests
             var client = await Hosts.TorsaNex.SignIn(me.PsnNum);
             decimal ht = Bu("HT", "HT");
             En("分销/直供", "客户类型");
+            En(U("华南"), "地区/组织PPE", Parent("地区/组织PPE"));
             decimal south = En(U("华南"), "地区/组织HT", Parent("地区/组织HT")), nature = En(U("民企"), "公司性质", Parent("公司性质"));
             Area(U("省"), 1, null);
             string m = "m" + me.Id;
@@ -318,6 +319,7 @@ namespace Ralrolix.Tests
             decimal f1 = IdOf(U("F1"));
             Assert.Equal(new[] { me.Id, ht, south, nature }, new[] { Col<decimal>("SalesRepresentativer", f1), Col<decimal>("BusinessDivision", f1), Col<decimal>("AreaId", f1), Col<decimal>("Nature", f1) });
             Assert.Equal(U("分销乙"), Col<string>("CompanyName", IdOf(U("F2"))));
+            Assert.Equal(new[] { 0m, 0m }, new[] { Col<decimal>("Province", IdOf(U("F2"))), Col<decimal>("City", IdOf(U("F2"))) });
             Assert.Null(Col<DateTime?>("UpdateTime", f1));
 
             En(U("采购部"), "部门类别", Parent("部门类别"));
@@ -341,6 +343,7 @@ namespace Ralrolix.Tests
             En(U("华东"), "地区/组织PPE", Parent("地区/组织PPE"));
             decimal south = En(U("华南"), "地区/组织HT", areaParent), east = En(U("华东"), "地区/组织HT", areaParent);
             decimal level = En(U("A级"), "级别HT", Parent("级别HT")), type = En(U("制造业"), "HT--终端类型", zd);
+            decimal ae = Bu("AE", "AUTO"), autoType = En(U("汽车厂"), "AUTO--终端类型", zd), tool = En(U("手动工具"), "竞品类型", Parent("竞品类型"));
             string userId = me.Id.ToString();
             var channel = Sheet(new[] { (2, U("Q1")), (3, U("渠道甲")), (5, userId), (6, "HT"), (7, U("华东")), (25, U("A级")), (28, "新") },
                                 new[] { (2, U("Q2")), (3, U("渠道乙")), (5, userId), (6, "HT"), (7, U("华南")), (28, "老") });
@@ -348,14 +351,20 @@ namespace Ralrolix.Tests
             Assert.Equal(new[] { east, south }, new[] { Col<decimal>("AreaId", IdOf(U("Q1"))), Col<decimal>("AreaId", IdOf(U("Q2"))) });
             Assert.Equal(level.ToString(), Col<string>("Level", IdOf(U("Q1"))));
 
-            var terminal = Sheet(new[] { (2, U("Z1")), (3, U("终端甲")), (4, "销售"), (5, userId), (6, "HT"), (7, U("华东")), (24, U("制造业")), (26, "新"), (29, "500") },
-                                 new[] { (2, U("Z2")), (3, U("终端乙")), (4, "销售"), (5, userId), (6, "HT"), (26, "老") });
+            var terminal = Sheet(new[] { (2, U("Z1")), (3, U("终端甲")), (4, "销售"), (5, userId), (6, "HT"), (7, U("华东")), (18, U("手动工具")), (21, U("手动工具")), (24, U("制造业")), (26, "新"), (29, "500") },
+                                 new[] { (2, U("Z2")), (3, U("终端乙")), (4, "销售"), (5, userId), (6, "HT"), (26, "老") },
+                                 new[] { (2, U("Z4")), (3, U("终端丁")), (4, "销售"), (5, userId), (6, "AUTO"), (24, U("汽车厂")), (26, "新") });
             Assert.Equal("导入成功！", (string)Data(await Upload(client, "InputTerminalCustomerExcel", terminal)));
             decimal z1 = IdOf(U("Z1"));
             Assert.Equal(new[] { ht, east, type, 500m }, new[] { Col<decimal>("BusinessDivision", z1), Col<decimal>("AreaId", z1), Col<decimal>("Type", z1), Col<decimal>("CustomerSize", z1) });
+            Assert.Equal(new[] { tool.ToString(), tool.ToString() }, new[] { Col<string>("GoodsTypeId", z1), Col<string>("ProductDemand", z1) });
+            Assert.Equal(new[] { ae, autoType }, new[] { Col<decimal>("BusinessDivision", IdOf(U("Z4"))), Col<decimal>("Type", IdOf(U("Z4"))) });
 
             var unknownArea = Sheet(new[] { (2, U("Z3")), (3, U("终端丙")), (4, "销售"), (5, userId), (6, "HT"), (7, U("无此区")), (26, "新") });
             Assert.Equal($"事业部HT，不存在地区/组织：{U("无此区")}", (string)(await Upload(client, "InputTerminalCustomerExcel", unknownArea))["msg"]);
+            En(U("国企"), "公司性质", Parent("公司性质")); En(U("一级"), "终端级别", Parent("终端级别")); En(U("展会"), "信息来源", Parent("信息来源"));
+            foreach (var (col, label) in new[] { (13, "公司性质"), (20, "终端级别"), (23, "信息来源") })
+                Assert.Equal($"{label}：{U("无此值")}，系统不存在！", (string)(await Upload(client, "InputTerminalCustomerExcel", Sheet(new[] { (2, U("Z5")), (3, U("终端戊")), (4, "销售"), (5, userId), (6, "HT"), (col, U("无此值")), (26, "新") })))["msg"]);
         }
 
         [Fact]
@@ -365,14 +374,25 @@ namespace Ralrolix.Tests
             var next = Person("接手");
             var client = await Hosts.TorsaNex.SignIn(me.PsnNum);
             decimal ht = Bu("HT", "HT"), qd = En("渠道", "客户类型"), zd = En("终端", "客户类型");
+            decimal ppe = Bu("PPE", "PPE"), ae = Bu("AE", "AUTO"), autoType = En(U("4S店"), "分类AUTO", Parent("分类AUTO")), tool = En(U("手动工具"), "竞品类型", Parent("竞品类型"));
+            En(U("华东"), "地区/组织PPE", Parent("地区/组织PPE"));
+            decimal east = En(U("华东"), "地区/组织HT", Parent("地区/组织HT"));
             decimal dealer = En(U("一级"), "经销商类型HT/PPE", Parent("经销商类型HT/PPE")), level = En(U("A级"), "级别HT", Parent("级别HT"));
             decimal type = En(U("制造业"), "分类HT/PPE/CWA", Parent("分类HT/PPE/CWA"));
             decimal q1 = Customer(U("渠道甲"), qd, ht, me.Id, U("Q1")), q2 = Customer(U("渠道乙"), qd, ht, me.Id, U("Q2"));
             decimal contact = Db.Insert("INSERT INTO CUS_Contacts (IdCustomer, Name, SalesPersonId) VALUES (@q1, '联系人', @sales)", new { q1, sales = me.Id });
 
-            var channel = Sheet(new[] { (2, U("Q1")), (5, "i" + next.Id), (16, U("一级")), (25, U("A级")), (32, "禁用") },
-                                new[] { (2, U("Q2")), (3, U("渠道乙")), (16, U("一级")), (20, "8") });
+            Customer(U("渠道丙"), qd, ppe, me.Id);
+            var taken = Sheet(new[] { (2, U("Q2")), (3, U("渠道丙")), (6, "PPE") });
+            Assert.Equal($"事业部：PPE，已存在分销/直供客户：{U("渠道丙")}", (string)(await Upload(client, "UpdateChannelExcel", taken))["msg"]);
+            var badDate = Sheet(new[] { (2, U("Q1")), (5, "i" + next.Id) }, new[] { (2, U("Q2")), (23, "2024-01-01至2025-01-01") });
+            Assert.Equal("签约时间：2024-01-01至2025-01-01，格式填写错误！", (string)(await Upload(client, "UpdateChannelExcel", badDate))["msg"]);
+            Assert.Equal(me.Id, Db.Scalar<decimal>("SELECT SalesPersonId FROM CUS_Contacts WHERE Id = @contact", new { contact }));
+
+            var channel = Sheet(new[] { (2, U("Q1")), (5, "i" + next.Id), (7, U("华东")), (16, U("一级")), (25, U("A级")), (32, "禁用") },
+                                new[] { (2, U("Q2")), (3, U("渠道乙")), (6, "PPE"), (16, U("一级")), (20, "8") });
             Assert.Equal("导入成功！", (string)Data(await Upload(client, "UpdateChannelExcel", channel)));
+            Assert.Equal(new[] { east, ppe }, new[] { Col<decimal>("AreaId", q1), Col<decimal>("BusinessDivision", q2) });
             Assert.Equal(new[] { dealer.ToString(), level.ToString() }, new[] { Col<string>("DistributorType", q1), Col<string>("Level", q1) });
             Assert.Equal(next.Id, Col<decimal>("SalesRepresentativer", q1));
             Assert.Equal(next.Id, Db.Scalar<decimal>("SELECT SalesPersonId FROM CUS_Contacts WHERE Id = @contact", new { contact }));
@@ -380,17 +400,22 @@ namespace Ralrolix.Tests
             Assert.Equal(8m, Col<decimal>("PriceDiscount", q2));
 
             decimal z1 = Customer(U("终端甲"), zd, ht, me.Id, U("Z1")), z2 = Customer(U("终端乙"), zd, ht, me.Id, U("Z2"));
-            var terminal = Sheet(new[] { (2, U("Z1")), (5, next.Id.ToString()), (24, U("制造业")), (29, "800") },
-                                 new[] { (2, U("Z2")), (24, U("制造业")), (33, "供应商") });
+            decimal z1Contact = Db.Insert("INSERT INTO CUS_Contacts (IdCustomer, Name, SalesPersonId) VALUES (@z1, '联系人', @sales)", new { z1, sales = me.Id });
+            var badSize = Sheet(new[] { (2, U("Z1")), (5, next.Id.ToString()) }, new[] { (2, U("Z2")), (29, "1.5") });
+            Assert.Equal("客户规模：1.5，填写错误！", (string)(await Upload(client, "UpdateTerminalExcel", badSize))["msg"]);
+            Assert.Equal(me.Id, Db.Scalar<decimal>("SELECT SalesPersonId FROM CUS_Contacts WHERE Id = @z1Contact", new { z1Contact }));
+
+            var terminal = Sheet(new[] { (2, U("Z1")), (5, next.Id.ToString()), (7, U("华东")), (24, U("制造业")), (29, "800") },
+                                 new[] { (2, U("Z2")), (6, "AE"), (18, U("手动工具")), (21, U("手动工具")), (24, U("4S店")), (33, "供应商") });
             Assert.Equal("导入成功！", (string)Data(await Upload(client, "UpdateTerminalExcel", terminal)));
-            Assert.Equal(new[] { type, 800m, next.Id }, new[] { Col<decimal>("Type", z1), Col<decimal>("CustomerSize", z1), Col<decimal>("SalesRepresentativer", z1) });
-            Assert.Equal("供应商", Col<string>("Supplier", z2));
+            Assert.Equal(new[] { type, 800m, next.Id, east }, new[] { Col<decimal>("Type", z1), Col<decimal>("CustomerSize", z1), Col<decimal>("SalesRepresentativer", z1), Col<decimal>("AreaId", z1) });
+            Assert.Equal(new[] { ae, autoType }, new[] { Col<decimal>("BusinessDivision", z2), Col<decimal>("Type", z2) });
+            Assert.Equal(new[] { tool.ToString(), tool.ToString(), "供应商" }, new[] { Col<string>("GoodsTypeId", z2), Col<string>("ProductDemand", z2), Col<string>("Supplier", z2) });
 
             // a region name that two divisions share is stored under the row's division
             decimal f1 = Customer(U("分销甲"), En("分销/直供", "客户类型"), ht, me.Id, U("F1"));
-            En(U("华东"), "地区/组织PPE", Parent("地区/组织PPE"));
-            decimal east = En(U("华东"), "地区/组织HT", Parent("地区/组织HT"));
-            Assert.Equal("导入成功！", (string)Data(await Upload(client, "UpdateDistributionExcel", Sheet(new[] { (2, U("F1")), (5, "n" + next.Id), (7, U("华东")), (16, "禁用") }))));
+            Assert.Equal("导入成功！", (string)Data(await Upload(client, "UpdateDistributionExcel", Sheet(new[] { (2, U("F1")), (3, U("分销改")), (5, "n" + next.Id), (7, U("华东")), (16, "禁用") }))));
+            Assert.Equal(U("分销改"), Col<string>("CompanyName", f1));
             Assert.Equal(new[] { east, next.Id, 0m }, new[] { Col<decimal>("AreaId", f1), Col<decimal>("SalesRepresentativer", f1), Col<decimal>("Status", f1) });
         }
 
