@@ -232,7 +232,7 @@ namespace Ralrolix.TorsaNex.WebApi
                }
                else
                {
-                    return ResultData.Success("提交失败"); ;
+                    return ResultData.Fail("提交失败"); ;
                }
             }
             catch (Exception ex)
@@ -255,12 +255,12 @@ namespace Ralrolix.TorsaNex.WebApi
                 var result = db.Updateable<SFA_CompetingGoods>()
                     .SetColumns(it => new SFA_CompetingGoods() { State = model.state })
                     .Where(it => it.Id == model.Id).ExecuteCommand();
-                // An unknown Id affects 0 rows and is reported as "修改失败" rather than as an error.
+                // An unknown Id affects 0 rows and is reported as the failure "修改失败".
                 if (result > 0)
                     return ResultData.Success("修改成功");
                 else
 
-                    return ResultData.Success("修改失败");
+                    return ResultData.Fail("修改失败");
             }
             catch (Exception ex)
             {

@@ -343,6 +343,7 @@ namespace Ralrolix.Tests
             Assert.Equal("提交成功", (string)Data(await client.PostJson("/api/CompetingGoods/UpdateCompetingGoods", new { id, brandName = "改" + tag, buId = new[] { (long)bu2 } })));
             // the edit leaves the creator and the state as they were
             Assert.Equal($"改{tag}|{bu2}|竞品员{tag}|{me.Id}|1", Db.Scalar<string>("SELECT CONCAT_WS('|', BrandName, BUid, Creater, IdCreater, State) FROM SFA_CompetingGoods WHERE Id = @id", new { id }));
+            Assert.False((bool)(await client.PostJson("/api/CompetingGoods/UpdateCompetingGoods", new { id = -1, brandName = "改" + tag, buId = new[] { (long)bu2 } }))["success"]);
         }
 
         [Fact]
@@ -350,7 +351,9 @@ namespace Ralrolix.Tests
         {
             Assert.Equal(("修改成功", 0), await SetState("SFA_CompetingGoods", "/api/CompetingGoods/UpdateGoodsState", false));
             var (client, _) = await SignIn();
-            Assert.Equal("修改失败", (string)Data(await client.PostJson("/api/CompetingGoods/UpdateGoodsState", new { Id = -1, state = false })));
+            var unknown = await client.PostJson("/api/CompetingGoods/UpdateGoodsState", new { Id = -1, state = false });
+            Assert.False((bool)unknown["success"]);
+            Assert.Equal("修改失败", (string)unknown["msg"]);
         }
 
         [Fact]
