@@ -85,8 +85,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 {
                     personid = context.Queryable<OR_Person>().First(x => x.PsnNum == model.code)?.Id ?? 0;
                     //只能查看本人、本人团队成员的数据，管理员可查看全部
-                    decimal myid = GetIdPerson();
-                    if (personid != myid && !DataControlMethod.GetIsAdmin(myid) && !DataControlMethod.GetProjectLeaderNum(myid).Contains(personid))
+                    if (!CanViewPerson(personid))
                     {
                         return ResultData.Fail("无权查看该人员的数据");
                     }

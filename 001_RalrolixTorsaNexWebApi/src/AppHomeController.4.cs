@@ -65,8 +65,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 {
                     personid = db.Queryable<OR_Person>().Where(x => x.PsnNum == code).First()?.Id ?? 0;
                     //非管理员只可下载本人及所带人员的附件
-                    decimal idperson = GetIdPerson();
-                    if (personid != idperson && !HH.Project.Data.DataControlMethod.GetIsAdmin(idperson) && !HH.Project.Data.DataControlMethod.GetProjectLeaderNum(idperson).Contains(personid))
+                    if (!CanViewPerson(personid))
                     {
                         _ZipOutputStream.Close();
                         return ResultData.Fail("无权下载该人员的附件!");

@@ -37,6 +37,15 @@ namespace Ralrolix.TorsaNex.WebApi
             decimal iduser = query.FirstOrDefault();
             return iduser;
         }
+
+        /// <summary>
+        /// 登录人可否查看该人员的数据：本人、本人团队成员，管理员可查看全部
+        /// </summary>
+        private bool CanViewPerson(decimal personid)
+        {
+            decimal myid = GetIdPerson();
+            return personid == myid || HH.Project.Data.DataControlMethod.GetIsAdmin(myid) || HH.Project.Data.DataControlMethod.GetProjectLeaderNum(myid).Contains(personid);
+        }
         #endregion
 
         #region 我的今日 GetCurrentVisitPlan 
@@ -69,8 +78,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 {
                     personid = db.Queryable<OR_Person>().Where(x => x.PsnNum == select.code).First()?.Id ?? 0;
                     //只能查看本人、本人团队成员的数据，管理员可查看全部
-                    decimal myid = GetIdPerson();
-                    if (personid != myid && !HH.Project.Data.DataControlMethod.GetIsAdmin(myid) && !HH.Project.Data.DataControlMethod.GetProjectLeaderNum(myid).Contains(personid))
+                    if (!CanViewPerson(personid))
                     {
                         return ResultData.Fail("无权查看该人员的数据");
                     }
