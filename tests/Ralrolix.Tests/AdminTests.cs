@@ -75,6 +75,11 @@ namespace Ralrolix.Tests
             var client = Hosts.Admin.CreateClient();
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Convert.ToBase64String(Encoding.UTF8.GetBytes(People.Create().PsnNum)));
             Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/PersonRole/GetModule")).StatusCode);
+            // a token signed with the client's own credential, which every caller of /System/Token holds
+            byte[] account = Encoding.UTF8.GetBytes(People.Create().PsnNum);
+            string signature = Convert.ToBase64String(new System.Security.Cryptography.HMACSHA256(Encoding.UTF8.GetBytes(Hosts.ClientCredentials.Split(':')[1])).ComputeHash(account));
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Convert.ToBase64String(account) + "." + signature);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/PersonRole/GetModule")).StatusCode);
         }
 
         [Fact]

@@ -45,11 +45,11 @@ namespace Ralrolix.AppBase.Filters
         }
 
         /// <summary>
-        /// token签名：以ClientSecret为密钥对账号做HMAC-SHA256
+        /// token签名：以TokenSecret为密钥对账号做HMAC-SHA256
         /// </summary>
         public static string Signature(byte[] account)
         {
-            using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(AllCore.ClientSecret)))
+            using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(AllCore.TokenSecret)))
             {
                 return Convert.ToBase64String(hmac.ComputeHash(account));
             }

@@ -19,6 +19,10 @@ namespace HH.Dingtalk.Core
         public static string ClientId { get; set; }
         public static string ClientSecret { get; set; }
         /// <summary>
+        /// token签名密钥，只在服务端，三个服务相同
+        /// </summary>
+        public static string TokenSecret { get; set; }
+        /// <summary>
         /// 钉钉应用AgentId
         /// </summary>
         public static string agentId { get; set; }
@@ -53,6 +57,7 @@ namespace HH.Dingtalk.Core
             ConnectionString = configuration.GetConnectionString("Ralrolix");
             ClientId = configuration["ClientId"];
             ClientSecret = configuration["ClientSecret"];
+            TokenSecret = configuration["TokenSecret"];
             agentId = configuration["agentId"];
             AppKey = configuration["DingTalk:AppKey"];
             AppSecret = configuration["DingTalk:AppSecret"];
