@@ -77,7 +77,7 @@ namespace Ralrolix.Tests
             Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/PersonRole/GetModule")).StatusCode);
             // a token signed with the client's own credential, which every caller of /System/Token holds
             byte[] account = Encoding.UTF8.GetBytes(People.Create().PsnNum);
-            string signature = Convert.ToBase64String(new System.Security.Cryptography.HMACSHA256(Encoding.UTF8.GetBytes(Hosts.ClientCredentials.Split(':')[1])).ComputeHash(account));
+            string signature = Convert.ToBase64String(System.Security.Cryptography.HMACSHA256.HashData(Encoding.UTF8.GetBytes(Hosts.ClientCredentials.Split(':')[1]), account));
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Convert.ToBase64String(account) + "." + signature);
             Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/PersonRole/GetModule")).StatusCode);
         }
