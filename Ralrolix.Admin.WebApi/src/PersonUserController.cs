@@ -152,8 +152,8 @@ namespace Ralrolix.Admin.WebApi
         }
         private string GetRoleListStr(string userId)
         {
-            SqlSugarContext resultValues = new SqlSugarContext();
-            using (var dbContext = resultValues.DbContext)
+            SqlSugarContext sqlSugarContext = new SqlSugarContext();
+            using (var dbContext = sqlSugarContext.DbContext)
             {
                 // The staff number is matched against the login UserName. When no account matches,
                 // FirstOrDefault gives the default id and the role list is normally empty.
@@ -175,8 +175,8 @@ namespace Ralrolix.Admin.WebApi
         }
         private string GetDeptListStr(string userId)
         {
-            SqlSugarContext resultValues = new SqlSugarContext();
-            using (var dbContext = resultValues.DbContext)
+            SqlSugarContext sqlSugarContext = new SqlSugarContext();
+            using (var dbContext = sqlSugarContext.DbContext)
             {
                 // The person is looked up again by PsnNum. If several rows share that number, only
                 // the first id is used.
