@@ -247,12 +247,12 @@ namespace Ralrolix.Admin.WebApi
                     var personid = GetIdPerson();
                     var ispersonalauth = DataControlMethod.GetIsAdmin(personid);
                     var conModels = DataControlMethod.GetCustomerPerm(User.Identity.Name, personid, this, ispersonalauth);
-                    var selectcontact = db.Queryable<CUS_Customer>();
+                    var selectcustomer = db.Queryable<CUS_Customer>();
                     if (!ispersonalauth)
                     {
-                        selectcontact.WhereIF(conModels.Count == 0, x => false).Where(conModels);
+                        selectcustomer.WhereIF(conModels.Count == 0, x => false).Where(conModels);
                     }
-                    var customerlist = selectcontact.Where(w => w.Status == true && w.ApprovalStatus == 1).Where(w => w.CustomerTypeId == 87 || w.CustomerTypeId == 88).WhereIF(value.CustomerIdList != null, w => value.CustomerIdList.Contains(w.Id)).WhereIF(value.value != null, w => w.CompanyName.Contains(value.value)).Select(s => new { customerid = s.Id, customername = s.CompanyName }).ToList();
+                    var customerlist = selectcustomer.Where(w => w.Status == true && w.ApprovalStatus == 1).Where(w => w.CustomerTypeId == 87 || w.CustomerTypeId == 88).WhereIF(value.CustomerIdList != null, w => value.CustomerIdList.Contains(w.Id)).WhereIF(value.value != null, w => w.CompanyName.Contains(value.value)).Select(s => new { customerid = s.Id, customername = s.CompanyName }).ToList();
                     return ResultData.Success(customerlist);
                 }
             }
