@@ -653,10 +653,10 @@ namespace Ralrolix.Admin.WebApi
                     var flag = true;
                     foreach (var item in value.CustomerIdList)
                     {
-                        var person = db.Queryable<CUS_Customer>().Where(x => x.Id == item).First();
-                        if(person.SalesRepresentativer != idPerson)
+                        var customer = db.Queryable<CUS_Customer>().Where(x => x.Id == item).First();
+                        if(customer.SalesRepresentativer != idPerson)
                         {
-                            errormessage += $@"【{person.CompanyName}】";
+                            errormessage += $@"【{customer.CompanyName}】";
                             flag = false;
                         }
                     }
