@@ -435,9 +435,9 @@ namespace Ralrolix.Admin.WebApi
                         var deletenum = db.Deleteable<Share_DetailInfo>().Where(x => x.SharePerson == shareperson && value.CustomerIdList.Contains(x.ShareCustomer)).ExecuteCommand();
                         if (deletenum > 0)
                         {
-                            foreach (var sharecutomer in sdlist)
+                            foreach (var sharedetail in sdlist)
                             {
-                                AutoDeleteAuth(sharecutomer.CustomerType == 87 ? 6 : sharecutomer.CustomerType == 88 ? 7 : 0, sharecutomer.Id);
+                                AutoDeleteAuth(sharedetail.CustomerType == 87 ? 6 : sharedetail.CustomerType == 88 ? 7 : 0, sharedetail.Id);
                             }
                         }
                         if (delmodelid > 0)
@@ -472,9 +472,9 @@ namespace Ralrolix.Admin.WebApi
                         var deletenum = db.Deleteable<Share_DetailInfo>().Where(x => x.Id == value.ShareDetailId).ExecuteCommand();
                         if (deletenum > 0)
                         {
-                            foreach (var sharecutomer in sdlist)
+                            foreach (var sharedetail in sdlist)
                             {
-                                AutoDeleteAuth(sharecutomer.CustomerType == 87 ? 6 : sharecutomer.CustomerType == 88 ? 7 : 0, sharecutomer.Id);
+                                AutoDeleteAuth(sharedetail.CustomerType == 87 ? 6 : sharedetail.CustomerType == 88 ? 7 : 0, sharedetail.Id);
                             }
                         }
                         if (delmodelid > 0)
@@ -523,11 +523,11 @@ namespace Ralrolix.Admin.WebApi
                 using (var db = sugarContext.DbContext)
                 {
                     var sharemodellist = db.Queryable<Enum_ShareContent>().ToList();
-                    var sharecutomer = db.Queryable<Share_DetailInfo>().Where(x => x.Id == value.ShareDetailId).First();
+                    var sharedetail = db.Queryable<Share_DetailInfo>().Where(x => x.Id == value.ShareDetailId).First();
                     var sharepersonlist = db.Queryable<OR_Person>().Select(x => new { Id = x.Id, PsnNum = x.PsnNum, Name = x.Name }).ToList();
-                    var sharecustomerlist = db.Queryable<CUS_Customer>().Where(x => x.Id == sharecutomer.ShareCustomer).Select(x => new { ID = x.Id, TYPE = x.CustomerTypeId, CompanyName = x.CompanyName }).ToList();
+                    var sharecustomerlist = db.Queryable<CUS_Customer>().Where(x => x.Id == sharedetail.ShareCustomer).Select(x => new { ID = x.Id, TYPE = x.CustomerTypeId, CompanyName = x.CompanyName }).ToList();
                     var shareperson = GetIdPerson();
-                    if (sharecutomer.SharePerson != shareperson)
+                    if (sharedetail.SharePerson != shareperson)
                     {
                         return ResultData.Fail("分享人非当前操作人无法改变共享模块");
                     }
@@ -564,9 +564,9 @@ namespace Ralrolix.Admin.WebApi
                     var allnotconcurrentlyon1 = modelnew.Except(modelon).ToList();
                     if (allnotconcurrentlyon1.Count() > 0)
                     {
-                        var anyshareetail = sharecustomerlist.Where(x => x.ID == sharecutomer.ShareCustomer).FirstOrDefault();
+                        var anyshareetail = sharecustomerlist.Where(x => x.ID == sharedetail.ShareCustomer).FirstOrDefault();
                         var shareoperateperson = sharepersonlist.Where(x => x.Id == shareperson).FirstOrDefault();
-                        var insharepersonperson = sharepersonlist.Where(x => x.Id == sharecutomer.TargetPerson).FirstOrDefault();
+                        var insharepersonperson = sharepersonlist.Where(x => x.Id == sharedetail.TargetPerson).FirstOrDefault();
                         foreach (var item in allnotconcurrentlyon1)
                         {
                             var sharedetailmodel = new Share_DetailInfo_Model();
@@ -586,7 +586,7 @@ namespace Ralrolix.Admin.WebApi
                             //联系人权限插入
                             if (tablename.ToLower() == "cus_contacts")
                             {
-                                var customerscontact = GetCustomersContact(sharecutomer.ShareCustomer);
+                                var customerscontact = GetCustomersContact(sharedetail.ShareCustomer);
                                 var customerscontactstr = string.Join(",", customerscontact);
                                 var content1 = $@"分享人[{shareoperateperson?.Name}]将客户[{anyshareetail?.CompanyName}]的联系人分享给了[{insharepersonperson?.Name}]";
                                 othercontent.FormColId = 44;
