@@ -323,7 +323,7 @@ namespace Ralrolix.Admin.WebApi
 
                             var sharedetailid = db.Storageable(sharedetailinfo).WhereColumns(it => new { it.ShareCustomer, it.SharePerson, it.TargetPerson }).ToStorage().AsInsertable.ExecuteReturnBigIdentity();
 
-                            var anyshareetail = sharecustomerlist.Where(x => x.ID == sharecutomer).FirstOrDefault();
+                            var sharecustomerinfo = sharecustomerlist.Where(x => x.ID == sharecutomer).FirstOrDefault();
                             var shareoperateperson = sharepersonlist.Where(x => x.Id == shareperson).FirstOrDefault();
                             var insharepersonperson = sharepersonlist.Where(x => x.Id == targetperson).FirstOrDefault();
                             if (sharedetailid == 0)
@@ -333,15 +333,15 @@ namespace Ralrolix.Admin.WebApi
                             else
                             {
                                 //客户信息权限插入
-                                var content = $@"分享人[{shareoperateperson?.Name}]将客户[{anyshareetail?.CompanyName}]分享给了[{insharepersonperson?.Name}]";
+                                var content = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]分享给了[{insharepersonperson?.Name}]";
                                 Ref_RefRange_Content customerinfo = new Ref_RefRange_Content();
                                 customerinfo.ColMatchId = 1;
                                 customerinfo.ColOpeId = 6;
                                 customerinfo.Connectid = 0;
-                                customerinfo.FormColId = anyshareetail?.TYPE == 87 ? 3 : anyshareetail?.TYPE == 88 ? 9 : 0;
+                                customerinfo.FormColId = sharecustomerinfo?.TYPE == 87 ? 3 : sharecustomerinfo?.TYPE == 88 ? 9 : 0;
                                 customerinfo.order = 1;
                                 customerinfo.Value = sharecutomer.ToString();
-                                AutoInsertAuth(anyshareetail?.TYPE == 87 ? 6 : anyshareetail?.TYPE == 88 ? 7 : 0, content, sharedetailid, insharepersonperson?.PsnNum ?? "", customerinfo);
+                                AutoInsertAuth(sharecustomerinfo?.TYPE == 87 ? 6 : sharecustomerinfo?.TYPE == 88 ? 7 : 0, content, sharedetailid, insharepersonperson?.PsnNum ?? "", customerinfo);
                             }
 
                             if (value.ShareModelList != null)
@@ -368,7 +368,7 @@ namespace Ralrolix.Admin.WebApi
                                     {
                                         var customerscontact = GetCustomersContact(sharecutomer);
                                         var customerscontactstr = string.Join(",", customerscontact);
-                                        var othercontent1 = $@"分享人[{shareoperateperson?.Name}]将客户[{anyshareetail?.CompanyName}]的联系人分享给了[{insharepersonperson?.Name}]";
+                                        var othercontent1 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的联系人分享给了[{insharepersonperson?.Name}]";
                                         othercontent.FormColId = 44;
                                         othercontent.Value = customerscontactstr;
                                         AutoInsertAuth(18, othercontent1, sharedetailid, insharepersonperson?.PsnNum ?? "", othercontent);
@@ -377,9 +377,9 @@ namespace Ralrolix.Admin.WebApi
                                     //日拜访权限插入
                                     if (tablename.ToLower() == "dv_dayvisitrecord")
                                     {
-                                        var customerdayvisit = GetCustomerDayVisit(anyshareetail?.CompanyName);
+                                        var customerdayvisit = GetCustomerDayVisit(sharecustomerinfo?.CompanyName);
                                         var customerdayvisitstr = string.Join(",", customerdayvisit);
-                                        var othercontent2 = $@"分享人[{shareoperateperson?.Name}]将客户[{anyshareetail?.CompanyName}]的日拜访分享给了[{insharepersonperson?.Name}]";
+                                        var othercontent2 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的日拜访分享给了[{insharepersonperson?.Name}]";
                                         othercontent.FormColId = 45;
                                         othercontent.Value = customerdayvisitstr;
                                         AutoInsertAuth(15, othercontent2, sharedetailid, insharepersonperson?.PsnNum ?? "", othercontent);
@@ -387,9 +387,9 @@ namespace Ralrolix.Admin.WebApi
                                     //产品试用权限插入
                                     if (tablename.ToLower() == "abp_producttrial")
                                     {
-                                        var customerchangping = GetCustomerChangPing(anyshareetail?.CompanyName);
+                                        var customerchangping = GetCustomerChangPing(sharecustomerinfo?.CompanyName);
                                         var customerchangpingstr = string.Join(",", customerchangping);
-                                        var othercontent3 = $@"分享人[{shareoperateperson?.Name}]将客户[{anyshareetail?.CompanyName}]的产品试用分享给了[{insharepersonperson?.Name}]";
+                                        var othercontent3 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的产品试用分享给了[{insharepersonperson?.Name}]";
                                         othercontent.FormColId = 42;
                                         othercontent.Value = customerchangpingstr;
                                         AutoInsertAuth(21, othercontent3, sharedetailid, insharepersonperson?.PsnNum ?? "", othercontent);
@@ -564,7 +564,7 @@ namespace Ralrolix.Admin.WebApi
                     var allnotconcurrentlyon1 = modelnew.Except(modelon).ToList();
                     if (allnotconcurrentlyon1.Count() > 0)
                     {
-                        var anyshareetail = sharecustomerlist.Where(x => x.ID == sharedetail.ShareCustomer).FirstOrDefault();
+                        var sharecustomerinfo = sharecustomerlist.Where(x => x.ID == sharedetail.ShareCustomer).FirstOrDefault();
                         var shareoperateperson = sharepersonlist.Where(x => x.Id == shareperson).FirstOrDefault();
                         var insharepersonperson = sharepersonlist.Where(x => x.Id == sharedetail.TargetPerson).FirstOrDefault();
                         foreach (var item in allnotconcurrentlyon1)
@@ -588,7 +588,7 @@ namespace Ralrolix.Admin.WebApi
                             {
                                 var customerscontact = GetCustomersContact(sharedetail.ShareCustomer);
                                 var customerscontactstr = string.Join(",", customerscontact);
-                                var content1 = $@"分享人[{shareoperateperson?.Name}]将客户[{anyshareetail?.CompanyName}]的联系人分享给了[{insharepersonperson?.Name}]";
+                                var content1 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的联系人分享给了[{insharepersonperson?.Name}]";
                                 othercontent.FormColId = 44;
                                 othercontent.Value = customerscontactstr;
                                 AutoInsertAuth(18, content1, value.ShareDetailId, insharepersonperson?.PsnNum ?? "", othercontent);
@@ -596,9 +596,9 @@ namespace Ralrolix.Admin.WebApi
                             //日拜访权限插入
                             if (tablename.ToLower() == "dv_dayvisitrecord")
                             {
-                                var customerdayvisit = GetCustomerDayVisit(anyshareetail?.CompanyName);
+                                var customerdayvisit = GetCustomerDayVisit(sharecustomerinfo?.CompanyName);
                                 var customerdayvisitstr = string.Join(",", customerdayvisit);
-                                var content2 = $@"分享人[{shareoperateperson?.Name}]将客户[{anyshareetail?.CompanyName}]的日拜访分享给了[{insharepersonperson?.Name}]";
+                                var content2 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的日拜访分享给了[{insharepersonperson?.Name}]";
                                 othercontent.FormColId = 45;
                                 othercontent.Value = customerdayvisitstr;
                                 AutoInsertAuth(15, content2, value.ShareDetailId, insharepersonperson?.PsnNum ?? "", othercontent);
@@ -607,9 +607,9 @@ namespace Ralrolix.Admin.WebApi
                             //产品试用权限插入
                             if (tablename.ToLower() == "abp_producttrial")
                             {
-                                var customerchangping = GetCustomerChangPing(anyshareetail?.CompanyName);
+                                var customerchangping = GetCustomerChangPing(sharecustomerinfo?.CompanyName);
                                 var customerchangpingstr = string.Join(",", customerchangping);
-                                var content3 = $@"分享人[{shareoperateperson?.Name}]将客户[{anyshareetail?.CompanyName}]的产品试用分享给了[{insharepersonperson?.Name}]";
+                                var content3 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的产品试用分享给了[{insharepersonperson?.Name}]";
                                 othercontent.FormColId = 42;
                                 othercontent.Value = customerchangpingstr;
                                 AutoInsertAuth(21, content3, value.ShareDetailId, insharepersonperson?.PsnNum ?? "", othercontent);
