@@ -368,10 +368,10 @@ namespace Ralrolix.Admin.WebApi
                                     {
                                         var customerscontact = GetCustomersContact(sharecutomer);
                                         var customerscontactstr = string.Join(",", customerscontact);
-                                        var othercontent1 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的联系人分享给了[{insharepersonperson?.Name}]";
+                                        var content1 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的联系人分享给了[{insharepersonperson?.Name}]";
                                         othercontent.FormColId = 44;
                                         othercontent.Value = customerscontactstr;
-                                        AutoInsertAuth(18, othercontent1, sharedetailid, insharepersonperson?.PsnNum ?? "", othercontent);
+                                        AutoInsertAuth(18, content1, sharedetailid, insharepersonperson?.PsnNum ?? "", othercontent);
 
                                     }
                                     //日拜访权限插入
@@ -379,20 +379,20 @@ namespace Ralrolix.Admin.WebApi
                                     {
                                         var customerdayvisit = GetCustomerDayVisit(sharecustomerinfo?.CompanyName);
                                         var customerdayvisitstr = string.Join(",", customerdayvisit);
-                                        var othercontent2 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的日拜访分享给了[{insharepersonperson?.Name}]";
+                                        var content2 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的日拜访分享给了[{insharepersonperson?.Name}]";
                                         othercontent.FormColId = 45;
                                         othercontent.Value = customerdayvisitstr;
-                                        AutoInsertAuth(15, othercontent2, sharedetailid, insharepersonperson?.PsnNum ?? "", othercontent);
+                                        AutoInsertAuth(15, content2, sharedetailid, insharepersonperson?.PsnNum ?? "", othercontent);
                                     }
                                     //产品试用权限插入
                                     if (tablename.ToLower() == "abp_producttrial")
                                     {
                                         var customerchangping = GetCustomerChangPing(sharecustomerinfo?.CompanyName);
                                         var customerchangpingstr = string.Join(",", customerchangping);
-                                        var othercontent3 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的产品试用分享给了[{insharepersonperson?.Name}]";
+                                        var content3 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的产品试用分享给了[{insharepersonperson?.Name}]";
                                         othercontent.FormColId = 42;
                                         othercontent.Value = customerchangpingstr;
-                                        AutoInsertAuth(21, othercontent3, sharedetailid, insharepersonperson?.PsnNum ?? "", othercontent);
+                                        AutoInsertAuth(21, content3, sharedetailid, insharepersonperson?.PsnNum ?? "", othercontent);
                                     }
                                 }
                             }
