@@ -431,7 +431,7 @@ namespace Ralrolix.Admin.WebApi
                     {
                         var sdlist = db.Queryable<Share_DetailInfo, CUS_Customer>((sd, cc) => new JoinQueryInfos(JoinType.Left, sd.ShareCustomer == cc.Id)).Where((sd, cc) => sd.SharePerson == shareperson && value.CustomerIdList.Contains(sd.ShareCustomer)).Select((sd, cc) => new { Id = sd.Id, CustomerType = cc.CustomerTypeId }).ToList();
                         var model = db.Queryable<Share_DetailInfo_Model>().Where(x => sdlist.Select(x => x.Id).Contains(x.ShareDetailInfoId)).ToList();
-                        var delmodelid = db.Deleteable<Share_DetailInfo_Model>().Where(x => sdlist.Select(x => x.Id).Contains(x.ShareDetailInfoId)).ExecuteCommand();
+                        var delmodelnum = db.Deleteable<Share_DetailInfo_Model>().Where(x => sdlist.Select(x => x.Id).Contains(x.ShareDetailInfoId)).ExecuteCommand();
                         var deletenum = db.Deleteable<Share_DetailInfo>().Where(x => x.SharePerson == shareperson && value.CustomerIdList.Contains(x.ShareCustomer)).ExecuteCommand();
                         if (deletenum > 0)
                         {
@@ -440,7 +440,7 @@ namespace Ralrolix.Admin.WebApi
                                 AutoDeleteAuth(sharedetail.CustomerType == 87 ? 6 : sharedetail.CustomerType == 88 ? 7 : 0, sharedetail.Id);
                             }
                         }
-                        if (delmodelid > 0)
+                        if (delmodelnum > 0)
                         {
                             foreach (var sharemodel in model)
                             {
@@ -468,7 +468,7 @@ namespace Ralrolix.Admin.WebApi
                         }
                         var sdlist = db.Queryable<Share_DetailInfo, CUS_Customer>((sd, cc) => new JoinQueryInfos(JoinType.Left, sd.ShareCustomer == cc.Id)).Where((sd, cc) => sd.Id == value.ShareDetailId).Select((sd, cc) => new { Id = sd.Id, CustomerType = cc.CustomerTypeId }).ToList();
                         var model = db.Queryable<Share_DetailInfo_Model>().Where(x => x.ShareDetailInfoId == value.ShareDetailId).ToList();
-                        var delmodelid = db.Deleteable<Share_DetailInfo_Model>().Where(x => x.ShareDetailInfoId == value.ShareDetailId).ExecuteCommand();
+                        var delmodelnum = db.Deleteable<Share_DetailInfo_Model>().Where(x => x.ShareDetailInfoId == value.ShareDetailId).ExecuteCommand();
                         var deletenum = db.Deleteable<Share_DetailInfo>().Where(x => x.Id == value.ShareDetailId).ExecuteCommand();
                         if (deletenum > 0)
                         {
@@ -477,7 +477,7 @@ namespace Ralrolix.Admin.WebApi
                                 AutoDeleteAuth(sharedetail.CustomerType == 87 ? 6 : sharedetail.CustomerType == 88 ? 7 : 0, sharedetail.Id);
                             }
                         }
-                        if (delmodelid > 0)
+                        if (delmodelnum > 0)
                         {
                             foreach (var sharemodel in model)
                             {
@@ -538,8 +538,8 @@ namespace Ralrolix.Admin.WebApi
                     if (allnotconcurrentlyon.Count() > 0)
                     {
                         var anydelete = db.Queryable<Share_DetailInfo_Model>().Where(x => x.ShareDetailInfoId == value.ShareDetailId && allnotconcurrentlyon.Contains(x.ShareModelid)).ToList();
-                        var delmodelid = db.Deleteable<Share_DetailInfo_Model>().Where(x => x.ShareDetailInfoId == value.ShareDetailId && allnotconcurrentlyon.Contains(x.ShareModelid)).ExecuteCommand();
-                        if (delmodelid > 0)
+                        var delmodelnum = db.Deleteable<Share_DetailInfo_Model>().Where(x => x.ShareDetailInfoId == value.ShareDetailId && allnotconcurrentlyon.Contains(x.ShareModelid)).ExecuteCommand();
+                        if (delmodelnum > 0)
                         {
                             foreach (var sharemodel in anydelete)
                             {
