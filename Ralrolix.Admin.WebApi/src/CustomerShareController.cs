@@ -32,8 +32,7 @@ namespace Ralrolix.Admin.WebApi
             {
                 string psnnum = User.Identity.Name;
                 List<decimal> listid = db.Ado.SqlQuery<decimal>("SELECT Id FROM  OR_Person WHERE PsnNum = @PsnNum", new { PsnNum = psnnum });
-                decimal idperson = listid.FirstOrDefault();
-                return idperson;
+                return listid.FirstOrDefault();
             }
         }
         /// <summary>
@@ -126,16 +125,14 @@ namespace Ralrolix.Admin.WebApi
                     {
                         selectcontact.WhereIF(conModels.Count == 0, x => false).Where(conModels);
                     }
-                    var listcon = selectcontact.Where(s => s.IdCustomer == customerid).Select(s => s.Id).ToList();
-                    return listcon;
+                    return selectcontact.Where(s => s.IdCustomer == customerid).Select(s => s.Id).ToList();
                 }
 
             }
             catch (Exception)
             {
                 LogHelper.WriteLog($@"异常!", @"OP");
-                List<decimal> listcon = new List<decimal>();
-                return listcon;
+                return new List<decimal>();
             }
         }
         /// <summary>
@@ -164,15 +161,13 @@ namespace Ralrolix.Admin.WebApi
                     {
                         cusid = selectcus.Select(x => x.Id).ToList();
                     }
-                    var listdayvisit = selectdayvisit.Where(w => w.VisitState == 4 && cusid.Contains(w.VisitCustomerId)).Select(s => s.Id).ToList();
-                    return listdayvisit;
+                    return selectdayvisit.Where(w => w.VisitState == 4 && cusid.Contains(w.VisitCustomerId)).Select(s => s.Id).ToList();
                 }
             }
             catch (Exception)
             {
                 LogHelper.WriteLog($@"异常!", @"OP");
-                List<decimal> listdayvisit = new List<decimal>();
-                return listdayvisit;
+                return new List<decimal>();
             }
         }
         /// <summary>
@@ -195,15 +190,13 @@ namespace Ralrolix.Admin.WebApi
                     {
                         selectchangping.WhereIF(conModels.Count == 0, x => false).Where(conModels);
                     }
-                    var listchangping = selectchangping.Where(w => w.Customer == customername).Select(s => s.Id).ToList();
-                    return listchangping;
+                    return selectchangping.Where(w => w.Customer == customername).Select(s => s.Id).ToList();
                 }
             }
             catch (Exception)
             {
                 LogHelper.WriteLog($@"异常!", @"OP");
-                List<decimal> listchangping = new List<decimal>();
-                return listchangping;
+                return new List<decimal>();
             }
         }
         /// <summary>
