@@ -74,8 +74,8 @@ namespace Ralrolix.Admin.WebApi
                 SqlSugarContext sgd = new SqlSugarContext();
                 using (SqlSugarClient db = sgd.DbContext)
                 {
-                    var count = db.Queryable<DV_VisitStage>().Where(x => x.IdType == stageTypeId).Select(x => new { stageid = x.Id, stageName = x.Name }).ToList();
-                    return ResultData.Success(count);
+                    var stagelist = db.Queryable<DV_VisitStage>().Where(x => x.IdType == stageTypeId).Select(x => new { stageid = x.Id, stageName = x.Name }).ToList();
+                    return ResultData.Success(stagelist);
                 }
             }
             catch (Exception err)
