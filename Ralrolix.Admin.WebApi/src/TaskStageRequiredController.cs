@@ -105,8 +105,6 @@ namespace Ralrolix.Admin.WebApi
 
                     foreach (var item in collist)
                     {
-                        var FormColId = item.FormColId;
-                        var FormColDescript = item.FormColDescript;
                         returnvalue.Add(new
                         {
                             FormColId = item.FormColId,
@@ -228,8 +226,6 @@ namespace Ralrolix.Admin.WebApi
                                     {
                                         PropertyInfo Property = t.GetProperty(item1.FormColBack);
                                         var valueinfo = Property.GetValue(cus_Customer);
-
-                                        var modelInsert = new Order_Customer_Required();
 
                                         if (valueinfo == null)
                                         {
