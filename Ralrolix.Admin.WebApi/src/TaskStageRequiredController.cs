@@ -261,8 +261,8 @@ namespace Ralrolix.Admin.WebApi
                             }
                             if (ocrlist.Count > 0)
                             {
-                                var ststemanage = db.Storageable(ocrlist).WhereColumns(it => new { it.CustomerColid, it.CustomerId, it.personid, it.StageId }).ToStorage();
-                                ststemanage.AsInsertable.ExecuteCommand();
+                                var storage = db.Storageable(ocrlist).WhereColumns(it => new { it.CustomerColid, it.CustomerId, it.personid, it.StageId }).ToStorage();
+                                storage.AsInsertable.ExecuteCommand();
                             }
 
                             if (statues)
