@@ -463,9 +463,9 @@ namespace Ralrolix.Admin.WebApi
                         // Each permission set that applies to the current user gives one list of
                         // columns with their ColPerm flag. Sets found by GetPerm but with no
                         // column rows add an empty list.
-                        var check = db.Queryable<Ref_DataPerm_ColPerm, DataPerm_FormEditColInfo>((st, sc) => new object[] { JoinType.Left, st.EditColId == sc.Id }).Where((st, sc) => st.DataPermId == permid)
+                        var colpermlist = db.Queryable<Ref_DataPerm_ColPerm, DataPerm_FormEditColInfo>((st, sc) => new object[] { JoinType.Left, st.EditColId == sc.Id }).Where((st, sc) => st.DataPermId == permid)
                             .Select((st, sc) => new Result { ColPerm = st.ColPerm, FormCol = sc.FormCol, FormColDescript = sc.FormColDescript }).ToList();
-                        permlist.Add(check);
+                        permlist.Add(colpermlist);
                     }
                     // Merges the per-set lists into one row per FormCol. The first set to name a
                     // column fixes its entry. A later ColPerm of 1 raises that entry to 1, and
