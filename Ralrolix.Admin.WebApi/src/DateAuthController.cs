@@ -645,7 +645,7 @@ namespace Ralrolix.Admin.WebApi
                     {
                         PermSingleRange rangeitem = new PermSingleRange();
                         rangeitem.id = item.Id;
-                        rangeitem.RangeType = item.RangeType = item.RangeType;
+                        rangeitem.RangeType = item.RangeType;
                         rangeitem.RangeContentList = new List<RefPermSingleRangeContent>();
                         // Contents are read per range, with one more column query per condition
                         // inside.
