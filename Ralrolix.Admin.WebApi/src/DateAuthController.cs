@@ -51,12 +51,12 @@ namespace Ralrolix.Admin.WebApi
         }
 
         //递归调用获取多层级父级菜单
-        private List<FormInfo> handleChildDepartment(List<DataPerm_FormInfo> departlist, FormInfo parent)
+        private List<FormInfo> handleChildForm(List<DataPerm_FormInfo> formfullist, FormInfo parent)
         {
             //父级菜单
-            List<FormInfo> departList = new List<FormInfo>();
+            List<FormInfo> formList = new List<FormInfo>();
             //查询父级菜单下的子菜单
-            List<DataPerm_FormInfo> childlist = departlist.FindAll(p => p.preId == parent.id);
+            List<DataPerm_FormInfo> childlist = formfullist.FindAll(p => p.preId == parent.id);
             // A node with no children gets null, not an empty list. Leaves in the tree therefore
             // have a null childFormlist.
             if (childlist.Count > 0)
@@ -64,16 +64,16 @@ namespace Ralrolix.Admin.WebApi
                 foreach (var childitem in childlist)
                 {
                     //创建父级菜单类
-                    FormInfo childparentdep = new FormInfo();
-                    childparentdep.id = childitem.Id;
-                    childparentdep.name = childitem.FormName;
-                    childparentdep.canbeselect = childitem.CanBeSelect;
+                    FormInfo childparentform = new FormInfo();
+                    childparentform.id = childitem.Id;
+                    childparentform.name = childitem.FormName;
+                    childparentform.canbeselect = childitem.CanBeSelect;
                     //查看父级菜单是否存在下级菜单,递归调用
-                    childparentdep.childFormlist = handleChildDepartment(departlist, childparentdep);
+                    childparentform.childFormlist = handleChildForm(formfullist, childparentform);
                     //合并更新
-                    departList.Add(childparentdep);
+                    formList.Add(childparentform);
                 }
-                return departList;
+                return formList;
             }
             else
             {
@@ -103,12 +103,12 @@ namespace Ralrolix.Admin.WebApi
                     List<DataPerm_FormInfo> parentList = formfullist.Where(x => !x.preId.HasValue).ToList();
                     foreach (var item in parentList)
                     {
-                        FormInfo deparent = new FormInfo();
-                        deparent.name = item.FormName;
-                        deparent.id = item.Id;
-                        deparent.canbeselect = item.CanBeSelect;
-                        deparent.childFormlist = handleChildDepartment(formfullist, deparent);
-                        formList.Add(deparent);
+                        FormInfo formparent = new FormInfo();
+                        formparent.name = item.FormName;
+                        formparent.id = item.Id;
+                        formparent.canbeselect = item.CanBeSelect;
+                        formparent.childFormlist = handleChildForm(formfullist, formparent);
+                        formList.Add(formparent);
                     }
                     return ResultData.Success(formList);
                 }
