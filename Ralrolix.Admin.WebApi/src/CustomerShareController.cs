@@ -318,7 +318,7 @@ namespace Ralrolix.Admin.WebApi
 
                             var sharecustomerinfo = sharecustomerlist.Where(x => x.ID == sharecutomer).FirstOrDefault();
                             var shareoperateperson = sharepersonlist.Where(x => x.Id == shareperson).FirstOrDefault();
-                            var insharepersonperson = sharepersonlist.Where(x => x.Id == targetperson).FirstOrDefault();
+                            var targetpersoninfo = sharepersonlist.Where(x => x.Id == targetperson).FirstOrDefault();
                             if (sharedetailid == 0)
                             {
                                 sharedetailid = db.Queryable<Share_DetailInfo>().Where(x => x.ShareCustomer == sharecutomer && x.SharePerson == shareperson && x.TargetPerson == targetperson).First()?.Id ?? 0;
@@ -326,7 +326,7 @@ namespace Ralrolix.Admin.WebApi
                             else
                             {
                                 //客户信息权限插入
-                                var content = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]分享给了[{insharepersonperson?.Name}]";
+                                var content = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]分享给了[{targetpersoninfo?.Name}]";
                                 Ref_RefRange_Content customerinfo = new Ref_RefRange_Content();
                                 customerinfo.ColMatchId = 1;
                                 customerinfo.ColOpeId = 6;
@@ -334,7 +334,7 @@ namespace Ralrolix.Admin.WebApi
                                 customerinfo.FormColId = sharecustomerinfo?.TYPE == 87 ? 3 : sharecustomerinfo?.TYPE == 88 ? 9 : 0;
                                 customerinfo.order = 1;
                                 customerinfo.Value = sharecutomer.ToString();
-                                AutoInsertAuth(sharecustomerinfo?.TYPE == 87 ? 6 : sharecustomerinfo?.TYPE == 88 ? 7 : 0, content, sharedetailid, insharepersonperson?.PsnNum ?? "", customerinfo);
+                                AutoInsertAuth(sharecustomerinfo?.TYPE == 87 ? 6 : sharecustomerinfo?.TYPE == 88 ? 7 : 0, content, sharedetailid, targetpersoninfo?.PsnNum ?? "", customerinfo);
                             }
 
                             if (value.ShareModelList != null)
@@ -361,10 +361,10 @@ namespace Ralrolix.Admin.WebApi
                                     {
                                         var customerscontact = GetCustomersContact(sharecutomer);
                                         var customerscontactstr = string.Join(",", customerscontact);
-                                        var content1 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的联系人分享给了[{insharepersonperson?.Name}]";
+                                        var content1 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的联系人分享给了[{targetpersoninfo?.Name}]";
                                         othercontent.FormColId = 44;
                                         othercontent.Value = customerscontactstr;
-                                        AutoInsertAuth(18, content1, sharedetailid, insharepersonperson?.PsnNum ?? "", othercontent);
+                                        AutoInsertAuth(18, content1, sharedetailid, targetpersoninfo?.PsnNum ?? "", othercontent);
 
                                     }
                                     //日拜访权限插入
@@ -372,20 +372,20 @@ namespace Ralrolix.Admin.WebApi
                                     {
                                         var customerdayvisit = GetCustomerDayVisit(sharecustomerinfo?.CompanyName);
                                         var customerdayvisitstr = string.Join(",", customerdayvisit);
-                                        var content2 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的日拜访分享给了[{insharepersonperson?.Name}]";
+                                        var content2 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的日拜访分享给了[{targetpersoninfo?.Name}]";
                                         othercontent.FormColId = 45;
                                         othercontent.Value = customerdayvisitstr;
-                                        AutoInsertAuth(15, content2, sharedetailid, insharepersonperson?.PsnNum ?? "", othercontent);
+                                        AutoInsertAuth(15, content2, sharedetailid, targetpersoninfo?.PsnNum ?? "", othercontent);
                                     }
                                     //产品试用权限插入
                                     if (tablename.ToLower() == "abp_producttrial")
                                     {
                                         var customerchangping = GetCustomerChangPing(sharecustomerinfo?.CompanyName);
                                         var customerchangpingstr = string.Join(",", customerchangping);
-                                        var content3 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的产品试用分享给了[{insharepersonperson?.Name}]";
+                                        var content3 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的产品试用分享给了[{targetpersoninfo?.Name}]";
                                         othercontent.FormColId = 42;
                                         othercontent.Value = customerchangpingstr;
-                                        AutoInsertAuth(21, content3, sharedetailid, insharepersonperson?.PsnNum ?? "", othercontent);
+                                        AutoInsertAuth(21, content3, sharedetailid, targetpersoninfo?.PsnNum ?? "", othercontent);
                                     }
                                 }
                             }
@@ -559,7 +559,7 @@ namespace Ralrolix.Admin.WebApi
                     {
                         var sharecustomerinfo = sharecustomerlist.Where(x => x.ID == sharedetail.ShareCustomer).FirstOrDefault();
                         var shareoperateperson = sharepersonlist.Where(x => x.Id == shareperson).FirstOrDefault();
-                        var insharepersonperson = sharepersonlist.Where(x => x.Id == sharedetail.TargetPerson).FirstOrDefault();
+                        var targetpersoninfo = sharepersonlist.Where(x => x.Id == sharedetail.TargetPerson).FirstOrDefault();
                         foreach (var item in allnotconcurrentlyon1)
                         {
                             var sharedetailmodel = new Share_DetailInfo_Model();
@@ -581,20 +581,20 @@ namespace Ralrolix.Admin.WebApi
                             {
                                 var customerscontact = GetCustomersContact(sharedetail.ShareCustomer);
                                 var customerscontactstr = string.Join(",", customerscontact);
-                                var content1 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的联系人分享给了[{insharepersonperson?.Name}]";
+                                var content1 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的联系人分享给了[{targetpersoninfo?.Name}]";
                                 othercontent.FormColId = 44;
                                 othercontent.Value = customerscontactstr;
-                                AutoInsertAuth(18, content1, value.ShareDetailId, insharepersonperson?.PsnNum ?? "", othercontent);
+                                AutoInsertAuth(18, content1, value.ShareDetailId, targetpersoninfo?.PsnNum ?? "", othercontent);
                             }
                             //日拜访权限插入
                             if (tablename.ToLower() == "dv_dayvisitrecord")
                             {
                                 var customerdayvisit = GetCustomerDayVisit(sharecustomerinfo?.CompanyName);
                                 var customerdayvisitstr = string.Join(",", customerdayvisit);
-                                var content2 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的日拜访分享给了[{insharepersonperson?.Name}]";
+                                var content2 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的日拜访分享给了[{targetpersoninfo?.Name}]";
                                 othercontent.FormColId = 45;
                                 othercontent.Value = customerdayvisitstr;
-                                AutoInsertAuth(15, content2, value.ShareDetailId, insharepersonperson?.PsnNum ?? "", othercontent);
+                                AutoInsertAuth(15, content2, value.ShareDetailId, targetpersoninfo?.PsnNum ?? "", othercontent);
 
                             }
                             //产品试用权限插入
@@ -602,10 +602,10 @@ namespace Ralrolix.Admin.WebApi
                             {
                                 var customerchangping = GetCustomerChangPing(sharecustomerinfo?.CompanyName);
                                 var customerchangpingstr = string.Join(",", customerchangping);
-                                var content3 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的产品试用分享给了[{insharepersonperson?.Name}]";
+                                var content3 = $@"分享人[{shareoperateperson?.Name}]将客户[{sharecustomerinfo?.CompanyName}]的产品试用分享给了[{targetpersoninfo?.Name}]";
                                 othercontent.FormColId = 42;
                                 othercontent.Value = customerchangpingstr;
-                                AutoInsertAuth(21, content3, value.ShareDetailId, insharepersonperson?.PsnNum ?? "", othercontent);
+                                AutoInsertAuth(21, content3, value.ShareDetailId, targetpersoninfo?.PsnNum ?? "", othercontent);
 
                             }
                         }
