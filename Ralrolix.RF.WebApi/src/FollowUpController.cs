@@ -453,7 +453,7 @@ namespace Ralrolix.RF.WebApi
                 {
                     demoData[i].SN = (i + 1).ToString();
                 }
-                var sheet = new Template_MonthInput.Sheet1() { DemoListData = demoData };
+                var sheet = new Template_MonthInput.Sheet1() { ListData = demoData };
                 string Type = type == "1" ? "分销商" : type == "2" ? "经销商" : "";
                 string Template = type == "1" ? "Template_MonthInput_Fen.xlsx" : type == "2" ? "Template_MonthInput_Jing.xlsx" : "";
                 #region 模板渲染

@@ -10,13 +10,13 @@ namespace Ralrolix.RF.WebApi.Template_Models
     {
         public class Sheet1 : SheetAbs
         {
-            public IList<Item> DemoListData { get; set; }
+            public IList<Item> ListData { get; set; }
 
             public override void SetData()
             {
-                // DemoListData must not be null, because Count() throws on null. This sheet calls
+                // ListData must not be null, because Count() throws on null. This sheet calls
                 // neither ReplaceSheetData nor any merge, so only the list rows are written.
-                if (DemoListData.Count() > 0) InsertList(DemoListData);
+                if (ListData.Count() > 0) InsertList(ListData);
             }
             public override void SetData2(int a)
             {
