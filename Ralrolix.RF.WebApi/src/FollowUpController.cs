@@ -422,25 +422,25 @@ namespace Ralrolix.RF.WebApi
                 #region 获取登录人ID
                 var idPerson = this.GetIdPerson();
                 #endregion
-                var FU_YearStartPD = PersonSugar.Queryable<FU_YearStartPD>().ToList();
+                var yearStartPDList = PersonSugar.Queryable<FU_YearStartPD>().ToList();
                 var typeName = type == "1" ? "分销/直供" : type == "2" ? "渠道" : "";
                 var idType = PersonSugar.Queryable<BA_SysEnType>().First(f => f.Name == typeName && f.Describe == "客户类型")?.Id ?? 0m;
                 var RelationIDs = PersonSugar.Queryable<CUS_Customer>().Where(w => w.CustomerTypeId == idType && w.BusinessDivision == Convert.ToDecimal(buId)).Select(s => s.Id).ToList();
 
                 string MonthPD = MonthContrast(month);
-                var demoData = new List<Template_MonthInput.Sheet1.Item>();
+                var listData = new List<Template_MonthInput.Sheet1.Item>();
                 foreach (var item in RelationIDs)
                 {
                     var idcust = item;
                     var Customer = PersonSugar.Queryable<CUS_Customer>().First(f => f.Id == idcust);
-                    var Person = FU_YearStartPD.FirstOrDefault(f => f.IdCustomer == idcust && f.Year == Convert.ToDateTime(month).Year);
+                    var yearStartPD = yearStartPDList.FirstOrDefault(f => f.IdCustomer == idcust && f.Year == Convert.ToDateTime(month).Year);
 
-                    demoData.Add(new Template_MonthInput.Sheet1.Item()
+                    listData.Add(new Template_MonthInput.Sheet1.Item()
                     {
                         customerCode = Customer?.CusCode ?? "",
                         customerName = Customer?.CompanyName ?? "",
                         month = month,
-                        monthPD = Person == null ? "" : Person.GetType().GetProperty(MonthPD).GetValue(Person)?.ToString(),
+                        monthPD = yearStartPD == null ? "" : yearStartPD.GetType().GetProperty(MonthPD).GetValue(yearStartPD)?.ToString(),
                         shiji = "",
                         stock = typeName == "分销/直供" ? "" : null,
                         wenti = "",
@@ -449,11 +449,11 @@ namespace Ralrolix.RF.WebApi
                         person = ""
                     });
                 }
-                for (int i = 0; i < demoData.Count; i++)
+                for (int i = 0; i < listData.Count; i++)
                 {
-                    demoData[i].SN = (i + 1).ToString();
+                    listData[i].SN = (i + 1).ToString();
                 }
-                var sheet = new Template_MonthInput.Sheet1() { ListData = demoData };
+                var sheet = new Template_MonthInput.Sheet1() { ListData = listData };
                 string Type = type == "1" ? "分销商" : type == "2" ? "经销商" : "";
                 string Template = type == "1" ? "Template_MonthInput_Fen.xlsx" : type == "2" ? "Template_MonthInput_Jing.xlsx" : "";
                 #region 模板渲染
