@@ -32,10 +32,10 @@ namespace Ralrolix.RF.WebApi
     {
         public decimal GetIdPerson()
         {
-            var PersonSugar = AllCore.sqlContext;
+            var db = AllCore.sqlContext;
             //根据Token获取DingingID
             var dingtalkUserId = User.Identity.Name;
-            var XzPersonOrClass = PersonSugar.Queryable<OR_Person>().Where(x => x.PsnNum == dingtalkUserId).Select(x => x.Id).ToList();
+            var XzPersonOrClass = db.Queryable<OR_Person>().Where(x => x.PsnNum == dingtalkUserId).Select(x => x.Id).ToList();
             var idPerson = XzPersonOrClass.FirstOrDefault();
             return idPerson;
         }
@@ -193,10 +193,10 @@ namespace Ralrolix.RF.WebApi
                     //文件上传成功后删除文件及数据
                     System.IO.File.Delete(path);
                     #region 基础数据 增加操作人、操作时间、字典表查询
-                    var PersonSugar = AllCore.sqlContext;
+                    var db = AllCore.sqlContext;
                     var idPerson = this.GetIdPerson();
-                    var Create = PersonSugar.Queryable<OR_Person>().First(f => f.Id == idPerson)?.Name ?? "";
-                    var FXSType = PersonSugar.Queryable<BA_SysEnType>().First(f => f.Name == "分销/直供" && f.Describe == "客户类型")?.Id ?? 0m;
+                    var Create = db.Queryable<OR_Person>().First(f => f.Id == idPerson)?.Name ?? "";
+                    var FXSType = db.Queryable<BA_SysEnType>().First(f => f.Name == "分销/直供" && f.Describe == "客户类型")?.Id ?? 0m;
                     DateTime CreateTime = Convert.ToDateTime(DateTime.Now);
                     #endregion
 
@@ -208,7 +208,7 @@ namespace Ralrolix.RF.WebApi
                             IdCreater = idPerson,
                             Creater = Create,
                             CreateTime = CreateTime,
-                            IdCustomer = PersonSugar.Queryable<CUS_Customer>().First(f => f.CusCode == item.customerCode).Id,
+                            IdCustomer = db.Queryable<CUS_Customer>().First(f => f.CusCode == item.customerCode).Id,
                             CustomerCode = item.customerCode,
                             CustomerName = item.customerName,
                             CustomerTypeId = FXSType,
@@ -227,7 +227,7 @@ namespace Ralrolix.RF.WebApi
                             DecPD = string.IsNullOrWhiteSpace(item.DecPD) ? 0 : Convert.ToDecimal(item.DecPD),
                         });
                     }
-                    var InsertNum = PersonSugar.Insertable(FU_YearStartPDs).ExecuteCommand();
+                    var InsertNum = db.Insertable(FU_YearStartPDs).ExecuteCommand();
                     if (InsertNum > 0)     //导入成功
                     {
                         var FU_YearStartPDLog = new FU_YearStartPDLog()
@@ -237,7 +237,7 @@ namespace Ralrolix.RF.WebApi
                             CreateTime = CreateTime,
                             Type = 1
                         };
-                        int RES = PersonSugar.Insertable(FU_YearStartPDLog).ExecuteCommand();
+                        int RES = db.Insertable(FU_YearStartPDLog).ExecuteCommand();
                         if (RES > 0)
                         {
                             return ResultData.Success("导入成功！");
@@ -333,10 +333,10 @@ namespace Ralrolix.RF.WebApi
                     //文件上传成功后删除文件及数据
                     System.IO.File.Delete(path);
                     #region 基础数据 增加操作人、操作时间、字典表
-                    var PersonSugar = AllCore.sqlContext;
+                    var db = AllCore.sqlContext;
                     var idPerson = this.GetIdPerson();
-                    var Create = PersonSugar.Queryable<OR_Person>().First(f => f.Id == idPerson)?.Name ?? "";
-                    var Type = PersonSugar.Queryable<BA_SysEnType>().First(f => f.Name == "渠道" && f.Describe == "客户类型")?.Id ?? 0m;
+                    var Create = db.Queryable<OR_Person>().First(f => f.Id == idPerson)?.Name ?? "";
+                    var Type = db.Queryable<BA_SysEnType>().First(f => f.Name == "渠道" && f.Describe == "客户类型")?.Id ?? 0m;
                     DateTime CreateTime = Convert.ToDateTime(DateTime.Now);
                     #endregion
                     var FU_YearStartPDs = new List<FU_YearStartPD>();
@@ -347,7 +347,7 @@ namespace Ralrolix.RF.WebApi
                             IdCreater = idPerson,
                             Creater = Create,
                             CreateTime = CreateTime,
-                            IdCustomer = PersonSugar.Queryable<CUS_Customer>().First(f => f.CusCode == item.customerCode).Id,
+                            IdCustomer = db.Queryable<CUS_Customer>().First(f => f.CusCode == item.customerCode).Id,
                             CustomerCode = item.customerCode,
                             CustomerName = item.customerName,
                             CustomerTypeId = Type,
@@ -366,7 +366,7 @@ namespace Ralrolix.RF.WebApi
                             DecPD = string.IsNullOrWhiteSpace(item.DecPD) ? 0 : Convert.ToDecimal(item.DecPD),
                         });
                     }
-                    var InsertNum = PersonSugar.Insertable(FU_YearStartPDs).ExecuteCommand();
+                    var InsertNum = db.Insertable(FU_YearStartPDs).ExecuteCommand();
                     if (InsertNum > 0)     //导入成功
                     {
                         var FU_YearStartPDLog = new FU_YearStartPDLog()
@@ -376,7 +376,7 @@ namespace Ralrolix.RF.WebApi
                             CreateTime = CreateTime,
                             Type = 2
                         };
-                        int RES = PersonSugar.Insertable(FU_YearStartPDLog).ExecuteCommand();
+                        int RES = db.Insertable(FU_YearStartPDLog).ExecuteCommand();
                         if (RES > 0)
                         {
                             return ResultData.Success("导入成功！");
@@ -418,21 +418,21 @@ namespace Ralrolix.RF.WebApi
             try
             {
                 month = Convert.ToDateTime(month).ToString("yyyy-MM");
-                var PersonSugar = AllCore.sqlContext;
+                var db = AllCore.sqlContext;
                 #region 获取登录人ID
                 var idPerson = this.GetIdPerson();
                 #endregion
-                var yearStartPDList = PersonSugar.Queryable<FU_YearStartPD>().ToList();
+                var yearStartPDList = db.Queryable<FU_YearStartPD>().ToList();
                 var typeName = type == "1" ? "分销/直供" : type == "2" ? "渠道" : "";
-                var idType = PersonSugar.Queryable<BA_SysEnType>().First(f => f.Name == typeName && f.Describe == "客户类型")?.Id ?? 0m;
-                var RelationIDs = PersonSugar.Queryable<CUS_Customer>().Where(w => w.CustomerTypeId == idType && w.BusinessDivision == Convert.ToDecimal(buId)).Select(s => s.Id).ToList();
+                var idType = db.Queryable<BA_SysEnType>().First(f => f.Name == typeName && f.Describe == "客户类型")?.Id ?? 0m;
+                var RelationIDs = db.Queryable<CUS_Customer>().Where(w => w.CustomerTypeId == idType && w.BusinessDivision == Convert.ToDecimal(buId)).Select(s => s.Id).ToList();
 
                 string MonthPD = MonthContrast(month);
                 var listData = new List<Template_MonthInput.Sheet1.Item>();
                 foreach (var item in RelationIDs)
                 {
                     var idcust = item;
-                    var Customer = PersonSugar.Queryable<CUS_Customer>().First(f => f.Id == idcust);
+                    var Customer = db.Queryable<CUS_Customer>().First(f => f.Id == idcust);
                     var yearStartPD = yearStartPDList.FirstOrDefault(f => f.IdCustomer == idcust && f.Year == Convert.ToDateTime(month).Year);
 
                     listData.Add(new Template_MonthInput.Sheet1.Item()
