@@ -35,9 +35,8 @@ namespace Ralrolix.RF.WebApi
             var db = AllCore.sqlContext;
             //根据Token获取DingingID
             var dingtalkUserId = User.Identity.Name;
-            var XzPersonOrClass = db.Queryable<OR_Person>().Where(x => x.PsnNum == dingtalkUserId).Select(x => x.Id).ToList();
-            var idPerson = XzPersonOrClass.FirstOrDefault();
-            return idPerson;
+            var idPersonList = db.Queryable<OR_Person>().Where(x => x.PsnNum == dingtalkUserId).Select(x => x.Id).ToList();
+            return idPersonList.FirstOrDefault();
         }
 
         /// <summary>
