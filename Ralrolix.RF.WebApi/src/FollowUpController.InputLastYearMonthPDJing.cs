@@ -99,12 +99,9 @@ namespace Ralrolix.RF.WebApi
 					// in memory.
 					System.IO.File.Delete(filePath2);
 					var sqlContext = HH.Dingtalk.Core.AllCore.sqlContext;
-                    var read = new
-                    {
-						idPerson = GetIdPerson(),
-					};
+					var idPerson = GetIdPerson();
 					// An unknown person gives an empty creator name instead of failing.
-					var Name = sqlContext.Queryable<OR_Person>().First(f => f.Id == read.idPerson)?.Name ?? "";
+					var Name = sqlContext.Queryable<OR_Person>().First(f => f.Id == idPerson)?.Name ?? "";
 					var idType = sqlContext.Queryable<BA_SysEnType>().First(f => f.Name == "渠道" && f.Describe == "客户类型")?.Id ?? 0;
 					var Inputs = new List<FU_MonthInput>();
 					foreach (var item in Rows)
@@ -128,7 +125,7 @@ namespace Ralrolix.RF.WebApi
 							Inputs.Add(
 								new FU_MonthInput()
 								{
-									IdCreater = read.idPerson,
+									IdCreater = idPerson,
 									Creater = Name,
 									CreateTime = timezd,	
 									IdCustomer= cusId,
