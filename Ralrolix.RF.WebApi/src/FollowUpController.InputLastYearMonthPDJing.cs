@@ -120,8 +120,8 @@ namespace Ralrolix.RF.WebApi
 							// year 2021 and i = 3 give "2021-03", and i = 12 gives
 							// "2021-12".
 							var YearMonth = Convert.ToDateTime(item.year + "-" + i.ToString()).ToString("yyyy-MM");
-							var year = MonthContrast(YearMonth);
-							var monthReality = item.GetType().GetProperty(year).GetValue(item)?.ToString();
+							var monthPD = MonthContrast(YearMonth);
+							var monthReality = item.GetType().GetProperty(monthPD).GetValue(item)?.ToString();
 							Inputs.Add(
 								new FU_MonthInput()
 								{
