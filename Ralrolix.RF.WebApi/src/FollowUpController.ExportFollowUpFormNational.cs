@@ -30,7 +30,7 @@ namespace Ralrolix.RF.WebApi
                 List<decimal> fenxiaoidList = AllCore.sqlContext.Queryable<CUS_Customer>()
                     .Where(w => w.CustomerTypeId== fenxiaoid && w.BusinessDivision == buIds).Select(w => w.Id)
                     .ToList();
-                List<string> arrCustomer = new List<string>() { "PD", "实际", "去年同期", "完成率", "增长率",
+                List<string> types = new List<string>() { "PD", "实际", "去年同期", "完成率", "增长率",
                     "PD（出货）", "实际（出货）", "去年同期（出货）", "完成率（出货）", "增长率（出货）", "库存" 
                 };
 
@@ -53,7 +53,7 @@ namespace Ralrolix.RF.WebApi
                 foreach (var cus in fenxiaoidList)
                 {
                     var cusName = AllCore.sqlContext.Queryable<CUS_Customer>().First(s => s.Id == cus)?.CompanyName;
-                    foreach (var dd in arrCustomer)
+                    foreach (var dd in types)
                     {
                         if (dd == "PD")
                         {
