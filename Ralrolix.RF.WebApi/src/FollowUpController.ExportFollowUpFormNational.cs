@@ -36,7 +36,7 @@ namespace Ralrolix.RF.WebApi
 
                 #region 模板导出
                 ExportExcelAbs exportExcel = new ExportExcelAbs($"分销商跟进表_{dateYearMonthData}.xlsx", AppDomain.CurrentDomain.BaseDirectory + "Template_Files/Template_FollowUpForm_Area.xlsx");
-                List<Template_FollowUpForm_Area.Sheet1.Item> allOrganizationForForecast =
+                List<Template_FollowUpForm_Area.Sheet1.Item> listData =
                     new List<Template_FollowUpForm_Area.Sheet1.Item>();
                 string m1 = "",
                        m2 = "",
@@ -87,7 +87,7 @@ namespace Ralrolix.RF.WebApi
                                 }
 
                             }
-                            allOrganizationForForecast.Add(new Template_FollowUpForm_Area.Sheet1.Item()
+                            listData.Add(new Template_FollowUpForm_Area.Sheet1.Item()
                             {
                                 SN = "全国",
                                 CustomerName = cusName,
@@ -140,7 +140,7 @@ namespace Ralrolix.RF.WebApi
                                 }
 
                             }
-                            allOrganizationForForecast.Add(new Template_FollowUpForm_Area.Sheet1.Item()
+                            listData.Add(new Template_FollowUpForm_Area.Sheet1.Item()
                             {
                                 SN = "全国",
                                 CustomerName = cusName,
@@ -194,7 +194,7 @@ namespace Ralrolix.RF.WebApi
                                 }
 
                             }
-                            allOrganizationForForecast.Add(new Template_FollowUpForm_Area.Sheet1.Item()
+                            listData.Add(new Template_FollowUpForm_Area.Sheet1.Item()
                             {
                                 SN = "全国",
                                 CustomerName = cusName,
@@ -269,7 +269,7 @@ namespace Ralrolix.RF.WebApi
                             string ytd = ytdtotal2 == 0 ? "/": Math.Round(ytdtotal / ytdtotal2 * 100, 2) + "%";
                             string totals = total == 0 ? "/" : Math.Round(total2 / total * 100, 2)+"%";
                             
-                            allOrganizationForForecast.Add(new Template_FollowUpForm_Area.Sheet1.Item()
+                            listData.Add(new Template_FollowUpForm_Area.Sheet1.Item()
                             {
                                 SN = "全国",
                                 CustomerName = cusName,
@@ -344,7 +344,7 @@ namespace Ralrolix.RF.WebApi
                             }
                             string ytd = ytdtotal2 == 0 ? "/" : Math.Round((ytdtotal - ytdtotal2) / ytdtotal2 * 100, 2) + "%";
                             string totals = total2 == 0 ? "/" : Math.Round((total - total2) / total2 * 100, 2)+"%";
-                            allOrganizationForForecast.Add(new Template_FollowUpForm_Area.Sheet1.Item()
+                            listData.Add(new Template_FollowUpForm_Area.Sheet1.Item()
                             {
                                 SN = "全国",
                                 CustomerName = cusName,
@@ -400,7 +400,7 @@ namespace Ralrolix.RF.WebApi
                                 }
 
                             }
-                            allOrganizationForForecast.Add(new Template_FollowUpForm_Area.Sheet1.Item()
+                            listData.Add(new Template_FollowUpForm_Area.Sheet1.Item()
                             {
                                 SN = "全国",
                                 CustomerName = cusName,
@@ -455,7 +455,7 @@ namespace Ralrolix.RF.WebApi
                                 }
 
                             }
-                            allOrganizationForForecast.Add(new Template_FollowUpForm_Area.Sheet1.Item()
+                            listData.Add(new Template_FollowUpForm_Area.Sheet1.Item()
                             {
                                 SN = "全国",
                                 CustomerName = cusName,
@@ -513,7 +513,7 @@ namespace Ralrolix.RF.WebApi
 
                             }
 
-                            allOrganizationForForecast.Add(new Template_FollowUpForm_Area.Sheet1.Item()
+                            listData.Add(new Template_FollowUpForm_Area.Sheet1.Item()
                             {
                                 SN = "全国",
                                 CustomerName = cusName,
@@ -589,7 +589,7 @@ namespace Ralrolix.RF.WebApi
                             string ytd = ytdtotal2 == 0 ?"/":Math.Round(ytdtotal / ytdtotal2 * 100, 2) + "%";
                             string totals = total == 0 ? "/" :Math.Round(total2 / total * 100, 2)+"%";
 
-                            allOrganizationForForecast.Add(new Template_FollowUpForm_Area.Sheet1.Item()
+                            listData.Add(new Template_FollowUpForm_Area.Sheet1.Item()
                             {
                                 SN = "全国",
                                 CustomerName = cusName,
@@ -664,7 +664,7 @@ namespace Ralrolix.RF.WebApi
                             string ytd = ytdtotal2 == 0 ? "/": Math.Round((ytdtotal - ytdtotal2) / ytdtotal2 * 100, 2) + "%";
                             string totals2 = total2 == 0 ? "/": Math.Round((total - total2) / total2 * 100, 2) + "%";
                                 
-                            allOrganizationForForecast.Add(new Template_FollowUpForm_Area.Sheet1.Item()
+                            listData.Add(new Template_FollowUpForm_Area.Sheet1.Item()
                             {
                                 SN = "全国",
                                 CustomerName = cusName,
@@ -716,7 +716,7 @@ namespace Ralrolix.RF.WebApi
                                     case 12: m12 = res1; break;
                                 }
                             }
-                            allOrganizationForForecast.Add(new Template_FollowUpForm_Area.Sheet1.Item()
+                            listData.Add(new Template_FollowUpForm_Area.Sheet1.Item()
                             {
                                 SN = "全国",
                                 CustomerName = cusName,
@@ -743,7 +743,7 @@ namespace Ralrolix.RF.WebApi
                 Template_FollowUpForm_Area.Sheet1 sheet1 = new Template_FollowUpForm_Area.Sheet1();
                 sheet1.Year = year;
                 sheet1.Month = month;
-                sheet1.ListData = allOrganizationForForecast;
+                sheet1.ListData = listData;
                 exportExcel.AddSheet<Template_FollowUpForm_Area.Sheet1>(sheet1, "分销商跟进表导出（全国）", 0, false);
                 var stream = exportExcel.ExportExcel();
                 return File(stream, "application/octet-stream", $"分销商跟进表{dateYearMonthData}{DateTime.Now.ToString("HH:mm:ss")}.xlsx");
