@@ -124,7 +124,7 @@ namespace Ralrolix.RF.WebApi
 
                     var custList_five = new List<CUS_Customer>();
                     var custList_device = new List<CUS_Customer>();
-                    var custList_City = new List<CUS_Customer>();
+                    var custList_other = new List<CUS_Customer>();
                     var custList_core = new List<CUS_Customer>();
 
                     // 获取业务单元对应的角色名称
@@ -240,9 +240,9 @@ namespace Ralrolix.RF.WebApi
                         }
 
                         var typeId2 = allCustTypeList.FirstOrDefault(w => w.Describe == "业务分类HT" && w.Name == "其他汽保").Id.ToString();
-                        custList_City = custList_jingxiao.Where(s => s.BusinessTypeId.ToString() == typeId2).ToList();
+                        custList_other = custList_jingxiao.Where(s => s.BusinessTypeId.ToString() == typeId2).ToList();
                         var num3 = 1;
-                        foreach (var cust2 in custList_City)
+                        foreach (var cust2 in custList_other)
                         {
                             // 最近的分销商月份录入数据（是根据年份进行获取最近的那一笔）
                             var lasetFUMonthInput2 = allFUMonthInputList.Where(o => o.IdCustomer == cust2.Id).OrderBy(o => Convert.ToDateTime(o.YearMonth)).LastOrDefault();
@@ -667,7 +667,7 @@ namespace Ralrolix.RF.WebApi
                             var idSumCustList = new List<decimal>();
                             if (sumType == "五金合计") idSumCustList = custList_five.Select(s => s.Id).ToList();
                             if (sumType == "设备商合计") idSumCustList = custList_device.Select(s => s.Id).ToList();
-                            if (sumType == "其他汽保合计") idSumCustList = custList_City.Select(s => s.Id).ToList();
+                            if (sumType == "其他汽保合计") idSumCustList = custList_other.Select(s => s.Id).ToList();
                             if (sumType == "核心合计") idSumCustList = custList_core.Select(s => s.Id).ToList();
 
                             var thisYearPD = listData.Where(w => idSumCustList.Contains(w.idCustomer) && w.Type == "PD").ToList();
