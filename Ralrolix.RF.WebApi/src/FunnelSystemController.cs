@@ -235,8 +235,8 @@ namespace Ralrolix.RF.WebApi
                 // There is no buId check here, unlike the other state funnels, so a buId with no
                 // matching role reaches First and fails inside the try.
                 var buName = dbContext.Queryable<HH.Project.Dtos.AC_SysRoles>().First(f => f.Id == model.buId).Name;
-                var zhongTypeId = dbContext.Queryable<HH.Project.Dtos.BA_SysEnType>().First(f => f.Name == "项目" && f.Describe == "客户类型").Id;
-                var projectStage = dbContext.Queryable<HH.Project.Dtos.世达.DV_VisitStage>().Where(w => w.IdType == zhongTypeId).OrderBy(o => o.Sn, SqlSugar.OrderByType.Desc).Select(s => new getStageModel
+                var projectTypeId = dbContext.Queryable<HH.Project.Dtos.BA_SysEnType>().First(f => f.Name == "项目" && f.Describe == "客户类型").Id;
+                var projectStage = dbContext.Queryable<HH.Project.Dtos.世达.DV_VisitStage>().Where(w => w.IdType == projectTypeId).OrderBy(o => o.Sn, SqlSugar.OrderByType.Desc).Select(s => new getStageModel
                 {
                     id = s.Id,
                     sn = s.Sn,
