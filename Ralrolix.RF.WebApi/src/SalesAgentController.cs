@@ -41,7 +41,7 @@ namespace Ralrolix.RF.WebApi
         /// <param name="personid">人员ID</param>
         /// <param name="now"></param>
         /// <returns></returns>
-        private string GetPersonStatus(List<DV_DayVisitRecord> query, decimal personid, DateTime now,List<WP_SpecialPlanRecord> a, List<WP_LeaveRecord> b, List<BA_SysEnType> c)
+        private string GetPersonStatus(List<DV_DayVisitRecord> query, decimal personid, DateTime now,List<WP_SpecialPlanRecord> specialPlanList, List<WP_LeaveRecord> leaveList, List<BA_SysEnType> enTypeList)
         {
             //当前是否在拜访
             int x = query.Where(d => d.InTime != null && d.InTime.Value.ToString("yyyy-MM-dd") == now.ToString("yyyy-MM-dd") && d.IdCreater == personid && d.InTime < now  && d.OutTime == null).Count();
@@ -55,15 +55,15 @@ namespace Ralrolix.RF.WebApi
                 int y = query.Where(w => w.InTime!=null && w.IdCreater == personid && w.InTime.Value.ToString("yyyy-MM-dd") == now.ToString("yyyy-MM-dd")).Count();
                 if (y == 0)
                 {
-                    WP_SpecialPlanRecord speciallist = a.Where(s => Convert.ToDateTime(s.PlanDate).ToString("yyyy-MM-dd") == now.ToString("yyyy-MM-dd") && s.IdPerson == personid).FirstOrDefault();
+                    WP_SpecialPlanRecord speciallist = specialPlanList.Where(s => Convert.ToDateTime(s.PlanDate).ToString("yyyy-MM-dd") == now.ToString("yyyy-MM-dd") && s.IdPerson == personid).FirstOrDefault();
                     if(speciallist != null)
                     {
-                        var travel = c.Where(x => x.Id == speciallist.IdPlanType).Select(x => x.Name).FirstOrDefault();
+                        var travel = enTypeList.Where(x => x.Id == speciallist.IdPlanType).Select(x => x.Name).FirstOrDefault();
                         return travel;
                     }
                     else
                     {
-                        var leave = b.Where(w => Convert.ToDateTime(w.StartTime) <= now && Convert.ToDateTime(w.EndTime) >= now && w.IdPerson == personid).ToList();
+                        var leave = leaveList.Where(w => Convert.ToDateTime(w.StartTime) <= now && Convert.ToDateTime(w.EndTime) >= now && w.IdPerson == personid).ToList();
                         if (leave.Count > 0)
                         {
                             return "请假中";
