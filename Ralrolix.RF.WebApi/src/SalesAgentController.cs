@@ -324,12 +324,12 @@ namespace Ralrolix.RF.WebApi
             {
                 var dt = AllCore.sqlContext;
 
-                var id = dt.Queryable<SalesManagerSet>().Where(x => x.SalesAdviser == req.salesadviser).First();
+                var existingSet = dt.Queryable<SalesManagerSet>().Where(x => x.SalesAdviser == req.salesadviser).First();
                 long Id = 0;
-                if (id != null && id.Id != req.salessetid)
+                if (existingSet != null && existingSet.Id != req.salessetid)
                 {
-                    Id = id.Id;
-                    dt.Deleteable<Ref_SalesManger_Person>().Where(x => x.SalesManagerId == id.Id).ExecuteCommand();
+                    Id = existingSet.Id;
+                    dt.Deleteable<Ref_SalesManger_Person>().Where(x => x.SalesManagerId == existingSet.Id).ExecuteCommand();
                     dt.Deleteable<SalesManagerSet>().Where(x => x.Id == req.salessetid).ExecuteCommand();
                 }
                 else
