@@ -522,13 +522,13 @@ namespace Ralrolix.RF.WebApi
                 List<decimal> perssonidlist = dbContext.Queryable<OR_Person>().WhereIF(!string.IsNullOrEmpty(model.value) && model.value != "null", x => x.Name.Contains(model.value)).Select(X => X.Id).ToList();
 
                 //查找出上传文件列表数据()
-                List<string> filepath = list
+                List<string> orderidlist = list
                                         .WhereIF(!string.IsNullOrEmpty(model.value) && model.value != "null", a => perssonidlist.Contains(a.salesmanagersetid))
                                         .WhereIF(!string.IsNullOrEmpty(model.starttime) && !string.IsNullOrEmpty(model.endtime), a => Convert.ToDateTime(a.time) >= Convert.ToDateTime(model.starttime) && Convert.ToDateTime(a.time) <= Convert.ToDateTime(model.endtime))
                                         .WhereIF(model.saleid != null && model.saleid.Count > 0, a => model.saleid.Contains(a.refsalesmangerpersonid))
                                         .Select(a => SqlSugar.SqlFunc.ToString(a.Id)).ToList();
                 //查找附件集合对象
-                List<string> filepathlist = dbContext.Queryable<BA_Attachment>().Where(x => filepath.Contains(x.SourceId) && x.CodeBusinessType == "SalesOrder").Select(x => x.FilePath).ToList();
+                List<string> filepathlist = dbContext.Queryable<BA_Attachment>().Where(x => orderidlist.Contains(x.SourceId) && x.CodeBusinessType == "SalesOrder").Select(x => x.FilePath).ToList();
                 foreach (string s in filepathlist)
                 {
                     // 创建当前文件对象
