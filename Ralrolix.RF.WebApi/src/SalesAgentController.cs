@@ -58,8 +58,7 @@ namespace Ralrolix.RF.WebApi
                     WP_SpecialPlanRecord speciallist = specialPlanList.Where(s => Convert.ToDateTime(s.PlanDate).ToString("yyyy-MM-dd") == now.ToString("yyyy-MM-dd") && s.IdPerson == personid).FirstOrDefault();
                     if(speciallist != null)
                     {
-                        var travel = enTypeList.Where(x => x.Id == speciallist.IdPlanType).Select(x => x.Name).FirstOrDefault();
-                        return travel;
+                        return enTypeList.Where(x => x.Id == speciallist.IdPlanType).Select(x => x.Name).FirstOrDefault();
                     }
                     else
                     {

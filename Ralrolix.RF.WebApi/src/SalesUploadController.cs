@@ -32,8 +32,7 @@ namespace Ralrolix.RF.WebApi
             //以OA帐号赋值给HRM的工号
             var p = User.Identity.Name;
             //获取其人员id
-            var PersonId = dbContext.Ado.SqlQuery<decimal>("SELECT Id FROM  OR_Person WHERE PsnNum = @PsnNum", new { PsnNum = p }).FirstOrDefault();
-            return PersonId;
+            return dbContext.Ado.SqlQuery<decimal>("SELECT Id FROM  OR_Person WHERE PsnNum = @PsnNum", new { PsnNum = p }).FirstOrDefault();
         }
 
         //登录人可否操作该单据：管理员(含数据权限为全部数据)、单据的销售顾问或销售人员、或数据权限(表单20)内的单据
