@@ -68,7 +68,7 @@ namespace Ralrolix.RF.WebApi
                 pagedList.PageSize = model.pageSize;
                 pagedList.PageIndex = model.pageIndex;
                 pagedList.DataList = models;
-                return ResultData.Success((object)pagedList);
+                return ResultData.Success(pagedList);
             }
             catch (Exception ex)
             {
@@ -141,7 +141,7 @@ namespace Ralrolix.RF.WebApi
                 // Pageing values are only echoed back and do not select which rows are returned.
                 pagedList.PageIndex = model.pageIndex;
                 pagedList.DataList = models;
-                return ResultData.Success((object)pagedList);
+                return ResultData.Success(pagedList);
             }
             catch (Exception ex)
             {
