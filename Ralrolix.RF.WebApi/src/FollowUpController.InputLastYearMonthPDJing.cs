@@ -108,7 +108,7 @@ namespace Ralrolix.RF.WebApi
 					{
 						
 						// One creation time per customer, shared by its twelve months.
-						var timezd = Convert.ToDateTime(DateTime.Now);
+						var timezd = DateTime.Now;
 						// A customer code with no matching customer makes this throw, so the whole
 						// import stops in the catch.
 						var cusId =

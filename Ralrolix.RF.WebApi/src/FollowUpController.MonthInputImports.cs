@@ -156,7 +156,7 @@ namespace Ralrolix.RF.WebApi
 
                     // One timestamp is shared by every row of this import and by its log entry, so
                     // they can be tied together by CreateTime.
-                    DateTime dt = Convert.ToDateTime(DateTime.Now);                 //导入时间
+                    DateTime dt = DateTime.Now;                 //导入时间
 
 
                     List<FU_MonthInput> inputList = new List<FU_MonthInput>();
@@ -325,7 +325,7 @@ namespace Ralrolix.RF.WebApi
 
                     var userList = db.Queryable<OR_Person>().ToList();//系统员工名称
 
-                    DateTime dt = Convert.ToDateTime(DateTime.Now);                 //导入时间
+                    DateTime dt = DateTime.Now;                 //导入时间
 
 
                     List<FU_MonthInput> inputList = new List<FU_MonthInput>();
@@ -482,7 +482,7 @@ namespace Ralrolix.RF.WebApi
                     {
                         // The timestamp is taken once per spreadsheet row, so the twelve monthly
                         // records from one row share a CreateTime.
-                        DateTime dt = Convert.ToDateTime(DateTime.Now);
+                        DateTime dt = DateTime.Now;
                         // The customer code must already exist in CUS_Customer. This First has no
                         // null-coalescing, unlike the monthly imports.
                         var idCustomer = db.Queryable<CUS_Customer>()

@@ -196,7 +196,7 @@ namespace Ralrolix.RF.WebApi
                     var idPerson = this.GetIdPerson();
                     var Create = db.Queryable<OR_Person>().First(f => f.Id == idPerson)?.Name ?? "";
                     var FXSType = db.Queryable<BA_SysEnType>().First(f => f.Name == "分销/直供" && f.Describe == "客户类型")?.Id ?? 0m;
-                    DateTime CreateTime = Convert.ToDateTime(DateTime.Now);
+                    DateTime CreateTime = DateTime.Now;
                     #endregion
 
                     var FU_YearStartPDs = new List<FU_YearStartPD>();
@@ -336,7 +336,7 @@ namespace Ralrolix.RF.WebApi
                     var idPerson = this.GetIdPerson();
                     var Create = db.Queryable<OR_Person>().First(f => f.Id == idPerson)?.Name ?? "";
                     var Type = db.Queryable<BA_SysEnType>().First(f => f.Name == "渠道" && f.Describe == "客户类型")?.Id ?? 0m;
-                    DateTime CreateTime = Convert.ToDateTime(DateTime.Now);
+                    DateTime CreateTime = DateTime.Now;
                     #endregion
                     var FU_YearStartPDs = new List<FU_YearStartPD>();
                     foreach (var item in List)

@@ -286,7 +286,7 @@ namespace Ralrolix.RF.WebApi
                 orderupload.refsalesmangerpersonid = model.refsalesmangerpersonid;
                 orderupload.time = model.time;
                 //当前服务器时间
-                orderupload.createtime = Convert.ToDateTime(DateTime.Now);//当前服务器时间
+                orderupload.createtime = DateTime.Now;//当前服务器时间
                 //销售顾问id
                 decimal saleadviseid = GetIdPerson();
                 //理应在添加时候进行赋值
