@@ -33,15 +33,14 @@ namespace Ralrolix.RF.WebApi
             {
                 LogHelper.WriteLog("分销商 月度数据导入", "OP");
 
-                var files = file;
 
 
                 // An empty upload is rejected here. A null file would throw on Length and be
                 // reported through the catch block.
-                if (files.Length > 0)
+                if (file.Length > 0)
                 {
                     //依据路径，把需要的数据分割出来  2：.jpg  
-                    string fileEx = Path.GetExtension(files.FileName);
+                    string fileEx = Path.GetExtension(file.FileName);
 
                     // A GUID file name keeps concurrent uploads from overwriting each other. The
                     // original extension is kept so the saved file stays recognisable.
@@ -64,7 +63,7 @@ namespace Ralrolix.RF.WebApi
 
                     using (FileStream fs = new FileStream(serverDirPath, FileMode.Create))
                     {
-                        files.CopyTo(fs);
+                        file.CopyTo(fs);
                     }
 
 
@@ -227,13 +226,12 @@ namespace Ralrolix.RF.WebApi
         {
             try
             {
-                var files = file;
 
 
-                if (files.Length > 0)
+                if (file.Length > 0)
                 {
                     //依据路径，把需要的数据分割出来  2：.jpg  
-                    string fileEx = Path.GetExtension(files.FileName);
+                    string fileEx = Path.GetExtension(file.FileName);
 
                     string filename = Guid.NewGuid() + fileEx;//Guid.NewGuid()为GUID获取的一串随机数  
 
@@ -252,7 +250,7 @@ namespace Ralrolix.RF.WebApi
 
                     using (FileStream fs = new FileStream(serverDirPath, FileMode.Create))
                     {
-                        files.CopyTo(fs);
+                        file.CopyTo(fs);
                     }
 
 
@@ -391,11 +389,10 @@ namespace Ralrolix.RF.WebApi
         {
             try
             {
-                var files = file;
-                if (files.Length > 0)
+                if (file.Length > 0)
                 {
                     //依据路径，把需要的数据分割出来  2：.jpg  
-                    string fileEx = Path.GetExtension(files.FileName);
+                    string fileEx = Path.GetExtension(file.FileName);
 
                     string filename = Guid.NewGuid() + fileEx;//Guid.NewGuid()为GUID获取的一串随机数  
 
@@ -413,7 +410,7 @@ namespace Ralrolix.RF.WebApi
 
                     using (FileStream fs = new FileStream(serverDirPath, FileMode.Create))
                     {
-                        files.CopyTo(fs);
+                        file.CopyTo(fs);
                     }
 
 
