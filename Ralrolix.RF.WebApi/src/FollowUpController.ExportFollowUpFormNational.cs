@@ -250,18 +250,18 @@ namespace Ralrolix.RF.WebApi
 
                                 switch (i)
                                 {
-                                    case 1: m1 = res1.ToString(); break;
-                                    case 2: m2 = res1.ToString(); break;
-                                    case 3: m3 = res1.ToString(); break;
-                                    case 4: m4 = res1.ToString(); break;
-                                    case 5: m5 = res1.ToString(); break;
-                                    case 6: m6 = res1.ToString(); break;
-                                    case 7: m7 = res1.ToString(); break;
-                                    case 8: m8 = res1.ToString(); break;
-                                    case 9: m9 = res1.ToString(); break;
-                                    case 10: m10 = res1.ToString(); break;
-                                    case 11: m11 = res1.ToString(); break;
-                                    case 12: m12 = res1.ToString(); break;
+                                    case 1: m1 = res1; break;
+                                    case 2: m2 = res1; break;
+                                    case 3: m3 = res1; break;
+                                    case 4: m4 = res1; break;
+                                    case 5: m5 = res1; break;
+                                    case 6: m6 = res1; break;
+                                    case 7: m7 = res1; break;
+                                    case 8: m8 = res1; break;
+                                    case 9: m9 = res1; break;
+                                    case 10: m10 = res1; break;
+                                    case 11: m11 = res1; break;
+                                    case 12: m12 = res1; break;
                                 }
 
                             }
@@ -274,8 +274,8 @@ namespace Ralrolix.RF.WebApi
                                 SN = "全国",
                                 CustomerName = cusName,
                                 Type = dd,
-                                YTD = ytd.ToString(),
-                                Total = totals.ToString(),
+                                YTD = ytd,
+                                Total = totals,
                                 Jan = m1,
                                 Feb = m2,
                                 Mar = m3,
@@ -571,18 +571,18 @@ namespace Ralrolix.RF.WebApi
 
                                 switch (i)
                                 {
-                                    case 1: m1 = res1.ToString(); break;
-                                    case 2: m2 = res1.ToString(); break;
-                                    case 3: m3 = res1.ToString(); break;
-                                    case 4: m4 = res1.ToString(); break;
-                                    case 5: m5 = res1.ToString(); break;
-                                    case 6: m6 = res1.ToString(); break;
-                                    case 7: m7 = res1.ToString(); break;
-                                    case 8: m8 = res1.ToString(); break;
-                                    case 9: m9 = res1.ToString(); break;
-                                    case 10: m10 = res1.ToString(); break;
-                                    case 11: m11 = res1.ToString(); break;
-                                    case 12: m12 = res1.ToString(); break;
+                                    case 1: m1 = res1; break;
+                                    case 2: m2 = res1; break;
+                                    case 3: m3 = res1; break;
+                                    case 4: m4 = res1; break;
+                                    case 5: m5 = res1; break;
+                                    case 6: m6 = res1; break;
+                                    case 7: m7 = res1; break;
+                                    case 8: m8 = res1; break;
+                                    case 9: m9 = res1; break;
+                                    case 10: m10 = res1; break;
+                                    case 11: m11 = res1; break;
+                                    case 12: m12 = res1; break;
                                 }
 
                             }
