@@ -294,16 +294,16 @@ namespace Ralrolix.RF.WebApi
                                     string yearMonthFor = Convert.ToDateTime(year + "-" + i.ToString()).ToString("yyyy-MM");
                                     string month1 = MonthContrast(yearMonthFor);
                                     decimal PDValue = monthReality == null ? 0 : Convert.ToDecimal(monthReality.FirstOrDefault(s => s.YearMonth == yearMonthFor)?.MonthPD);
-                                    TotalPD += Convert.ToDecimal(PDValue);
+                                    TotalPD += PDValue;
                                     if (i <= Convert.ToDecimal(month))
                                     {
-                                        YTDPD += Convert.ToDecimal(PDValue);
+                                        YTDPD += PDValue;
                                     }
                                     decimal realityValue = monthReality == null ? 0 : Convert.ToDecimal(monthReality.FirstOrDefault(s => s.YearMonth == yearMonthFor)?.MonthReality);
-                                    TotalReality += Convert.ToDecimal(realityValue);
+                                    TotalReality += realityValue;
                                     if (i <= Convert.ToDecimal(month))
                                     {
-                                        YTDReality += Convert.ToDecimal(realityValue);
+                                        YTDReality += realityValue;
                                     }
                                     string percentValue = "0";
                                     if (realityValue == 0 || PDValue == 0)
@@ -379,18 +379,18 @@ namespace Ralrolix.RF.WebApi
                                     string yearMonthFor = Convert.ToDateTime(year + "-" + i.ToString()).ToString("yyyy-MM");
                                     string month1 = MonthContrast(yearMonthFor);
                                     decimal realityValue = monthReality == null ? 0 : Convert.ToDecimal(monthReality.FirstOrDefault(s => s.YearMonth == yearMonthFor)?.MonthReality);
-                                    TotalReality += Convert.ToDecimal(realityValue);
+                                    TotalReality += realityValue;
                                     if (i <= Convert.ToDecimal(month))
                                     {
-                                        YTDReality += Convert.ToDecimal(realityValue);
+                                        YTDReality += realityValue;
                                     }
                                     var LastYear = (Convert.ToDecimal(year) - 1) + "-" + i.ToString();
                                     string LastMonthFor = Convert.ToDateTime(LastYear).ToString("yyyy-MM");
                                     decimal realityLastValue = monthReality == null ? 0 : Convert.ToDecimal(monthReality.FirstOrDefault(s => s.YearMonth == LastMonthFor)?.MonthReality);
-                                    TotalRealityLast += Convert.ToDecimal(realityLastValue);
+                                    TotalRealityLast += realityLastValue;
                                     if (i <= Convert.ToDecimal(month))
                                     {
-                                        YTDRealityLast += Convert.ToDecimal(realityLastValue);
+                                        YTDRealityLast += realityLastValue;
                                     }
                                     string percentValue = "0";
                                     if (realityValue == 0 || realityLastValue == 0)
@@ -672,16 +672,16 @@ namespace Ralrolix.RF.WebApi
                                     string yearMonthFor = Convert.ToDateTime(year + "-" + i.ToString()).ToString("yyyy-MM");
                                     string month1 = MonthContrast(yearMonthFor);
                                     decimal PDValue = monthReality == null ? 0 : Convert.ToDecimal(monthReality.Where(s => s.YearMonth == yearMonthFor).Sum(s => s.MonthPD));
-                                    TotalPD += Convert.ToDecimal(PDValue);
+                                    TotalPD += PDValue;
                                     if (i <= Convert.ToDecimal(month))
                                     {
-                                        YTDPD += Convert.ToDecimal(PDValue);
+                                        YTDPD += PDValue;
                                     }
                                     decimal realityValue = monthReality == null ? 0 : Convert.ToDecimal(monthReality.Where(s => s.YearMonth == yearMonthFor).Sum(s => s.MonthReality));
-                                    TotalReality += Convert.ToDecimal(realityValue);
+                                    TotalReality += realityValue;
                                     if (i <= Convert.ToDecimal(month))
                                     {
-                                        YTDReality += Convert.ToDecimal(realityValue);
+                                        YTDReality += realityValue;
                                     }
                                     string percentValue = "0";
                                     if (realityValue == 0 || PDValue == 0)
@@ -758,18 +758,18 @@ namespace Ralrolix.RF.WebApi
                                     string yearMonthFor = Convert.ToDateTime(year + "-" + i.ToString()).ToString("yyyy-MM");
                                     string month1 = MonthContrast(yearMonthFor);
                                     decimal realityValue = monthReality == null ? 0 : Convert.ToDecimal(monthReality.Where(s => s.YearMonth == yearMonthFor).Sum(s => s.MonthReality));
-                                    TotalReality += Convert.ToDecimal(realityValue);
+                                    TotalReality += realityValue;
                                     if (i <= Convert.ToDecimal(month))
                                     {
-                                        YTDReality += Convert.ToDecimal(realityValue);
+                                        YTDReality += realityValue;
                                     }
                                     var LastYear = (Convert.ToDecimal(year) - 1) + "-" + i.ToString();
                                     string LastMonthFor = Convert.ToDateTime(LastYear).ToString("yyyy-MM");
                                     decimal realityLastValue = monthReality == null ? 0 : Convert.ToDecimal(monthReality.Where(s => s.YearMonth == LastMonthFor).Sum(s => s.MonthReality));
-                                    TotalRealityLast += Convert.ToDecimal(realityLastValue);
+                                    TotalRealityLast += realityLastValue;
                                     if (i <= Convert.ToDecimal(month))
                                     {
-                                        YTDRealityLast += Convert.ToDecimal(realityLastValue);
+                                        YTDRealityLast += realityLastValue;
                                     }
                                     string percentValue = "0";
                                     if (realityValue == 0 || realityLastValue == 0)

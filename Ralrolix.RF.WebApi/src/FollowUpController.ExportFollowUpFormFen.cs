@@ -382,11 +382,11 @@ namespace Ralrolix.RF.WebApi
                                 var yearMonthFor = Convert.ToDateTime(year + "-" + i).ToString("yyyy-MM");
                                 var monthReality = allFUMonthInputList.FirstOrDefault(f => f.IdCustomer == item.idCustomer && f.YearMonth == yearMonthFor)?.MonthReality ?? 0;
                                 // 表格累计
-                                total += Convert.ToDecimal(monthReality);
+                                total += monthReality;
                                 if (i <= Convert.ToDecimal(month))
                                 {
                                     // ytd
-                                    ytd += Convert.ToDecimal(monthReality);
+                                    ytd += monthReality;
                                 }
                                 // 当月
                                 InsertMonthData(lastItem, monthReality.ToString(), i);
@@ -406,11 +406,11 @@ namespace Ralrolix.RF.WebApi
                                 var yearMonthFor = Convert.ToDateTime(tLastYear + "-" + i).ToString("yyyy-MM");
                                 var monthReality = allFUMonthInputList.FirstOrDefault(f => f.IdCustomer == item.idCustomer && f.YearMonth == yearMonthFor)?.MonthReality ?? 0;
                                 // 表格累计
-                                total += Convert.ToDecimal(monthReality);
+                                total += monthReality;
                                 if (i <= Convert.ToDecimal(month))
                                 {
                                     // ytd
-                                    ytd += Convert.ToDecimal(monthReality);
+                                    ytd += monthReality;
                                 }
                                 // 当月
                                 InsertMonthData(lastItem, monthReality.ToString(), i);
@@ -433,20 +433,20 @@ namespace Ralrolix.RF.WebApi
                                 var monthPDName = MonthContrast(yearMonthFor);
                                 var monthPD = thisYearPD == null ? 0 : Convert.ToDecimal(thisYearPD.GetType().GetProperty(monthPDName).GetValue(thisYearPD)?.ToString());
                                 // 表格累计
-                                total += Convert.ToDecimal(monthPD);
+                                total += monthPD;
                                 if (i <= Convert.ToDecimal(month))
                                 {
                                     // ytd
-                                    total2 += Convert.ToDecimal(monthPD);
+                                    total2 += monthPD;
                                 }
 
                                 var monthReality = allFUMonthInputList.FirstOrDefault(f => f.IdCustomer == item.idCustomer && f.YearMonth == yearMonthFor)?.MonthReality ?? 0;
                                 // 表格累计
-                                ytd += Convert.ToDecimal(monthReality);
+                                ytd += monthReality;
                                 if (i <= Convert.ToDecimal(month))
                                 {
                                     // ytd
-                                    ytd2 += Convert.ToDecimal(monthReality);
+                                    ytd2 += monthReality;
                                 }
 
                                 // 当月
@@ -517,11 +517,11 @@ namespace Ralrolix.RF.WebApi
                             {
                                 var monthPD = GetTotalData(thisYearPDList, i);
                                 // 表格累计
-                                total += Convert.ToDecimal(monthPD);
+                                total += monthPD;
                                 if (i <= Convert.ToDecimal(month))
                                 {
                                     // ytd
-                                    ytd += Convert.ToDecimal(monthPD);
+                                    ytd += monthPD;
                                 }
                                 // 当月
                                 InsertMonthData(thisYearPD, monthPD.ToString(), i);
@@ -542,11 +542,11 @@ namespace Ralrolix.RF.WebApi
                             {
                                 var monthPD = GetTotalData(thisYearPDList, i);
                                 // 表格累计
-                                total += Convert.ToDecimal(monthPD);
+                                total += monthPD;
                                 if (i <= Convert.ToDecimal(month))
                                 {
                                     // ytd
-                                    ytd += Convert.ToDecimal(monthPD);
+                                    ytd += monthPD;
                                 }
                                 // 当月
                                 InsertMonthData(thisYearPD, monthPD.ToString(), i);
@@ -567,11 +567,11 @@ namespace Ralrolix.RF.WebApi
                             {
                                 var monthPD = GetTotalData(thisYearPDList, i);
                                 // 表格累计
-                                total += Convert.ToDecimal(monthPD);
+                                total += monthPD;
                                 if (i <= Convert.ToDecimal(month))
                                 {
                                     // ytd
-                                    ytd += Convert.ToDecimal(monthPD);
+                                    ytd += monthPD;
                                 }
                                 // 当月
                                 InsertMonthData(thisYearPD, monthPD.ToString(), i);
@@ -595,19 +595,19 @@ namespace Ralrolix.RF.WebApi
                             {
                                 var monthPD = GetTotalData(thisYearPDList, i);
                                 // 表格累计
-                                total += Convert.ToDecimal(monthPD);
+                                total += monthPD;
                                 if (i <= Convert.ToDecimal(month))
                                 {
                                     // ytd
-                                    total2 += Convert.ToDecimal(monthPD);
+                                    total2 += monthPD;
                                 }
                                 var monthReality = GetTotalData(thisYearPDList2, i);
                                 // 表格累计
-                                ytd += Convert.ToDecimal(monthReality);
+                                ytd += monthReality;
                                 if (i <= Convert.ToDecimal(month))
                                 {
                                     // ytd
-                                    ytd2 += Convert.ToDecimal(monthReality);
+                                    ytd2 += monthReality;
                                 }
                                 // 当月
                                 InsertMonthData(finishRate, monthPD == 0 ? "/" : (Math.Round(monthReality / monthPD * 100, 2)).ToString() + "%", i);
@@ -631,19 +631,19 @@ namespace Ralrolix.RF.WebApi
                             {
                                 var monthPD = GetTotalData(thisYearPDList, i);
                                 // 表格累计
-                                total += Convert.ToDecimal(monthPD);
+                                total += monthPD;
                                 if (i <= Convert.ToDecimal(month))
                                 {
                                     // ytd
-                                    total2 += Convert.ToDecimal(monthPD);
+                                    total2 += monthPD;
                                 }
                                 var monthReality = GetTotalData(thisYearPDList2, i);
                                 // 表格累计
-                                ytd += Convert.ToDecimal(monthReality);
+                                ytd += monthReality;
                                 if (i <= Convert.ToDecimal(month))
                                 {
                                     // ytd
-                                    ytd2 += Convert.ToDecimal(monthReality);
+                                    ytd2 += monthReality;
                                 }
                                 // 当月
                                 var current_year_increase_percentage = monthPD == 0 ? 0 : (monthReality - monthPD) / monthPD;
@@ -685,11 +685,11 @@ namespace Ralrolix.RF.WebApi
                                     {
                                         var monthPD = GetTotalData(thisYearPD, i);
                                         // 表格累计
-                                        total += Convert.ToDecimal(monthPD);
+                                        total += monthPD;
                                         if (i <= Convert.ToDecimal(month))
                                         {
                                             // ytd
-                                            ytd += Convert.ToDecimal(monthPD);
+                                            ytd += monthPD;
                                         }
                                         // 当月
                                         InsertMonthData(thisYearPDItem, monthPD.ToString(), i);
@@ -708,11 +708,11 @@ namespace Ralrolix.RF.WebApi
                                     {
                                         var monthPD = GetTotalData(thisYear_实际, i);
                                         // 表格累计
-                                        total += Convert.ToDecimal(monthPD);
+                                        total += monthPD;
                                         if (i <= Convert.ToDecimal(month))
                                         {
                                             // ytd
-                                            ytd += Convert.ToDecimal(monthPD);
+                                            ytd += monthPD;
                                         }
                                         // 当月
                                         InsertMonthData(thisYearPDItem, monthPD.ToString(), i);
@@ -731,11 +731,11 @@ namespace Ralrolix.RF.WebApi
                                     {
                                         var monthPD = GetTotalData(thisYear_去年, i);
                                         // 表格累计
-                                        total += Convert.ToDecimal(monthPD);
+                                        total += monthPD;
                                         if (i <= Convert.ToDecimal(month))
                                         {
                                             // ytd
-                                            ytd += Convert.ToDecimal(monthPD);
+                                            ytd += monthPD;
                                         }
                                         // 当月
                                         InsertMonthData(thisYearPDItem, monthPD.ToString(), i);
@@ -756,19 +756,19 @@ namespace Ralrolix.RF.WebApi
                                     {
                                         var monthPD = GetTotalData(thisYearPD, i);
                                         // 表格累计
-                                        total += Convert.ToDecimal(monthPD);
+                                        total += monthPD;
                                         if (i <= Convert.ToDecimal(month))
                                         {
                                             // ytd
-                                            total2 += Convert.ToDecimal(monthPD);
+                                            total2 += monthPD;
                                         }
                                         var monthReality = GetTotalData(thisYear_实际, i);
                                         // 表格累计
-                                        ytd += Convert.ToDecimal(monthReality);
+                                        ytd += monthReality;
                                         if (i <= Convert.ToDecimal(month))
                                         {
                                             // ytd
-                                            ytd2 += Convert.ToDecimal(monthReality);
+                                            ytd2 += monthReality;
                                         }
                                         // 当月
                                         InsertMonthData(finishRate, monthPD == 0 ? "/" : (Math.Round(monthReality / monthPD * 100, 2)).ToString() + "%", i);
@@ -788,19 +788,19 @@ namespace Ralrolix.RF.WebApi
                                     {
                                         var monthPD = GetTotalData(thisYear_去年, i);
                                         // 表格累计
-                                        total += Convert.ToDecimal(monthPD);
+                                        total += monthPD;
                                         if (i <= Convert.ToDecimal(month))
                                         {
                                             // ytd
-                                            total2 += Convert.ToDecimal(monthPD);
+                                            total2 += monthPD;
                                         }
                                         var monthReality = GetTotalData(thisYear_实际, i);
                                         // 表格累计
-                                        ytd += Convert.ToDecimal(monthReality);
+                                        ytd += monthReality;
                                         if (i <= Convert.ToDecimal(month))
                                         {
                                             // ytd
-                                            ytd2 += Convert.ToDecimal(monthReality);
+                                            ytd2 += monthReality;
                                         }
                                         // 当月
                                         var current_year_increase_percentage = monthPD == 0 ? 0 : (monthReality - monthPD) / monthPD;

@@ -225,17 +225,17 @@ namespace Ralrolix.RF.WebApi
 
                                 string orgMonth = MonthContrast(yearMonthFor);
                                 decimal d = datalist == null ? 0 :(Convert.ToDecimal(datalist?.FirstOrDefault(s => s.YearMonth == yearMonthFor)?.MonthPD));
-                                total += Convert.ToDecimal(d);
+                                total += d;
                                 if (i <= Convert.ToDecimal(month))
                                 {
-                                    ytdtotal2 += Convert.ToDecimal(d);
+                                    ytdtotal2 += d;
                                 }
                                 decimal d2 = datalist == null ? 0 :(Convert.ToDecimal(datalist?.FirstOrDefault(s => s.YearMonth == yearMonthFor)?.MonthReality));
-                                total2 += Convert.ToDecimal(d2);
+                                total2 += d2;
                                 if (i <= Convert.ToDecimal(month))
                                 {
                             
-                                    ytdtotal += Convert.ToDecimal(d2);
+                                    ytdtotal += d2;
                                 }
 
                                 string res1 = "0";
@@ -300,18 +300,18 @@ namespace Ralrolix.RF.WebApi
 
                                 string orgMonth = MonthContrast(yearMonthFor);
                                 decimal d = datalist == null ? 0 :(Convert.ToDecimal(datalist?.FirstOrDefault(s => s.YearMonth == yearMonthFor)?.MonthReality));
-                                total += Convert.ToDecimal(d);
+                                total += d;
                                 if (i <= Convert.ToDecimal(month))
                                 {
-                                    ytdtotal += Convert.ToDecimal(d);
+                                    ytdtotal += d;
                                 }
                                 string LastaYear = Convert.ToDecimal(year) - 1 + "-" + i;
                                 string LastMonthFor = Convert.ToDateTime(LastaYear).ToString("yyyy-MM");
                                 decimal d2 = datalist == null ? 0 :(Convert.ToDecimal(datalist?.FirstOrDefault(s => s.YearMonth == LastMonthFor)?.MonthReality));
-                                total2 += Convert.ToDecimal(d2);
+                                total2 += d2;
                                 if (i <= Convert.ToDecimal(month))
                                 {
-                                    ytdtotal2 += Convert.ToDecimal(d2);
+                                    ytdtotal2 += d2;
                                 }
 
 
@@ -546,17 +546,17 @@ namespace Ralrolix.RF.WebApi
                                 string orgMonth = MonthContrast(yearMonthFor);
                                 decimal d = datalist == null ? 0 : datalist.Where(s => s.YearMonth == yearMonthFor).Sum(s => s.MonthPD);
 
-                                total += Convert.ToDecimal(d);
+                                total += d;
                                 if (i <= Convert.ToDecimal(month))
                                 {
-                                    ytdtotal2 += Convert.ToDecimal(d);
+                                    ytdtotal2 += d;
                                 }
                                 decimal d2 = datalist == null ? 0 : datalist.Where(s => s.YearMonth == yearMonthFor).Sum(s => s.MonthReality);
 
-                                total2 += Convert.ToDecimal(d2);
+                                total2 += d2;
                                 if (i <= Convert.ToDecimal(month))
                                 {
-                                    ytdtotal += Convert.ToDecimal(d2);
+                                    ytdtotal += d2;
                                 }
 
                                 string res1 = "0";
@@ -621,18 +621,18 @@ namespace Ralrolix.RF.WebApi
 
                                 string orgMonth = MonthContrast(yearMonthFor);
                                 decimal d = datalist == null ? 0 : datalist.Where(s => s.YearMonth == yearMonthFor).Sum(s => s.MonthReality) ;
-                                total += Convert.ToDecimal(d);
+                                total += d;
                                 if (i <= Convert.ToDecimal(month))
                                 {
-                                    ytdtotal += Convert.ToDecimal(d);
+                                    ytdtotal += d;
                                 }
                                 string LastaYear = Convert.ToDecimal(year) - 1 + "-" + i;
                                 string LastMonthFor = Convert.ToDateTime(LastaYear).ToString("yyyy-MM");
                                 decimal d2 = datalist == null ? 0 : datalist.Where(s => s.YearMonth == LastMonthFor).Sum(s => s.MonthReality);
-                                total2 += Convert.ToDecimal(d2);
+                                total2 += d2;
                                 if (i <= Convert.ToDecimal(month))
                                 {
-                                    ytdtotal2 += Convert.ToDecimal(d2);
+                                    ytdtotal2 += d2;
                                 }
 
                                 string res1 = "0";
