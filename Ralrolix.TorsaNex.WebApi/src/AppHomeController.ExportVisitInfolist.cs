@@ -421,7 +421,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 if (model.visittype == "终端")
                 {
                     AppHomeExportModel.Sheet1 ExportDemo = new AppHomeExportModel.Sheet1();
-                    ExportDemo.DemoListData = list;
+                    ExportDemo.ListData = list;
 
 
                     // The template is read from Template_Files under the app base directory, so
@@ -436,7 +436,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 else
                 {
                     AppHomeExportModelQuDao.Sheet1 ExportDemo = new AppHomeExportModelQuDao.Sheet1();
-                    ExportDemo.DemoListData = list1;
+                    ExportDemo.ListData = list1;
                     ExportExcelAbs exportExcelStripDroDownTest = new ExportExcelAbs("Template_AppHomeQuDao.xlsx", $"{AppDomain.CurrentDomain.BaseDirectory}Template_Files/Template_AppHomeQuDao.xlsx");
                     exportExcelStripDroDownTest.AddSheet(ExportDemo, "首页数据导出");
                     var stream = exportExcelStripDroDownTest.ExportExcel();

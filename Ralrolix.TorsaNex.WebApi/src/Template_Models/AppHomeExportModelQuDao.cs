@@ -22,7 +22,7 @@ namespace Ralrolix.TorsaNex.WebApi.Template_Models
             /// Must be assigned before SetData runs. A null list makes the LINQ Count() call throw
             /// ArgumentNullException.
             /// </summary>
-            public IList<Item> DemoListData { get; set; }
+            public IList<Item> ListData { get; set; }
 
             /// <summary>
             /// Rows are written only when the list has at least one record, so an empty list leaves
@@ -30,8 +30,8 @@ namespace Ralrolix.TorsaNex.WebApi.Template_Models
             /// </summary>
             public override void SetData()
             {
-                if (DemoListData.Count() > 0)
-                    InsertList(DemoListData);
+                if (ListData.Count() > 0)
+                    InsertList(ListData);
             }
 
             /// <summary>
