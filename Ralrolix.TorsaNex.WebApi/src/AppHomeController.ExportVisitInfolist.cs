@@ -420,26 +420,26 @@ namespace Ralrolix.TorsaNex.WebApi
                 // gives the channel workbook.
                 if (model.visittype == "终端")
                 {
-                    AppHomeExportModel.Sheet1 ExportDemo = new AppHomeExportModel.Sheet1();
-                    ExportDemo.ListData = list;
+                    AppHomeExportModel.Sheet1 sheet = new AppHomeExportModel.Sheet1();
+                    sheet.ListData = list;
 
 
                     // The template is read from Template_Files under the app base directory, so
                     // the file must be deployed there.
-                    ExportExcelAbs exportExcelStripDroDownTest = new ExportExcelAbs("Template_AppHome.xlsx", $"{AppDomain.CurrentDomain.BaseDirectory}Template_Files/Template_AppHome.xlsx");
-                    exportExcelStripDroDownTest.AddSheet(ExportDemo, "首页数据导出");
-                    var stream = exportExcelStripDroDownTest.ExportExcel();
+                    ExportExcelAbs exportExcel = new ExportExcelAbs("Template_AppHome.xlsx", $"{AppDomain.CurrentDomain.BaseDirectory}Template_Files/Template_AppHome.xlsx");
+                    exportExcel.AddSheet(sheet, "首页数据导出");
+                    var stream = exportExcel.ExportExcel();
 
 
                     return File(stream, "application/octet-stream", "首页数据导出.xlsx");
                 }
                 else
                 {
-                    AppHomeExportModelQuDao.Sheet1 ExportDemo = new AppHomeExportModelQuDao.Sheet1();
-                    ExportDemo.ListData = list1;
-                    ExportExcelAbs exportExcelStripDroDownTest = new ExportExcelAbs("Template_AppHomeQuDao.xlsx", $"{AppDomain.CurrentDomain.BaseDirectory}Template_Files/Template_AppHomeQuDao.xlsx");
-                    exportExcelStripDroDownTest.AddSheet(ExportDemo, "首页数据导出");
-                    var stream = exportExcelStripDroDownTest.ExportExcel();
+                    AppHomeExportModelQuDao.Sheet1 sheet = new AppHomeExportModelQuDao.Sheet1();
+                    sheet.ListData = list1;
+                    ExportExcelAbs exportExcel = new ExportExcelAbs("Template_AppHomeQuDao.xlsx", $"{AppDomain.CurrentDomain.BaseDirectory}Template_Files/Template_AppHomeQuDao.xlsx");
+                    exportExcel.AddSheet(sheet, "首页数据导出");
+                    var stream = exportExcel.ExportExcel();
                     return File(stream, "application/octet-stream", "首页数据导出.xlsx");
                 }
 
