@@ -256,11 +256,11 @@ namespace Ralrolix.TorsaNex.WebApi
                             // These are the customers of type 86 or 87 assigned to this person,
                             // grouped by level. A level outside 38/39/40, including null, counts
                             // as other.
-                            var list2498 = db.Queryable<CUS_Customer>().Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && x.SalesRepresentativer == personitem).Select(x => new { x.Level, x.SalesRepresentativer }).ToList();
-                            CountA = list2498.Where(x => x.Level == "38").Count();
-                            CountB = list2498.Where(x => x.Level == "39").Count();
-                            CountC = list2498.Where(x => x.Level == "40").Count();
-                            CountD = list2498.Where(x => x.Level != "40" && x.Level != "39" && x.Level != "38").Count();
+                            var assignedcustomers = db.Queryable<CUS_Customer>().Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && x.SalesRepresentativer == personitem).Select(x => new { x.Level, x.SalesRepresentativer }).ToList();
+                            CountA = assignedcustomers.Where(x => x.Level == "38").Count();
+                            CountB = assignedcustomers.Where(x => x.Level == "39").Count();
+                            CountC = assignedcustomers.Where(x => x.Level == "40").Count();
+                            CountD = assignedcustomers.Where(x => x.Level != "40" && x.Level != "39" && x.Level != "38").Count();
 
                             foreach (var item in customeridlist)
                             {
@@ -302,14 +302,14 @@ namespace Ralrolix.TorsaNex.WebApi
                                 .Select(x => x.customer)
                                 .Distinct().ToList();
 
-                            var list2498 = db.Queryable<CUS_Customer>().Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && x.SalesRepresentativer == personitem).Select(x => new { x.Level, x.SalesRepresentativer }).ToList();
+                            var assignedcustomers = db.Queryable<CUS_Customer>().Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && x.SalesRepresentativer == personitem).Select(x => new { x.Level, x.SalesRepresentativer }).ToList();
 
                             // Here levels 50/51/52 fill YB, BW and QW, and any other level fills
                             // OtherLB.
-                            CountI = list2498.Where(x => x.Level == "50").Count();
-                            CountJ = list2498.Where(x => x.Level == "51").Count();
-                            CountK = list2498.Where(x => x.Level == "52").Count();
-                            CountL = list2498.Where(x => x.Level != "50" && x.Level != "51" && x.Level != "52").Count();
+                            CountI = assignedcustomers.Where(x => x.Level == "50").Count();
+                            CountJ = assignedcustomers.Where(x => x.Level == "51").Count();
+                            CountK = assignedcustomers.Where(x => x.Level == "52").Count();
+                            CountL = assignedcustomers.Where(x => x.Level != "50" && x.Level != "51" && x.Level != "52").Count();
                             foreach (var item in customeridlist)
                             {
                                 var customerlevel = db.Queryable<CUS_Customer>().Where(x => x.Id == item).First()?.Level;
@@ -338,13 +338,13 @@ namespace Ralrolix.TorsaNex.WebApi
                         else if (ExportItem2.Bu.Contains("汽保") || ExportItem2.Bu.Contains("PT"))
                         {
                             List<decimal> customeridlist = VisitModelOther.Where(x => x.IdCreater == personitem).Select(x => x.customer).Distinct().ToList();
-                            var list2498 = db.Queryable<CUS_Customer>().Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && x.SalesRepresentativer == personitem).Select(x => new { x.Level, x.SalesRepresentativer }).ToList();
+                            var assignedcustomers = db.Queryable<CUS_Customer>().Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && x.SalesRepresentativer == personitem).Select(x => new { x.Level, x.SalesRepresentativer }).ToList();
 
                             // This branch has only two named levels, 45 and 46. Everything else
                             // goes to OtherQBPT.
-                            CountQ = list2498.Where(x => x.Level == "45").Count();
-                            CountR = list2498.Where(x => x.Level == "46").Count();
-                            CountS = list2498.Where(x => x.Level != "45" && x.Level != "46").Count();
+                            CountQ = assignedcustomers.Where(x => x.Level == "45").Count();
+                            CountR = assignedcustomers.Where(x => x.Level == "46").Count();
+                            CountS = assignedcustomers.Where(x => x.Level != "45" && x.Level != "46").Count();
                             foreach (var item in customeridlist)
                             {
                                 var customerlevel = db.Queryable<CUS_Customer>().Where(x => x.Id == item).First()?.Level;
