@@ -368,11 +368,11 @@ namespace Ralrolix.TorsaNex.WebApi
                     }
                     // This pass runs month by month over the same visit filter, adding visit
                     // counts, approval counts and order amounts to the row.
-                    foreach (var item99 in list4)
+                    foreach (var yearMouth in list4)
                     {
-                        int dayscout2 = Thread.CurrentThread.CurrentUICulture.Calendar.GetDaysInMonth(item99.year, item99.mouth);
-                        starttime = Convert.ToDateTime(item99.year + "-" + item99.mouth + "-" + 1 + " 00:00:00");
-                        dateTime = Convert.ToDateTime(item99.year + "-" + item99.mouth + "-" + dayscout2 + " 23:59:59");
+                        int dayscout2 = Thread.CurrentThread.CurrentUICulture.Calendar.GetDaysInMonth(yearMouth.year, yearMouth.mouth);
+                        starttime = Convert.ToDateTime(yearMouth.year + "-" + yearMouth.mouth + "-" + 1 + " 00:00:00");
+                        dateTime = Convert.ToDateTime(yearMouth.year + "-" + yearMouth.mouth + "-" + dayscout2 + " 23:59:59");
                         var VisitModels = VisitList.Where(a => a.VisitTime.Value >= starttime && a.VisitTime.Value <= dateTime).Where(d => d.VisitState == 4).Where(d => d.IdVisitType == 88 || d.IdVisitType == 87).Select(d => new
                         {
                             item = d.Id,
