@@ -49,7 +49,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 var returnq = context.Queryable<WP_ReturnVisitPlanRecord>();
                 //日拜访记录
                 var visitq = context.Queryable<DV_DayVisitRecord>();
-                var ddd = context.Queryable<SU_OrderUpload>();
+                var orderq = context.Queryable<SU_OrderUpload>();
                 GetCurrentVisitPlanRes model1 = new GetCurrentVisitPlanRes(); model1.isTeam = false;
                 GetCurrentVisitPlanRes model2 = new GetCurrentVisitPlanRes(); model2.isTeam = true;
                 DateTime starttime = new DateTime();
@@ -193,10 +193,10 @@ namespace Ralrolix.TorsaNex.WebApi
                 //拜访金额
                 model2.Money = visitInfo.Sum(d => Convert.ToDecimal(d.OrderAmount));
                 model1.Money = visitInfo.Where(x=>x.IdCreater == personid).Sum(d => Convert.ToDecimal(d.OrderAmount));
-                var ghqsTuanShiFou = ddd.Where(x=>personlist.Contains(x.refsalesmangerpersonid)).ToList();//获取订单统计当前项目经理数据
-                var thisMouthShuJu = ghqsTuanShiFou.Where(x => Convert.ToDateTime(x.time).ToString("yyyy") == DateTime.Now.ToString("yyyy")).ToList();//筛选今年的
-                model1.ApprovalMoney =  thisMouthShuJu.Where(x => x.approvalprocessstate == 2).Sum(x => x.ordermoney);
-                model2.ApprovalMoney = thisMouthShuJu.Sum(x => x.ordermoney);
+                var tuanorders = orderq.Where(x=>personlist.Contains(x.refsalesmangerpersonid)).ToList();//获取订单统计当前项目经理数据
+                var thisYearShuJu = tuanorders.Where(x => Convert.ToDateTime(x.time).ToString("yyyy") == DateTime.Now.ToString("yyyy")).ToList();//筛选今年的
+                model1.ApprovalMoney =  thisYearShuJu.Where(x => x.approvalprocessstate == 2).Sum(x => x.ordermoney);
+                model2.ApprovalMoney = thisYearShuJu.Sum(x => x.ordermoney);
                 result.Add(model1);
                 result.Add(model2);
                 return ResultData.Success(result);
