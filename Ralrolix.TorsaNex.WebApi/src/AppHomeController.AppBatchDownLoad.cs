@@ -80,8 +80,8 @@ namespace Ralrolix.TorsaNex.WebApi
 
                 //当前登录人是否为管理员
                 List<decimal> personlist = new List<decimal>();
-                var requestPerson = HH.Project.Data.DataControlMethod.GetIsAdmin(personid);
-                if (requestPerson)
+                var isadmin = HH.Project.Data.DataControlMethod.GetIsAdmin(personid);
+                if (isadmin)
                 {
                     personlist = db.Queryable<OR_Person>().Select(x => x.Id).ToList();
                 }
