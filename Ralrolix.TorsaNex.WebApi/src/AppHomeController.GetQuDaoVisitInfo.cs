@@ -32,8 +32,8 @@ namespace Ralrolix.TorsaNex.WebApi
             try
             {
                 List<GetCurrentQuDaoVisitPlanRes> list = new List<GetCurrentQuDaoVisitPlanRes>();
-                var sqlStr = AllCore.sqlContext;
-                var personrolelist = sqlStr.Queryable<REF_User_Roles, AC_SysUsers, AC_SysRoles>((o, i, c) =>
+                var db = AllCore.sqlContext;
+                var personrolelist = db.Queryable<REF_User_Roles, AC_SysUsers, AC_SysRoles>((o, i, c) =>
                          new JoinQueryInfos(
                              JoinType.Left, o.IdSysUsers == i.Id,
                             JoinType.Left, o.IdSysRoles == c.Id
@@ -44,11 +44,11 @@ namespace Ralrolix.TorsaNex.WebApi
                     UserName = i.UserName,
                     Name = c.Name
                 }).ToList();
-                var PersonList = sqlStr.Queryable<OR_Person>().ToList();
+                var PersonList = db.Queryable<OR_Person>().ToList();
                 DateTime now = DateTime.Now;
-                var plan = sqlStr.Queryable<WP_VisitPlanRecord>();
-                var planre = sqlStr.Queryable<WP_ReturnVisitPlanRecord>();
-                var day = sqlStr.Queryable<DV_DayVisitRecord>();
+                var plan = db.Queryable<WP_VisitPlanRecord>();
+                var planre = db.Queryable<WP_ReturnVisitPlanRecord>();
+                var day = db.Queryable<DV_DayVisitRecord>();
                 GetCurrentQuDaoVisitPlanRes qudaowork = new GetCurrentQuDaoVisitPlanRes();
                 qudaowork.isTeam = false;
                 GetCurrentQuDaoVisitPlanRes qudaoall = new GetCurrentQuDaoVisitPlanRes();
@@ -185,7 +185,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 #region 渠道 五金 渠道类型、对应人、和渠道等级、和渠道类型都可以确定自己数量
                 if (!string.IsNullOrEmpty(personrole) && personrole == "五金")
                 {
-                    var ThisPeronCustomerRole = sqlStr.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 57).Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && personlist.Contains(x.SalesRepresentativer) && x.Status == true).Select(x => new
+                    var ThisPeronCustomerRole = db.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 57).Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && personlist.Contains(x.SalesRepresentativer) && x.Status == true).Select(x => new
                     {
                         level = x.Level,
                         SalesRepresentativer = x.SalesRepresentativer,
@@ -201,7 +201,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     cNum1 = cNum1 + cNum3;
                     int aNum3 = 0, bNum3 = 0, cNum4 = 0, fxsNum3 = 0;
 
-                   var Relateditem= sqlStr.Queryable<CUS_Customer>().Where(x=>DV_DayVistiListIdCustomer.Contains(x.Id)).Where(x => x.BusinessDivision == 57).ToList();
+                   var Relateditem= db.Queryable<CUS_Customer>().Where(x=>DV_DayVistiListIdCustomer.Contains(x.Id)).Where(x => x.BusinessDivision == 57).ToList();
                     foreach (var item in DV_DayVistiListIdCustomer)
                     {
                         string level = Relateditem.FirstOrDefault(x => x.Id == item)?.Level;
@@ -254,7 +254,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                     int aNumA3 = 0, bNumA3 = 0, cNumA4 = 0, fxsNumA3 = 0;
 
-                    var RelateditemA = sqlStr.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 57).Where(x => DV_DayVistiListIdCustomerA.Contains(x.Id)).ToList();
+                    var RelateditemA = db.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 57).Where(x => DV_DayVistiListIdCustomerA.Contains(x.Id)).ToList();
                     foreach (var item in DV_DayVistiListIdCustomerA)
                     {
                         string level = RelateditemA.FirstOrDefault(x => x.Id == item)?.Level;
@@ -301,7 +301,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 #region 汽保
                 if (!string.IsNullOrEmpty(personrole) && personrole == "汽保")
                 {
-                    var ThisPeronCustomerRole = sqlStr.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 59).Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && personlist.Contains(x.SalesRepresentativer) && x.Status == true).Select(x => new
+                    var ThisPeronCustomerRole = db.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 59).Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && personlist.Contains(x.SalesRepresentativer) && x.Status == true).Select(x => new
                     {
                         level = x.Level,
                         SalesRepresentativer = x.SalesRepresentativer,
@@ -318,7 +318,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                     int aNum3 = 0, bNum3 = 0, cNum4 = 0, fxsNum3 = 0;
 
-                    var Relateditem = sqlStr.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 59).Where(x => DV_DayVistiListIdCustomer.Contains(x.Id)).ToList();
+                    var Relateditem = db.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 59).Where(x => DV_DayVistiListIdCustomer.Contains(x.Id)).ToList();
                     foreach (var item in DV_DayVistiListIdCustomer)
                     {
                         string level = Relateditem.FirstOrDefault(x => x.Id == item)?.Level;
@@ -371,7 +371,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                     int aNumA3 = 0, bNumA3 = 0, cNumA4 = 0, fxsNumA3 = 0;
 
-                    var RelateditemA = sqlStr.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 59).Where(x => DV_DayVistiListIdCustomerA.Contains(x.Id)).ToList();
+                    var RelateditemA = db.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 59).Where(x => DV_DayVistiListIdCustomerA.Contains(x.Id)).ToList();
                     foreach (var item in DV_DayVistiListIdCustomerA)
                     {
                         string level = RelateditemA.FirstOrDefault(x => x.Id == item)?.Level;
@@ -419,7 +419,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 #region 劳保1 类型和等级确定
                 if (!string.IsNullOrEmpty(personrole) && (personrole == "劳保" || personrole == "PT"))
                 {
-                    var ThisPeronCustomerRole = sqlStr.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 58 || x.BusinessDivision == 60 || x.BusinessDivision == 61 || x.BusinessDivision == 62).Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && personlist.Contains(x.SalesRepresentativer) && x.Status == true).Select(x => new
+                    var ThisPeronCustomerRole = db.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 58 || x.BusinessDivision == 60 || x.BusinessDivision == 61 || x.BusinessDivision == 62).Where(x => (x.CustomerTypeId == 86 || x.CustomerTypeId == 87) && personlist.Contains(x.SalesRepresentativer) && x.Status == true).Select(x => new
                     {
                         level = x.Level,
                         SalesRepresentativer = x.SalesRepresentativer,
@@ -433,7 +433,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     bNum1 = bNum1 + cNum3;
                     int aNum3 = 0, bNum3 = 0, fxsNum3 = 0;
 
-                    var Relateditem = sqlStr.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 58 || x.BusinessDivision == 60 || x.BusinessDivision == 61 || x.BusinessDivision == 62).Where(x => DV_DayVistiListIdCustomer.Contains(x.Id)).ToList();
+                    var Relateditem = db.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 58 || x.BusinessDivision == 60 || x.BusinessDivision == 61 || x.BusinessDivision == 62).Where(x => DV_DayVistiListIdCustomer.Contains(x.Id)).ToList();
                     foreach (var item in DV_DayVistiListIdCustomer)
                     {
 
@@ -481,7 +481,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     int aNumA3 = 0, bNumA3 = 0, fxsNumA3 = 0;
 
 
-                    var ThisPeronCustomerRoleA = sqlStr.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 58 || x.BusinessDivision == 60 || x.BusinessDivision == 61 || x.BusinessDivision == 62).Where(x => DV_DayVistiListIdCustomerA.Contains(x.Id)).ToList();
+                    var ThisPeronCustomerRoleA = db.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 58 || x.BusinessDivision == 60 || x.BusinessDivision == 61 || x.BusinessDivision == 62).Where(x => DV_DayVistiListIdCustomerA.Contains(x.Id)).ToList();
                     foreach (var item in DV_DayVistiListIdCustomerA)
                     {
                         string level = ThisPeronCustomerRoleA.FirstOrDefault(x => x.Id == item)?.Level;
