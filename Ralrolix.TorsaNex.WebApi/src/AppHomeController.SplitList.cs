@@ -32,9 +32,7 @@ namespace Ralrolix.TorsaNex.WebApi
             // and size 20 there are 3 pages, so index 4 returns all 45.
             if (PageCount >= i)
             {
-                List<T> res = new List<T>();
-                res = _list.Skip((i - 1) * j).Take(j).ToList();
-                return res;
+                return _list.Skip((i - 1) * j).Take(j).ToList();
             }
             else
             {
