@@ -91,7 +91,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
 
                 //拜访计划
-                var wpatstart =  db.Queryable<WP_VisitPlanRecord>().Where(x => x.Date == now.ToString("yyyy-MM-dd")).Where(x => x.IdCreater == personid).Where(x => x.IdPlanType == 101).Where(x => x.CreateTime <  SqlFunc.ToDate(now.ToString("yyyy-MM-dd 00:00:00"))).With("WITH(NOLOCK) ").ToList();
+                var wpatstart =  db.Queryable<WP_VisitPlanRecord>().Where(x => x.Date == now.ToString("yyyy-MM-dd")).Where(x => x.IdCreater == personid).Where(x => x.IdPlanType == 101).Where(x => x.CreateTime <  SqlFunc.ToDate(now.ToString("yyyy-MM-dd 00:00:00"))).With(SqlWith.NoLock).ToList();
 
                 foreach (var item in wpatstart) {
 
