@@ -34,8 +34,8 @@ namespace Ralrolix.TorsaNex.WebApi
         {
             try
             {
-                SqlSugarScope storageable = AllCore.sqlContext;
-                PR_Project pR_Project = storageable.Queryable<PR_Project>().First(f => f.Id == model.id);
+                SqlSugarScope db = AllCore.sqlContext;
+                PR_Project pR_Project = db.Queryable<PR_Project>().First(f => f.Id == model.id);
 
                 // 添加项目历史表记录
                 PR_ProjectHistory pR_ProjectHistory = new PR_ProjectHistory()
@@ -64,12 +64,12 @@ namespace Ralrolix.TorsaNex.WebApi
                     PauseCause = pR_Project.PauseCause,
                     FailCause = pR_Project.FailCause,
                 };
-                var addHistoryInt = storageable.Insertable<PR_ProjectHistory>(pR_ProjectHistory).ExecuteReturnIdentity();
+                var addHistoryInt = db.Insertable<PR_ProjectHistory>(pR_ProjectHistory).ExecuteReturnIdentity();
 
                 if (addHistoryInt > 0)
                 {
                     // 添加项目历史联系人表
-                    var contactsList = storageable.Queryable<PR_ProjectContacts>().Where(w => w.IdProject == model.id).ToList();
+                    var contactsList = db.Queryable<PR_ProjectContacts>().Where(w => w.IdProject == model.id).ToList();
                     var contactsHisList = new List<PR_ProjectContactsHistory>();
                     foreach (var contacts in contactsList)
                     {
@@ -80,10 +80,10 @@ namespace Ralrolix.TorsaNex.WebApi
                             IdContactsFunction = contacts.IdContactsFunction,
                         });
                     }
-                    var addContactsHisInt = storageable.Insertable<PR_ProjectContactsHistory>(contactsHisList).ExecuteCommand();
+                    var addContactsHisInt = db.Insertable<PR_ProjectContactsHistory>(contactsHisList).ExecuteCommand();
 
                     // 添加项目历史进展图表
-                    var progressChartList = storageable.Queryable<PR_ProjectProgressChart>().Where(w => w.IdProject == model.id).ToList();
+                    var progressChartList = db.Queryable<PR_ProjectProgressChart>().Where(w => w.IdProject == model.id).ToList();
                     var progressChartHisList = new List<PR_ProjectProgressChartHistory>();
                     foreach (var chart in progressChartList)
                     {
@@ -100,25 +100,25 @@ namespace Ralrolix.TorsaNex.WebApi
                             Memo = chart.Memo,
                         });
                     }
-                    var addProgressChartInt = storageable.Insertable<PR_ProjectProgressChartHistory>(progressChartHisList).ExecuteCommand();
+                    var addProgressChartInt = db.Insertable<PR_ProjectProgressChartHistory>(progressChartHisList).ExecuteCommand();
 
                     // 查询当前项目下一阶段
-                    decimal idProType = storageable.Queryable<BA_SysEnType>().First(w => w.Name == "项目" && w.Describe == "客户类型")?.Id ?? 0;
+                    decimal idProType = db.Queryable<BA_SysEnType>().First(w => w.Name == "项目" && w.Describe == "客户类型")?.Id ?? 0;
                     decimal sn = model.sn + 1;
 
-                    var visitStage = storageable.Queryable<DV_VisitStage>().First(w => w.IdType == idProType && w.Sn == sn);
+                    var visitStage = db.Queryable<DV_VisitStage>().First(w => w.IdType == idProType && w.Sn == sn);
                     if (visitStage != null)
                     {
-                        var updateProject = storageable.Queryable<PR_Project>().First(f => f.Id == model.id);
+                        var updateProject = db.Queryable<PR_Project>().First(f => f.Id == model.id);
                         updateProject.IdStage = visitStage.Id;
-                        var updateProjectInt = storageable.Updateable<PR_Project>(updateProject).ExecuteCommand();
+                        var updateProjectInt = db.Updateable<PR_Project>(updateProject).ExecuteCommand();
                         if (updateProjectInt == 0)
                         {
                             LogHelper.WriteLog($"项目{model.id}，阶段更新失败", "进入下一阶段");
                         }
                     }
                     // 添加项目历史封面表记录
-                    var atta = storageable.Queryable<BA_Attachment>().First(f => f.CodeBusinessType == "Project_atta" && f.SourceId == model.id.ToString());
+                    var atta = db.Queryable<BA_Attachment>().First(f => f.CodeBusinessType == "Project_atta" && f.SourceId == model.id.ToString());
                     if (atta != null)
                     {
                         BA_Attachment ba_Attachment = new BA_Attachment()
@@ -132,7 +132,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             FileHash = atta.FileHash,
                             FilePath = atta.FilePath
                         };
-                        storageable.Insertable<BA_Attachment>(ba_Attachment).ExecuteCommand();
+                        db.Insertable<BA_Attachment>(ba_Attachment).ExecuteCommand();
                     }
                 }
                 return ResultData.Success("操作成功");
@@ -154,10 +154,10 @@ namespace Ralrolix.TorsaNex.WebApi
         {
             try
             {
-                SqlSugarScope scoff = AllCore.sqlContext;
+                SqlSugarScope db = AllCore.sqlContext;
                 decimal idPerson = GetIdPerson();
                 List<string> nameList = new List<string>() { "张三", "李四", "王五" };
-                var personIdList = scoff.Queryable<OR_Person>().Where(w => nameList.Contains(w.Name)).Select(s => s.Id).ToList();
+                var personIdList = db.Queryable<OR_Person>().Where(w => nameList.Contains(w.Name)).Select(s => s.Id).ToList();
                 var isCan = false;
                 if (personIdList.Contains(idPerson))
                 {
@@ -190,19 +190,19 @@ namespace Ralrolix.TorsaNex.WebApi
         {
             try
             {
-                SqlSugarScope storageable = AllCore.sqlContext;
+                SqlSugarScope db = AllCore.sqlContext;
                 if (picFile == null)
                 {
                     return ResultData.Fail("没有识别到附件!");
                 }
-                var projectOld = storageable.Queryable<PR_Project>().First(f => f.Id == param.idProject);
+                var projectOld = db.Queryable<PR_Project>().First(f => f.Id == param.idProject);
                 // 先查询是否已存在，如果已存在则删除原图片
-                var atta = storageable.Queryable<BA_Attachment>().First(f => f.CodeBusinessType == "Project_atta" && f.SourceId == param.idProject.ToString());
+                var atta = db.Queryable<BA_Attachment>().First(f => f.CodeBusinessType == "Project_atta" && f.SourceId == param.idProject.ToString());
                 if (atta != null)
                 {
-                    storageable.Deleteable<BA_Attachment>().Where(w => w.Id == atta.Id).ExecuteCommand();
+                    db.Deleteable<BA_Attachment>().Where(w => w.Id == atta.Id).ExecuteCommand();
 
-                    var isMulAtta = storageable.Queryable<BA_Attachment>().First(f => f.CodeBusinessType == "ProjectHistory_atta" && f.FileName == atta.FileName);
+                    var isMulAtta = db.Queryable<BA_Attachment>().First(f => f.CodeBusinessType == "ProjectHistory_atta" && f.FileName == atta.FileName);
                     if (isMulAtta == null)
                     {
                         string filePathOld = AppDomain.CurrentDomain.BaseDirectory + atta.FilePath;
@@ -244,7 +244,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     FileHash = Guid.NewGuid(),
                     FilePath = filePathFront
                 };
-                decimal idAtta = storageable.Insertable<BA_Attachment>(ba_Attachment).ExecuteReturnIdentity();
+                decimal idAtta = db.Insertable<BA_Attachment>(ba_Attachment).ExecuteReturnIdentity();
                 var model = new ProjectUploadAttaDataModel()
                 {
                     idAtta = idAtta,
@@ -269,15 +269,15 @@ namespace Ralrolix.TorsaNex.WebApi
         {
             try
             {
-                SqlSugarScope storageable = AllCore.sqlContext;
-                var atta = storageable.Queryable<BA_Attachment>().First(w => w.Id == param.idAtta);
-                var isMulAtta = storageable.Queryable<BA_Attachment>().First(f => f.CodeBusinessType == "ProjectHistory_atta" && f.FileName == atta.FileName);
+                SqlSugarScope db = AllCore.sqlContext;
+                var atta = db.Queryable<BA_Attachment>().First(w => w.Id == param.idAtta);
+                var isMulAtta = db.Queryable<BA_Attachment>().First(f => f.CodeBusinessType == "ProjectHistory_atta" && f.FileName == atta.FileName);
                 if (isMulAtta == null)
                 {
                     string filePathOld = AppDomain.CurrentDomain.BaseDirectory + atta.FilePath;
                     System.IO.File.Delete(filePathOld);
                 }
-                var delInt = storageable.Deleteable<BA_Attachment>().Where(w => w.Id == atta.Id).ExecuteCommand();
+                var delInt = db.Deleteable<BA_Attachment>().Where(w => w.Id == atta.Id).ExecuteCommand();
 
                 if (delInt < 1)
                 {
