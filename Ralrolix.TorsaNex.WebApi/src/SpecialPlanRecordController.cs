@@ -129,7 +129,7 @@ namespace  Ralrolix.TorsaNex.WebApi
                         VisitState = 1,
                         PlanDate = planDate
                     };
-                    long id = db.Insertable(insertParam as WP_SpecialPlanRecord).ExecuteReturnBigIdentity();//主计划对象
+                    long id = db.Insertable(insertParam).ExecuteReturnBigIdentity();//主计划对象
                 }
                 else//非拜访
                 {
@@ -151,7 +151,7 @@ namespace  Ralrolix.TorsaNex.WebApi
                         insertParam.IntendedAmount = param.IntendedAmount;
                         insertParam.IntentionTime = param.IntentionTime;
                         insertParam.Memo = param.Memo;
-                        specialid = db.Insertable(insertParam as WP_SpecialPlanRecord).ExecuteReturnBigIdentity();//主计划对象
+                        specialid = db.Insertable(insertParam).ExecuteReturnBigIdentity();//主计划对象
                     }
                     else
                     {
@@ -161,7 +161,7 @@ namespace  Ralrolix.TorsaNex.WebApi
                         insertParam.address = param.address;
                         insertParam.latitude = param.latitude;
                         insertParam.longitude = param.longitude;
-                        specialid = db.Insertable(insertParam as WP_SpecialPlanRecord).ExecuteReturnBigIdentity();//主计划对象
+                        specialid = db.Insertable(insertParam).ExecuteReturnBigIdentity();//主计划对象
                     }
 
                     if(param.filesidlist != null)
