@@ -171,13 +171,13 @@ namespace  Ralrolix.TorsaNex.WebApi
                         foreach (var x in ImgIdlist)
                         {
                             if (string.IsNullOrEmpty(x)) continue;
-                            REF_Specialplanrecord_Img rEF_ = new REF_Specialplanrecord_Img()
+                            REF_Specialplanrecord_Img imgRef = new REF_Specialplanrecord_Img()
                             {
                                 ImageId = Convert.ToDecimal(x), //附件ID
                                 SpecialplanrecordId = specialid,
                                 Type = param.IdPlanType == 226 ? 4 : 1
                             };
-                            list.Add(rEF_);
+                            list.Add(imgRef);
                         }
 
                         db.Insertable(list).ExecuteCommand();
