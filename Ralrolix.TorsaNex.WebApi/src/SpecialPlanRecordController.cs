@@ -727,10 +727,9 @@ namespace  Ralrolix.TorsaNex.WebApi
 
             try
             {
-                var data = new WP_SpecialPlanRecord();
                 SqlSugarScope db = AllCore.sqlContext;
                 //获取非拜访数据
-                data = db.Queryable<WP_SpecialPlanRecord>().Where(x => x.Id == specialid).First();
+                var data = db.Queryable<WP_SpecialPlanRecord>().Where(x => x.Id == specialid).First();
                 //通过非拜访计划，获取员工信息
                 var person = db.Queryable<OR_Person>().Where(x => x.Id == data.IdPerson).First();
 
