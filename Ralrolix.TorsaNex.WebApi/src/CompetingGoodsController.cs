@@ -32,8 +32,7 @@ namespace Ralrolix.TorsaNex.WebApi
             });
             // This returns 0 when no OR_Person row has the signed-in user's PsnNum, so callers
             // cannot tell a missing person from id 0.
-            var projectId = idList.FirstOrDefault();
-            return projectId;
+            return idList.FirstOrDefault();
         }
 
         #region 获取角色名称

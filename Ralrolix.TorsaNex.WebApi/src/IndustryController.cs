@@ -39,8 +39,7 @@ namespace Ralrolix.TorsaNex.WebApi
             var context = AllCore.sqlContext;
             var name = User.Identity.Name;
             var personList = context.Ado.SqlQuery<decimal>("SELECT Id FROM  OR_Person WHERE PsnNum = @PsnNum", new { PsnNum = name });
-            var personId = personList.FirstOrDefault();
-            return personId;
+            return personList.FirstOrDefault();
         }
         #region 行业管理
         /// <summary>

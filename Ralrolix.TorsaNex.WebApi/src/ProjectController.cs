@@ -33,8 +33,7 @@ namespace Ralrolix.TorsaNex.WebApi
             var sqlContext = AllCore.sqlContext;
             string psnNumOrMobile = User.Identity.Name;
             var idList = sqlContext.Ado.SqlQuery<decimal>("SELECT Id FROM  OR_Person WHERE PsnNum = @PsnNum", new { PsnNum = psnNumOrMobile });//当前登录人的Id
-            var id = idList.FirstOrDefault();
-            return id;
+            return idList.FirstOrDefault();
         }
         #region 下拉
 
