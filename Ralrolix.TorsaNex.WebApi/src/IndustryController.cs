@@ -480,7 +480,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         addInList.Add(new SFA_Industry()
                         {
 
-                            CreateTime = Convert.ToDateTime(DateTime.Now),
+                            CreateTime = DateTime.Now,
                             IdCreater = idPerson,
                             Creater = personInfo.First(f => f.Id == idPerson).Name,
                             TypeId = typeList.Where(w => w.name == item.type).Select(s => s.Id).ToList().FirstOrDefault(),
@@ -524,7 +524,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             upDataInList.Add(new SFA_Industry()
                             {
                                 Id   = industryId,
-                                CreateTime = Convert.ToDateTime(DateTime.Now),
+                                CreateTime = DateTime.Now,
                                 IdCreater = idPerson,
                                 Creater = personInfo.First(f => f.Id == idPerson).Name,
                                 TypeId = typeList.Where(w => w.name == item.type).Select(s => s.Id).ToList().FirstOrDefault(),

@@ -217,7 +217,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 {
                     IdCreater = idPerson,
                     Creater = Name,
-                    CreateTime = Convert.ToDateTime(DateTime.Now),
+                    CreateTime = DateTime.Now,
                     Ps = false,
                     ProductCode = model.productCode,
                     ProductName = model.productName,

@@ -141,7 +141,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 stat.idPerson = GetIdPerson();
                 var loginInfo = _sugar.Queryable<OR_Person>().First(f => f.Id == stat.idPerson);
                 string Create = loginInfo.Name;
-                var createtime = Convert.ToDateTime(DateTime.Now);
+                var createtime = DateTime.Now;
                 // Both customer lookups fall back when the customer is missing: level to "" and
                 // sales representative to 0, so an unknown customer id still saves a project.
                 PR_Project data = new PR_Project()

@@ -25,7 +25,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 var db = AllCore.sqlContext;
                 var idPerson = GetIdPerson();
                 var personder = db.Queryable<OR_Person>().First(f => f.Id == idPerson).Name;
-                var now = Convert.ToDateTime(DateTime.Now);
+                var now = DateTime.Now;
                 var data = db.Queryable<PR_Project>().First(f => f.Id == model.id);
                 data.IdModifier = idPerson;
                 data.Modifier = personder;

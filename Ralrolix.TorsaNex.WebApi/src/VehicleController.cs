@@ -231,7 +231,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                     IdCreater = idPerson,
                     Creater = Creater,
-                    CreateTime = Convert.ToDateTime(DateTime.Now),
+                    CreateTime = DateTime.Now,
                     VehicleNumber=model.vehicleNumber,
                     LicensePlateTypeId =model.licensePlateTypeId,
                     InsuranceDate=model.insuranceDate,
