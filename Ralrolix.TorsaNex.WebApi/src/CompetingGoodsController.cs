@@ -44,9 +44,9 @@ namespace Ralrolix.TorsaNex.WebApi
         private static string GetBuName(string buidStr)
         {
             var db = AllCore.sqlContext;
-            var userIds = buidStr.Split(',');
-            var userList = new List<string>();
-            foreach (var id in userIds)
+            var buIds = buidStr.Split(',');
+            var buNames = new List<string>();
+            foreach (var id in buIds)
             {
                 // Each comma-separated part must parse as a decimal, or Convert.ToDecimal throws.
                 // An empty string, a trailing comma or a doubled comma reaches here as an empty
@@ -54,11 +54,11 @@ namespace Ralrolix.TorsaNex.WebApi
                 var ids = Convert.ToDecimal(id);
                 // First returns null when no role has this id; such an id adds no name.
                 var name = db.Queryable<AC_SysRoles>().First(f => f.Id == ids)?.Name;
-                if (name != null) userList.Add(name);
+                if (name != null) buNames.Add(name);
             }
             // Role names are joined with the Chinese enumeration comma; for example ids "3,7" give
             // "A、B" when those roles are named A and B.
-            return string.Join("、", userList);
+            return string.Join("、", buNames);
         }
         #endregion
 
