@@ -24,11 +24,11 @@ namespace Ralrolix.TorsaNex.WebApi
             {
                 var db = AllCore.sqlContext;
                 var idPerson = GetIdPerson();
-                var personder = db.Queryable<OR_Person>().First(f => f.Id == idPerson).Name;
+                var personName = db.Queryable<OR_Person>().First(f => f.Id == idPerson).Name;
                 var now = DateTime.Now;
                 var data = db.Queryable<PR_Project>().First(f => f.Id == model.id);
                 data.IdModifier = idPerson;
-                data.Modifier = personder;
+                data.Modifier = personName;
                 data.ModifyTime = now;
                 data.ProjectName = model.projectName;
                 data.IdTerminalCustomer = model.idTerminalCustomer;
@@ -139,7 +139,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         {
                             add.Add(new PR_ProjectProgressChart() { 
                                 IdCreater = idPerson, 
-                                Creater = personder, 
+                                Creater = personName, 
                                 CreateTime = now, 
                                 IdProject = model.id, 
                                 Date = item.date,
