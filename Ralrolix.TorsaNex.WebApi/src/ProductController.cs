@@ -43,8 +43,8 @@ namespace Ralrolix.TorsaNex.WebApi
         {
             var _sqlClient = AllCore.sqlContext;
             var name = User.Identity.Name;
-            var sql = _sqlClient.Ado.SqlQuery<decimal>("SELECT Id FROM  OR_Person WHERE PsnNum = @PsnNum", new { PsnNum = name });
-            return sql.FirstOrDefault();
+            var idList = _sqlClient.Ado.SqlQuery<decimal>("SELECT Id FROM  OR_Person WHERE PsnNum = @PsnNum", new { PsnNum = name });
+            return idList.FirstOrDefault();
         }
 
         /// <summary>
