@@ -109,8 +109,7 @@ namespace Ralrolix.TorsaNex.WebApi
             {
                 var sqlContext = AllCore.sqlContext;
                 decimal psnId = GetIdPerson();//当前登录人的Id
-                bool isAdmin = false;//是否为系统管理员
-                isAdmin = DataControlMethod.GetIsAdmin(psnId);
+                bool isAdmin = DataControlMethod.GetIsAdmin(psnId);//是否为系统管理员
 
                 decimal typeId = sqlContext.Queryable<BA_SysEnType>().Where(w => w.Name == "终端" && w.Describe == "客户类型").Select(s => s.Id).ToList().FirstOrDefault();
                 #region 动态权限
