@@ -481,12 +481,12 @@ namespace Ralrolix.TorsaNex.WebApi
                     int aNumA3 = 0, bNumA3 = 0, fxsNumA3 = 0;
 
 
-                    var ThisPeronCustomerRoleA = db.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 58 || x.BusinessDivision == 60 || x.BusinessDivision == 61 || x.BusinessDivision == 62).Where(x => DV_DayVistiListIdCustomerA.Contains(x.Id)).ToList();
+                    var RelateditemA = db.Queryable<CUS_Customer>().Where(x => x.BusinessDivision == 58 || x.BusinessDivision == 60 || x.BusinessDivision == 61 || x.BusinessDivision == 62).Where(x => DV_DayVistiListIdCustomerA.Contains(x.Id)).ToList();
                     foreach (var item in DV_DayVistiListIdCustomerA)
                     {
-                        string level = ThisPeronCustomerRoleA.FirstOrDefault(x => x.Id == item)?.Level;
+                        string level = RelateditemA.FirstOrDefault(x => x.Id == item)?.Level;
 
-                        decimal? CustomerTypeId = ThisPeronCustomerRoleA.FirstOrDefault(x => x.Id == item)?.CustomerTypeId;
+                        decimal? CustomerTypeId = RelateditemA.FirstOrDefault(x => x.Id == item)?.CustomerTypeId;
 
                         if (!string.IsNullOrEmpty(level) && level == "45" && CustomerTypeId != null && CustomerTypeId == 87)
                         {
