@@ -254,13 +254,12 @@ namespace Ralrolix.TorsaNex.WebApi
         {
             try
             {
-                var files = file;
                 // file is not null-checked here. Without an upload, reading Length throws and the
                 // catch returns Fail.
-                if (files.Length > 0)
+                if (file.Length > 0)
                 {
                     HH.Project.Utils.Log.LogHelper.WriteLog("11：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), "OP");
-                    var extensionName = Path.GetExtension(files.FileName);//文件扩展名
+                    var extensionName = Path.GetExtension(file.FileName);//文件扩展名
                     // A GUID name keeps concurrent uploads from overwriting each other's copy in
                     // ImportData.
                     string newName = Guid.NewGuid().ToString() + extensionName;
@@ -274,7 +273,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     string filePath = objxlspath + "/" + newName;
                     using (FileStream fileStream = new FileStream(filePath, FileMode.Create))
                     {
-                        files.CopyTo(fileStream);
+                        file.CopyTo(fileStream);
 
                     }
                     HH.Project.Utils.Log.LogHelper.WriteLog("33：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), "OP");
@@ -381,10 +380,9 @@ namespace Ralrolix.TorsaNex.WebApi
                 HH.Project.Utils.Log.LogHelper.WriteLog("开始导入行业：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), "OP");
                 HH.Project.Utils.Log.LogHelper.WriteLog("文件大小：" + file.Length.ToString(), "OP");
                 HH.Project.Utils.Log.LogHelper.WriteLog("文件名称：" + file.FileName, "OP");
-                var files = file;
-                if (files.Length > 0)
+                if (file.Length > 0)
                 {
-                    var extensionName = Path.GetExtension(files.FileName);//文件扩展名
+                    var extensionName = Path.GetExtension(file.FileName);//文件扩展名
                     string newName = Guid.NewGuid().ToString() + extensionName;
                     string path = @"/ImportData";
                     string objxlspath = AppDomain.CurrentDomain.BaseDirectory + path;
@@ -395,7 +393,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     string filePath = objxlspath + "/" + newName;
                     using (FileStream fileStream = new FileStream(filePath, FileMode.Create))
                     {
-                        files.CopyTo(fileStream);
+                        file.CopyTo(fileStream);
 
                     }
                     FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
