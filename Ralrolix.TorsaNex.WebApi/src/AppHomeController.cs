@@ -34,8 +34,7 @@ namespace Ralrolix.TorsaNex.WebApi
                          where a.PsnNum == dingtalkUserId
                          select a.Id).ToList();
 
-            decimal iduser = query.FirstOrDefault();
-            return iduser;
+            return query.FirstOrDefault();
         }
 
         /// <summary>
