@@ -90,9 +90,9 @@ namespace Ralrolix.TorsaNex.WebApi
 
 
                 //拜访计划
-                var wpatstart =  db.Queryable<WP_VisitPlanRecord>().Where(x => x.Date == now.ToString("yyyy-MM-dd")).Where(x => x.IdCreater == personid).Where(x => x.IdPlanType == 101).Where(x => x.CreateTime <  SqlFunc.ToDate(now.ToString("yyyy-MM-dd 00:00:00"))).With(SqlWith.NoLock).ToList();
+                var visitplans =  db.Queryable<WP_VisitPlanRecord>().Where(x => x.Date == now.ToString("yyyy-MM-dd")).Where(x => x.IdCreater == personid).Where(x => x.IdPlanType == 101).Where(x => x.CreateTime <  SqlFunc.ToDate(now.ToString("yyyy-MM-dd 00:00:00"))).With(SqlWith.NoLock).ToList();
 
-                foreach (var item in wpatstart) {
+                foreach (var item in visitplans) {
 
                     GetCurrentVisitRes res = new GetCurrentVisitRes();
                     var customer = db.Queryable<CUS_Customer>().Where(x => x.Id == item.IdCustomer).First();
@@ -131,9 +131,9 @@ namespace Ralrolix.TorsaNex.WebApi
 
 
                 //回访计划
-                var patbeforestart = db.Queryable<WP_ReturnVisitPlanRecord>().Where(x => x.Date == now.ToString("yyyy-MM-dd")).Where(x => x.IdCreater == personid).Where(x => x.IdPlanType == 212).Where(x => x.CreateTime < SqlFunc.ToDate(now.ToString("yyyy-MM-dd 00:00:00"))).ToList();
+                var returnplans = db.Queryable<WP_ReturnVisitPlanRecord>().Where(x => x.Date == now.ToString("yyyy-MM-dd")).Where(x => x.IdCreater == personid).Where(x => x.IdPlanType == 212).Where(x => x.CreateTime < SqlFunc.ToDate(now.ToString("yyyy-MM-dd 00:00:00"))).ToList();
 
-                foreach (var item in patbeforestart)
+                foreach (var item in returnplans)
                 {
 
                     GetCurrentVisitRes res = new GetCurrentVisitRes();
