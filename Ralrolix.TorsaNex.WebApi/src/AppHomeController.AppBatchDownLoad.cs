@@ -101,12 +101,12 @@ namespace Ralrolix.TorsaNex.WebApi
                     requestOrders = basicSUOrder.Where(x => x.refsalesmangerpersonid == personid);
                 }
 
-                var listorm = requestOrders.Where(x=>(SqlFunc.ToDate(x.time).ToString("yyyy"))== DateTime.Now.ToString("yyyy")).Select(x => x.Id).ToList();
+                var orderids = requestOrders.Where(x=>(SqlFunc.ToDate(x.time).ToString("yyyy"))== DateTime.Now.ToString("yyyy")).Select(x => x.Id).ToList();
 
                 var list = db.Queryable<SU_OrderUpload>().LeftJoin<OR_Person>((a, b) => a.refsalesmangerpersonid == b.Id)
                                                          .LeftJoin<OR_Person>((a, b, c) => a.salesmanagersetid == c.Id)
                                                          .LeftJoin<BA_Attachment>((a, b, c, d) => SqlFunc.ToString(a.Id) == d.SourceId && d.CodeBusinessType == "SalesOrder")
-                                                         .Where(a => listorm.Contains(a.Id))
+                                                         .Where(a => orderids.Contains(a.Id))
                                                          .Select((a, b, c, d) => d.FilePath).ToList();
 
                 foreach (var itemfile in list)
