@@ -103,9 +103,8 @@ namespace Ralrolix.TorsaNex.WebApi
         {
             try
             {
-                decimal idParent = 0;
                 //获取联系人决定下一级父节点
-                idParent = AllCore.sqlContext.Queryable<BA_SysEnType>().First(w => w.Name == "联系人作用" && w.Describe== "联系人作用")?.Id ?? 0;
+                decimal idParent = AllCore.sqlContext.Queryable<BA_SysEnType>().First(w => w.Name == "联系人作用" && w.Describe== "联系人作用")?.Id ?? 0;
                 // With no parent found the data is null rather than an empty list, and the
                 // response still reports success.
                 var mData = idParent != 0 ? AllCore.sqlContext.Queryable<BA_SysEnType>().Where(w => w.IdParent == idParent)
