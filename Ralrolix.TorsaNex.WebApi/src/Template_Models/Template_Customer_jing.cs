@@ -22,15 +22,15 @@ namespace Ralrolix.TorsaNex.WebApi.Template_Models
             /// Must be assigned before SetData runs. A null list makes the LINQ Count() call throw
             /// ArgumentNullException.
             /// </summary>
-            public IList<Item> DemoListData { get; set; }
+            public IList<Item> ListData { get; set; }
 
             /// <summary>
             /// An empty list produces a sheet with no data rows.
             /// </summary>
             public override void SetData()
             {
-                if (DemoListData.Count() > 0)
-                    InsertList(DemoListData);
+                if (ListData.Count() > 0)
+                    InsertList(ListData);
             }
 
             /// <summary>
