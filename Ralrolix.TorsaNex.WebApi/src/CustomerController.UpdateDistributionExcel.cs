@@ -15,8 +15,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Utils = HH.Project.Utils.Distance;
-using StockData = HH.Project.Dtos.世达.CUS_Customer;
-using ProductData = HH.Project.Dtos.世达.CUS_Contacts;
 
 namespace Ralrolix.TorsaNex.WebApi
 {
@@ -144,7 +142,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     Select(s => s.Id).FirstOrDefault();
                     // Only customers of the distribution/direct-supply type are loaded, so a code
                     // belonging to another customer type is reported as a missing customer record.
-                    var custDatas = sqlContext.Queryable<StockData>().Where(w => w.CustomerTypeId == typeId1).ToList();
+                    var custDatas = sqlContext.Queryable<CUS_Customer>().Where(w => w.CustomerTypeId == typeId1).ToList();
                     //一行一行的去读数据
                     foreach (var item in models)
                     {
@@ -269,7 +267,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     createer = GetIdPerson();
                     var creater22 = persons.Where(n => n.Id == createer).Select(s => s.Name).FirstOrDefault();
                     createerName = creater22;
-                    var updateData = new List<StockData>();
+                    var updateData = new List<CUS_Customer>();
                     foreach (var item in models)
                     {
                         var getBuId = custDatas.Where(w => w.CusCode == item.custCode).FirstOrDefault().BusinessDivision;
@@ -284,10 +282,10 @@ namespace Ralrolix.TorsaNex.WebApi
                             // The ids are collected first because the update below filters on the
                             // old representative, and a blank salesUserId leaves salesId equal to
                             // the stored value so this block is skipped.
-                            var oldIdList = sqlContext.Queryable<ProductData>().
+                            var oldIdList = sqlContext.Queryable<CUS_Contacts>().
                             Where(s => s.IdCustomer == custData.Id && s.SalesPersonId == custData.SalesRepresentativer).
                             Select(s => s.Id).ToList();
-                            var updCont = sqlContext.Updateable<ProductData>().
+                            var updCont = sqlContext.Updateable<CUS_Contacts>().
                             SetColumns(x => x.SalesPersonId == salesId).Where(x => (oldIdList.Contains(x.Id))).
                             ExecuteCommand();
                         }
@@ -318,7 +316,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         {
                             openAccountData = custData.OpenAccountData;
                         }
-                        updateData.Add(new StockData
+                        updateData.Add(new CUS_Customer
                         {
                             Id = custData.Id,
                             IdCreater = custData.IdCreater,
