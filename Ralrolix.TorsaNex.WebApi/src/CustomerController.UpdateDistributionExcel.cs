@@ -14,7 +14,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Utils = HH.Project.Utils.Distance;
+using HH.Project.Utils;
 
 namespace Ralrolix.TorsaNex.WebApi
 {
@@ -293,7 +293,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         var Nature = string.IsNullOrWhiteSpace(item.companyNature) ? custData.Nature : enTypes.Where(w => w.Name == item.companyNature && w.IdParent == idParentNature).Select(s => s.Id).FirstOrDefault();
                         // The address is geocoded for every row even when it is unchanged; a null
                         // result stores empty longitude and latitude.
-                        var geoPoint = string.IsNullOrWhiteSpace(item.address) ? Utils.GetLongLatByAddress(custData.Address) : Utils.GetLongLatByAddress(item.address);
+                        var geoPoint = string.IsNullOrWhiteSpace(item.address) ? Distance.GetLongLatByAddress(custData.Address) : Distance.GetLongLatByAddress(item.address);
                         var customerTypeId = enTypes.Where(w => w.Describe == "客户类型" && w.Name == "分销/直供").Select(s => s.Id).FirstOrDefault();
                         var province = string.IsNullOrWhiteSpace(item.province) ? custData.Province : areaData.Where(w => w.Code == item.province).Select(s => s.Id).FirstOrDefault();
                         var city = string.IsNullOrWhiteSpace(item.city) ? custData.City : areaData.Where(w => w.Code == item.city).Select(s => s.Id).FirstOrDefault();
