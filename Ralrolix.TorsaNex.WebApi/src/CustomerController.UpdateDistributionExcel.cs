@@ -265,8 +265,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     // The current user's id is resolved from the request; creator fields on the
                     // record are copied from the stored customer, not set here.
                     createer = GetIdPerson();
-                    var creater22 = persons.Where(n => n.Id == createer).Select(s => s.Name).FirstOrDefault();
-                    createerName = creater22;
+                    createerName = persons.Where(n => n.Id == createer).Select(s => s.Name).FirstOrDefault();
                     var updateData = new List<CUS_Customer>();
                     foreach (var item in models)
                     {
