@@ -628,7 +628,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                         // An empty status keeps the stored value. Otherwise 启用 maps to true and
                         // any other text to false. Validation allows only 启用 or 禁用.
-                        var lorkingData = string.IsNullOrWhiteSpace(item.states) ? custData.Status : item.states == "启用" ? true : false;//状态 true 启用 false 禁用
+                        var status = string.IsNullOrWhiteSpace(item.states) ? custData.Status : item.states == "启用" ? true : false;//状态 true 启用 false 禁用
                         // The entity is written whole, so every column not taken from the sheet is
                         // copied from custData to keep its stored value. MicrofilmId is taken from
                         // the sheet even when empty.
@@ -670,7 +670,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             BusinessType = businessType,//业务分类HT
                             BusinessMemo = string.IsNullOrWhiteSpace(item.businessDescribe) ? custData.BusinessMemo : item.businessDescribe,//业务注解
                             CustomerType = string.IsNullOrWhiteSpace(item.custType) ? custData.CustomerType : item.custType == "新" ? true : false,//客户类型
-                            Status = lorkingData,//状态
+                            Status = status,//状态
                             FunnelStatus = FunnelStatus,//漏斗状态
                             visitStage = visitStage,//拜访阶段
                             ApprovalStatus = custData.ApprovalStatus,//审核状态
