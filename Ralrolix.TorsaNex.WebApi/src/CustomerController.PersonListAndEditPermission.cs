@@ -116,8 +116,8 @@ namespace Ralrolix.TorsaNex.WebApi
                 decimal IdPerson = GetIdPerson();
                 // Returns the bare administrator flag for the signed-in person, wrapped as a
                 // success result.
-                var Test = DataControlMethod.GetIsAdmin(IdPerson);
-                return ResultData.Success(Test);
+                var isAdmin = DataControlMethod.GetIsAdmin(IdPerson);
+                return ResultData.Success(isAdmin);
             }
             catch (Exception ex)
             {
