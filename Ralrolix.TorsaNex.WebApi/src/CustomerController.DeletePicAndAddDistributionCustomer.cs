@@ -164,11 +164,11 @@ namespace Ralrolix.TorsaNex.WebApi
 
                     if (param.idAttaList != "" && param.idAttaList != null)
                     {
-                        var gg = param.idAttaList.Split(',');
-                        for (int i = 0; i < gg.Length; i++)
+                        var idattas = param.idAttaList.Split(',');
+                        for (int i = 0; i < idattas.Length; i++)
                         {
 
-                            string idatta = gg[i];
+                            string idatta = idattas[i];
                             BA_Attachment attachment = db.Queryable<BA_Attachment>().First(f => f.Id == Convert.ToDecimal(idatta));
                             attachment.SourceId = id.ToString();
                             db.Updateable<BA_Attachment>(attachment).ExecuteCommand();
