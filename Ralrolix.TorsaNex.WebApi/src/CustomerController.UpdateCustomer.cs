@@ -33,7 +33,7 @@ namespace Ralrolix.TorsaNex.WebApi
         [HttpPost, Route("UpdateCustomer")]
         public object UpdateCustomer([FromForm] UpdateCustoerParamModel param, List<IFormFile> picFileList)
         {
-            int cache = 1;
+            int newCustTypeId = 1;
             try
             {
                 LogHelper.WriteLog(JsonConvert.SerializeObject(param), "编辑客户");
@@ -189,7 +189,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     custData.InfomationSource = param.sourceInfoId.ToString();//信息来源
                     custData.Type = param.typeId;//类型
                     custData.Memo = param.memo;//备注 
-                    custData.CustomerType = param.custTypeId == cache ? true : false;//是否是车企
+                    custData.CustomerType = param.custTypeId == newCustTypeId ? true : false;//是否是车企
                     custData.CustomerSize = param.customerSize;//客户规模
                     custData.BiddingForm = param.biddingForm;//招标平台
                     custData.BiddingMonth = param.biddingMonth;//年招投标次数
