@@ -47,17 +47,17 @@ namespace Ralrolix.TorsaNex.WebApi
                     return ResultData.Fail("当前事业部下该客户已存在，请勿重复添加！");
                 }
                 List<ContactsModel> contactList = JsonConvert.DeserializeObject<List<ContactsModel>>(param.contacts);
-                foreach (var index in contactList)
+                foreach (var contact in contactList)
                 {
-                    if (string.IsNullOrWhiteSpace(index.name))
+                    if (string.IsNullOrWhiteSpace(contact.name))
                     {
                         return ResultData.Fail("客户联系人姓名未填写！");
                     }
-                    if (index.deptTypeId == 0)
+                    if (contact.deptTypeId == 0)
                     {
                         return ResultData.Fail("客户联系人部门类别未选择！");
                     }
-                    if (index.positionType == 0)
+                    if (contact.positionType == 0)
                     {
                         return ResultData.Fail("客户联系人职位类别未选择！");
                     }
