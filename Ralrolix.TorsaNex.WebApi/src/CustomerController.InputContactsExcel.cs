@@ -150,7 +150,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     List<BA_SysEnType> allEntype = db.Queryable<BA_SysEnType>().ToList();
                     List<OR_Person> allPerson = db.Queryable<OR_Person>().ToList();
                     List<AC_SysRoles> allBU = db.Queryable<AC_SysRoles>().ToList();
-                    decimal intetType = allEntype.Where(w => w.Describe == "客户类型" && w.Name == "分销/直供").Select(s => s.Id).FirstOrDefault();
+                    decimal fenTypeId = allEntype.Where(w => w.Describe == "客户类型" && w.Name == "分销/直供").Select(s => s.Id).FirstOrDefault();
                 
                     List<RepeatCustomerModel> listCustomer = new List<RepeatCustomerModel>();
                     List<string> BUNameAll = new List<string>();

@@ -138,7 +138,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                     // This is the id of the "分销/直供" customer type, or 0 when the reference data
                     // lacks that entry.
-                    var idPayTrm = lstBA_SysType.Where(w => w.Describe == "客户类型" && w.Name == "分销/直供").Select(s => s.Id).FirstOrDefault();
+                    var fenTypeId = lstBA_SysType.Where(w => w.Describe == "客户类型" && w.Name == "分销/直供").Select(s => s.Id).FirstOrDefault();
                     var lstRepeatCustomer = new List<RepeatCustomerModel>();
                     var lstCustomer = new List<string>();
                     var lstRepeatBuCustomer = new List<string>();
