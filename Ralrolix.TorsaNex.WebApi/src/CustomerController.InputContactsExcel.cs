@@ -67,7 +67,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     string folderName = "/ImportData";
 
                     // 加上一个新生成的GUID名称
-                    string time = Guid.NewGuid().ToString() + fileExtension;
+                    string fileName = Guid.NewGuid().ToString() + fileExtension;
 
                     // 文件存储的根目录
                     string workingRootDirectory = System.AppDomain.CurrentDomain.BaseDirectory + folderName;
@@ -81,7 +81,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     }
 
                     // 拼接成文件路径(附件查看需要此根目录前面的路径)
-                    string fullPath = workingRootDirectory + separator + time;
+                    string fullPath = workingRootDirectory + separator + fileName;
 
                     // 将文件保存至指定目录
                     using (FileStream fs = new FileStream(fullPath, FileMode.Create))
@@ -298,10 +298,10 @@ namespace Ralrolix.TorsaNex.WebApi
                     #region 数据库操作
                     // All contacts go in with a single insert call, and the result is the number
                     // of rows affected. An empty list means no rows at all were inserted.
-                    int AddCustmoer = db.Insertable(contacts).ExecuteCommand();
+                    int insertCount = db.Insertable(contacts).ExecuteCommand();
 
                   
-                    if (AddCustmoer > 0)
+                    if (insertCount > 0)
                     {
                         return ResultData.Success("导入成功！");
                     }
