@@ -778,14 +778,14 @@ namespace Ralrolix.TorsaNex.WebApi
 
                     }
 
-                    var priceProv = zArea.Where(s => s.Name == item.province)
+                    var provinceId = zArea.Where(s => s.Name == item.province)
                         .Select(s => s.Id).FirstOrDefault();
-                    var priceCity = zArea.Where(s => s.Name == item.city).Select(s => s.Id)
+                    var cityId = zArea.Where(s => s.Name == item.city).Select(s => s.Id)
                         .FirstOrDefault();
                     // A stage name that is blank or not found maps to Id 0.
                     var visitStageId = visitStage.Where(w => w.Name == item.funnelState).FirstOrDefault()?.Id ?? 0;
                     var visitStageId2 = visitStage.Where(w => w.Name == item.visitStage).FirstOrDefault()?.Id ?? 0;
-                    var priceBrand = allList.Where(s => s.ParentId == (BUName == "HT" ? idParentAreaHT : BUName == "PPE" ? idParentAreaPPE : BUName == "AE" ? idParentAreaAE : BUName == "Cleco" ? idParentAreaC : idParentAreaW) && s.Name == item.area)
+                    var areaId = allList.Where(s => s.ParentId == (BUName == "HT" ? idParentAreaHT : BUName == "PPE" ? idParentAreaPPE : BUName == "AE" ? idParentAreaAE : BUName == "Cleco" ? idParentAreaC : idParentAreaW) && s.Name == item.area)
                         .Select(s => s.Id).FirstOrDefault();
 
 
@@ -800,10 +800,10 @@ namespace Ralrolix.TorsaNex.WebApi
                         CusCode = item.custCode,
                         SalesRepresentativer = personId,
                         BusinessDivision = buId,
-                        AreaId = priceBrand,
+                        AreaId = areaId,
                         CompanyName = item.companyName,
-                        Province = priceProv,
-                        City = priceCity,
+                        Province = provinceId,
+                        City = cityId,
                         Address = item.address,
                         Longtiude = loactionInfo?.longitude ?? "",
                         Latitude = loactionInfo?.latitude ?? "",
