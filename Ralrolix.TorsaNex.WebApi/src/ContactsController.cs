@@ -431,13 +431,13 @@ namespace Ralrolix.TorsaNex.WebApi
                     LogHelper.WriteLog("导入3！", "OP");
 
                     var sqlContext = AllCore.sqlContext;
-                    var summaryInfo = sqlContext.Queryable<OR_Person>().ToList();
+                    var persons = sqlContext.Queryable<OR_Person>().ToList();
                     foreach (var item in itemList)
                     {
                         var contanct = sqlContext.Queryable<CUS_Contacts>().First(f=>f.Id== item.contanctid);
                         if (contanct != null)
                         {
-                            var personCount = summaryInfo.Where(w => w.PsnNum == item.salescode).Count();
+                            var personCount = persons.Where(w => w.PsnNum == item.salescode).Count();
                             if (personCount == 0)
                             {
                                 return ResultData.Fail($"销售代表UserID：{item.salescode}，系统无法识别！");
@@ -453,7 +453,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                     foreach (var item in itemList)
                     {
-                        var personid = summaryInfo.Where(w => w.PsnNum == item.salescode).FirstOrDefault().Id;
+                        var personid = persons.Where(w => w.PsnNum == item.salescode).FirstOrDefault().Id;
                         sqlContext.Updateable<CUS_Contacts>().SetColumns(x => new CUS_Contacts()
                         {
                             SalesPersonId = personid
