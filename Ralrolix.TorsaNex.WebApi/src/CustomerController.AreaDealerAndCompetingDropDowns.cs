@@ -224,7 +224,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                 var BUName = GetBUName(param.BUid);//获取BU名称 HT/PPE/AUTO/CWA
 
-                List<GetDropDownListDataModel> SalesStateList = new List<GetDropDownListDataModel>();
+                List<GetDropDownListDataModel> custPowerList = new List<GetDropDownListDataModel>();
                 // Only AUTO has capability levels; every other BU gets an empty list, and a
                 // missing parent row turns it into null.
                 if (BUName == "AUTO")
@@ -232,7 +232,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     var enTypeId = sqlcontext.Queryable<BA_SysEnType>().Where(w => w.Name == "客户能力AUTO").ToList().FirstOrDefault() == null
                         ? 0
                         : sqlcontext.Queryable<BA_SysEnType>().Where(w => w.Name == "客户能力AUTO").ToList().FirstOrDefault().Id;
-                    SalesStateList = enTypeId != 0 ? sqlcontext.Queryable<BA_SysEnType>()
+                    custPowerList = enTypeId != 0 ? sqlcontext.Queryable<BA_SysEnType>()
                         .Where(w => w.IdParent == enTypeId)
                         .Select(s => new GetDropDownListDataModel
                         {
@@ -241,7 +241,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         }).ToList() : null;
                 }
 
-                return ResultData.Success(SalesStateList);
+                return ResultData.Success(custPowerList);
             }
             catch (Exception ex)
             {
