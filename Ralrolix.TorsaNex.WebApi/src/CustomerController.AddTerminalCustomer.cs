@@ -158,7 +158,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     Supplier=param.Supplier,
                 };
 
-                var idCustomer = (int)db.Insertable(cus).ExecuteReturnIdentity();
+                var idCustomer = db.Insertable(cus).ExecuteReturnIdentity();
                 #endregion
                 #region 客户联系人添加
                 if (idCustomer > 0)
