@@ -98,7 +98,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 #endregion
                 #endregion
                 db.BeginTran();
-                #region Vf~06.1-CustomerAdd-客户信息提交
+                #region 客户信息提交
                 var areas = db.Queryable<BA_SysArea>().ToList();
                 #region 客户分类
                 var typeTerminalOrg = dicData.FirstOrDefault(w => w.Name == "终端" && w.Describe == "客户类型").Id;
