@@ -196,9 +196,9 @@ namespace Ralrolix.TorsaNex.WebApi
                         for (int i=0;i<idAttaID.Length;i++)
                         {
                             string idatta = idAttaID[i];
-                            var dataia = db.Queryable<BA_Attachment>().First(f => f.Id == Convert.ToDecimal(idatta));
-                            dataia.SourceId = idCustomer.ToString();
-                            db.Updateable(dataia).ExecuteCommand();
+                            var attachment = db.Queryable<BA_Attachment>().First(f => f.Id == Convert.ToDecimal(idatta));
+                            attachment.SourceId = idCustomer.ToString();
+                            db.Updateable(attachment).ExecuteCommand();
                         }
                     }
                     #endregion
