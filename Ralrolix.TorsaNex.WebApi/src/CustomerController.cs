@@ -37,9 +37,7 @@ namespace Ralrolix.TorsaNex.WebApi
             var sql = "SELECT Id FROM  OR_Person WHERE PsnNum = @PsnNum";
             // Returns 0 when the signed-in PsnNum has no OR_Person row, since FirstOrDefault on
             // decimal gives 0.
-            var idPerson = sqlContext.Ado.SqlQuery<decimal>(sql, new { PsnNum }).FirstOrDefault();
-
-            return idPerson;
+            return sqlContext.Ado.SqlQuery<decimal>(sql, new { PsnNum }).FirstOrDefault();
         }
 
         /// <summary>
@@ -47,19 +45,13 @@ namespace Ralrolix.TorsaNex.WebApi
         /// </summary>
         public string GetBUName(decimal id)
         {
-            string buName;
             var sqlContext = AllCore.sqlContext;
 
 
 
 
             // A missing role or a null BuName both give an empty string.
-            var bu = sqlContext.Queryable<AC_SysRoles>().First(f => f.Id == id)?.BuName ?? "";
-
-
-            buName = bu;
-
-            return buName;
+            return sqlContext.Queryable<AC_SysRoles>().First(f => f.Id == id)?.BuName ?? "";
         }
 
 
