@@ -377,11 +377,10 @@ namespace Ralrolix.TorsaNex.WebApi
                 {
                     return ResultData.Fail("当前人员不是管理员无法修改销售代表！");
                 }
-                var files = file;
-                if (files.Length > 0)
+                if (file.Length > 0)
                 {
                     LogHelper.WriteLog("导入！", "OP");
-                    string extension = Path.GetExtension(files.FileName);
+                    string extension = Path.GetExtension(file.FileName);
                     var fileName = Guid.NewGuid().ToString() + extension;//随机一个文件名
                     string uploadfile = "/ImportData";//保存上传文件的文件夹地址
                     string uploadpath = AppDomain.CurrentDomain.BaseDirectory + uploadfile;//文件夹地址 
@@ -392,7 +391,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     var path = uploadpath + "/" + fileName;//文件保存最终地址
                     using (FileStream fs = new FileStream(path, FileMode.Create))
                     {
-                        files.CopyTo(fs);
+                        file.CopyTo(fs);
                     }
                     //对文件处理
                     FileStream filestream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);

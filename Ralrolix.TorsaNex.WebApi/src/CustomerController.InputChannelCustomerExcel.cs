@@ -42,10 +42,9 @@ namespace Ralrolix.TorsaNex.WebApi
             {
                 #region 字典/参数
 
-                var objInfo = file;
                 // An empty upload is rejected before anything is written to disk or read from the
                 // database.
-                if (objInfo.Length <= 0)
+                if (file.Length <= 0)
                 {
                     resData = ResultData.Fail("请选择要导入的Excel文件");
                     return resData;
@@ -85,7 +84,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                 #region 读取Excel
 
-                var fileExt = Path.GetExtension(objInfo.FileName);
+                var fileExt = Path.GetExtension(file.FileName);
                 // The upload is saved under a fresh GUID name with its original extension, so
                 // concurrent imports never write to the same file.
                 var fileName = Guid.NewGuid().ToString() + fileExt;
@@ -101,7 +100,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 var Filesurl = path + "/" + fileName;
                 using (FileStream fs = new FileStream(Filesurl, FileMode.Create))
                 {
-                    objInfo.CopyTo(fs);
+                    file.CopyTo(fs);
                 }
                 var fileStream = new FileStream(Filesurl, FileMode.Open, FileAccess.Read, FileShare.Read);
                 //声明字节长数组用于存储读取到的文件内容

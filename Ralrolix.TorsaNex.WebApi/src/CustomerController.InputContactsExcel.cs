@@ -42,13 +42,12 @@ namespace Ralrolix.TorsaNex.WebApi
         {
             try
             {
-                IFormFile files = file;
 
                 // 分割符
                 string separator = "/";
 
                 // A zero-length upload is refused before anything is written to disk.
-                if (files.Length > 0)
+                if (file.Length > 0)
                 {
                     #region 变量
 
@@ -61,7 +60,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     #region 读取附件
 
                     // 获取文件扩展名(Path得到的是系统通用格式的字符串)
-                    string fileExtension = System.IO.Path.GetExtension(files.FileName);
+                    string fileExtension = System.IO.Path.GetExtension(file.FileName);
 
                     // 文件夹名称, 如果为null根目录下
                     string folderName = "/ImportData";
@@ -86,7 +85,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     // 将文件保存至指定目录
                     using (FileStream fs = new FileStream(fullPath, FileMode.Create))
                     {
-                        files.CopyTo(fs);
+                        file.CopyTo(fs);
                     }
 
                     // The saved file is read fully into memory and the handle closed, so the

@@ -40,12 +40,11 @@ namespace Ralrolix.TorsaNex.WebApi
             // failure carrying only its message text.
             try
             {
-                var upFile = file;
                 // A zero-length upload skips all processing and falls through to the "choose an
                 // Excel file" failure at the end.
-                if (upFile.Length > 0)
+                if (file.Length > 0)
                 {
-                    var filefullname = Path.GetExtension(upFile.FileName);
+                    var filefullname = Path.GetExtension(file.FileName);
                     // A new GUID file name keeps concurrent uploads from overwriting each other,
                     // while the original extension is kept.
                     var filename = Guid.NewGuid().ToString() + filefullname;
@@ -60,7 +59,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                     using (FileStream fs = new FileStream(filesimg, FileMode.Create))
                     {
-                        upFile.CopyTo(fs);
+                        file.CopyTo(fs);
                     }
 
                     // The saved file is read into memory and its stream closed before parsing, so

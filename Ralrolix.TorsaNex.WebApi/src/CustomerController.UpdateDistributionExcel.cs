@@ -40,12 +40,11 @@ namespace Ralrolix.TorsaNex.WebApi
             // there can leave contacts moved without the customer update.
             try
             {
-                var fileRead = file;
                 // An empty upload is answered with a message asking the user to pick an Excel
                 // file.
-                if (fileRead.Length > 0)
+                if (file.Length > 0)
                 {
-                    var fileFormat = Path.GetExtension(fileRead.FileName);//获取文件的格式
+                    var fileFormat = Path.GetExtension(file.FileName);//获取文件的格式
                     var fileFullName = Guid.NewGuid().ToString() + fileFormat;// 文件新的名字
                     string uploadPath = "/ImportData";
                     var filePath = AppDomain.CurrentDomain.BaseDirectory + uploadPath;
@@ -58,7 +57,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     // 复制文件，path为复制的目录下带有文件才code名称的路径
                     using (var stream = new FileStream(path, FileMode.Create))
                     {
-                        fileRead.CopyTo(stream);
+                        file.CopyTo(stream);
                     }
                     /*上面的都是复制文件到我们的电脑上去*/
                     FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);

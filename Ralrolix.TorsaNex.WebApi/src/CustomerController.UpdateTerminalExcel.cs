@@ -58,11 +58,10 @@ namespace Ralrolix.TorsaNex.WebApi
             {
                 LogHelper.WriteLog("进入终端客户 更新导入", "OP");
                 //调用方法，读取excel文件
-                IFormFile excelFile = file;
                 // An empty upload is rejected before anything is written to disk.
-                if (excelFile.Length > 0)
+                if (file.Length > 0)
                 {
-                    string fileType = System.IO.Path.GetExtension(excelFile.FileName);
+                    string fileType = System.IO.Path.GetExtension(file.FileName);
                     // A GUID file name keeps uploads that arrive at the same time from overwriting
                     // each other's temporary files. The original extension is kept.
                     string NewName = Guid.NewGuid().ToString() + fileType;
@@ -78,7 +77,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                     using (System.IO.FileStream fs = new System.IO.FileStream(StringPath, System.IO.FileMode.Create))
                     {
-                        excelFile.CopyTo(fs);
+                        file.CopyTo(fs);
                     }
                     System.IO.FileStream stream = new System.IO.FileStream(StringPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
                     byte[] bytes = new byte[stream.Length];
