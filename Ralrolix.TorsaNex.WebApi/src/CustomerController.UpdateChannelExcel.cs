@@ -70,8 +70,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     stream.Read(bytes, 0, bytes.Length);
                     stream.Close();
                     //文件内存流初始化
-                    Stream fileStream = null;
-                    fileStream = new System.IO.MemoryStream(bytes);
+                    Stream fileStream = new System.IO.MemoryStream(bytes);
 
                     // 注册代码页编码提供程序 - 支持GB2312
                     Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
