@@ -560,14 +560,13 @@ namespace Ralrolix.TorsaNex.WebApi
                         var typeId = listBA_SysEnType.Where(w => w.Describe == "客户类型" && w.Name == "渠道").Select(s => s.Id).FirstOrDefault();
 
                         //上级分销客户
-                        CUS_Customer listCUSCustomers = null;
+                        CUS_Customer distributorCust = null;
                         if (!string.IsNullOrWhiteSpace(item.distributor))
                         {
-                            listCUSCustomers = sqlContext.Queryable<CUS_Customer>().Where(w => w.CustomerTypeId == fenTypeId && w.CompanyName == item.distributor).First();
+                            distributorCust = sqlContext.Queryable<CUS_Customer>().Where(w => w.CustomerTypeId == fenTypeId && w.CompanyName == item.distributor).First();
                         }
                         // null here means no parent distributor was named or found. The SAP code,
                         // invoice date and parent Id are then kept from the stored customer.
-                        var listCUSCustomer = listCUSCustomers;
                         //经销商HT/PPE ID，AUTO ID，CWA ID//经销商类型
                         string distributorType = string.IsNullOrWhiteSpace(item.dealerType) ? custData.DistributorType : listBA_SysEnType.Where(w => w.ParentId == (BUName == "AE" ? idParentAUTO : BUName == "HT" || BUName == "PPE" ? idParentHTPPE : idParentCWA) && w.Name == item.dealerType).Select(s => s.Id).FirstOrDefault().ToString();
 
@@ -651,9 +650,9 @@ namespace Ralrolix.TorsaNex.WebApi
                             PostCode = string.IsNullOrWhiteSpace(item.zipCode) ? custData.PostCode : item.zipCode,//邮编
                             Nature = idNature,//公司性质
                             CustomerTypeId = typeId,//经销商类型ID
-                            SAPCode = listCUSCustomer is null ? custData.SAPCode : listCUSCustomer.SAPCode ?? "",//经销商ERP端客户号
-                            OpenAccountData = listCUSCustomer is null ? custData.OpenAccountData : listCUSCustomer.OpenAccountData,//开发票日期
-                            Distributor = listCUSCustomer is null ? custData.Distributor : listCUSCustomer?.Id ?? 0,//上级客户ID
+                            SAPCode = distributorCust is null ? custData.SAPCode : distributorCust.SAPCode ?? "",//经销商ERP端客户号
+                            OpenAccountData = distributorCust is null ? custData.OpenAccountData : distributorCust.OpenAccountData,//开发票日期
+                            Distributor = distributorCust is null ? custData.Distributor : distributorCust?.Id ?? 0,//上级客户ID
                             RegisteredCapital = string.IsNullOrWhiteSpace(item.fundAmount) ? custData.RegisteredCapital : Convert.ToDecimal(item.fundAmount),//注册资金（万）
                             DistributorType = distributorType,//经销商类型HT/PPE ID，AUTO ID，CWA ID
                             LegalPerson = string.IsNullOrWhiteSpace(item.legalPerson) ? custData.LegalPerson : item.legalPerson,//法人代表
