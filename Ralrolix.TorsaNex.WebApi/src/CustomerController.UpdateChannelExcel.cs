@@ -44,10 +44,10 @@ namespace Ralrolix.TorsaNex.WebApi
                 // Excel file" failure at the end.
                 if (file.Length > 0)
                 {
-                    var filefullname = Path.GetExtension(file.FileName);
+                    var fileExt = Path.GetExtension(file.FileName);
                     // A new GUID file name keeps concurrent uploads from overwriting each other,
                     // while the original extension is kept.
-                    var filename = Guid.NewGuid().ToString() + filefullname;
+                    var filename = Guid.NewGuid().ToString() + fileExt;
 
                     var directorypath = "/ImportData";
                     var directory = AppDomain.CurrentDomain.BaseDirectory + directorypath;
@@ -55,16 +55,16 @@ namespace Ralrolix.TorsaNex.WebApi
                     {
                         Directory.CreateDirectory(directory);
                     }
-                    var filesimg = directory + "/" + filename;
+                    var filePath = directory + "/" + filename;
 
-                    using (FileStream fs = new FileStream(filesimg, FileMode.Create))
+                    using (FileStream fs = new FileStream(filePath, FileMode.Create))
                     {
                         file.CopyTo(fs);
                     }
 
                     // The saved file is read into memory and its stream closed before parsing, so
                     // the handle is released before the file is deleted below.
-                    FileStream stream = new FileStream(filesimg, FileMode.Open, FileAccess.Read, FileShare.Read);
+                    FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                     //建立内存流
                     byte[] bytes = new byte[stream.Length];
                     stream.Read(bytes, 0, bytes.Length);
@@ -129,7 +129,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             listInputChannelCustomerModel.Add(m);
                         } 
                     }
-                    System.IO.File.Delete(filesimg);
+                    System.IO.File.Delete(filePath);
 
                     // All reference tables are loaded once in full, so the per-row checks below
                     // run in memory rather than querying per row.
