@@ -526,7 +526,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     // further in this method.
                     var idPerson = GetIdPerson();
 
-                    var idPersons = listPerson.Where(e => e.IdUserActive == idPerson).Select(s => s.Name).FirstOrDefault();
+                    var personName = listPerson.Where(e => e.IdUserActive == idPerson).Select(s => s.Name).FirstOrDefault();
 
                     List<CUS_Customer> listCUS_Customers = new List<CUS_Customer>();
                     foreach (var item in listInputChannelCustomerModel)
