@@ -147,13 +147,13 @@ namespace Ralrolix.TorsaNex.WebApi
                     {
                         // Lookup is by customer code alone; if the code appears more than once,
                         // the first match is used.
-                        var getBuId = custDatas.Where(w => w.CusCode == item.custCode).FirstOrDefault();
-                        if (getBuId != null)
+                        var custData = custDatas.Where(w => w.CusCode == item.custCode).FirstOrDefault();
+                        if (custData != null)
                         {
                             // A blank division cell falls back to the customer's stored division
                             // name; FirstOrDefault() throws if that stored id has no matching
                             // role, and the catch block returns the exception message.
-                            var BUName = string.IsNullOrWhiteSpace(item.BUName) ? roles.Where(w => w.Id == getBuId.BusinessDivision).FirstOrDefault().Name : item.BUName;
+                            var BUName = string.IsNullOrWhiteSpace(item.BUName) ? roles.Where(w => w.Id == custData.BusinessDivision).FirstOrDefault().Name : item.BUName;
                             if (!string.IsNullOrWhiteSpace(item.states))
                             {
                                 if (item.states == "启用" || item.states == "禁用") { }
@@ -182,7 +182,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             {
                                 var buId = roles.Where(s => s.Name == BUName).Select(s => s.Id).FirstOrDefault();
                                 var custName = custDatas.Where(s => s.BusinessDivision == buId && s.CompanyName == item.companyName).Count();
-                                if (custName > 0 && getBuId.CompanyName != item.companyName)
+                                if (custName > 0 && custData.CompanyName != item.companyName)
                                 {
                                     return ResultData.Fail("事业部：" + BUName + "，已存在分销/直供客户：" + item.companyName);
                                 }
