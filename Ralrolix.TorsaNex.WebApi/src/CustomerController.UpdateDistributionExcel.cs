@@ -181,8 +181,8 @@ namespace Ralrolix.TorsaNex.WebApi
                             if (!string.IsNullOrWhiteSpace(item.companyName))
                             {
                                 var buId = roles.Where(s => s.Name == BUName).Select(s => s.Id).FirstOrDefault();
-                                var custName = custDatas.Where(s => s.BusinessDivision == buId && s.CompanyName == item.companyName).Count();
-                                if (custName > 0 && custData.CompanyName != item.companyName)
+                                var nameCount = custDatas.Where(s => s.BusinessDivision == buId && s.CompanyName == item.companyName).Count();
+                                if (nameCount > 0 && custData.CompanyName != item.companyName)
                                 {
                                     return ResultData.Fail("事业部：" + BUName + "，已存在分销/直供客户：" + item.companyName);
                                 }
