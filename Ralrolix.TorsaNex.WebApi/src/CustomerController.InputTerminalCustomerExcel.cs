@@ -69,7 +69,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     IApplication application = package.Excel;
                     IWorkbook workbook = application.Workbooks.Open(myStream);
                     IWorksheet worksheet = workbook.Worksheets[0];
-                    List<InputTerminalCustomerModel> lstUserInfo = new List<InputTerminalCustomerModel>();
+                    List<InputTerminalCustomerModel> lstTerminalCustomer = new List<InputTerminalCustomerModel>();
 
                     //从第2行开始
                     for (int row = 2; row <= worksheet.Rows.Length; row++)
@@ -118,7 +118,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         {
                             continue;
                         }
-                        lstUserInfo.Add(exmInput);
+                        lstTerminalCustomer.Add(exmInput);
                     }
                     //删除文件
                     System.IO.File.Delete(filePath);
@@ -158,7 +158,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     decimal idParentAreaW = lstBA_SysType.Where(w => w.Describe == "地区/组织Weller" && w.Name == "地区/组织Weller").Select(s => s.Id).FirstOrDefault();
 
                     //检查导入的终端客户列表是否有错误
-                    foreach (var item in lstUserInfo)
+                    foreach (var item in lstTerminalCustomer)
                     {
                         // Validation stops at the first failing row and returns one message, and
                         // nothing is written. The message names the field but not the row, so the
@@ -409,7 +409,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         // This counts the company name across the whole file, regardless of
                         // business division. Each name and BU pair is recorded only once, so three
                         // copies give one entry.
-                        var repeatCompany = lstUserInfo.Where(w => w.companyName == item.companyName).Count();
+                        var repeatCompany = lstTerminalCustomer.Where(w => w.companyName == item.companyName).Count();
                         if (repeatCompany > 1)
                         {
                             if (lstRepeatCustomer.Where(w => w.company == item.companyName &&w.buName==item.BUName).Count() == 0)
@@ -420,7 +420,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 });
                             }
                         }
-                        var repeatBucustCode = lstUserInfo.Where(w => w.custCode == item.custCode).Count();
+                        var repeatBucustCode = lstTerminalCustomer.Where(w => w.custCode == item.custCode).Count();
                         if (repeatBucustCode > 1)
                         {
                             if (lstRepeatBuCustomer.Contains(item.custCode) == false)
@@ -457,7 +457,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     // The creator name is null when the logged-in person id is not in OR_Person.
                     var person = lstOR_Person.Where(w => w.Id == idPerson).Select(s => s.Name).FirstOrDefault();
                     var lstCusData = new List<CUS_Customer>();
-                    foreach (var item in lstUserInfo)
+                    foreach (var item in lstTerminalCustomer)
                     {
                         //销售代表BU
                         string yuanBUName = lstAC_SysRoles.FirstOrDefault(w => w.Id == Convert.ToDecimal(item.salesUserId))?.BuName;
