@@ -65,8 +65,8 @@ namespace Ralrolix.TorsaNex.WebApi
                     //注册编码提供程序
                     Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
                     //引用Syncfusion.XlsIO内的ExcelEngine方法
-                    var package = new ExcelEngine();
-                    IApplication application = package.Excel;
+                    var excelEngine = new ExcelEngine();
+                    IApplication application = excelEngine.Excel;
                     IWorkbook workbook = application.Workbooks.Open(myStream);
                     IWorksheet worksheet = workbook.Worksheets[0];
                     List<InputTerminalCustomerModel> lstTerminalCustomer = new List<InputTerminalCustomerModel>();
