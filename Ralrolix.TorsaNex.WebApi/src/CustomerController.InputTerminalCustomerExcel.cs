@@ -491,7 +491,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         decimal type = lstBA_SysType.Where(w => w.ParentId == typeIds && w.Name == item.type).Select(s => s.Id).FirstOrDefault();
                         //信息来源
                         decimal infomationSource = lstBA_SysType.Where(w => w.ParentId == idParentSourceInfo && w.Name == item.sourceInfo).Select(s => s.Id).FirstOrDefault();
-                        string Channel = "";
+                        string competingGoodsIds = "";
                         if (!string.IsNullOrWhiteSpace(item.cP_Terminal))
                         {
                             string[] CP_Terminal = item.cP_Terminal.Replace(",", "，").Split('，');
@@ -509,10 +509,10 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (lst.Count() > 0)
                             {
-                                Channel = string.Join(",", lst);
+                                competingGoodsIds = string.Join(",", lst);
                             }
                         }
-                        string C_Brand = "";
+                        string goodsTypeIds = "";
                         if (!string.IsNullOrWhiteSpace(item.goodsType))
                         {
                             string[] goodsType = item.goodsType.Replace(",", "，").Split('，');
@@ -527,7 +527,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (lst.Count() > 0)
                             {
-                                C_Brand = string.Join(",", lst);
+                                goodsTypeIds = string.Join(",", lst);
                             }
                         }
                         string productDemand = "";
@@ -573,8 +573,8 @@ namespace Ralrolix.TorsaNex.WebApi
                             Scale = item.scale == "" ? 0 : Convert.ToDecimal(item.scale),
                             Industry = Industry,
                             AnnualPurchasingVolum = item.yearProcurement == "" ? 0 : Convert.ToDecimal(item.yearProcurement),
-                            TeminalCompetingGoods = Channel,
-                            GoodsTypeId = C_Brand,
+                            TeminalCompetingGoods = competingGoodsIds,
+                            GoodsTypeId = goodsTypeIds,
                             GoodsAmount = item.goodsAmount == "" ? 0 : Convert.ToDecimal(item.goodsAmount),
                             TeminalLevel = teminalLevel == 0 ? null : teminalLevel + "",
                             ProductDemand = productDemand,
