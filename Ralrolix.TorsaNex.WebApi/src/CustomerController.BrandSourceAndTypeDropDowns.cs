@@ -159,7 +159,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 SqlSugarScope db = AllCore.sqlContext;
                 // This stays an empty list for business units outside the two branches below. It
                 // becomes null when the matching category parent is missing.
-                List<GetDropDownListDataModel> GetDropDownListDataModel = new List<GetDropDownListDataModel>();
+                List<GetDropDownListDataModel> typeList = new List<GetDropDownListDataModel>();
                 List<BA_SysEnType> BA_SysEnTypeList = db.Queryable<BA_SysEnType>().ToList();
                 var BUName = GetBUName(param.BUid);
                 // HT, PPE and CWA share one category parent, while AUTO has its own. Because the
@@ -167,7 +167,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 if (BUName == "HT" || BUName == "PPE" || BUName == "CWA")
                 {
                     var companyTypeId = BA_SysEnTypeList.ToList().Where(w => w.Name == "分类HT/PPE/CWA").ToList().FirstOrDefault() == null ? 0 : BA_SysEnTypeList.ToList().Where(w => w.Name == "分类HT/PPE/CWA").ToList().FirstOrDefault().Id;
-                    GetDropDownListDataModel = (companyTypeId == 0 ? null : BA_SysEnTypeList.Where(w => w.IdParent == companyTypeId).Select(s => new GetDropDownListDataModel
+                    typeList = (companyTypeId == 0 ? null : BA_SysEnTypeList.Where(w => w.IdParent == companyTypeId).Select(s => new GetDropDownListDataModel
                     {
                         Id = s.Id,
                         name = s.Name
@@ -177,7 +177,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 {
                     var companyTypeId = BA_SysEnTypeList.ToList().Where(w => w.Name == "分类AUTO").ToList().FirstOrDefault() == null ? 0 : BA_SysEnTypeList.ToList().Where(w => w.Name == "分类AUTO").ToList().FirstOrDefault().Id;
 
-                    GetDropDownListDataModel = (companyTypeId == 0 ? null : BA_SysEnTypeList.Where(w => w.IdParent == companyTypeId).Select(s => new GetDropDownListDataModel
+                    typeList = (companyTypeId == 0 ? null : BA_SysEnTypeList.Where(w => w.IdParent == companyTypeId).Select(s => new GetDropDownListDataModel
                     {
                         Id = s.Id,
                         name = s.Name
@@ -185,7 +185,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 }
 
 
-                return ResultData.Success(GetDropDownListDataModel);
+                return ResultData.Success(typeList);
             }
             catch (Exception ex)
             {
@@ -200,27 +200,27 @@ namespace Ralrolix.TorsaNex.WebApi
         {
             try
             {
-                List<GetDropDownListDataModel> GetDropDownListDataModel = new List<GetDropDownListDataModel>();
+                List<GetDropDownListDataModel> sharingList = new List<GetDropDownListDataModel>();
                 // The sharing options are fixed here with ids 1 to 3 and are never read from the
                 // database, so the ids must match whatever consumers store.
-                GetDropDownListDataModel.Add(new GetDropDownListDataModel
+                sharingList.Add(new GetDropDownListDataModel
                 {
                     Id = 1,
                     name = "共享A"
                 });
-                GetDropDownListDataModel.Add(new GetDropDownListDataModel
+                sharingList.Add(new GetDropDownListDataModel
                 {
                     Id = 2,
                     name = "共享B",
                 });
-                GetDropDownListDataModel.Add(new GetDropDownListDataModel
+                sharingList.Add(new GetDropDownListDataModel
                 {
                     Id = 3,
                     name = "共享C",
                 });
 
 
-                return ResultData.Success(GetDropDownListDataModel);
+                return ResultData.Success(sharingList);
             }
             catch (Exception ex)
             {
@@ -236,21 +236,21 @@ namespace Ralrolix.TorsaNex.WebApi
             {
                 SqlSugarScope db = AllCore.sqlContext;
 
-                List<GetDropDownListDataModel> GetDropDownListDataModel = new List<GetDropDownListDataModel>();
-                GetDropDownListDataModel.Add(new GetDropDownListDataModel
+                List<GetDropDownListDataModel> custTypeList = new List<GetDropDownListDataModel>();
+                custTypeList.Add(new GetDropDownListDataModel
                 {
                     Id = 1,
                     name = "新"
                 });
                 // An old customer uses Id 0 and a new one uses 1, so consumers should not treat 0
                 // as "unset" for this list.
-                GetDropDownListDataModel.Add(new GetDropDownListDataModel
+                custTypeList.Add(new GetDropDownListDataModel
                 {
                     Id = 0,
                     name = "老",
                 });
                
-                return ResultData.Success(GetDropDownListDataModel);
+                return ResultData.Success(custTypeList);
             }
             catch (Exception ex)
             {
