@@ -40,7 +40,7 @@ namespace Ralrolix.TorsaNex.WebApi
                 var db = AllCore.sqlContext;
 
                 LogHelper.WriteLog("客户类型：" + param.custTypeId, "OP");
-                var customerDataList= db.Queryable<BA_SysEnType>().ToList();
+                var enTypes= db.Queryable<BA_SysEnType>().ToList();
 
                 decimal buId = param.pUId;
                 CUS_Customer model = db.Queryable<CUS_Customer>().First(w => w.BusinessDivision == buId && w.CompanyName == param.companyName);
@@ -79,7 +79,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
              
 
-                var custtypeid = customerDataList.FirstOrDefault(w => w.Name == "渠道" && w.Describe == "客户类型")?.Id ?? 0;
+                var custtypeid = enTypes.FirstOrDefault(w => w.Name == "渠道" && w.Describe == "客户类型")?.Id ?? 0;
 
 
                 var idPerson = GetIdPerson();
@@ -189,13 +189,13 @@ namespace Ralrolix.TorsaNex.WebApi
                         LogHelper.WriteLog("88", "OP");
 
                         var createPersonRole = db.Queryable<AC_SysRoles>().First(f => f.Id == param.pUId)?.Name ?? "";
-                        var companyTypeName = customerDataList.FirstOrDefault(f => f.Id == param.companyTypeId)?.Name ?? "";
-                        var areaRegName = customerDataList.FirstOrDefault(f => f.Id == param.area)?.Name ?? "";
+                        var companyTypeName = enTypes.FirstOrDefault(f => f.Id == param.companyTypeId)?.Name ?? "";
+                        var areaRegName = enTypes.FirstOrDefault(f => f.Id == param.area)?.Name ?? "";
                         var salesPerson = db.Queryable<OR_Person>().First(f => f.Id == param.sales)?.Name ?? "";
                         var distributorName = db.Queryable<CUS_Customer>().First(f => f.Id == param.distributorId)?.CompanyName ?? "";
-                        var dealerTypeName = customerDataList.FirstOrDefault(f => f.Id == param.dealerTypeId)?.Name ?? "";
-                        var levelName= customerDataList.FirstOrDefault(f => f.Id == param.levelId)?.Name ?? "";
-                        var businessTypeName = customerDataList.FirstOrDefault(f => f.Id == param.businessTypeId)?.Name ?? "";
+                        var dealerTypeName = enTypes.FirstOrDefault(f => f.Id == param.dealerTypeId)?.Name ?? "";
+                        var levelName= enTypes.FirstOrDefault(f => f.Id == param.levelId)?.Name ?? "";
+                        var businessTypeName = enTypes.FirstOrDefault(f => f.Id == param.businessTypeId)?.Name ?? "";
                         var cusBrandIds = (param.cP_ChannelId ?? "").Split(",");
                         var idList = new List<decimal>();
                         if (cusBrandIds.Count() != 0)
@@ -226,7 +226,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 }
                             }
                         }
-                        var cusPowerList = customerDataList.Where(w=>idPowerList.Contains(w.Id)).Select(s => s.Name).ToList();
+                        var cusPowerList = enTypes.Where(w=>idPowerList.Contains(w.Id)).Select(s => s.Name).ToList();
                         var nameList = string.Join("、", cusPowerList);
 
                         Dictionary<string, string> dicProInfo = new Dictionary<string, string>
@@ -264,8 +264,8 @@ namespace Ralrolix.TorsaNex.WebApi
                         List<Dictionary<string, string>> dicCostSub = new List<Dictionary<string, string>>();
                         foreach (var item in contactsList)
                         {
-                            string deptTypeName = customerDataList.FirstOrDefault(f => f.Id == item.deptTypeId)?.Name ?? "";
-                            string posTypeName = customerDataList.FirstOrDefault(f => f.Id == item.positionType)?.Name ?? "";
+                            string deptTypeName = enTypes.FirstOrDefault(f => f.Id == item.deptTypeId)?.Name ?? "";
+                            string posTypeName = enTypes.FirstOrDefault(f => f.Id == item.positionType)?.Name ?? "";
                             dicCostSub.Add(new Dictionary<string, string>
                             {
                                 {"姓名",item.name},
