@@ -200,11 +200,11 @@ namespace Ralrolix.TorsaNex.WebApi
                         var idList = new List<decimal>();
                         if (cusBrandIds.Count() != 0)
                         {
-                            foreach (string brandIds in cusBrandIds)
+                            foreach (string brandId in cusBrandIds)
                             {
-                                if (!string.IsNullOrEmpty(brandIds))
+                                if (!string.IsNullOrEmpty(brandId))
                                 {
-                                    idList.Add(Convert.ToDecimal(brandIds));
+                                    idList.Add(Convert.ToDecimal(brandId));
                                 }
                             }
                         }
@@ -218,11 +218,11 @@ namespace Ralrolix.TorsaNex.WebApi
                         var idPowerList = new List<decimal>();
                         if (cusPowerIds != null && cusPowerIds.Count() !=0)
                         {
-                            foreach (string CusPowerIds in cusPowerIds)
+                            foreach (string cusPowerId in cusPowerIds)
                             {
-                                if (!string.IsNullOrEmpty(CusPowerIds))
+                                if (!string.IsNullOrEmpty(cusPowerId))
                                 {
-                                    idPowerList.Add(Convert.ToDecimal(CusPowerIds));
+                                    idPowerList.Add(Convert.ToDecimal(cusPowerId));
                                 }
                             }
                         }
