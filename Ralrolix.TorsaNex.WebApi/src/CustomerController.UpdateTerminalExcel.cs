@@ -151,7 +151,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                     // Reference tables are loaded into memory once, so the checks for each row do
                     // not query the database again. The company-name and type checks still do.
-                    var orLists = sqlClient.Queryable<BA_SysEnType>().ToList();
+                    var enTypes = sqlClient.Queryable<BA_SysEnType>().ToList();
                     var VisitStageList = sqlClient.Queryable<DV_VisitStage>().ToList();
                     var baSysAreaLists = sqlClient.Queryable<BA_SysArea>().ToList();
                     var oRPersonDatas = sqlClient.Queryable<OR_Person>().ToList();
@@ -166,15 +166,15 @@ namespace Ralrolix.TorsaNex.WebApi
                     // Each of these finds the Id of a parent category entry. When an entry is
                     // missing, FirstOrDefault gives 0, and the child lookups then compare against
                     // a ParentId of 0.
-                    var idParentNature = orLists.Where(w=>w.Describe == "公司性质" && w.Name == "公司性质").Select(s => s.Id).FirstOrDefault();
-                    var idParentZhongLevel = orLists.Where(w => w.Describe == "终端级别" && w.Name=="终端级别").Select(s => s.Id).FirstOrDefault();
-                    var idParentSourceInfo = orLists.Where(w => w.Describe == "信息来源" && w.Name == "信息来源").Select(s => s.Id).FirstOrDefault();
-                    var typeIds = orLists.Where(w => w.Describe == "客户类型" && w.Name == "终端").Select(s => s.Id).FirstOrDefault();
-                    var idParentAreaHT = orLists.Where(w => w.Describe == "地区/组织HT" && w.Name == "地区/组织HT").Select(s => s.Id).FirstOrDefault();
-                    var idParentAreaPPE = orLists.Where(w => w.Describe == "地区/组织PPE" && w.Name == "地区/组织PPE").Select(s => s.Id).FirstOrDefault();
-                    var idParentAreaAE = orLists.Where(w => w.Describe == "地区/组织AE" && w.Name == "地区/组织AE").Select(s => s.Id).FirstOrDefault();
-                    var idParentAreaC = orLists.Where(w => w.Describe == "地区/组织Cleco" && w.Name == "地区/组织Cleco").Select(s => s.Id).FirstOrDefault();
-                    var idParentAreaW = orLists.Where(w => w.Describe == "地区/组织Weller" && w.Name == "地区/组织Weller").Select(s => s.Id).FirstOrDefault();
+                    var idParentNature = enTypes.Where(w=>w.Describe == "公司性质" && w.Name == "公司性质").Select(s => s.Id).FirstOrDefault();
+                    var idParentZhongLevel = enTypes.Where(w => w.Describe == "终端级别" && w.Name=="终端级别").Select(s => s.Id).FirstOrDefault();
+                    var idParentSourceInfo = enTypes.Where(w => w.Describe == "信息来源" && w.Name == "信息来源").Select(s => s.Id).FirstOrDefault();
+                    var typeIds = enTypes.Where(w => w.Describe == "客户类型" && w.Name == "终端").Select(s => s.Id).FirstOrDefault();
+                    var idParentAreaHT = enTypes.Where(w => w.Describe == "地区/组织HT" && w.Name == "地区/组织HT").Select(s => s.Id).FirstOrDefault();
+                    var idParentAreaPPE = enTypes.Where(w => w.Describe == "地区/组织PPE" && w.Name == "地区/组织PPE").Select(s => s.Id).FirstOrDefault();
+                    var idParentAreaAE = enTypes.Where(w => w.Describe == "地区/组织AE" && w.Name == "地区/组织AE").Select(s => s.Id).FirstOrDefault();
+                    var idParentAreaC = enTypes.Where(w => w.Describe == "地区/组织Cleco" && w.Name == "地区/组织Cleco").Select(s => s.Id).FirstOrDefault();
+                    var idParentAreaW = enTypes.Where(w => w.Describe == "地区/组织Weller" && w.Name == "地区/组织Weller").Select(s => s.Id).FirstOrDefault();
                     #endregion
                     LogHelper.WriteLog("导入报错1", "OP");
                     #region 数据校验
@@ -240,7 +240,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             {
                                 if (BUName == "HT")
                                 {
-                                    var dataCount = orLists.Where(w => w.Describe == "地区/组织HT" && w.Name == item.area).Count();
+                                    var dataCount = enTypes.Where(w => w.Describe == "地区/组织HT" && w.Name == item.area).Count();
                                     if (dataCount == 0)
                                     {
                                         return ResultData.Fail("事业部：" + BUName + "，不存在地区/组织：" + item.area);
@@ -248,7 +248,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 }
                                 if (BUName == "PPE")
                                 {
-                                    var dataCount = orLists.Where(w => w.Describe == "地区/组织PPE" && w.Name == item.area).Count();
+                                    var dataCount = enTypes.Where(w => w.Describe == "地区/组织PPE" && w.Name == item.area).Count();
                                     if (dataCount == 0)
                                     {
                                         return ResultData.Fail("事业部：" + BUName + "，不存在地区/组织：" + item.area);
@@ -256,7 +256,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 }
                                 if (BUName == "AE")
                                 {
-                                    var dataCount = orLists.Where(w => w.Describe == "地区/组织AE" && w.Name == item.area).Count();
+                                    var dataCount = enTypes.Where(w => w.Describe == "地区/组织AE" && w.Name == item.area).Count();
                                     if (dataCount == 0)
                                     {
                                         return ResultData.Fail("事业部：" + BUName + "，不存在地区/组织：" + item.area);
@@ -264,7 +264,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 }
                                 if (BUName == "Cleco")
                                 {
-                                    var dataCount = orLists.Where(w => w.Describe == "地区/组织Cleco" && w.Name == item.area).Count();
+                                    var dataCount = enTypes.Where(w => w.Describe == "地区/组织Cleco" && w.Name == item.area).Count();
                                     if (dataCount == 0)
                                     {
                                         return ResultData.Fail("事业部：" + BUName + "，不存在地区/组织：" + item.area);
@@ -272,7 +272,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 }
                                 if (BUName == "Weller")
                                 {
-                                    var dataCount = orLists.Where(w => w.Describe == "地区/组织Weller" && w.Name == item.area).Count();
+                                    var dataCount = enTypes.Where(w => w.Describe == "地区/组织Weller" && w.Name == item.area).Count();
                                     if (dataCount == 0)
                                     {
                                         return ResultData.Fail("事业部：" + BUName + "，不存在地区/组织：" + item.area);
@@ -281,7 +281,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             }
                             if (!string.IsNullOrWhiteSpace(item.companyNature))
                             {
-                                var dataCount = orLists.Where(w => w.Name == item.companyNature && w.ParentId == idParentNature).Count();
+                                var dataCount = enTypes.Where(w => w.Name == item.companyNature && w.ParentId == idParentNature).Count();
                                 if (dataCount == 0)
                                 {
                                     return ResultData.Fail("公司性质：" + item.companyNature + "，系统不存在！");
@@ -353,7 +353,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                                 foreach (var goods in arrgoodsType)
                                 {
-                                    var dataCount = orLists.Where(w => w.Name == goods && w.Describe == "竞品类型").Count();
+                                    var dataCount = enTypes.Where(w => w.Name == goods && w.Describe == "竞品类型").Count();
                                     if (dataCount == 0) {
                                         return ResultData.Fail("竞品类型：" + goods + "，系统不存在！");
                                     }
@@ -365,7 +365,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 string[] arrgoodsType = item.productDemand.Replace(",", "，").Split('，');
                                 foreach (var goods in arrgoodsType)
                                 {
-                                    var dataCount = orLists.Where(w => w.Name == goods && w.Describe == "竞品类型").Count();
+                                    var dataCount = enTypes.Where(w => w.Name == goods && w.Describe == "竞品类型").Count();
                                     if (dataCount == 0)
                                     {
                                         return ResultData.Fail("产品需求：" + goods + "，系统不存在！");
@@ -384,7 +384,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                             if (!string.IsNullOrWhiteSpace(item.terminalLevel))
                             {
-                                var dataCount = orLists.Where(w => w.Name == item.terminalLevel && w.ParentId == idParentZhongLevel).Count();
+                                var dataCount = enTypes.Where(w => w.Name == item.terminalLevel && w.ParentId == idParentZhongLevel).Count();
                                 if (dataCount == 0) {
                                     return ResultData.Fail("终端级别：" + item.terminalLevel + "，系统不存在！");
                                 }
@@ -392,7 +392,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                             if (!string.IsNullOrWhiteSpace(item.sourceInfo))
                             {
-                                var dataCount = orLists.Where(w => w.Name == item.sourceInfo && w.ParentId == idParentSourceInfo).Count();
+                                var dataCount = enTypes.Where(w => w.Name == item.sourceInfo && w.ParentId == idParentSourceInfo).Count();
                                 if (dataCount == 0) {
                                     return ResultData.Fail("信息来源：" + item.sourceInfo + "，系统不存在！");
                                 }
@@ -404,7 +404,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 // ChildTypeId that idCustType gives for this division's BuName. A
                                 // division with no BuName match there throws, and the outer catch
                                 // reports it.
-                                var dataCount = orLists.Where(w => w.Name == item.type && w.ParentId == idCustType.FirstOrDefault(f => f.BUName == yuanBU).ChildTypeId).Count();
+                                var dataCount = enTypes.Where(w => w.Name == item.type && w.ParentId == idCustType.FirstOrDefault(f => f.BUName == yuanBU).ChildTypeId).Count();
                                 if (dataCount == 0) {
                                     return ResultData.Fail("分类：" + item.type + "，系统不存在！");
                                 }
@@ -483,20 +483,20 @@ namespace Ralrolix.TorsaNex.WebApi
 
                         var BusinessDivision = roleDatas.Where(w => w.Name == BUName).Select(s => s.Id).FirstOrDefault();
 
-                        var Nature = string.IsNullOrWhiteSpace(item.companyNature) ? custData.Nature : orLists.Where(w => w.Name == item.companyNature && w.ParentId == idParentNature).Select(s => s.Id).FirstOrDefault();
+                        var Nature = string.IsNullOrWhiteSpace(item.companyNature) ? custData.Nature : enTypes.Where(w => w.Name == item.companyNature && w.ParentId == idParentNature).Select(s => s.Id).FirstOrDefault();
 
                         // Every imported customer is set to the "终端" customer type, whatever type
                         // it had before.
-                        var typeId = orLists.Where(w => w.Describe == "客户类型" && w.Name == "终端").Select(s =>s.Id).FirstOrDefault();
+                        var typeId = enTypes.Where(w => w.Describe == "客户类型" && w.Name == "终端").Select(s =>s.Id).FirstOrDefault();
 
                         var Industry = string.IsNullOrWhiteSpace(item.industry) ? custData.Industry : sFAIndustryDatas.Where(w => w.IndustryName == item.industry).Select(s => s.Id).FirstOrDefault();
 
                         // The level and information source fields are stored as strings, so the
                         // decimal Id is converted to text.
-                        var TeminalLevel = string.IsNullOrWhiteSpace(item.terminalLevel) ? custData.TeminalLevel : orLists.Where(w => w.Name == item.terminalLevel && w.ParentId == idParentZhongLevel).Select(s => s.Id).FirstOrDefault().ToString();
+                        var TeminalLevel = string.IsNullOrWhiteSpace(item.terminalLevel) ? custData.TeminalLevel : enTypes.Where(w => w.Name == item.terminalLevel && w.ParentId == idParentZhongLevel).Select(s => s.Id).FirstOrDefault().ToString();
 
-                        var InfomationSource =string.IsNullOrWhiteSpace(item.sourceInfo)? custData.InfomationSource : orLists.Where(w => w.Name == item.sourceInfo && w.ParentId == idParentSourceInfo).Select(s => s.Id).FirstOrDefault().ToString();
-                        var Type = string.IsNullOrWhiteSpace(item.type)? custData.Type:orLists.Where(w => w.Name == item.type && w.ParentId ==idCustType.FirstOrDefault(f => f.BUName == yuanBUName).ChildTypeId).Select(s => s.Id).FirstOrDefault();
+                        var InfomationSource =string.IsNullOrWhiteSpace(item.sourceInfo)? custData.InfomationSource : enTypes.Where(w => w.Name == item.sourceInfo && w.ParentId == idParentSourceInfo).Select(s => s.Id).FirstOrDefault().ToString();
+                        var Type = string.IsNullOrWhiteSpace(item.type)? custData.Type:enTypes.Where(w => w.Name == item.type && w.ParentId ==idCustType.FirstOrDefault(f => f.BUName == yuanBUName).ChildTypeId).Select(s => s.Id).FirstOrDefault();
 
                         var TeminalCo = "";
                         if (!string.IsNullOrWhiteSpace(item.cP_Terminal))
@@ -530,7 +530,7 @@ namespace Ralrolix.TorsaNex.WebApi
                                 // Names with no matching entry are dropped from the stored Id list
                                 // instead of being stored as 0. The same rule applies to product
                                 // demand below.
-                                decimal idName = orLists.FirstOrDefault(w => w.Name == name && w.Describe == "竞品类型")?.Id ?? 0;
+                                decimal idName = enTypes.FirstOrDefault(w => w.Name == name && w.Describe == "竞品类型")?.Id ?? 0;
                                 if (idName > 0)
                                 {
                                     idNames.Add(idName);
@@ -551,7 +551,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                             foreach (var name in ProductDe)
                             {
-                                decimal idName = orLists.FirstOrDefault(w => w.Name == name && w.Describe == "竞品类型")?.Id ?? 0;
+                                decimal idName = enTypes.FirstOrDefault(w => w.Name == name && w.Describe == "竞品类型")?.Id ?? 0;
                                 if (idName > 0)
                                 {
                                     productDemanIds.Add(idName);
@@ -572,7 +572,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                         // The area Id is looked up in the division's area list, as the check above
                         // does.
-                        var AreaId = string.IsNullOrWhiteSpace(item.area) ? custData.AreaId : orLists.Where(w => w.Name == item.area && w.Describe == "地区/组织" + BUName).Select(s => s.Id).FirstOrDefault();
+                        var AreaId = string.IsNullOrWhiteSpace(item.area) ? custData.AreaId : enTypes.Where(w => w.Name == item.area && w.Describe == "地区/组织" + BUName).Select(s => s.Id).FirstOrDefault();
 
                         long? CustomerSize = null;
                         if (!string.IsNullOrWhiteSpace(item.CustomerSize))
