@@ -86,12 +86,12 @@ namespace Ralrolix.TorsaNex.WebApi
 
                 var createPerson = db.Queryable<OR_Person>().First(w => w.Id == idPerson);
 
-                string custNumber = "D" + Convert.ToDateTime(DateTime.Now).ToString("yyyyMMdd") + new Random().Next(100, 999);
+                string custNumber = "D" + DateTime.Now.ToString("yyyyMMdd") + new Random().Next(100, 999);
                 while (db.Queryable<CUS_Customer>().First(f=>f.CusCode == custNumber)!=null)
                 {
-                    custNumber = "D" + Convert.ToDateTime(DateTime.Now).ToString("yyyyMMdd") + new Random().Next(100, 999);
+                    custNumber = "D" + DateTime.Now.ToString("yyyyMMdd") + new Random().Next(100, 999);
                 }
-                DateTime createDataTime = Convert.ToDateTime(DateTime.Now);
+                DateTime createDataTime = DateTime.Now;
                 var cusModel = new CUS_Customer()
                 {
                     IdCreater= idPerson,

@@ -108,11 +108,11 @@ namespace Ralrolix.TorsaNex.WebApi
                 #region 客户编码生成
                 var idPerson = GetIdPerson();
                 var pers = db.Queryable<OR_Person>().First(f => f.Id == idPerson);
-                var custNumber = "U" + Convert.ToDateTime(DateTime.Now).ToString("yyyyMMdd") + new Random().Next(100, 999);
+                var custNumber = "U" + DateTime.Now.ToString("yyyyMMdd") + new Random().Next(100, 999);
 
                 while (db.Queryable<CUS_Customer>().First(f=>f.CusCode==custNumber)!=null)
                 {
-                    custNumber = "U" + Convert.ToDateTime(DateTime.Now).ToString("yyyyMMdd") + new Random().Next(100, 999);
+                    custNumber = "U" + DateTime.Now.ToString("yyyyMMdd") + new Random().Next(100, 999);
 
                 }
                 #endregion

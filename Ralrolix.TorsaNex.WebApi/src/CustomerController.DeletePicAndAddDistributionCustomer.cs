@@ -100,7 +100,7 @@ namespace Ralrolix.TorsaNex.WebApi
 
                 LogHelper.WriteLog("性质id" + param.companyTypeId, "OP");
                 var idPerson = GetIdPerson();
-                string code = "CUS" + Convert.ToDateTime(DateTime.Now).ToString("yyyyMMdd") + new Random().Next(100, 999).ToString();
+                string code = "CUS" + DateTime.Now.ToString("yyyyMMdd") + new Random().Next(100, 999).ToString();
                 CUS_Customer customer = new CUS_Customer
                 {
                     IdCreater = idPerson,

@@ -336,7 +336,7 @@ namespace Ralrolix.TorsaNex.WebApi
                     }
 
                     //当前时间
-                    var dt = Convert.ToDateTime(DateTime.Now);
+                    var dt = DateTime.Now;
 
                     // The login person is looked up once for all rows. If no person matches,
                     // creater is null.

@@ -232,7 +232,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         {
                             IdCreater = idperson,//创建人
                             Creater= db.Queryable<OR_Person>().Where(w => w.Id == idperson).Select(s => s.Name).ToList().FirstOrDefault(),//创建人
-                            CreateTime = Convert.ToDateTime(DateTime.Now),//创建日期
+                            CreateTime = DateTime.Now,//创建日期
                             IdDivision = custData.BusinessDivision,//事业部
                             IdCustomer = custData.Id,//客户
                             SalesPersonId = param.sales,//销售代表

@@ -258,7 +258,7 @@ namespace Ralrolix.TorsaNex.WebApi
                         }
                     }
                     /************正式的数据**写入开始**************/
-                    DateTime thisTime = Convert.ToDateTime(DateTime.Now);
+                    DateTime thisTime = DateTime.Now;
                     var createer = 0m;
                     var createerName = "";
                     // The current user's id is resolved from the request; creator fields on the
