@@ -553,7 +553,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             // transaction.
                             sqlContext.Updateable<CUS_Contacts>().SetColumns(x => x.SalesPersonId == salesId).Where(x => oldIdList.Contains(x.Id)).ExecuteCommand();
                         }
-                        var idparent = listups.Where(s => s.Name == BUName).Select(s => s.Id).FirstOrDefault();
+                        var buId = listups.Where(s => s.Name == BUName).Select(s => s.Id).FirstOrDefault();
                         //公司性质
                         decimal? idNature = string.IsNullOrWhiteSpace(item.companyNature) ? custData.Nature : listBA_SysEnType.Where(w => w.ParentId == idParentNature && w.Name == item.companyNature).Select(s => s.Id).FirstOrDefault();
                         //系统配置表的经销商分类ID
@@ -639,7 +639,7 @@ namespace Ralrolix.TorsaNex.WebApi
                             CusCode = custData.CusCode,//编号
                             CompanyName = string.IsNullOrWhiteSpace(item.companyName) ? custData.CompanyName : item.companyName,//企业名称
                             SalesRepresentativer = salesId,//销售代表的人员ID
-                            BusinessDivision = idparent,//事业部ID
+                            BusinessDivision = buId,//事业部ID
                             AreaId = areaId,//地区/组织
                             Province = province,//省份
                             City = city,//城市
