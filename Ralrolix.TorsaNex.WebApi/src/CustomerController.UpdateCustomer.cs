@@ -252,10 +252,10 @@ namespace Ralrolix.TorsaNex.WebApi
                         db.Insertable<CUS_Contacts>(data).ExecuteCommand();
                     }
 
-                    var customerlist  =   orderCustomerRequiredData.Select(x => x.CustomerColid).ToList();
-                    if (customerlist.Count>0) {
-                        LogHelper.WriteLog(JsonConvert.SerializeObject(customerlist),"OP");
-                        db.Deleteable<Order_Customer_Required>().Where(x => customerlist.Contains(x.CustomerColid) && x.CustomerId == param.id && x.personid == idperson).ExecuteCommand();
+                    var customerColIds  =   orderCustomerRequiredData.Select(x => x.CustomerColid).ToList();
+                    if (customerColIds.Count>0) {
+                        LogHelper.WriteLog(JsonConvert.SerializeObject(customerColIds),"OP");
+                        db.Deleteable<Order_Customer_Required>().Where(x => customerColIds.Contains(x.CustomerColid) && x.CustomerId == param.id && x.personid == idperson).ExecuteCommand();
                     }
 
                     return ResultData.Success("提交成功！");
